@@ -1,0 +1,9 @@
+namespace Win32Call
+{
+	/// <summary>
+	/// Holds no members.
+	/// </summary>
+	internal class QFileMgt
+	{
+	}
+}
