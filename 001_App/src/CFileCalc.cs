@@ -5,11 +5,9 @@ using System.IO;
 using System.Threading;
 using System.Diagnostics;
 
-using AlbeTec.Com;
 
 using App.Messaging;
 
-using QTrace;
 
 
 /// <summary>

@@ -819,6 +819,11 @@ public partial class CPath
     /// 2) \\\\server\\Data\\image.gif. The leading \\\\ is dropped.
     /// Throws if the result is longer than the max path length.
     /// </remarks>
+    public static String MakeAlbeTecPath(String pFileName, String pDriveSuffix)
+    {
+        return MakeAlbeTecPath(pFileName, true, pDriveSuffix);
+    }
+
     public static String MakeAlbeTecPath
         (
         String  pFileName,

@@ -5,11 +5,9 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 
-using AlbeTec.Com;
 
 using App.Messaging;
 
-using QTrace;
 
 
 [Serializable()]

@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using AlbeTec;
-using AlbeTecMgr;
 using App.Messaging;
 
 

@@ -27,6 +27,11 @@ namespace QUtils
             this.TriState = st;
         }
 
+        public QTriState()
+        {
+            this.stateValue = TriStates.Undefined;
+        }
+
 
         /// <summary>
         ///  ToString is normal for .NET

@@ -119,6 +119,7 @@ public class Msg_LicenseRequest
 	public string pRegCode;
 }
 
+#if DUPLICATE_TYPES // duplicates of the 001_App copies, which are built (README)
 [Serializable]
 public class MsgStruct_Error
 {
@@ -126,6 +127,7 @@ public class MsgStruct_Error
 
 	public string ErrorMsg;
 }
+#endif
 
 namespace AppSupport
 {
@@ -153,6 +155,7 @@ namespace AppSupport
 	}
 }
 
+#if DUPLICATE_TYPES // duplicates of the 001_App copies, which are built (README)
 [Serializable]
 public class Msg_FileStatus
 {
@@ -286,6 +289,7 @@ public class Msg_ArchiveStatus
 
 	public ulong ArchiveSpaceRemaining;
 }
+#endif
 
 namespace AppSupport
 {
@@ -909,6 +913,7 @@ namespace AppSupport
 	}
 }
 
+#if DUPLICATE_TYPES // duplicates of the 001_App copies, which are built (README)
 [Serializable]
 public class QColor
 {
@@ -1043,3 +1048,4 @@ public class CUISettings
 
 	public QColor RightPanelColor;
 }
+#endif

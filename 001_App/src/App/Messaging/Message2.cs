@@ -6,11 +6,6 @@ using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Windows.Forms.VisualStyles;
 using Microsoft.Win32;
-using MyApp;
-using MyDsBase;
-using MyDsBase.Messages;
-using OsUtils;
-using VarUtils;
 
 #endregion
 
