@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Xml.Serialization;
+using App.Messaging;
 
 //Supplemental messages.
 [Serializable]
@@ -379,7 +380,7 @@ public class Msg_RemoteHost
 			UInt16 port = 0;
 			if (Port.Length > 0)
 			{
-				AppSupport.Logger.gb(AppSupport.Logger.fs, QTraceLevel.Verbose, AppSupport.StringTable.DecodeText4548Len78(), Port);
+				TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Verbose, AppSupport.StringTable.DecodeText4548Len78(), Port);
 				port = Convert.ToUInt16(Port);
 			}
 			return port;
@@ -401,7 +402,7 @@ public class Msg_RemoteHost
 			UInt16 port2 = 0;
 			if (Port2.Length > 0)
 			{
-				AppSupport.Logger.gb(AppSupport.Logger.fs, QTraceLevel.Verbose, AppSupport.StringTable.DecodeText1760Len80(), Port2);
+				TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Verbose, AppSupport.StringTable.DecodeText1760Len80(), Port2);
 				port2 = Convert.ToUInt16(Port2);
 			}
 			return port2;

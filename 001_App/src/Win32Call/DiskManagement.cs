@@ -1,13 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using Microsoft.VisualC;
 
 using App.Messaging;
 
 namespace Win32Call
 {
 	[StructLayout( LayoutKind.Explicit, Pack = 8)]
-	[MiscellaneousBits( 1)]
 	internal class MyUnion
 	{
 		[FieldOffset(0)]

@@ -149,7 +149,7 @@ namespace AppSupport
     /// <summary>
     /// The name marshals as a platform string, which on Windows is wide characters.
     /// </summary>
-    internal delegate void ItemCallback([MarshalAs(UnmanagedType.LPTStr)] string name, ulong value, aq first, ar second);
+    internal delegate void ItemCallback([MarshalAs(UnmanagedType.LPTStr)] string name, ulong value, App.Messaging.ItemInfo first, App.Messaging.ItemContext second);
 
     /// <summary>
     /// Returns true when work should stop.

@@ -10,6 +10,7 @@ namespace AppSupport
 
 	using QUtils;
 	using QThreading;
+	using App.Messaging;
 
 
 	internal class ThreadAbortHelper
@@ -28,16 +29,16 @@ namespace AppSupport
 				{
 					try
 					{
-						Logger.Trace( Logger.LogFile, QTraceLevel.Info, StringTable.DecodeText2914Len92(), pTheThread.Name );
+						TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, StringTable.DecodeText2914Len92(), pTheThread.Name );
 						// Set before Abort, so true means an abort was attempted even if Abort
 						// then threw.
 						aborted = true;		// this is hacking at it, for sure
 						pTheThread.Abort();
-						Logger.Trace( Logger.LogFile, QTraceLevel.Verbose, StringTable.DecodeText11228Len108(), pTheThread.Name );
+						TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Verbose, StringTable.DecodeText11228Len108(), pTheThread.Name );
 					}
 					catch( System.Exception e )
 					{
-						Logger.Trace( Logger.LogFile, QTraceLevel.Verbose, StringTable.DecodeText4910Len112(), e.Message );
+						TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Verbose, StringTable.DecodeText4910Len112(), e.Message );
 					}
 				}
 			}

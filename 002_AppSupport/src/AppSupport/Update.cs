@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Serialization;
 using AppSupport;
+using App.Messaging;
 
 public class JobStatus
 {
@@ -666,7 +667,7 @@ namespace AppSupport
 
 		public void WriteError(int ErrorCode, string ErrorMsg)
 		{
-			Logger.Log(Logger.Module, QTraceLevel.Info, StringTable.WriteErrorText(), ErrorCode.ToString(), ErrorMsg);
+			TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Info, StringTable.WriteErrorText(), ErrorCode.ToString(), ErrorMsg);
 			this.SetSubCommand(StatusCodes.SyncErrorChannel);
 			Debug.Assert(ErrorMsg.Length < 4032, StringTable.ErrorTooLongText());
 			MsgStruct_Error msgStruct_Error = new MsgStruct_Error();

@@ -11,6 +11,7 @@ namespace AppSupport
 
 	using QUtils;
 	using QThreading;
+	using App.Messaging;
 
 	internal class VersionedFile
 	{
@@ -55,7 +56,7 @@ namespace AppSupport
 			path = CPath.MakeFullPath( folder, safeName );
 
 			// The trace shows the version as version+1.
-			Logger.Trace( Logger.LogFile, QTraceLevel.Max, String.Format( StringTable.DecodeText14784Len138(), NextVersion(version).ToString(), path ) );
+			TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Max, String.Format( StringTable.DecodeText14784Len138(), NextVersion(version).ToString(), path ) );
 
 			if ( !CPath.IsValidPathLength(path) )
 			{

@@ -10,6 +10,7 @@ namespace QThreading
 
 	using QUtils;
 	using AppSupport;
+	using App.Messaging;
 
 	#region public abstract class QThread
 	/// <summary>
@@ -119,7 +120,7 @@ namespace QThreading
 		{
 			bool	fRet = true;
 
-			Logger.Trace( Logger.LogFile, QTraceLevel.Info, String.Format( StringTable.DecodeText12912Len50(), Name ) );
+			TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, String.Format( StringTable.DecodeText12912Len50(), Name ) );
 			// CancelRequest is ignored while Startup or Idle, so the returned state tells whether
 			// a cancel actually took.
 			ThreadRunStates State = TransitionState( ThreadRunStates.CancelRequest );
@@ -183,7 +184,7 @@ namespace QThreading
 			if ( !HaltRequest )		// no repeats...
 			{
 				// (change thread state before setting event...)
-				Logger.Trace( Logger.LogFile, QTraceLevel.Info, String.Format( StringTable.DecodeText13740Len40(), Name ) );
+				TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, String.Format( StringTable.DecodeText13740Len40(), Name ) );
 
 				// The state must change before the start event is set, so the woken worker sees
 				// the halt request.
@@ -231,7 +232,7 @@ namespace QThreading
 			if ( ErrorCode!=0 )
 			{
 				int code = ErrorCode;
-				Logger.Trace( Logger.LogFile, QTraceLevel.Info, String.Format( StringTable.DecodeText0Len76(), Name, code.ToString() ) );
+				TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, String.Format( StringTable.DecodeText0Len76(), Name, code.ToString() ) );
 				// Throws the stored error and clears it, so each error reaches the client once.
 				throw LastException;	// client doesn't have to get errors async this way
 			}

@@ -52,4 +52,25 @@ namespace App.Messaging
             return 0;
         }
     }
+    /// <summary>
+    /// FileItems by file name, ignoring case: the order of FolderItem's file list.
+    /// </summary>
+    internal class FileItemComparer : IComparer
+    {
+        public int Compare(object pItem1, object pItem2)
+        {
+            return String.Compare(((FileItem)pItem1).m_pFileName, ((FileItem)pItem2).m_pFileName, true);
+        }
+    }
+
+    /// <summary>
+    /// Backup profiles by name, ignoring case: the order of the profile list.
+    /// </summary>
+    internal class ProfileComparer : IComparer
+    {
+        public int Compare(object pProfile1, object pProfile2)
+        {
+            return String.Compare(((BackupProfile)pProfile1).Name, ((BackupProfile)pProfile2).Name, true);
+        }
+    }
 }

@@ -187,6 +187,22 @@ namespace App.Messaging
 			Restart();
 		}
 
+		/// <summary>
+		/// Starts the same period again from now, and counts the countdown.
+		/// </summary>
+		public virtual void Restart()
+		{
+			Restart(countdownMsec);
+		}
+
+		public virtual void Restart(int MsecToCountdown)
+		{
+			Monitor.Enter(syncRoot);
+			countdowns++;
+			Monitor.Exit(syncRoot);
+			SetPeriod(MsecToCountdown, true);
+		}
+
 		public void SetDoneToNow()
 		{
 			Monitor.Enter(syncRoot);

@@ -1020,7 +1020,7 @@ internal partial class Message2
                 // We didn't expect this message and cannot process the payload.
                 MsgStruct_Error rxMsg = GetErrorPayload();
 
-                throw new z( rxMsg.ErrorCode, rxMsg.ErrorMsg );
+                throw new MyAppException( rxMsg.ErrorCode, rxMsg.ErrorMsg );
             }
         }
 

@@ -26,7 +26,7 @@ namespace App.Messaging
 				System.Diagnostics.Debug.Assert(false,
 					"CMsgQueue::PeekCmd(): msg not ready");
 				int size = Count();
-				throw new MsgQueueFailure((ERR_CODE.ERR_QUEUEEMPTY),
+				throw new MsgQueueException((ERR_CODE.ERR_QUEUEEMPTY),
 					string.Format("CMsgQueue::PeekCmd(): not ready, cnt:{0}",
 					size.ToString()));
 			}
@@ -146,7 +146,7 @@ namespace App.Messaging
 					if (ret < 0)
 					{
 						System.Diagnostics.Debug.Assert(false, "CMsgQueue::PutMsg()");
-						throw new MsgQueueFailure( ERR_CODE.ERR_QUEUEPUT, "CMsgQueue::PutMsg()" );
+						throw new MsgQueueException( ERR_CODE.ERR_QUEUEPUT, "CMsgQueue::PutMsg()" );
 					}
 				}
 			}
@@ -190,7 +190,7 @@ namespace App.Messaging
 					if (!Message2.IsValidMsgHdrLen((ushort) msgLen))
 					{
 						int byte0 = PeekAt(Head, msgOfst); // peek
-						throw new MsgQueueFailure(11256,
+						throw new MsgQueueException(11256,
 							string.Format(
 							"CMsgQueue::Validate(): Invalid Msg Len {0} {1} {2}",
 							QueueName, id.ToString(),
