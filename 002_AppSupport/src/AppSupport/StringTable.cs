@@ -17,14 +17,12 @@ namespace AppSupport
 		public static string DecodeText384Len88() { return "DecodeText384Len88"; }
 		public static string DecodeText472Len72() { return "DecodeText472Len72"; }
 		public static string DecodeText544Len36() { return "DecodeText544Len36"; }
-		public static string DecodeText906Len14() { return "DecodeText906Len14"; }
 		public static string DecodeText1002Len40() { return "DecodeText1002Len40"; }
 		public static string DecodeText1172Len14() { return "DecodeText1172Len14"; }
 		public static string DecodeText1450Len32() { return "DecodeText1450Len32"; }
 		public static string DecodeText1450Len38() { return "DecodeText1450Len38"; }
 		public static string DecodeText1624Len42() { return "DecodeText1624Len42"; }
 		public static string DecodeText1666Len42() { return "DecodeText1666Len42"; }
-		public static string DecodeText1708Len16() { return "DecodeText1708Len16"; }
 		public static string DecodeText1760Len80() { return "DecodeText1760Len80"; }
 		public static string DecodeText1840Len14() { return "DecodeText1840Len14"; }
 		public static string DecodeText1840Len30() { return "DecodeText1840Len30"; }
@@ -33,47 +31,32 @@ namespace AppSupport
 		public static string DecodeText2914Len92() { return "DecodeText2914Len92"; }
 		public static string DecodeText3066Len28() { return "DecodeText3066Len28"; }
 		public static string DecodeText3094Len16() { return "DecodeText3094Len16"; }
-		public static string DecodeText3224Len88() { return "DecodeText3224Len88"; }
 		public static string DecodeText3478Len18() { return "DecodeText3478Len18"; }
-		public static string DecodeText3696Len90() { return "DecodeText3696Len90"; }
-		public static string DecodeText4162Len16() { return "DecodeText4162Len16"; }
-		public static string DecodeText4438Len2() { return "DecodeText4438Len2"; }
 		public static string DecodeText4472Len28() { return "DecodeText4472Len28"; }
 		public static string DecodeText4548Len78() { return "DecodeText4548Len78"; }
-		public static string DecodeText4808Len90() { return "DecodeText4808Len90"; }
 		public static string DecodeText4910Len112() { return "DecodeText4910Len112"; }
 		public static string DecodeText5022Len76() { return "DecodeText5022Len76"; }
 		public static string DecodeText5098Len22() { return "DecodeText5098Len22"; }
 		public static string DecodeText5120Len16() { return "DecodeText5120Len16"; }
-		public static string DecodeText5196Len8() { return "DecodeText5196Len8"; }
 		public static string DecodeText5542Len36() { return "DecodeText5542Len36"; }
 		public static string DecodeText5578Len20() { return "DecodeText5578Len20"; }
-		public static string DecodeText5696Len44() { return "DecodeText5696Len44"; }
 		public static string DecodeText5764Len56() { return "DecodeText5764Len56"; }
 		public static string DecodeText5820Len156() { return "DecodeText5820Len156"; }
 		public static string DecodeText5976Len70() { return "DecodeText5976Len70"; }
-		public static string DecodeText6114Len36() { return "DecodeText6114Len36"; }
-		public static string DecodeText6114Len120() { return "DecodeText6114Len120"; }
 		public static string DecodeText6498Len6() { return "DecodeText6498Len6"; }
-		public static string DecodeText6628Len66() { return "DecodeText6628Len66"; }
 		public static string DecodeText6776Len24() { return "DecodeText6776Len24"; }
 		public static string DecodeText6800Len26() { return "DecodeText6800Len26"; }
 		public static string DecodeText6854Len14() { return "DecodeText6854Len14"; }
 		public static string DecodeText6890Len24() { return "DecodeText6890Len24"; }
 		public static string DecodeText6932Len14() { return "DecodeText6932Len14"; }
-		public static string DecodeText7006Len32() { return "DecodeText7006Len32"; }
 		public static string DecodeText7038Len40() { return "DecodeText7038Len40"; }
 		public static string DecodeText7150Len48() { return "DecodeText7150Len48"; }
 		public static string DecodeText7286Len12() { return "DecodeText7286Len12"; }
 		public static string DecodeText7644Len28() { return "DecodeText7644Len28"; }
 		public static string DecodeText7774Len52() { return "DecodeText7774Len52"; }
-		public static string DecodeText7826Len52() { return "DecodeText7826Len52"; }
 		public static string DecodeText8208Len28() { return "DecodeText8208Len28"; }
 		public static string DecodeText8236Len32() { return "DecodeText8236Len32"; }
-		public static string DecodeText8268Len108() { return "DecodeText8268Len108"; }
 		public static string DecodeText9074Len42() { return "DecodeText9074Len42"; }
-		public static string DecodeText9268Len96() { return "DecodeText9268Len96"; }
-		public static string DecodeText9508Len38() { return "DecodeText9508Len38"; }
 		public static string DecodeText9676Len132() { return "DecodeText9676Len132"; }
 		public static string DecodeText9808Len64() { return "DecodeText9808Len64"; }
 		public static string DecodeText9942Len14() { return "DecodeText9942Len14"; }
@@ -82,36 +65,24 @@ namespace AppSupport
 		public static string DecodeText10276Len42() { return "DecodeText10276Len42"; }
 		public static string DecodeText10318Len28() { return "DecodeText10318Len28"; }
 		public static string DecodeText10346Len8() { return "DecodeText10346Len8"; }
-		public static string DecodeText10628Len38() { return "DecodeText10628Len38"; }
-		public static string DecodeText10692Len42() { return "DecodeText10692Len42"; }
 		public static string DecodeText11054Len46() { return "DecodeText11054Len46"; }
 		public static string DecodeText11228Len108() { return "DecodeText11228Len108"; }
 		public static string DecodeText11358Len40() { return "DecodeText11358Len40"; }
-		public static string DecodeText11398Len32() { return "DecodeText11398Len32"; }
 		public static string DecodeText11574Len68() { return "DecodeText11574Len68"; }
 		public static string DecodeText11776Len28() { return "DecodeText11776Len28"; }
 		public static string DecodeText11848Len76() { return "DecodeText11848Len76"; }
-		public static string DecodeText12174Len100() { return "DecodeText12174Len100"; }
 		public static string DecodeText12274Len22() { return "DecodeText12274Len22"; }
-		public static string DecodeText12616Len88() { return "DecodeText12616Len88"; }
-		public static string DecodeText12704Len54() { return "DecodeText12704Len54"; }
 		public static string DecodeText12786Len56() { return "DecodeText12786Len56"; }
 		public static string DecodeText12912Len50() { return "DecodeText12912Len50"; }
-		public static string DecodeText13098Len122() { return "DecodeText13098Len122"; }
 		public static string DecodeText13336Len26() { return "DecodeText13336Len26"; }
 		public static string DecodeText13362Len44() { return "DecodeText13362Len44"; }
-		public static string DecodeText13722Len18() { return "DecodeText13722Len18"; }
 		public static string DecodeText13740Len40() { return "DecodeText13740Len40"; }
-		public static string DecodeText13870Len90() { return "DecodeText13870Len90"; }
 		public static string DecodeText14204Len34() { return "DecodeText14204Len34"; }
 		public static string DecodeText14256Len120() { return "DecodeText14256Len120"; }
-		public static string DecodeText14382Len50() { return "DecodeText14382Len50"; }
 		public static string DecodeText14784Len138() { return "DecodeText14784Len138"; }
 		public static string DecodeText15210Len28() { return "DecodeText15210Len28"; }
-		public static string DecodeText15346Len38() { return "DecodeText15346Len38"; }
 		public static string DecodeText15484Len76() { return "DecodeText15484Len76"; }
 		public static string DecodeText15704Len2() { return "DecodeText15704Len2"; }
-		public static string DecodeText15820Len10() { return "DecodeText15820Len10"; }
 		public static string DecodeVersionFolderFormat() { return "DecodeVersionFolderFormat"; }
 		public static string ErrorKey() { return "ErrorKey"; }
 		public static string ErrorTooLongText() { return "ErrorTooLongText"; }
