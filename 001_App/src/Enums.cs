@@ -9,15 +9,25 @@ public enum ArchiveTypes : int
     Undefined = 0
 }
 
+/// <summary>
+/// Initializing..Max (Running up to, not including, Canceled) is the running range the main
+/// menu tests. NoFilesProcessed..SkippedByUser are the outcomes the scheduler also handles.
+/// </summary>
 public enum BackupRunStates : int
 {
     Aborted = 10,
     Running = 5,
+    Initializing = Running,
+    Max = Canceled,
     Scheduled = 3,
     Idle = 2,
     Disabled = 1,
     CancelRequest = 6,
     RunComplete = 12,
+    NoFilesProcessed = 13,
+    Overdue = 14,
+    NoFilesFound = 15,
+    SkippedByUser = 16,
     Suspended = 11,
     Canceled = 9,
     DisableRequest = 8,
@@ -63,11 +73,17 @@ public enum JobActions : int
     Undefined = 0
 }
 
+/// <summary>
+/// Higher is worse. The main window calls Warning Overdue and Error Urgent.
+/// </summary>
 public enum JobErrorStates : int
 {
     Error = 2,
+    Urgent = Error,
     Warning = 1,
+    Overdue = Warning,
     Ok = 0,
+    NoError = Ok,
     None = -1
 }
 
@@ -89,6 +105,11 @@ public enum JobEventType : int
     Purge_FilePurged = 130,
     PurgeOpFinish = 129,
     PurgeOpStart = 128,
+    PhaseProgress = 109,
+    ByteProgress = 108,
+    FileProgress = 107,
+    FileError = 106,
+    FileStatus = 105,
     FileTransmitStart = 104,
     FileFinished = 103,
     FileUpdated = 102,
@@ -100,8 +121,10 @@ public enum JobEventType : int
     BackupOpFinish = 6,
     BackupOpStart = 5,
     JobFinish = 4,
+    JobEnd = JobFinish,
     JobStart = 3,
     SessionFinish = 2,
+    SessionEnd = SessionFinish,
     SessionStart = 1,
     None = 0
 }
@@ -155,6 +178,7 @@ public enum ProfileStatus : int
     StaleOverdue = 11,
     Stale = 10,
     InitialComplete = 4,
+    Running = InitialComplete,  // first completed run; ProfileSts < Running means never completed
     InitialPartial = 3,
     Modified = 2,
     New = 1,
@@ -163,7 +187,8 @@ public enum ProfileStatus : int
     /// Current is 100, above every other status, so numeric comparisons place it after
     /// StaleOverdue.
     /// </summary>
-    Current = 100
+    Current = 100,
+    Good = Current              // set by every later completed run
 }
 
 [Serializable]

@@ -12,7 +12,7 @@ using Debug = System.Diagnostics.Debug;
 namespace AlbeTec {
    public class Schedule {
       //--- enums ------------------------------------------------------
-      public enum ScheduleActivationType { Manual = 0, Automatic }
+      public enum ScheduleActivationType { Manual = 0, Automatic, OnSchedule = Automatic }
 
       public enum ScheduleIntervals { Continuous = 0, Hourly, Daily, Weekly, Monthly, IntervalLast = 5 }
 

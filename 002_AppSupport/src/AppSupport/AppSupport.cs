@@ -6,7 +6,10 @@ namespace AppSupport
 {
     /// <summary>
     /// Code214Alt and Code214 share 214, so ToString may return either name; the same holds for the
-    /// 80 and 72 pairs.
+    /// 80 (SMSG_LOGIN) and 72 (MSG_72) pairs. Valid codes lie in 16..254; from SMSG_LOGIN on,
+    /// bodies are tuned messages. CMSG_HEARTBEAT, CMSG_LICENSE and CMSG_VERSION_INFO have the
+    /// values of CommandCode's HEARTBEAT, LICENSE and VersionInfo; CMSG_CREATE_REMOTE_HOST is the
+    /// lowest code whose body is a hosted-user, host or credentials message.
     /// </summary>
     internal enum ByteCodes
     {
@@ -37,93 +40,77 @@ namespace AppSupport
         Code208 = 208,
         Code207 = 207,
         Code206 = 206,
-        Code205 = 205,
-        Code204 = 204,
-        Code203 = 203,
+        CMSG_CREATE_REMOTE_HOST = 205,
+        CMSG_LICENSE_INFO = 204,
+        CMSG_VERSION_INFO = 203,
         Code202 = 202,
-        Code201 = 201,
-        Code200 = 200,
-        Code92 = 92,
-        Code91 = 91,
-        Code90 = 90,
-        Code89 = 89,
-        Code88 = 88,
-        Code87 = 87,
-        Code86 = 86,
-        Code85 = 85,
-        Code84 = 84,
-        Code83 = 83,
-        Code82 = 82,
-        Code81 = 81,
-        Code80 = 80,
+        CMSG_LICENSE = 201,
+        CMSG_HEARTBEAT = 200,
+        MSG_92 = 92,
+        MSG_91 = 91,
+        MSG_90 = 90,
+        MSG_89 = 89,
+        MSG_88 = 88,
+        MSG_87 = 87,
+        MSG_86 = 86,
+        MSG_85 = 85,
+        MSG_84 = 84,
+        MSG_83 = 83,
+        MSG_82 = 82,
+        MSG_81 = 81,
+        SMSG_LOGIN = 80,
         Code80Alt = 80,
-        Code77 = 77,
-        Code76 = 76,
-        Code75 = 75,
+        MSG_77 = 77,
+        MSG_76 = 76,
+        MSG_75 = 75,
         Code74 = 74,
-        Code73 = 73,
-        Code72 = 72,
+        MSG_73 = 73,
+        MSG_72 = 72,
         Code72Alt = 72,
         Code70 = 70,
-        Code69 = 69,
-        Code68 = 68,
-        Code67 = 67,
-        Code66 = 66,
-        Code65 = 65,
-        Code64 = 64,
-        Code34 = 34,
-        Code33 = 33,
+        MSG_69 = 69,
+        MSG_68 = 68,
+        MSG_67 = 67,
+        MSG_66 = 66,
+        MSG_65 = 65,
+        MSG_64 = 64,
+        MSG_34 = 34,
+        MSG_33 = 33,
         Code32 = 32,
-        Code16 = 16,
+        MSG_16 = 16,
         Code15 = 15,
         Code0 = 0
     }
 
     /// <summary>
-    /// Values are not contiguous; casting an integer outside them yields an unnamed value.
+    /// The edition code of a licence, in the order EditionFeatures' switches test it; Free is the
+    /// default (storage is limited up to Free, features start above it).
     /// </summary>
-    internal enum StatusCodes
-    {
-        Code261 = 261,
-        Code260 = 260,
-        Code259 = 259,
-        Code258 = 258,
-        Code257 = 257,
-        Code256 = 256,
-        Code104 = 104,
-        Code103 = 103,
-        Code102 = 102,
-        Code101 = 101,
-        Code100 = 100,
-        Code22 = 22,
-        Code21 = 21,
-        Code20 = 20,
-        Code2 = 2,
-        Code1 = 1,
-        Code0 = 0
-    }
-
     internal enum Options
     {
         /// <summary>
-        /// Level1Alt equals Level1, so a switch cannot have a case for each.
+        /// Level1Alt equals Free, so a switch cannot have a case for each.
         /// </summary>
         Level0 = 0,
         Level15 = 15,
-        Level8 = 8,
-        Level6 = 6,
-        Level4 = 4,
-        Level3 = 3,
-        Level2 = 2,
-        Level1 = 1,
+        PsychoPro = 8,
+        ClientOnly = 6,
+        Professional = 4,
+        Plus = 3,
+        Standard = 2,
+        Free = 1,
         Level1Alt = 1
     }
 
+    /// <summary>
+    /// The licence method (top 4 bits of LicenseDuration); a keyless licence has 0, which never
+    /// expires.
+    /// </summary>
     internal enum Modes
     {
         Mode15 = 15,
-        Mode1 = 1,
-        Mode0 = 0
+        Term = 1,
+        PerpetualMajVersion = 0
     }
 
     internal enum Priorities

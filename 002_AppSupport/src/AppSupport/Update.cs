@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Xml.Serialization;
 using AppSupport;
+using StatusCodes = App.Messaging.SubCommand;    // the sub-command enum, shared with Message2
 
 public class JobStatus
 {

@@ -557,7 +557,7 @@ namespace App.Messaging
             bool bShow = false;
             if (prompt == UserManager.SignInPrompt.Nag)
             {
-                if (License.CurLicense.EditionCode == EditionCode.Trial && BackupProfile.BackupsEnabled)
+                if (License.CurLicense.EditionCode == Edition.Trial && BackupProfile.BackupsEnabled)
                 {
                     bool bDue = true;
                     string sFirstRun = RegistryHelper.GetValue("_fr");

@@ -552,7 +552,7 @@ namespace App.Messaging
 			{
 				return "It's time to Register! A valid User Name and Password is now required. ";
 			}
-			if (Edition2.EditionCode == EditionCode.Basic)
+			if (Edition2.EditionCode == Edition.Basic)
 			{
 				return string.Format("Sign In is required for many {0} features, including email notifications and automatic updates.{1}Click Cancel to skip Sign In.", pBrandingInfo.m_pAppTitle, Environment.NewLine);
 			}

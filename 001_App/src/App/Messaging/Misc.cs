@@ -25,64 +25,105 @@ namespace App.Messaging
 
 
     /// <summary>
-    /// Minimal and Lowest both equal 1, so ToString or a switch cannot tell them apart. Values such
-    /// as 5 or 9–14 have no name.
+    /// The low 4 bits of the licence key's edition byte (License.EditionCode). The seven
+    /// editions Edition2 supports are 1–4 and 6–8, in the order its switches test them; a keyless
+    /// licence has edition 1. Several names share a value (Personal, Trial, EC_Base, Basic and
+    /// Standard are 1), so ToString or a switch cannot tell them apart. Values such as 5 or 9–14
+    /// have no name.
     /// </summary>
     internal enum Edition : int
     {
         Highest = 15,
-        VeryHigh = 8,
-        High = 7,
-        AboveNormal = 6,
-        Normal = 4,
-        BelowNormal = 3,
-        Low = 2,
-        Minimal = 1,
-        Lowest = 1,
+        EnterpriseHost = 8,
+        Enterprise = EnterpriseHost,        // HostManager: hosted-user limit
+        Administrative = EnterpriseHost,    // License.MaxHostedUserCount allows the licence count
+        OnlinePlus = 7,
+        Online = 6,
+        ProfessionalServer = 4,
+        ProfessionalPlus = 3,
+        Professional = 2,
+        EC_Pro = Professional,              // the "Pro Trial" edition
+        Personal = 1,
+        Trial = 1,                          // the unregistered default edition
+        EC_Base = Personal,                 // what a trial reverts to
+        Basic = Personal,
+        Standard = Personal,
         None = 0
     }
 
 
+    /// <summary>
+    /// The top 4 bits of LicenseDuration. Standard checks the version range and licence count;
+    /// Fixed is a term licence (year in nLicenses, day in LicenseDuration). A keyless licence has
+    /// method 0, so it never expires.
+    /// </summary>
     internal enum LicenseMethodKind : int
     {
         Maximum = 15,
-        Enabled = 1,
-        Disabled = 0
+        Fixed = 1,
+        Standard = 0
     }
 
     internal enum OnlineState : int
     {
         Off = 0,
-        On = 1
+        Online = 1
     }
 
     internal enum UserOperation : int
     {
         ThirdChoice = 3,
-        FirstChoice = 1,
-        NoChoice = 0,
+        DSAdd = 1,
+        Operation_NotActive = 0,
         SecondChoice = 2
     }
 
     internal enum AuthStatus : int
     {
         Level3 = 3,
-        Level2 = 2,
-        Level1 = 1,
+        HMA_AccessAuthorized = 2,
+        Authorized = HMA_AccessAuthorized,
+        HMA_AccessRequested = 1,
         Level0 = 0
     }
 
     /// <summary>
-    /// The Alt members duplicate 214, 80 and 72. Parsing either name gives the same value, and
-    /// ToString returns only one of them.
+    /// The command byte of a message header. Valid commands lie in (EndInternal, Max) outside
+    /// ResponseLow..ResponseHigh, which brackets the directory-service codes 200–228; from
+    /// ApldMsgStart on, bodies are tuned (Msg_*) messages. The Alt members duplicate 214 and 72,
+    /// and ClientCreateSession shares 80 with ApldMsgStart: parsing either name gives the same
+    /// value, and ToString returns only one of them.
+    /// Client and host name one message differently; each pair shares a value:
+    ///   client (ClientCommands)       host (BackupMessageHandler)
+    ///   BKM_SaveSessionInit      82 = BeginBackupSession
+    ///   BKM_FileSaveStart        83 = SaveFileRequest (host also: SaveFileResume 84,
+    ///                                 SaveFileBlockMode 85)
+    ///   BKM_FileSaveStartAck     86 = BeginSaveFileAck
+    ///   BKM_FileSaveStartNak     87 = SaveFileCancel
+    ///   BKM_FileSaveBurst        88 = SaveFileChunk
+    ///   BKM_FileSaveHitReq       89 = BlockRequest
+    ///   BKM_FileSaveHit          90 = SaveBlock
+    ///   BKM_FileSaveComplete     91 = SaveSendComplete (host also: SaveSendFinal 92)
+    ///   BKM_FileSaveCompleteAck  93 = SaveFileDone
+    ///   BKM_Save_Release         94 = EndBackupSession
+    ///   BKM_SaveSessionShutdown  95 = SaveSessionComplete
+    ///   BKM_ArchDelFile         132 = DeleteFile
+    /// BKM_SaveOpen and BKM_ViewOpen both go to the host's archive-status handler, which answers
+    /// with the request's own code. The Client_Authenticate..Client_Auth_Share2 members are
+    /// sub-command values (SubCommand): HostCmdAuthenticate switches on (CommandCode)SubCmd.
     /// </summary>
     internal enum CommandCode : int
     {
-        ErrorCode243 = 243,
+        Client_Auth_Share2 = (int)SubCommand.ClientSecureRegForCreate,
+        Client_Authenticate2 = (int)SubCommand.ClientSecureRegInit,
+        Client_Auth_Share = (int)SubCommand.ClientRegForCreate,
+        Client_Auth_ChallengeResponse = 258,    // the client login (SubCommand 258)
+        Client_Authenticate = (int)SubCommand.ClientRegInitialize,
+        Max = 243,
         ErrorCode242 = 242,
         ErrorCode241 = 241,
         ErrorCode240 = 240,
-        ErrorCode229 = 229,
+        ResponseHigh = 229,
         ErrorCode228 = 228,
         ErrorCode227 = 227,
         ErrorCode226 = 226,
@@ -108,35 +149,47 @@ namespace App.Messaging
         ErrorCode206 = 206,
         ErrorCode205 = 205,
         ErrorCode204 = 204,
-        ErrorCode203 = 203,
-        ErrorCode202 = 202,
-        ErrorCode201 = 201,
-        ErrorCode200 = 200,
-        ErrorCode199 = 199,
-        ErrorCode132 = 132,
-        ErrorCode131 = 131,
-        ErrorCode130 = 130,
-        ErrorCode129 = 129,
-        ErrorCode128 = 128,
+        VersionInfo = 203,
+        AccountInfo = 202,
+        LICENSE = 201,
+        HEARTBEAT = 200,
+        ResponseLow = 199,
+        BKM_ArchDelFile = 132,
+        DeleteFile = BKM_ArchDelFile,
+        BKM_GetFileData = 131,
+        BKM_GetFile = 130,
+        BKM_ViewArchive = 129,
+        BKM_ViewOpen = 128,
         ErrorCode97 = 97,
-        ErrorCode96 = 96,
-        ErrorCode95 = 95,
-        ErrorCode94 = 94,
-        ErrorCode93 = 93,
-        ErrorCode92 = 92,
-        ErrorCode91 = 91,
-        ErrorCode90 = 90,
-        ErrorCode89 = 89,
-        ErrorCode88 = 88,
-        ErrorCode87 = 87,
-        ErrorCode86 = 86,
-        ErrorCode85 = 85,
-        ErrorCode84 = 84,
-        ErrorCode83 = 83,
-        ErrorCode82 = 82,
-        ErrorCode81 = 81,
-        ErrorCode80 = 80,
-        ErrorCode80Alt = 80,
+        Client_Heartbeat3 = 96,
+        BKM_SaveSessionShutdown = 95,
+        SaveSessionComplete = BKM_SaveSessionShutdown,
+        BKM_Save_Release = 94,
+        EndBackupSession = BKM_Save_Release,
+        BKM_FileSaveCompleteAck = 93,
+        SaveFileDone = BKM_FileSaveCompleteAck,
+        SaveSendFinal = 92,
+        BKM_FileSaveComplete = 91,
+        SaveSendComplete = BKM_FileSaveComplete,
+        BKM_FileSaveHit = 90,
+        SaveBlock = BKM_FileSaveHit,
+        BKM_FileSaveHitReq = 89,
+        BlockRequest = BKM_FileSaveHitReq,
+        BKM_FileSaveBurst = 88,
+        SaveFileChunk = BKM_FileSaveBurst,
+        BKM_FileSaveStartNak = 87,
+        SaveFileCancel = BKM_FileSaveStartNak,
+        BKM_FileSaveStartAck = 86,
+        BeginSaveFileAck = BKM_FileSaveStartAck,
+        SaveFileBlockMode = 85,
+        SaveFileResume = 84,
+        BKM_FileSaveStart = 83,
+        SaveFileRequest = BKM_FileSaveStart,
+        BKM_SaveSessionInit = 82,
+        BeginBackupSession = BKM_SaveSessionInit,
+        BKM_SaveOpen = 81,
+        ClientCreateSession = 80,
+        ApldMsgStart = 80,
         ErrorCode77 = 77,
         ErrorCode76 = 76,
         ErrorCode75 = 75,
@@ -151,44 +204,48 @@ namespace App.Messaging
         ErrorCode65 = 65,
         ErrorCode64 = 64,
         ErrorCode34 = 34,
-        ErrorCode33 = 33,
-        ErrorCode32 = 32,
-        ErrorCode16 = 16,
-        ErrorCode15 = 15,
+        PC_CANCEL_OP = 33,
+        AS_END_SESSION = 32,
+        Client_Heartbeat = 16,
+        EndInternal = 15,
         ErrorCode0 = 0
     }
 
 
     /// <summary>
-    /// These values are not single bits, so they overlap. For example FlagValue257 is FlagValue256
-    /// | FlagValue1, and FlagValue257.HasFlag(FlagValue1) is true. FlagValue1 | FlagValue2 gives 3,
-    /// which has no name.
+    /// The message sub-command (header bytes 2–3, Message2.SubCmd); AppSupport's MessageBuffer
+    /// uses the same values under the name StatusCodes. 20 ends a partial burst (the receiver asks
+    /// for more), 22 ends the last one, 21 marks the burst data between. 256–261 are the login
+    /// exchange (request, reply, client login, server session, ack request, ack reply) and
+    /// 272–277 their encrypted twins. Rs_Burst and BKM_GetFileSend are the host and client names
+    /// of one value, as are CmdErrMsg and SyncErrorChannel.
     /// </summary>
-    [Flags]
-    internal enum AccessFlags : int
+    internal enum SubCommand : int
     {
-        FlagValue277 = 277,
-        FlagValue276 = 276,
+        ClientSecureResumeForValidate = 277,
+        ClientSecureRegForCreate = 276,
         FlagValue275 = 275,
         FlagValue274 = 274,
-        FlagValue273 = 273,
-        FlagValue272 = 272,
-        FlagValue261 = 261,
-        FlagValue260 = 260,
-        FlagValue259 = 259,
+        ClientSecureResume = 273,
+        ClientSecureRegInit = 272,
+        ClientResumeForValidate = 261,
+        ClientRegForCreate = 260,
+        ServerCreateSession = 259,
         FlagValue258 = 258,
-        FlagValue257 = 257,
-        FlagValue256 = 256,
+        ClientResumeBasic = 257,
+        ClientRegInitialize = 256,
         FlagValue104 = 104,
-        FlagValue103 = 103,
-        FlagValue102 = 102,
-        FlagValue101 = 101,
-        FlagValue100 = 100,
-        FlagValue22 = 22,
-        FlagValue21 = 21,
-        FlagValue20 = 20,
-        FlagValue2 = 2,
-        FlagValue1 = 1,
+        FileBurstComplete = 103,
+        FileBurstPartial = 102,
+        DirBurstComplete = 101,
+        DirBurstPartial = 100,
+        BurstComplete = 22,
+        Rs_Burst = 21,
+        BKM_GetFileSend = Rs_Burst,
+        BurstPartial = 20,
+        TransferComplete = 2,
+        CmdErrMsg = 1,
+        SyncErrorChannel = CmdErrMsg,
         FlagNone = 0
     }
 
@@ -213,10 +270,54 @@ namespace App.Messaging
     }
 
 
+    /// <summary>
+    /// MessageQueue.PutMsg2 encrypts only in the TransferToMobile role. The host sets its MsgOut
+    /// to Receiver once authentication has passed, so the two names share a value.
+    /// </summary>
     internal enum QueueRole : int
     {
-        Enabled = 1,
+        TransferToMobile = 1,
+        Receiver = TransferToMobile,
         Disabled = 0
+    }
+
+
+    /// <summary>
+    /// Session state of a Connection. The host walks Sec_Wait, Ser_Begin_Auth, Ser_Continue_Auth,
+    /// Ser_GotFinal_Auth to Svc_Serving; a client session is Active, and JS_BR_Running while a
+    /// backup or restore runs.
+    /// </summary>
+    internal enum Job : int
+    {
+        None = 0,
+        Sec_Wait = 1,
+        Ser_Begin_Auth = 2,
+        Ser_Continue_Auth = 3,
+        Ser_GotFinal_Auth = 4,
+        Svc_Serving = 5,
+        Active = 6,
+        JS_BR_Running = 7
+    }
+
+
+    /// <summary>
+    /// Argument of BackupManager.SetCurrentState; only Off is used so far.
+    /// </summary>
+    internal enum ChangeState : int
+    {
+        Off = 0
+    }
+
+
+    internal partial class CreateCmdTicket
+    {
+        /// <summary>
+        /// Phase of a command ticket; HostMessageService starts in Finished.
+        /// </summary>
+        internal enum CallState : int
+        {
+            Finished = 0
+        }
     }
 
 

@@ -1,18 +1,22 @@
 namespace App.Messaging
 {
     /// <summary>
-    /// Stages are implicitly numbered 0 to 8 in declaration order.
+    /// Stages are implicitly numbered 0 to 8 in declaration order. The tray icon animates the
+    /// connecting arc at 1 and draws an X from 3 on; the status-bar icon names the same values
+    /// stsNoCmd, stsPending and stsOk.
     /// </summary>
     enum ProcessingStage
     {
-        Stage0,
-        Stage1,
-        Stage2,
-        Stage3,
-        Stage4,
-        Stage5,
-        Stage6,
+        stsNoCmd,
+        Connecting,
+        SignedIn,
+        Offline,
+        NoSignIn,
+        ConnectionFailed,
+        SignInError,
         Stage7,
-        Stage8
+        Stage8,
+        stsPending = Connecting,
+        stsOk = SignedIn
     }
 }

@@ -822,7 +822,9 @@ namespace App.Messaging
         {
             VAM_Purge = 2,
             VAM_Restore = 1,
-            VAM_View = 0
+            Restore = VAM_Restore,
+            VAM_View = 0,
+            View = VAM_View
         }
 
         /// <summary>

@@ -46,15 +46,17 @@ namespace App.Messaging
     }
 
     /// <summary>
-    /// Declared highest first, but comparisons use the numeric values 0 to 4.
+    /// Declared highest first, but comparisons use the numeric values 0 to 4: AbortReq is
+    /// AbortState >= Aborting, so an abort request (SES_AbortPending) shares Aborting's value.
     /// </summary>
     enum ReportLevel
     {
-        Level4 = 4,
-        Level3 = 3,
-        Level2 = 2,
-        Level1 = 1,
-        Level0 = 0
+        Aborted = 4,
+        Aborting = 3,
+        SES_AbortPending = Aborting,
+        SES_Running = 2,
+        SES_Idle = 1,
+        Inactive = 0
     }
 
     class ArchiveTypeHolder
