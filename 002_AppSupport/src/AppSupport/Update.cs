@@ -423,7 +423,7 @@ namespace AppSupport
 			return (ByteCodes)code;
 		}
 
-		public unsafe void SetSubCommand(StatusCodes Channel)
+		public unsafe void SetSubCommand(SubCommand Channel)
 		{
 			*(short*)((byte*)this.RawMessage + 2) = (short)Channel;
 		}
@@ -668,7 +668,7 @@ namespace AppSupport
 		public void WriteError(int ErrorCode, string ErrorMsg)
 		{
 			TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Info, StringTable.WriteErrorText(), ErrorCode.ToString(), ErrorMsg);
-			this.SetSubCommand(StatusCodes.SyncErrorChannel);
+			this.SetSubCommand(SubCommand.SyncErrorChannel);
 			Debug.Assert(ErrorMsg.Length < 4032, StringTable.ErrorTooLongText());
 			MsgStruct_Error msgStruct_Error = new MsgStruct_Error();
 			msgStruct_Error.ErrorCode = ErrorCode;
@@ -680,8 +680,8 @@ namespace AppSupport
 		public MsgStruct_Error ReadError()
 		{
 			object obj = null;
-			Debug.Assert(this.SubCmd == StatusCodes.SyncErrorChannel, StringTable.InvalidErrorCommandText());
-			if (this.SubCmd == StatusCodes.SyncErrorChannel)
+			Debug.Assert(this.SubCmd == SubCommand.SyncErrorChannel, StringTable.InvalidErrorCommandText());
+			if (this.SubCmd == SubCommand.SyncErrorChannel)
 			{
 				obj = this.Deserialize(StringTable.ErrorKey());
 			}
@@ -701,7 +701,7 @@ namespace AppSupport
 		public Msg_Heartbeat ReadHeartbeat()
 		{
 			Debug.Assert(this.GetMessageCode() == ByteCodes.CMSG_HEARTBEAT, StringTable.HeartbeatReadText());
-			if (this.SubCmd == StatusCodes.SyncErrorChannel)
+			if (this.SubCmd == SubCommand.SyncErrorChannel)
 			{
 				MsgStruct_Error error = this.ReadError();
 				throw new MyAppException(error.ErrorCode, error.ErrorMsg);
@@ -736,7 +736,7 @@ namespace AppSupport
 		public Msg_LicenseRequest ReadLicenseRequest()
 		{
 			Debug.Assert(this.GetMessageCode() == ByteCodes.CMSG_LICENSE, StringTable.LicenseRequestReadText());
-			if (this.SubCmd == StatusCodes.SyncErrorChannel)
+			if (this.SubCmd == SubCommand.SyncErrorChannel)
 			{
 				MsgStruct_Error error = this.ReadError();
 				throw new MyAppException(error.ErrorCode, error.ErrorMsg);
@@ -837,7 +837,7 @@ namespace AppSupport
 		public Msg_VersionInfo ReadVersionInfo()
 		{
 			Debug.Assert(this.GetMessageCode() == ByteCodes.CMSG_VERSION_INFO, StringTable.VersionInfoReadText());
-			if (this.SubCmd == StatusCodes.SyncErrorChannel)
+			if (this.SubCmd == SubCommand.SyncErrorChannel)
 			{
 				MsgStruct_Error error = this.ReadError();
 				throw new MyAppException(error.ErrorCode, error.ErrorMsg);
@@ -899,11 +899,11 @@ namespace AppSupport
 			pDest.AuthResultsMsg = pSource.AuthResultsMsg;
 		}
 
-		public unsafe StatusCodes SubCmd
+		public unsafe SubCommand SubCmd
 		{
 			get
 			{
-				return (StatusCodes)(*(ushort*)((byte*)this.RawMessage + 2));
+				return (SubCommand)(*(ushort*)((byte*)this.RawMessage + 2));
 			}
 		}
 
