@@ -56,6 +56,11 @@ public class QColor
     /// </summary>
     public string ColorCode
     {
+        get
+        {
+            return string.Format("{0}:{1}:{2}:{3}", CurrentColor.A, CurrentColor.R, CurrentColor.G, CurrentColor.B);
+        }
+
         set
         {
             // The order is alpha, red, green, blue: "255:240:240:240". Any count other than 4

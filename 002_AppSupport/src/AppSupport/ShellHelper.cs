@@ -25,7 +25,14 @@ namespace AppSupport
 				if ( !IsDesktopShellPresent() )
 					MessageBox.Show(StringTable.DecodeText14256Len120(), StringTable.DecodeText13362Len44(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				else if ( target != null && target.Length > 0 )
-					Process.Start( target );		// best we can do?  not much error trapping here...
+				{
+					// Mono's shell execute does not hand a target to the desktop's opener, so on
+					// Unix the target goes to xdg-open itself.
+					if ( Environment.OSVersion.Platform == PlatformID.Unix )
+						Process.Start( "xdg-open", "\"" + target + "\"" );
+					else
+						Process.Start( target );		// best we can do?  not much error trapping here...
+				}
 			}
 			catch( Win32Exception e )
 			{
@@ -58,6 +65,17 @@ namespace AppSupport
 			}
 
 			return s;
+		}
+
+		/// <summary>
+		/// A desktop to open documents and links on: on Windows an interactive session, elsewhere
+		/// an X or Wayland display.
+		/// </summary>
+		public static bool IsDesktopShellPresent()
+		{
+			if ( Environment.OSVersion.Platform == PlatformID.Unix )
+				return Environment.GetEnvironmentVariable( "DISPLAY" ) != null || Environment.GetEnvironmentVariable( "WAYLAND_DISPLAY" ) != null;
+			return Environment.UserInteractive;
 		}
 	}
 }

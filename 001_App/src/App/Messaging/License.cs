@@ -432,6 +432,24 @@ namespace App.Messaging
         }// DecodeKey()
 
 
+        /// <summary>
+        /// Unpack the 15 decoded key bytes into the license fields, in the order the fields are
+        /// declared, low byte first. The last two bytes are the CRC.
+        /// </summary>
+        protected void Copy_RawTo_Data()
+        {
+            licenseData.SerialNumberLower = (ushort)CMath.GetUInt32(keyBytes, 0, 2);
+            licenseData.SerialNumberUpper = keyBytes[2];
+            licenseData.VersionMin = (ushort)CMath.GetUInt32(keyBytes, 3, 2);
+            licenseData.VersionMax = (ushort)CMath.GetUInt32(keyBytes, 5, 2);
+            licenseData.ProductNameCode = keyBytes[7];
+            licenseData.EditionCode = keyBytes[8];
+            licenseData.LicenseDuration = (ushort)CMath.GetUInt32(keyBytes, 9, 2);
+            licenseData.nLicenses = (ushort)CMath.GetUInt32(keyBytes, 11, 2);
+            licenseData.CRC = (ushort)CMath.GetUInt32(keyBytes, 13, 2);
+        }// Copy_RawTo_Data()
+
+
         public static License CurLicense
         {
             get

@@ -136,6 +136,45 @@ namespace App.Messaging {
 			get{ return !IsPersonalEdition();}}
 		public static bool EnbMultipleProfiles { [return: MarshalAs(UnmanagedType.U1)]
 			get{ return !IsPersonalEdition();}}
+		public static bool EnbVersions { [return: MarshalAs(UnmanagedType.U1)]
+			get{ return !IsPersonalEdition();}}
+		/// <summary>
+		/// Purging removes old versions, so it comes with them.
+		/// </summary>
+		public static bool EnbPurge { [return: MarshalAs(UnmanagedType.U1)]
+			get{ return EnbVersions;}}
+		/// <summary>
+		/// Seeding copies an archive to or from a host, so it comes with remote backup.
+		/// </summary>
+		public static bool EnbSeeding { [return: MarshalAs(UnmanagedType.U1)]
+			get{ return EnbRemoteBackup;}}
+		public static bool EnbEncryptedArchiveType { [return: MarshalAs(UnmanagedType.U1)]
+			get{ return !IsPersonalEdition();}}
+		/// <summary>
+		/// The Plus, server and online editions report job status to the directory server.
+		/// </summary>
+		public static bool JobStatusSupport { [return: MarshalAs(UnmanagedType.U1)]
+			get{ bool b;
+			switch (currentEdition) {
+				case Edition.ProfessionalPlus:
+				case Edition.ProfessionalServer:
+				case Edition.Online:
+				case Edition.OnlinePlus:
+				case Edition.Enterprise:
+				case Edition.EnterpriseHost:
+					b = true;
+					break;
+				default:
+					b = false;
+					break;
+			}
+			return b;}}
+		/// <summary>
+		/// The account's policy and branding come from the directory server with its job status
+		/// service, so the same editions read them.
+		/// </summary>
+		public static bool AccountInfoSupport { [return: MarshalAs(UnmanagedType.U1)]
+			get{ return JobStatusSupport;}}
 		/// <summary>
 		/// Online and OnlinePlus fall to the default and get 0 hosted users.
 		/// </summary>
