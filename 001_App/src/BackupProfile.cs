@@ -791,6 +791,8 @@ public partial class BackupProfile
 				if (st == DateTime.MinValue || m_pScheduler.ScheduleTime > DateTime.Now.AddSeconds(Schedule.DfltTriggerDelaySec))
 					CompleteBackupUpdate();
 
+				SendBackupStats(rs);
+
 				ClearBackupFileList();
 				}
 			}
@@ -1431,8 +1433,8 @@ public partial class BackupProfile
 	private void UpgradeSchema(BackupProfile b)
 		{
 		// A '/' anywhere in the archive name causes every '/' in the archive path to be replaced
-		// with ':'.
-		if (b.DestSettings.ArchiveFullName.IndexOf('/') >= 0)
+		// with ':', except where '/' is the path separator.
+		if (Path.DirectorySeparatorChar != '/' && b.DestSettings.ArchiveFullName.IndexOf('/') >= 0)
 			b.ArchivePath = b.ArchivePath.Replace('/', ':');
 
 		if (b.m_Version == 0)
@@ -1702,6 +1704,9 @@ public partial class BackupProfile
 			}
 		}
 
+	// Kept out of the file: the Schedule element holds the interval, and setting it here while
+	// loading would reset the overdue notification settings read before it.
+	[XmlIgnore]
 	public string ScheduleInterval
 		{
 		get

@@ -3190,6 +3190,10 @@ namespace AlbeTec
 
 				nStage++;
 
+				// A downloaded update hands over to the updater, which replaces the program.
+				if ( BackupManager.Manager2.UpdateFileName.Length > 0 )
+					UpdateApp2();
+
 			} //-- try()
 			catch ( MyAppException )
 			{

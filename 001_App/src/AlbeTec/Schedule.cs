@@ -398,6 +398,10 @@ namespace AlbeTec {
       protected int DelaySeconds;
       protected QTriState MediaInsertState = new QTriState();
 
+      public Schedule() {
+         ResetToDefaults();
+      }
+
       protected void ResetToDefaults() {
          ActivationType = ScheduleActivationType.Manual;
          IntervalKind = ScheduleIntervals.Weekly;
@@ -668,6 +672,159 @@ namespace AlbeTec {
             }
          }
          return OverdueTime;
+      }
+
+      /// <summary>
+      /// Returns the next run time. Slots are counted from the end of the last complete backup, else
+      /// from its start, else from now, and SkipCount slots are passed over. A slot already gone is
+      /// not made up: the first slot after now is taken instead. When the slot after the last
+      /// complete start is overdue (IsOverdue), the run is due at once on the first trigger and
+      /// DelaySeconds from now on later ones.
+      /// </summary>
+      public DateTime CalcNextSlot(DateTime BackupCompleteStart, DateTime BackupCompleteEnd, int nTriggers) {
+         DateTime tNow = DateTime.Now;
+         DateTime RefTime;
+         if (BackupCompleteEnd > DateTime.MinValue)
+            RefTime = BackupCompleteEnd;
+         else if (BackupCompleteStart > DateTime.MinValue)
+            RefTime = BackupCompleteStart;
+         else
+            RefTime = tNow;
+         // Slots are not counted from more than a year back; they start from now instead.
+         if (IsOlderThanYear(RefTime))
+            RefTime = tNow;
+
+         DateTime NextSlot = FindNextSlot(RefTime);
+         for (int n = 0; n < SkipCount; n++)
+            NextSlot = FindNextSlot(NextSlot);
+         if (NextSlot < tNow)
+            NextSlot = FindNextSlot(tNow);
+
+         if (BackupCompleteStart > DateTime.MinValue) {
+            DateTime DueSlot = FindNextSlot(BackupCompleteStart);
+            if (IsOverdue(DueSlot, nTriggers)) {
+               DateTime OverdueTime = GetOverdueTime(tNow, nTriggers);
+               if (OverdueTime < NextSlot)
+                  NextSlot = OverdueTime;
+            }
+         }
+         TraceLog.WriteSwitch(TraceLog.SchedulerSwitch, QTraceLevel.Verbose, "Schedule::CalcNextSlot(): Ref:{0}, nTriggers:{1}, NextSlot:{2}",
+            QDateTime.ToDfltString(RefTime), nTriggers.ToString(), QDateTime.ToDfltString(NextSlot));
+         return NextSlot;
+      }
+
+      /// <summary>
+      /// The first slot of the interval strictly after the given time. Continuous runs again
+      /// DelaySeconds after it, Hourly at the scheduled minute, Daily at the scheduled time (on
+      /// the days of the Day, Weekday and WeekendDay codes when one is set), Weekly on the set
+      /// weekdays, Monthly on the day number, or with an offset on the First..Fourth or Last day
+      /// of the month matching the day codes (any day when none is set). Without any matching day
+      /// the slot is one interval later.
+      /// </summary>
+      protected DateTime FindNextSlot(DateTime After) {
+         DateTime Slot = DateTime.MinValue;
+         switch (IntervalKind) {
+            case ScheduleIntervals.Continuous:
+               Slot = After.AddSeconds((double) Math.Max(DelaySeconds, 0));
+               break;
+            case ScheduleIntervals.Hourly: {
+                  DateTime Hour = new DateTime(After.Year, After.Month, After.Day, After.Hour, 0, 0);
+                  Slot = Hour.Add(ScheduleMinutes);
+                  if (Slot <= After)
+                     Slot = Slot.AddHours((double) 1);
+                  break;
+               }
+            case ScheduleIntervals.Daily: {
+                  bool AnyDay = !SpecialDayIsSet(DayBits);
+                  DateTime Day = After.Date;
+                  for (int n = 0; n < 8 && Slot == DateTime.MinValue; n++) {
+                     DateTime TimeDay = Day.Add(ScheduleTime);
+                     if (TimeDay > After && (AnyDay || IsScheduledDay(Day, false)))
+                        Slot = TimeDay;
+                     Day = Day.AddDays((double) 1);
+                  }
+                  break;
+               }
+            case ScheduleIntervals.Weekly: {
+                  DateTime Day = After.Date;
+                  for (int n = 0; n < 16 && Slot == DateTime.MinValue; n++) {
+                     // FindNextDaySlot looks from Day up to Saturday only.
+                     DateTime DaySlot = FindNextDaySlot(Day);
+                     if (DaySlot == DateTime.MinValue)
+                        Day = Day.AddDays((double) (7 - (int) Day.DayOfWeek));
+                     else if (DaySlot <= After)
+                        Day = DaySlot.Date.AddDays((double) 1);
+                     else
+                        Slot = DaySlot;
+                  }
+                  break;
+               }
+            case ScheduleIntervals.Monthly: {
+                  DateTime Month = new DateTime(After.Year, After.Month, 1);
+                  for (int n = 0; n < 14 && Slot == DateTime.MinValue; n++) {
+                     DateTime Day = FindMonthSlotDay(Month);
+                     if (Day > DateTime.MinValue && Day.Add(ScheduleTime) > After)
+                        Slot = Day.Add(ScheduleTime);
+                     Month = Month.AddMonths(1);
+                  }
+                  break;
+               }
+         }
+         if (Slot == DateTime.MinValue)
+            Slot = After.Add(IntervalTime);
+         return Slot;
+      }
+
+      /// <summary>
+      /// The day of the given month a monthly backup runs on, or DateTime.MinValue if none. A
+      /// day number past the month's end (31 in April) gives its last day.
+      /// </summary>
+      protected DateTime FindMonthSlotDay(DateTime Month) {
+         DateTime SlotDay = DateTime.MinValue;
+         int DaysInMonth = DateTime.DaysInMonth(Month.Year, Month.Month);
+         if (IntervalOffsetKind == ScheduleIntervalOffsets.None) {
+            int MonthDay = Math.Min(FindMonthDay2(Month), DaysInMonth);
+            SlotDay = Month.AddDays((double) (MonthDay - 1));
+         }
+         else {
+            bool AnyDay = !DayOfWeekIsSet(DayBits) && !SpecialDayIsSet(DayBits);
+            int Found = 0;
+            for (int d = 0; d < DaysInMonth; d++) {
+               DateTime Day = Month.AddDays((double) d);
+               if (AnyDay || IsScheduledDay(Day, true)) {
+                  Found++;
+                  if (IntervalOffsetKind == ScheduleIntervalOffsets.Last)
+                     SlotDay = Day;
+                  else if (Found == (int) IntervalOffsetKind) {
+                     SlotDay = Day;
+                     break;
+                  }
+               }
+            }
+         }
+         return SlotDay;
+      }
+
+      [return: MarshalAs(UnmanagedType.U1)]
+      protected static bool SpecialDayIsSet(ulong DC) {
+         return DayIsSet(DC, ScheduleDays.Day) || DayIsSet(DC, ScheduleDays.Weekday) || DayIsSet(DC, ScheduleDays.WeekendDay);
+      }
+
+      /// <summary>
+      /// True when the day matches a set day code: Day matches every day, Weekday Monday to
+      /// Friday, WeekendDay Saturday and Sunday, and with UseWeekdays the set weekday bits.
+      /// </summary>
+      [return: MarshalAs(UnmanagedType.U1)]
+      protected bool IsScheduledDay(DateTime Day, [MarshalAs(UnmanagedType.U1)] bool UseWeekdays) {
+         bool IsWeekend = (Day.DayOfWeek == DayOfWeek.Saturday) || (Day.DayOfWeek == DayOfWeek.Sunday);
+         bool Match = DayIsSet(DayBits, ScheduleDays.Day);
+         if (DayIsSet(DayBits, ScheduleDays.Weekday) && !IsWeekend)
+            Match = true;
+         if (DayIsSet(DayBits, ScheduleDays.WeekendDay) && IsWeekend)
+            Match = true;
+         if (UseWeekdays && DayIsSet(DayBits, (ScheduleDays) ((int) ScheduleDays.Sunday + (int) Day.DayOfWeek)))
+            Match = true;
+         return Match;
       }
 
       public void __dtor() {

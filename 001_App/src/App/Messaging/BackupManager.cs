@@ -709,6 +709,8 @@ namespace App.Messaging
                 Debug.Assert(m_sSelectedProfileGuid.Length > 0, "Manager::get_SelectedProfileGuid(): no guid.");
                 return m_sSelectedProfileGuid;
 			}
+			// null clears the selection.
+			set { m_sSelectedProfileGuid = (value != null) ? value : String.Empty; }
 		}
 
 

@@ -1,0 +1,249 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Xml.Serialization;
+using App.Messaging;
+using Xunit;
+
+namespace AlbeTec.Tests
+{
+    /// <summary>
+    /// One manager for the tests below, set up as the main window does. It needs a stored sign-in
+    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens.
+    /// </summary>
+    public class ManagerFixture
+    {
+        internal BackupManager Manager;
+        public string Folder;
+
+        public ManagerFixture()
+        {
+            AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
+            Settings.Load(string.Empty);
+            Manager = new BackupManager(800);
+            Folder = Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(Folder);
+        }
+
+        /// <summary>
+        /// A manual profile backing up a folder with one file to a local folder.
+        /// </summary>
+        public BackupProfile NewProfile(string name)
+        {
+            string src = Path.Combine(Folder, name + "-src");
+            string dest = Path.Combine(Folder, name + "-dest");
+            Directory.CreateDirectory(src);
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(src, "a.txt"), "data");
+
+            BackupProfile p = new BackupProfile();
+            p.Title = Path.GetFileName(Folder) + "-" + name;
+            p.SrcFiles.FileSet.AddFile(src, FolderItem.m_DfltSkipAttrs, true);
+            p.IsLocalBackup = true;
+            p.ArchivePath = dest;
+            p.IsManualBackup = true;
+            return p;
+        }
+    }
+
+    [CollectionDefinition("Manager")]
+    public class ManagerCollection : ICollectionFixture<ManagerFixture> { }
+
+    [Collection("Manager")]
+    public class BackupManagerTests
+    {
+        readonly ManagerFixture Fx;
+
+        public BackupManagerTests(ManagerFixture fx)
+        {
+            Fx = fx;
+        }
+
+        static DateTime SecondsNow()
+        {
+            DateTime t = DateTime.Now;
+            return t.AddTicks(-(t.Ticks % TimeSpan.TicksPerSecond));
+        }
+
+        static void WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 100 && !done(); i++)
+                Thread.Sleep(100);
+        }
+
+        [Fact]
+        public void ProfileIsSavedLoadedRenamedAndDeletedAsATsfFile()
+        {
+            BackupProfile p = Fx.NewProfile("file");
+            p.Description = "photos";
+            // Differs from the default the schedule interval gives, so a load must keep it.
+            p.Notifications.OverduePeriod = TimeSpan.FromDays(3).Ticks;
+            BackupProfile saved = Fx.Manager.SaveProfile(p);
+            string file = Path.Combine(AppEnvironment.AppDataFolder, p.Title + ".tsf");
+            Assert.True(File.Exists(file));
+
+            BackupProfile copy = BackupProfile.Load(p.Title, false);
+            Assert.True(copy.Equals(saved, true));
+            Assert.Equal(saved.ProfileGuid, copy.ProfileGuid);
+            Assert.Equal(TimeSpan.FromDays(3).Ticks, copy.Notifications.OverduePeriod);
+
+            copy.Title = p.Title + "-renamed";
+            Fx.Manager.UpdateBackupProfile2(saved.ProfileGuid, copy);
+            string renamed = Path.Combine(AppEnvironment.AppDataFolder, copy.Title + ".tsf");
+            Assert.False(File.Exists(file));
+            Assert.True(File.Exists(renamed));
+            Assert.Equal(copy.Title, Fx.Manager.ProfileByGuid(saved.ProfileGuid).Title);
+
+            Fx.Manager.RemoveBackupProfile(saved.ProfileGuid);
+            Assert.False(File.Exists(renamed));
+            foreach (BackupProfile left in Fx.Manager.BackupProfiles)
+                Assert.False(left.GuidMatch(saved.ProfileGuid));
+        }
+
+        [Fact]
+        public void QueuedManualRequestIsRunByCheckStatus()
+        {
+            BackupProfile p = Fx.Manager.SaveProfile(Fx.NewProfile("manual"));
+            try
+            {
+                DateTime before = SecondsNow();
+                Fx.Manager.ManualBackupRequest2(p.ProfileGuid, false);
+                Assert.Equal(DateTime.MinValue, p.BackupStartTime);
+
+                Fx.Manager.CheckStatus();
+                Assert.True(p.BackupStartTime >= before);
+            }
+            finally
+            {
+                Fx.Manager.RemoveBackupProfile(p.ProfileGuid);
+            }
+        }
+
+        /// <summary>
+        /// A daily profile that runs when overdue, last backed up 30 days ago.
+        /// </summary>
+        BackupProfile SaveOverdueProfile(string name)
+        {
+            BackupProfile p = Fx.NewProfile(name);
+            p.IsManualBackup = false;
+            p.ScheduleInterval = "Day";
+            p.Sched.RunIfOverdue = true;
+            p = Fx.Manager.SaveProfile(p);
+            p.BackupCompleteStartTime = DateTime.Now.AddDays(-30);
+            p.LastBackup = DateTime.Now.AddDays(-30);
+            return p;
+        }
+
+        [Fact]
+        public void DueScheduleStartsARun_DisabledManagerStartsNone()
+        {
+            Fx.Manager.EnableBackups(false);
+            BackupProfile off = SaveOverdueProfile("off");
+            try
+            {
+                Fx.Manager.CheckStatus();
+                Fx.Manager.CheckStatus();
+                Assert.Equal(BackupRunStates.Disabled, off.RunState);
+                Assert.Equal(DateTime.MinValue, off.BackupStartTime);
+            }
+            finally
+            {
+                Fx.Manager.RemoveBackupProfile(off.ProfileGuid);
+                Fx.Manager.EnableBackups(true);
+            }
+
+            BackupProfile due = SaveOverdueProfile("due");
+            try
+            {
+                DateTime before = SecondsNow();
+                // The first pass schedules the overdue run for now, the next one starts it.
+                Fx.Manager.CheckStatus();
+                WaitFor(() => due.RunState == BackupRunStates.TimeToRun);
+                Fx.Manager.CheckStatus();
+                Assert.True(due.BackupStartTime >= before);
+            }
+            finally
+            {
+                Fx.Manager.RemoveBackupProfile(due.ProfileGuid);
+            }
+        }
+
+        [Fact]
+        public void QueuedDriveKeyStartsTheProfileWhoseTaggedDestinationIsOnIt()
+        {
+            BackupProfile p = Fx.NewProfile("media");
+            p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
+            BackupProfile tagged = Fx.Manager.SaveProfile(p);
+            p = Fx.NewProfile("media2");
+            p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
+            BackupProfile untagged = Fx.Manager.SaveProfile(p);
+            try
+            {
+                // The device was backed up to before: its archive folder holds the profile's tag.
+                using (StreamWriter sw = new StreamWriter(Path.Combine(tagged.ArchivePath, BackupProfile.m_pTagFileName)))
+                    new XmlSerializer(typeof(MediaTagFile)).Serialize(sw, new MediaTagFile(tagged.ProfileGuid));
+
+                DateTime before = SecondsNow();
+                Fx.Manager.EnqueueKey(CPath.GetDriveLetter(tagged.ArchivePath));
+                Fx.Manager.CheckStatus();
+                Assert.True(tagged.BackupStartTime >= before);
+                Assert.Equal(DateTime.MinValue, untagged.BackupStartTime);
+            }
+            finally
+            {
+                Fx.Manager.RemoveBackupProfile(tagged.ProfileGuid);
+                Fx.Manager.RemoveBackupProfile(untagged.ProfileGuid);
+            }
+        }
+
+        /// <summary>
+        /// Puts version info into the cache the directory server fills.
+        /// </summary>
+        class DirectoryVersionInfo : HostManager
+        {
+            public static void Announce(Msg_VersionInfo pInfo)
+            {
+                VersionInfoCache = pInfo;
+            }
+        }
+
+        [Fact]
+        public void AnnouncedUpdateIsDownloadedAndHandedOver()
+        {
+            byte[] build = Encoding.ASCII.GetBytes("new build");
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener server = new HttpListener();
+            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            server.Start();
+            server.BeginGetContext(delegate (IAsyncResult ar)
+            {
+                HttpListenerContext ctx = server.EndGetContext(ar);
+                ctx.Response.OutputStream.Write(build, 0, build.Length);
+                ctx.Response.Close();
+            }, null);
+
+            Msg_VersionInfo info = new Msg_VersionInfo();
+            info.Action = 2;
+            info.pAppBuildStrNew = "9.0.0.1";
+            info.pDownloadUrl = "http://127.0.0.1:" + port + "/Setup.exe";
+            DirectoryVersionInfo.Announce(info);
+            try
+            {
+                Fx.Manager.CheckStatus();
+                WaitFor(delegate { Fx.Manager.CheckStatus(); return Fx.Manager.UpdateFileName.Length > 0; });
+                Assert.Equal(build, File.ReadAllBytes(Fx.Manager.UpdateFileName));
+            }
+            finally
+            {
+                DirectoryVersionInfo.Announce(null);
+                server.Stop();
+            }
+        }
+    }
+}
