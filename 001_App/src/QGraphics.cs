@@ -114,6 +114,50 @@ public class QGraphics
 		return pRetControl;
 	}
 
+	/// <summary>
+	/// A copy of the picture scaled for a box of the given size, keeping its proportions: Fit
+	/// shows the whole picture inside the box, Fill covers the box and crops what is over, None
+	/// keeps the picture's own size. The file is read into memory, so it is not kept locked.
+	/// </summary>
+	public static Image GetThumbnailImg(string pImageFile, Size pSize, ScaleFactorMode Mode)
+	{
+		Bitmap pThumb;
+		using (System.IO.MemoryStream pStream = new System.IO.MemoryStream(System.IO.File.ReadAllBytes(pImageFile)))
+		using (Image pSrcImg = Image.FromStream(pStream))
+		{
+			double dScaleX = (double)pSize.Width / pSrcImg.Width;
+			double dScaleY = (double)pSize.Height / pSrcImg.Height;
+			double dScale;
+			switch (Mode)
+			{
+				case ScaleFactorMode.None:
+					dScale = 1.0;
+					break;
+				case ScaleFactorMode.Fill:
+					dScale = Math.Max(dScaleX, dScaleY);
+					break;
+				default:
+					dScale = Math.Min(dScaleX, dScaleY);
+					break;
+			}
+
+			int nWidth = Math.Max(1, (int)(pSrcImg.Width * dScale));
+			int nHeight = Math.Max(1, (int)(pSrcImg.Height * dScale));
+			Size pThumbSize = (Mode == ScaleFactorMode.Fill) ? pSize : new Size(nWidth, nHeight);
+
+			pThumb = new Bitmap(pThumbSize.Width, pThumbSize.Height);
+			using (Graphics g = Graphics.FromImage(pThumb))
+			{
+				g.InterpolationMode = InterpolationMode.HighQualityBicubic;
+				// Fill centres the scaled picture on the box, so equal parts are cropped on each
+				// side.
+				g.DrawImage(pSrcImg, (pThumbSize.Width - nWidth) / 2, (pThumbSize.Height - nHeight) / 2, nWidth, nHeight);
+			}
+		}
+
+		return pThumb;
+	}
+
 	protected static bool IsRoundedCornersDisabled()
 	{
 		return false;

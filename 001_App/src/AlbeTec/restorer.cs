@@ -590,6 +590,14 @@ namespace AlbeTec
 		
 		}
 
+		/// <summary>
+		/// Entering the box selects its text, so typing a folder replaces the hint it shows.
+		/// </summary>
+		private void TextBox_RestoreFolder_Enter(object sender, System.EventArgs e)
+		{
+			this.RestoreFolderTextBox.SelectAll();
+		}
+
 		private void Button_AddAll_Click(object sender, System.EventArgs e)
 		{
 		

@@ -977,7 +977,7 @@ namespace App.Messaging
 					int pItemIdx= pFileSet.AddFile( pNewFileOrFolderPath
 						,	Profile.SrcFiles.GetSkipAttributes()
 						,	true );
-					AddFileOrFolder( pFileSet[ pItemIdx ] );
+					AddFileOrFolder( pFileSet.get_Item( pItemIdx ) );
 				}
 				dlgOpenFile.RestoreDirectory= true;
 			}
@@ -1008,7 +1008,7 @@ namespace App.Messaging
 				int ntItemIdx= pFileSet.AddFile( pNewFileOrFolderPath
 					,	Profile.SrcFiles.GetSkipAttributes()
 					,	true );
-				AddFileOrFolder( pFileSet[ ntItemIdx ] );
+				AddFileOrFolder( pFileSet.get_Item( ntItemIdx ) );
 				
 				LastFolderPath= pFolderDlg.SelectedPath;
 			}
@@ -1345,7 +1345,7 @@ namespace App.Messaging
 					Int32 pItemIdx= pFileSet.AddFile( pNewFileOrFolderPath
 						,	Profile.SrcFiles.GetSkipAttributes()
 						,	true );
-					AddFileOrFolder( pFileSet[ pItemIdx ] );
+					AddFileOrFolder( pFileSet.get_Item( pItemIdx ) );
 				}
 			}
 
@@ -1430,7 +1430,7 @@ namespace App.Messaging
 			Font pBoldFont= new Font( "Tahoma", 8f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)) );
 			Font pRegularFont= new Font( pBoldFont, FontStyle.Regular );
 
-			Label StepFlowLabel= QGraphics.FindChildControl( (Control)b, "Label_StepFlow" );
+			Label StepFlowLabel= (Label)QGraphics.FindChildControl( (Control)b, "Label_StepFlow" );
 			if( StepFlowLabel != null )
 			{
 				if( pMyNextWizardStep == CurrentStep )

@@ -152,8 +152,10 @@ namespace App.Messaging
                 this.TitleLabel.Text = "Viewing Archive at " + this.Profile.ArchivePath;
                 this.FolderContentsView.AllowDrop = false;
                 this.Text = "Archive Contents";
-                this.UpdateButtons();
             }
+            // Every mode sets its buttons here; the constructor's earlier UpdateButtons ran
+            // before Mode was set.
+            this.UpdateButtons();
             this.Cursor = Cursors.Default;
         }
 
