@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using App.Messaging;
+using Xunit;
+
+namespace AlbeTec.Tests
+{
+    public class RestoreExportTests
+    {
+        /// <summary>
+        /// The export's save dialog can't be answered from a test, so this sets up the record and
+        /// writer as OnExportClick does for the whole archive and runs the window's own row writer
+        /// over the tree.
+        /// </summary>
+        internal class Window : RestoreWindow
+        {
+            public Window(BackupProfile p) : base(ArchiveViewMode.VAM_View, p) { }
+
+            public void Export(string fileName)
+            {
+                ExportRecord = new QProperties();
+                foreach (string column in new[] { "File Name", "Status", "File Date", "File Size", "Date in Archive", "File Size in Archive", "Age (days)" })
+                    ExportRecord.Add(column, string.Empty);
+                ExportWriterInstance = new ExportWriter(fileName, ExportWriter.ExportFormat.FF_Csv, ExportRecord);
+                CArchive.TraverseTree(ArchiveTree.RootNode, WriteExportRow, null);
+                ExportWriterInstance.CloseFile();
+            }
+        }
+
+        [Fact]
+        public void Export_WritesTheHeaderAndOneRowPerArchivedFile()
+        {
+            var profile = new BackupProfile();
+            profile.m_pArchiveTree = new CArchive();
+            var archived = new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+            foreach (var name in new[] { @"C:\docs\a.txt", @"C:\docs\b,c.txt" })
+            {
+                var h = new FileHeader(name) { FileSize = 1234 };
+                h.FileTimeUtc = new QDateTime(archived);
+                profile.m_pArchiveTree.AddNode(h);
+            }
+            string csv = Path.GetTempFileName();
+            try
+            {
+                using (var window = new Window(profile))
+                    window.Export(csv);
+
+                string date = QDateTime.ToDfltString(archived.ToLocalTime());
+                Assert.Equal(new[]
+                {
+                    "File Name,Status,File Date,File Size,Date in Archive,File Size in Archive,Age (days)",
+                    @"C:\docs\a.txt,Orphaned,,," + date + ",1234,0.0",
+                    "\"C:\\docs\\b,c.txt\",Orphaned,,," + date + ",1234,0.0",
+                }, File.ReadAllLines(csv));
+            }
+            finally
+            {
+                File.Delete(csv);
+            }
+        }
+    }
+}

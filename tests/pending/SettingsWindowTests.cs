@@ -1,0 +1,57 @@
+using System.Windows.Forms;
+using App.Messaging;
+using Xunit;
+
+namespace AlbeTec.Tests
+{
+    public class SettingsWindowTests
+    {
+        internal class Window : SettingsWindow
+        {
+            public Window(Settings s) : base(s) { }
+            /// <summary>"Hide the window when it is minimized" (Settings.HideWhenMinimized).</summary>
+            public CheckBox HideCheck { get { return IncludeSystemCheck; } }
+            public void Ok() { AddExclusionButton.PerformClick(); }
+            public void Cancel() { BrowseButton.PerformClick(); }
+        }
+
+        [Fact]
+        public void Ok_SavesTheChangedSetting_Cancel_KeepsTheOldOne()
+        {
+            bool old = Settings.LoadCopy().HideWhenMinimized;
+            try
+            {
+                // Cancel after a change: the window asks, the answer Yes closes it, nothing is saved.
+                Settings copy = Settings.LoadCopy();
+                using (var ask = new DialogAnswerer(f => DialogAnswerer.Click(f, "Yes")))
+                using (var window = new Window(copy))
+                {
+                    window.Show();
+                    window.HideCheck.Checked = !old;
+                    window.Cancel();
+                    Assert.Single(ask.Answered);
+                    Assert.Equal(DialogResult.Cancel, window.DialogResult);
+                }
+                Assert.Equal(old, Settings.LoadCopy().HideWhenMinimized);
+
+                // OK: the change is in the edited copy, which the caller saves as MainWdw does.
+                copy = Settings.LoadCopy();
+                using (var window = new Window(copy))
+                {
+                    window.Show();
+                    window.HideCheck.Checked = !old;
+                    window.Ok();
+                    Assert.Equal(DialogResult.OK, window.DialogResult);
+                }
+                copy.Save();
+                Assert.Equal(!old, Settings.LoadCopy().HideWhenMinimized);
+            }
+            finally
+            {
+                Settings restore = Settings.LoadCopy();
+                restore.HideWhenMinimized = old;
+                restore.Save();
+            }
+        }
+    }
+}
