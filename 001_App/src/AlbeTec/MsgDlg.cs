@@ -21,6 +21,8 @@ namespace AlbeTec
 		/// </summary>
 		public DialogResult Result;
 
+		protected int m_Mode;
+
 		private System.Windows.Forms.Label Label1;
 		private System.Windows.Forms.Button Button_Yes;
 		private System.Windows.Forms.Button Button_YesToAll;
@@ -38,7 +40,8 @@ namespace AlbeTec
 			Label1.Text = pProps.get_Value( "Label1" );
 
 			string pMode = pProps.get_Value( "DialogMode" );
-			switch( pMode == null ? 0 : Convert.ToInt32( pMode ) )
+			m_Mode = ( pMode == null ) ? 0 : Convert.ToInt32( pMode );
+			switch( m_Mode )
 			{
 				case 2:
 					break;
@@ -146,7 +149,7 @@ namespace AlbeTec
 
 		private void Button_Yes_Click(object sender, System.EventArgs e)
 		{
-			Answer( Button_No.Visible ? DialogResult.Yes : DialogResult.OK );
+			Answer( ( m_Mode == 1 || m_Mode == 2 ) ? DialogResult.Yes : DialogResult.OK );
 		}
 
 		private void Button_YesToAll_Click(object sender, System.EventArgs e)
