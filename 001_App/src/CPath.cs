@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Text;
 using System.Diagnostics;
+using System.Collections;
+using System.Text.RegularExpressions;
 using System.Runtime.InteropServices;
 using App.Messaging;
 
@@ -790,6 +792,144 @@ public partial class CPath
         return Params.m_TotalFileSize;
     }
 
+
+    /// <summary>
+    /// Walks m_pPathName, and its subfolders when m_Recurse is set. A file counts when it has
+    /// none of m_SkipAttrs, its name matches an include pattern (any name when the list is empty)
+    /// and no exclude pattern; folders whose name or full path matches a folder exclude are not
+    /// entered. Patterns take * and ? and ignore case. Each file goes to
+    /// m_pFileItemCallbackDelegate when set, which keeps the totals; otherwise they are added
+    /// here, changes counted against m_RefTime. m_pCallbackDelegate is called every
+    /// m_CallbackFreqMsec. A folder that cannot be read adds a warning to m_pErrorList (the root
+    /// also clears m_FolderOk), and the walk stops after m_CalcTimeoutMsec.
+    /// </summary>
+    public static void GetFileCount(PathParams Params)
+    {
+        DateTime    Start = DateTime.Now;
+        DateTime    NextNotify = Start.AddMilliseconds(Params.m_CallbackFreqMsec);
+        Stack       Folders = new Stack();
+        DirectoryInfo   Root = new DirectoryInfo(Params.m_pPathName);
+
+        Folders.Push(Root);
+        while ( Folders.Count > 0 )
+        {
+            DirectoryInfo   Folder = (DirectoryInfo)Folders.Pop();
+            FileInfo[]      Files;
+            DirectoryInfo[] SubFolders;
+
+            if ( (DateTime.Now - Start).TotalMilliseconds > Params.m_CalcTimeoutMsec )
+            {
+                Params.m_pErrorList.Add(new PathException(MyAppException.SetWarning(10715), String.Format("Calculation of {0} timed out.", Params.m_pPathName)));
+                break;
+            }
+
+            try
+            {
+                Files = Folder.GetFiles();
+                SubFolders = Params.m_Recurse ? Folder.GetDirectories() : new DirectoryInfo[0];
+            }
+            catch (Exception ex)
+            {
+                if ( Folder == Root )
+                    Params.m_FolderOk = false;
+                Params.m_pErrorList.Add(new PathException(MyAppException.SetWarning(10714), String.Format("Unable to read folder {0}. {1}", Folder.FullName, ex.Message), ex));
+                continue;
+            }
+
+            foreach ( FileInfo Item in Files )
+            {
+                if ( (Item.Attributes & Params.m_SkipAttrs) != 0 )
+                    continue;
+                if ( Params.m_pIncludeList.Count > 0 && !MatchesAny(Item.Name, null, Params.m_pIncludeList) )
+                    continue;
+                if ( MatchesAny(Item.Name, null, Params.m_pExcludeList) )
+                    continue;
+
+                if ( Params.m_pFileItemCallbackDelegate != null )
+                    Params.m_pFileItemCallbackDelegate(Params, Item);
+                else
+                {
+                    Params.m_TotalFileCount++;
+                    Params.m_TotalFileSize += Item.Length;
+                    if ( Params.m_RefTime > DateTime.MinValue && Item.LastWriteTime > Params.m_RefTime )
+                    {
+                        Params.m_TotalChangedFileCount++;
+                        Params.m_TotalChangedFileSize += Item.Length;
+                    }
+                    Params.m_LargestFileSize = Math.Max(Params.m_LargestFileSize, Item.Length);
+                }
+
+                if ( Params.m_pCallbackDelegate != null && DateTime.Now >= NextNotify )
+                {
+                    Params.m_pCallbackDelegate(Params);
+                    NextNotify = DateTime.Now.AddMilliseconds(Params.m_CallbackFreqMsec);
+                }
+            }
+
+            foreach ( DirectoryInfo SubFolder in SubFolders )
+            {
+                if ( !MatchesAny(SubFolder.Name, SubFolder.FullName, Params.m_pFolderExcludeList) )
+                    Folders.Push(SubFolder);
+            }
+        }
+    }
+
+    // True when the name, or the full path when given, matches one of the patterns.
+    protected static bool MatchesAny(String pName, String pFullName, ArrayList pPatterns)
+    {
+        foreach ( String Pattern in pPatterns )
+        {
+            String  Expr = "^" + Regex.Escape(Pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
+
+            if ( Regex.IsMatch(pName, Expr, RegexOptions.IgnoreCase)
+                || ( pFullName != null && Regex.IsMatch(pFullName, Expr, RegexOptions.IgnoreCase) ) )
+                return true;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// True when the path's volume is a removable drive (GetDriveType code 2). A path with no
+    /// volume throws when Throw is set and otherwise gives false.
+    /// </summary>
+    [return:MarshalAs(UnmanagedType.U1)]
+    public static bool IsRemovableMedia(String pPath, [MarshalAs(UnmanagedType.U1)] bool Throw)
+    {
+        bool    IsRemovable = false;
+
+        try
+        {
+            IsRemovable = ( 2 == Win32Call.DiskManagement.GetDiskType(GetVolume(pPath)) );
+        }
+        catch (MyAppException)
+        {
+            if ( Throw )
+                throw;
+        }
+
+        return IsRemovable;
+    }
+
+    /// <summary>
+    /// The reverse of MakeAlbeTecPath with SetDrive: "E_\image.gif" with suffix "_" gives
+    /// "E:\image.gif". A first part that is not a letter followed by the suffix was a UNC path:
+    /// "server\Data\image.gif" gives "\\server\Data\image.gif".
+    /// </summary>
+    public static String MakeClientPath(String pArchivePath, String pDriveSuffix)
+    {
+        String  Val;
+        int     SepIndex = pArchivePath.IndexOf('\\');
+        String  FirstPart = ( SepIndex < 0 ) ? pArchivePath : pArchivePath.Substring(0, SepIndex);
+
+        if ( FirstPart.Length == 1 + pDriveSuffix.Length
+            && Char.IsLetter(FirstPart[0])
+            && 0 == String.Compare(FirstPart, 1, pDriveSuffix, 0, pDriveSuffix.Length, true) )
+            Val = Char.ToUpper(FirstPart[0]) + ":" + pArchivePath.Substring(FirstPart.Length);
+        else
+            Val = @"\\" + pArchivePath;
+
+        return Val;
+    }
 
     [return:MarshalAs(UnmanagedType.U1)]
     public static bool HasWildcards(String pPath)

@@ -84,6 +84,13 @@ namespace App.Messaging
 			this.Initialize( null, 0, CacheSize );
 		}
 
+		/// <summary>
+		/// Leaves the setup to the derived class, which calls Initialize once it has its stream and
+		/// block size.
+		/// </summary>
+		protected BlockManager() {
+		}
+
 		public virtual void Close() {
 			if( this.Stream != null ) {
 				this.Stream.Close();
@@ -526,6 +533,13 @@ namespace App.Messaging
 		/// from BufferStart. Both ends are truncated to Int32, so this assumes offsets below 2 GB.
 		/// </summary>
 		public Int32 FileBfrCount { get { return (Int32) this.BufferEnd - (Int32) this.CurrentSeekIndex + 1; } }
+		/// <summary>
+		/// The weak checksum and the CRC of the block at SeekIndex: TransformBlockSize bytes, or
+		/// fewer at the end of the file. The block must be loaded.
+		/// </summary>
+		public UInt32 CheckSum { get { return this.ComputeChecksum( this.Buffer, this.GetFileBufferIndex( this.CurrentSeekIndex ), Math.Min( this.TransformBlockSize, this.FileBfrCount ) ); } }
+		public UInt32 CRC { get { return this.ComputeCrc( this.GetFileBufferIndex( this.CurrentSeekIndex ), this.TransformBlockSize ); } }
+		public Int64 SeekIndex { get { return this.CurrentSeekIndex; } }
 		public Int32 BlockSize { get { return this.BlockLength; } }
 		public virtual Int32 TransformBlockSize { get { return this.BlockLength; } }
 		public Int64 FileSize { get { return this.TotalFileLength; } }

@@ -22,7 +22,7 @@ namespace App.Messaging
 		protected long LastSearchOffset;
 		protected long FoundOffset;
 		protected ThroughputTimer Options;
-		protected QCrc Crc;
+		protected QCrc FileCrc;
 		public System.Collections.Queue MatchQueue;
 		public System.Threading.AutoResetEvent MatchAvailable;
 
@@ -86,6 +86,10 @@ namespace App.Messaging
 		}
 
 		public Int32 BlockSize { get { return this.BlockSizeBytes; } }
+		/// <summary>
+		/// The CRC of the file data searched so far.
+		/// </summary>
+		public UInt32 Crc { get { return this.FileCrc.Crc; } }
 		public int InQueueCount { get { return this.Source.BlockQueue.Count; } }
 		public QBlockMatchInfo DequeueMatch() { return this.Source.GetBlockRequest2(); }
 

@@ -210,6 +210,18 @@ namespace App.Messaging
         /// New entries start as Found rather than Undefined.
         /// </summary>
         public FileStatusValues     Status = FileStatusValues.Found;
+        public string               FileName;
+        public ulong                FileSize;
+        public uint                 FileAttributes;
+        /// <summary>
+        /// The entry's modification time, in UTC.
+        /// </summary>
+        public QDateTime            Timestamp;
+        /// <summary>
+        /// 255 when the entry is not encrypted.
+        /// </summary>
+        public int                  EncryptionMethod;
+        public ZipArchiver.ZipCompression CompressionLevel;
     }
 
 

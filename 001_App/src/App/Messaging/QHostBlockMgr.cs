@@ -17,6 +17,8 @@ namespace App.Messaging
 	{
 		//Public Data Members
 		public Queue BlockQueue;
+		// Block infos asked for per request: one 8 MB pool buffer of 8192-byte blocks.
+		public static int DfltBlockRequestCnt = 1024;
 
 		//Protected Data Members
 		protected int   BlockSize;
@@ -27,7 +29,7 @@ namespace App.Messaging
 		protected int   MaxBurstSize;
         protected bool  IsFirstRequest;
 		protected long  RequestSeekIndex;
-		protected long  SeekIndex;
+		protected internal long  SeekIndex;
         
 
 		//============================================================================
@@ -274,6 +276,34 @@ namespace App.Messaging
 			else
 			  sy = string.Format( "{0}", Block.ToString("N0") );
 			return sy;
+		}
+
+		//============================================================================
+		// Whole blocks left after the current one.
+		protected long FileRemainingCalc()
+		{
+			return CountRemainingBlocks( SeekIndex + BlockSize );
+		}
+
+		//----------------------------------------------------------------------------
+		// The block infos read from the host wait in BlockQueue; they are moved into the list
+		// while it has room.
+		protected void FreeAlreadyRead()
+		{
+			while( ListSpace > 0  &&  BlockQueue.Count > 0 )
+				BlockList.Add( BlockQueue.Dequeue() );
+		}
+
+		//============================================================================
+		// Checksum and CRC of the current block, the one at SeekIndex.
+		public UInt32 CheckSum
+		{
+			get { return this[0].CheckSum; }
+		}
+
+		public UInt32 CRC
+		{
+			get { return this[0].CRC; }
 		}
 
 		//============================================================================

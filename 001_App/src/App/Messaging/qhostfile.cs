@@ -23,7 +23,7 @@ namespace App.Messaging
         protected uint Reserved;
         protected ushort Flags;
         protected internal uint Crc; // crc
-        protected uint EncryptedCrc; // enc crc
+        protected internal uint EncryptedCrc; // enc crc
         protected byte[] Salt; // salt
         protected long DecryptedSize; // size
         protected byte[] InitVector; // sig
@@ -1224,7 +1224,91 @@ namespace App.Messaging
             // executing a second time.
             GC.SuppressFinalize(this);
 
-            Finalize();
+            ReleaseStreams();
+        }
+
+        public const int DfltHdrSize = FileHeader2.DefaultHdrSize;
+
+        // The plain-data CRC in the header; FinishEncrypt stores the running CRC there.
+        public uint CRC => HeaderData.Crc;
+        // The CRC of the encrypted data after the header, as the header records it.
+        public uint EncryptedCrc => HeaderData.EncryptedCrc;
+        // The running CRC of the plain data encrypted or decrypted so far.
+        public uint DecryptedCrcValue => DataCrc.Crc;
+        public long DecryptedLength => HeaderData.FileSize;
+        public long Length => EncryptedLength;
+        // Plain bytes encrypted or decrypted so far.
+        public long CompletedCount => ProcessedBytes;
+
+        public void EndEncrypt(bool cancel)
+        {
+            FinishEncrypt(cancel);
+        }
+
+        // A finished encryption writes the last, short block and the final header. A cancelled
+        // or failed one keeps the whole blocks already written, so that ResumeEncrypt can go on
+        // after them.
+        protected void FinishEncrypt(bool cancel)
+        {
+            try
+            {
+                if (!cancel && EncryptedStream != null)
+                {
+                    if (BufferedCount > 0)
+                    {
+                        EncryptBlock(BlockBuffer, 0, BufferedCount);
+                        BufferedCount = 0;
+                    }
+                    // A resumed file may have held more than was written again.
+                    EncryptedStream.SetLength(EncryptedStream.Position);
+                    EncryptedLength = EncryptedStream.Length;
+                    HeaderData.Crc = DataCrc.Crc;
+                    HeaderData.EncryptedCrc = EncryptedDataCrc.Crc;
+                    HeaderData.FileSize = ProcessedBytes;
+                    byte[] hdr = HeaderData.SerializeHeader();
+                    EncryptedStream.Seek(0, SeekOrigin.Begin);
+                    EncryptedStream.Write(hdr, 0, hdr.Length);
+                }
+            }
+            catch (MyAppException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                throw new AppErrorException2(
+                    3374,
+                    string.Format("Error completing encryption {0}->{1}.", DecryptedFileName, EncryptedFileName),
+                    ex);
+            }
+            finally
+            {
+                ReleaseStreams();
+            }
+        }
+
+        // A failed decryption to a file (DecryptToFile) removes the partly written plain copy.
+        protected void FinishDecrypt(bool cancel)
+        {
+            ReleaseStreams();
+            if (cancel && SizeFormatter.HasValue(DecryptedFileName))
+            {
+                FileIoManager.ForceDeleteFile(DecryptedFileName, false);
+            }
+        }
+
+        // The running CRCs cover the whole blocks written before the interruption, so the
+        // encryption goes on after them. A HostFile that did not begin the file has none and
+        // starts again after the header.
+        protected long GetResumeOffset()
+        {
+            if (DataCrc == null || EncryptedDataCrc == null)
+            {
+                DataCrc = new QCrc();
+                EncryptedDataCrc = new QCrc();
+                return HdrSize;
+            }
+            return ToEncryptedOffset(DataCrc.Length, true);
         }
 
         // Called to provide information about decompression progress.
