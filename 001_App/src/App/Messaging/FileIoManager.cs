@@ -14,6 +14,10 @@ namespace App.Messaging
         /// </summary>
         public const int DefaultTimeoutMs = 10800000;
         /// <summary>
+        /// How long CopyOrMove waits for another process to release a destination file.
+        /// </summary>
+        public const int UnlockWaitMs = 5000;
+        /// <summary>
         /// Guards TempFileCounter so that concurrent GetTempFileName2 calls each get a distinct
         /// number.
         /// </summary>
@@ -1109,8 +1113,8 @@ namespace App.Messaging
         }
 
         /// <summary>
-        /// A hook is added on every call, and none is removed here, so reusing the same progress
-        /// object adds another hook each time.
+        /// A hook is added on every call; JobHandler removes it again when the job ends, so the
+        /// progress object can be used on after the job.
         /// </summary>
         protected void SetProgressInfo(QProgressInfo progress)
         {
@@ -1122,6 +1126,183 @@ namespace App.Messaging
             }
         }
 
+        /// <summary>
+        /// Runs the command the last queueing call stored. Errors are kept for the caller, who
+        /// reaps them through WaitForJobComplete2, WaitReady or WaitWithProgress.
+        /// </summary>
+        protected override void JobHandler()
+        {
+            try
+            {
+                TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Verbose, "FileIoMgr::JobHandler(): Start Cmd={0}, {1}->{2}", this.Command.ToString(), this.SourcePath, this.DestinationPath);
+                switch (this.Command)
+                {
+                    case FileIoCommand.FIOC_CopyFileFromStream:
+                        CopyOrMove(true, this.SourcePath, this.SourceStream, this.DestinationPath, this.ProgressInfo);
+                        break;
+
+                    case FileIoCommand.FIOC_Cmd_CopyFile:
+                        CopyOrMove(true, this.SourcePath, (FileStream) null, this.DestinationPath, this.ProgressInfo);
+                        break;
+
+                    case FileIoCommand.FIOC_MoveFile:
+                        CopyOrMove(false, this.SourcePath, (FileStream) null, this.DestinationPath, this.ProgressInfo);
+                        break;
+
+                    case FileIoCommand.Cmd_VersionFile:
+                        VersionFileCore(this.SourcePath, this.VersionInfo);
+                        break;
+
+                    case FileIoCommand.Cmd_ShadowCopy:
+                        CopyLockedFile2(this.SourcePath, this.DestinationPath);
+                        break;
+
+                    case FileIoCommand.Cmd_DownloadFile:
+                        // The file of an earlier download is removed before the new one is kept.
+                        if (SizeFormatter.IsNotEmpty(this.TempFilePath))
+                        {
+                            ClearTempFile();
+                        }
+                        this.TempFilePath = DownloadToTempFile(this.SourcePath);
+                        break;
+
+                    case FileIoCommand.FIOC_RecalcCrc:
+                        RecalcCrcCore((CrcRecalcJob) this.CrcContext, this.ProgressInfo);
+                        break;
+
+                    default:
+                        throw new MyAppException(10204, string.Format("FileIoMgr::JobHandler(): unknown command {0}.", this.Command.ToString()));
+                }
+            }
+            catch (MyAppException exception)
+            {
+                this.Error = exception;
+            }
+            catch (ThreadAbortException)
+            {
+            }
+            catch (Exception exception2)
+            {
+                this.Error = new MyAppException(10213, string.Format("FileIoMgr::JobHandler() {0}", this.Name), exception2);
+            }
+            finally
+            {
+                // The hook SetProgressInfo added checks this job, so it goes once the job ends.
+                if ((this.ProgressInfo != null) && (this.ProgressCallback != null))
+                {
+                    this.ProgressInfo.RemoveHook(this.ProgressCallback);
+                }
+                this.ProgressCallback = null;
+                this.SourceStream = null;
+            }
+            TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Verbose, "FileIoMgr::JobHandler(): {0} Exit.", this.Command.ToString());
+        }
+
+        /// <summary>
+        /// Moves fileName in as the current version of the archive. The older copies each move
+        /// up one version first, and the oldest one that MaxVersions allows is dropped; with a
+        /// MaxVersions of 1 the current copy is only replaced.
+        /// </summary>
+        protected static void VersionFileCore(string fileName, FileVersionArchive archive)
+        {
+            string source;
+            string target;
+            int maxVersions = (archive.MaxVersions > 0) ? archive.MaxVersions : FileVersionArchive.DefaultMaxVersions;
+            int version = maxVersions - 1;
+            if (version > FileVersionArchive.CurrentVersion)
+            {
+                ForceDeleteFile(archive.GetVersionPath(version), true);
+                for (version = maxVersions - 2; version >= FileVersionArchive.CurrentVersion; version--)
+                {
+                    source = archive.GetVersionPath(version);
+                    if (FileExists(source))
+                    {
+                        archive.EnsureFolder(version + 1);
+                        target = archive.GetVersionPath(version + 1);
+                        EnsureDirectory(target);
+                        CopyOrMove(false, source, (FileStream) null, target, null);
+                    }
+                }
+            }
+            target = archive.GetVersionPath(FileVersionArchive.CurrentVersion);
+            EnsureDirectory(target);
+            CopyOrMove(false, fileName, (FileStream) null, target, null);
+            TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Verbose, "FileIoMgr::VersionFile(): {0} is now {1}, MaxVersions:{2}.", fileName, target, maxVersions.ToString());
+        }
+
+        /// <summary>
+        /// Creates the folder with any missing parents; an existing folder is left as it is. A
+        /// path too long gives 10220, denied access 10221 and any other failure 10222.
+        /// </summary>
+        public static void CreateDirectory(string pDirName)
+        {
+            string errorText = string.Format("FileIoMgr::CreateDirectory(): Unable to create folder {0}.", pDirName);
+            try
+            {
+                if (!DirectoryExists(pDirName))
+                {
+                    Directory.CreateDirectory(pDirName);
+                    TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Verbose, "FileIoMgr::CreateDirectory(): {0}", pDirName);
+                }
+            }
+            catch (PathTooLongException exception)
+            {
+                throw new MyAppException(10220, errorText, exception);
+            }
+            catch (UnauthorizedAccessException exception2)
+            {
+                throw new MyAppException(10221, errorText, exception2);
+            }
+            catch (Exception exception3)
+            {
+                throw new MyAppException(10222, errorText, exception3);
+            }
+        }
+
+        /// <summary>
+        /// Creates the folder part of a path, so a file can be written there. A path that ends in
+        /// a separator is taken as the folder itself.
+        /// </summary>
+        public static void EnsureDirectory(string pPathName)
+        {
+            string folder = CPath.GetPath(pPathName);
+            if (SizeFormatter.IsNotEmpty(folder))
+            {
+                CreateDirectory(folder);
+            }
+        }
+
+        /// <summary>
+        /// Makes sure the folder a restored file goes to exists.
+        /// </summary>
+        public static void bfy(string pFolderName)
+        {
+            if (SizeFormatter.IsNotEmpty(pFolderName))
+            {
+                CreateDirectory(pFolderName);
+            }
+        }
+
+        /// <summary>
+        /// Waits up to UnlockWaitMs for another process to release fileName. It returns false if
+        /// the file is still locked then, and leaves the failure to the write that follows. A
+        /// missing file is not locked.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public static bool WaitForUnlock(string fileName)
+        {
+            CountdownTimer timer = new CountdownTimer((double) UnlockWaitMs);
+            while (IsFileLocked(fileName))
+            {
+                if (timer.Done)
+                {
+                    TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Info, "FileIoMgr::WaitForUnlock(): {0} is still locked.", fileName);
+                    return false;
+                }
+                Thread.Sleep(100);
+            }
+            return true;
+        }
         public void Dispose3()
         {
             GC.SuppressFinalize(this);

@@ -286,7 +286,7 @@ namespace App.Messaging
 		protected bool SetDrive;
 		protected bool UseLastWriteTime;
 		protected string ClientFileName;
-		protected int MaxVersions;
+		protected internal int MaxVersions;
 		protected QFileVersionInfo [] VersionList;
 		#endregion
 
@@ -330,7 +330,7 @@ namespace App.Messaging
 		/// New version folders are marked hidden after they are created; folders that already exist
 		/// are left unchanged.
 		/// </summary>
-		protected void EnsureFolder (int version)
+		protected internal void EnsureFolder (int version)
 		{
 			string folder;
 

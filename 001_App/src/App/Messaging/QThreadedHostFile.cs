@@ -199,6 +199,95 @@ namespace App.Messaging
 		}
 
 		//----------------------------------------------------------------------------
+		/// <summary>
+		/// The seeding copy: every file under SrcDir is copied to the same place under DstDir,
+		/// or decrypted there when a Key is set. A file whose copy already has the source's time
+		/// (and, without a key, its size) is counted as processed but not copied again. A file
+		/// that fails is logged and skipped; the final report then has m_Status 1 instead of 0.
+		/// </summary>
+		protected void SyncFolders( string SrcDir, string DstDir )
+		{
+			FileProgress Stats = new FileProgress();
+			// Counts start from 0 here; a new FileStsItem marks its size unknown.
+			Stats.m_Total = new FileStsItem( 0, 0 );
+			Stats.m_Processed = new FileStsItem( 0, 0 );
+			Stats.m_Touched = new FileStsItem( 0, 0 );
+			bool Decrypt = SizeFormatter.HasValue( Key );
+			HostFile.ProgressCallback Poll = new HostFile.ProgressCallback( PollCancel );
+			int ErrorCount = 0;
+			bool Completed = false;
+
+			try
+			{
+				if ( !FileIoManager.DirectoryExists( SrcDir ) )
+					throw new MyAppException( 3394, string.Format( "QThreadedHostFile::SyncFolders(): Source folder {0} not found.", SrcDir ) );
+
+				System.IO.DirectoryInfo SrcRoot = new System.IO.DirectoryInfo( SrcDir );
+				System.IO.FileInfo[] Files = SrcRoot.GetFiles( "*", System.IO.SearchOption.AllDirectories );
+				foreach ( System.IO.FileInfo SrcFile in Files )
+				{
+					Stats.m_Total.Count++;
+					Stats.m_Total.Size += SrcFile.Length;
+				}
+				TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, string.Format( "QThreadedHostFile::SyncFolders(): {0}->{1} Decrypt:{2} {3}",
+					SrcDir, DstDir, Decrypt.ToString(), Stats.m_Total.Dump() ) );
+				RaiseProgress( Stats );
+
+				int RootLength = SrcRoot.FullName.TrimEnd( System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar ).Length;
+				foreach ( System.IO.FileInfo SrcFile in Files )
+				{
+					string RelativeName = SrcFile.FullName.Substring( RootLength ).TrimStart( System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar );
+					string Target = System.IO.Path.Combine( DstDir, RelativeName );
+					try
+					{
+						System.IO.FileInfo TargetInfo = new System.IO.FileInfo( Target );
+						// Times are compared to 2 seconds, the precision of FAT drives a seed may be
+						// carried on.
+						if ( !TargetInfo.Exists || Math.Abs( ( TargetInfo.LastWriteTimeUtc - SrcFile.LastWriteTimeUtc ).TotalSeconds ) >= 2.0
+							|| ( !Decrypt && TargetInfo.Length != SrcFile.Length ) )
+						{
+							FileIoManager.EnsureDirectory( Target );
+							if ( Decrypt )
+							{
+								Worker = new HostFile( Target, SrcFile.FullName, Key, Poll );
+								Worker.DecryptToFile();
+							}
+							else
+							{
+								FileIoManager.CopyOrMove( true, SrcFile.FullName, null, Target, null );
+							}
+							FileIoManager.SetFileTimestamp( Target, SrcFile.LastWriteTimeUtc, true );
+							Stats.m_Touched.Count++;
+							Stats.m_Touched.Size += SrcFile.Length;
+						}
+					}
+					catch ( System.Exception e )
+					{
+						// A canceled decrypt ends in a CRC error; it is reported as the cancel.
+						if ( CancelRequest )
+							throw new ArchiveException( MyAppException.SetWarning( 3390 ), "Operation Canceled." );
+						ErrorCount++;
+						TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Error, "QThreadedHostFile::SyncFolders(): {0}->{1} failed. {2}",
+							SrcFile.FullName, Target, MyAppException.DumpException( e, TraceLog.UtilSwitch ) );
+					}
+					Stats.m_Processed.Count++;
+					Stats.m_Processed.Size += SrcFile.Length;
+					RaiseProgress( Stats );
+				}
+				Completed = true;
+			}
+			finally
+			{
+				// The last report is made even after a cancel or an error, so the caller sees Done.
+				Stats.m_Status = ( Completed && ErrorCount == 0 ) ? 0 : 1;
+				TraceLog.WriteSwitch( TraceLog.UtilSwitch, QTraceLevel.Info, "QThreadedHostFile::SyncFolders(): Done, Status:{0} Errors:{1} Copied {2}",
+					Stats.m_Status.ToString(), ErrorCount.ToString(), Stats.m_Touched.Dump() );
+				if ( ProgressCallback != null )
+					ProgressCallback( Stats );
+			}
+		}
+
+		//----------------------------------------------------------------------------
 		protected void RaiseProgress( FileProgress e )
 		{
 			// Resetting the timer on every report keeps long jobs from hitting the job timeout

@@ -22,6 +22,14 @@ namespace App.Messaging
 		}
 		#endregion
 
+		#region Public Properties
+		public int Count
+		{
+			get { return ItemCount; }
+			set { ItemCount = value; }
+		}
+		#endregion
+
 		#region Public Misc
 		public void Dispose(  )
 		{

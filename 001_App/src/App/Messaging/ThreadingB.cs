@@ -50,6 +50,9 @@ namespace App.Messaging
 		public JobThread()
 		{
 			Initialize("QThread");
+			// The worker waits on RunEvent from the start, so a job can be started as soon as
+			// the derived constructor has set its fields.
+			StartThread(new ThreadStart(RunThread), ThreadPriority.Normal);
 		}
 		#endregion
 
@@ -468,6 +471,70 @@ namespace App.Messaging
 			Thread.Start();
 		}
 
+		/// <summary>
+		/// Worker loop: waits on RunEvent, runs JobHandler once per run request and signals
+		/// DoneEvent, until a halt request ends it in the Halted state.
+		/// </summary>
+		protected void RunThread()
+		{
+			// Startup becomes Idle unless a run request came in before the thread ran.
+			SetRunState(ThreadRunStates.Idle);
+			try
+			{
+				while (!HaltRequest)
+				{
+					RunEvent.WaitOne();
+					if (HaltRequest)
+						break;
+
+					// A job canceled before it started stays in CancelRequest and is not run; it
+					// ends with the halt code that CheckRunning gives a canceled job.
+					if (SetRunState(ThreadRunStates.Run) == ThreadRunStates.Run)
+					{
+						StartTime				= DateTime.Now;
+						CancelEvent.Reset();
+						try
+						{
+							JobHandler();
+						}
+						catch (ThreadAbortException)
+						{
+							throw;
+						}
+						catch (MyAppException aex)
+						{
+							Error				= aex;
+						}
+						catch (Exception ex)
+						{
+							Error				= new MyAppException(10050, String.Format("QThread::RunThread() {0}", Name), ex);
+						}
+					}
+					else if (RunState == ThreadRunStates.CancelRequest)
+					{
+						Error					= new ArchiveException((int)m_nHaltExceptionCode);
+					}
+
+					// Idle and the done signal change together under StateLock, so a StartJob2
+					// that sees Idle resets DoneEvent only after this job's signal.
+					Monitor.Enter(StateLock);
+					SetRunState(ThreadRunStates.Idle);
+					DoneEvent.Set();
+					Monitor.Exit(StateLock);
+				}
+			}
+			catch (ThreadAbortException)
+			{
+				// KillThread aborts a thread that does not halt in time.
+			}
+			finally
+			{
+				SetRunState(ThreadRunStates.Halted);
+				DoneEvent.Set();
+				TraceLog.WriteSwitch(TraceLog.UtilSwitch, QTraceLevel.Verbose, "QThread::RunThread(): {0} halted.", Name);
+			}
+		}
+
 		protected string GetStateName()
 		{
 			switch (RunState)
@@ -576,6 +643,16 @@ namespace App.Messaging
 		/// Determines whether JobHandler stops after the first task call or loops until the task returns an error code.
 		/// </summary>
 		protected bool			RunOnce;
+
+		/// <summary>
+		/// Starts the task at once; it runs again and again until a halt request or a nonzero
+		/// result.
+		/// </summary>
+		public TaskThread(string pName, TaskMethod pTaskFunction)
+		{
+			Name					= pName;
+			SetTask(pTaskFunction, false);
+		}
 
 		protected void SetTask(TaskMethod pTaskFunction, bool runOnce)
 		{
