@@ -310,6 +310,14 @@ public partial class FolderItem
 	}
 
 
+	public string Name
+	{
+		get
+		{
+			return folderName;
+		}
+	}
+
 	public string FolderName
 	{
 		get

@@ -25,7 +25,7 @@ namespace App.Messaging
 			this.ProcessedOffset = SeekOffset;
 			this.MaxSearchRange = (long) BlockManager.DefaultRangeBytes;
 			this.Searching = false;
-			this.Crc = new QCrc();
+			this.FileCrc = new QCrc();
 			this.MatchQueue = System.Collections.Queue.Synchronized( new System.Collections.Queue() );
 			this.MatchAvailable = new AutoResetEvent( false );
 			// The search should keep up with the link, whose speed is set in bits per second.
@@ -92,7 +92,7 @@ namespace App.Messaging
 				done.m_Action = QBlockMatchInfo.BlockMatchAction.BMA_Done;
 				done.m_SeekIndex = fileSize;
 				this.EnqueueMatch( done );
-				TraceLog.WriteSwitch( TraceLog.BlkMgrSwitch, QTraceLevel.Verbose, "QBlockSearch::Search(): Done, {0} {1}", QCrc.DumpCrc( this.Crc.Crc ), this.Options.Describe() );
+				TraceLog.WriteSwitch( TraceLog.BlkMgrSwitch, QTraceLevel.Verbose, "QBlockSearch::Search(): Done, {0} {1}", QCrc.DumpCrc( this.FileCrc.Crc ), this.Options.Describe() );
 			}
 			finally {
 				// Gives the shared read buffer back to the pool; the file is read no further.
@@ -126,7 +126,7 @@ namespace App.Messaging
 					throw new BlockMgrException( 3554, String.Format( "QBlockSearch::SendMisses(): No data at {0} of {1}.", this.ProcessedOffset.ToString( "N0" ), EndOffset.ToString( "N0" ) ) );
 				}
 				miss.m_Count = count;
-				this.Crc.UpdateCRC32( miss.m_pData, 0, count );
+				this.FileCrc.UpdateCRC32( miss.m_pData, 0, count );
 				this.Options.RecordBytes( count );
 				this.ProcessedOffset += count;
 				this.EnqueueMatch( miss );
@@ -143,7 +143,7 @@ namespace App.Messaging
 			hit.m_SeekIndex = this.Source.SeekIndex;
 			hit.m_Count = 1;
 			this.BlockMgr.LoadBlockAt( FoundOffset );
-			this.BlockMgr.UpdateCrc( this.Crc );
+			this.BlockMgr.UpdateCrc( this.FileCrc );
 			this.Options.RecordBytes( this.BlockSizeBytes );
 			this.ProcessedOffset = FoundOffset + this.BlockSizeBytes;
 			this.EnqueueMatch( hit );
@@ -162,7 +162,7 @@ namespace App.Messaging
 				if( count <= 0 ) {
 					throw new BlockMgrException( 3554, String.Format( "QBlockSearch::AddToCrc(): No data at {0} of {1}.", StartOffset.ToString( "N0" ), EndOffset.ToString( "N0" ) ) );
 				}
-				this.Crc.UpdateCRC32( buffer, 0, count );
+				this.FileCrc.UpdateCRC32( buffer, 0, count );
 				StartOffset += count;
 			}
 		}

@@ -75,7 +75,7 @@ namespace App.Messaging
 
 		[return: MarshalAs( UnmanagedType.U1 )]
 		public bool MatchesGuid( SessionToken pOwnerToken ) {
-			return ( String.Compare( this.Guid, pOwnerToken.MachineGuid, false ) == 0 );
+			return ( String.Compare( this.FileGuid, pOwnerToken.MachineGuid, false ) == 0 );
 		}
 
 		public void AddOwner2( SessionToken token ) {

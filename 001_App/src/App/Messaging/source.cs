@@ -160,8 +160,7 @@ namespace App.Messaging {
 				case Edition.ProfessionalServer:
 				case Edition.Online:
 				case Edition.OnlinePlus:
-				case Edition.Enterprise:
-				case Edition.EnterpriseHost:
+				case Edition.EnterpriseHost:	// also Enterprise
 					b = true;
 					break;
 				default:
@@ -263,6 +262,9 @@ public class BwInterval {
 	[System.Xml.Serialization.XmlIgnoreAttribute]
 	public int DurationSec { set{ durationSec = value;}
 		get{ return durationSec;}}
+	public string Dump() {
+		return string.Format("Start:{0} Duration:{1}s Duty:{2}", StartTime, durationSec.ToString(), dutyRate.ToString());
+	}
 	static BwInterval() {
 		timeFormat = "HH:mm:ss";
 		defaultDutyRate = 1.0;
@@ -304,7 +306,7 @@ public class BwDay {
 		if (b < intervals.Count) {
 			do {
 				c.Append(string.Format(" {0} ", b.ToString()));
-				this[b].Dump();
+				c.Append(this[b].Dump());
 				b = b + 1;
 			} while (b < intervals.Count);
 		}
@@ -967,6 +969,17 @@ public partial class QDateTime {
 			b = 0;
 		}
 		return b != 0;
+	}
+	/// <summary>
+	/// Times are kept in UTC; a time of unspecified kind counts as UTC.
+	/// </summary>
+	public static DateTime ToLocalTime(DateTime dt) {
+		if (dt.Kind == DateTimeKind.Local)
+			return dt;
+		return DateTime.SpecifyKind(dt, DateTimeKind.Utc).ToLocalTime();
+	}
+	public DateTime ToLocalTime() {
+		return ToLocalTime(dateTime);
 	}
 	public string ToLocalTimeStr() {
 		DateTime b = this.ToLocalTime();
