@@ -3509,6 +3509,8 @@ namespace AlbeTec
 
 				BackupManager.Manager2.CheckStatus();
 				TraceLog.WriteSwitch( TraceLog.AppSwitch, QTraceLevel.Max, "MainWdw::ThreadMain(): Mgr->CheckStatus() complete" );
+				// The directory server's caches (hosted users, machine info, host, account and version info).
+				HostManager.CheckStatus2();
 
 				// The halt request is checked after CheckStatus and before any UI call, so a
 				// stopping thread does not invoke onto a form that is shutting down.
