@@ -582,11 +582,12 @@ namespace App.Messaging
 		/// <summary>
 		/// The reply tells the server's clock, when to send the next heartbeat, and when the
 		/// hosted users, the host info and the version info last changed; those times are kept in
-		/// this machine's local time.
+		/// this machine's local time. A failed heartbeat is tried again after RetrySeconds.
 		/// </summary>
 		protected void Heartbeat()
 		{
 			Msg_Heartbeat pReply;
+			m_NextHeartbeat = DateTime.Now.AddSeconds(RetrySeconds);
 			lock (m_RequestLock)
 			{
 				BeginRequest(DSRequest.Heartbeat);
