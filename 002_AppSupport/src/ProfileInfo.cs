@@ -1,3 +1,4 @@
+using System;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 
@@ -9,6 +10,8 @@ public class ProfileInfo
 	public long m_FilesTotalCount;
 	public long m_FilesTotalSize;
 	public string m_pDest;
+	public string m_pDestGuid;
+	public QDateTime m_NextRunTimeUtc;
 
 	public string m_pSchedDesc;
 	public uint m_SchedInterval;
@@ -36,6 +39,8 @@ public class ProfileInfo
 		m_FilesTotalSize = 0;
 		m_FilesTotalCount = 0;
 		m_pDest = string.Empty;
+		m_pDestGuid = string.Empty;
+		m_NextRunTimeUtc = new QDateTime(DateTime.MinValue);
 
 		m_pSchedDesc = string.Empty;
 		m_ActivationMethod = 0;

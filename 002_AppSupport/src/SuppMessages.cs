@@ -165,6 +165,13 @@ public class Msg_MachineInfo
 		UtcOffsetSec = 0;
 		pTzName = string.Empty;
 	}
+
+	public string Dump()
+	{
+		return string.Format("OS:{0} Build:{1} Local:{2}:{3} HostMode:{4} Server:{5} HostSpaceUsed:{6} Tz:{7} {8}s",
+			pOSInfo, pAppBuildStr, LocalIPAddress, LocalPort, HostModeEnb.ToString(), IsServer.ToString(),
+			HostSpaceUsed.ToString("N0"), pTzName, UtcOffsetSec.ToString());
+	}
 }
 
 [Serializable]
@@ -209,10 +216,12 @@ public class Msg_UserCredentials
 	public string AuthResultsMsg;
 
 	public string HostFolderName;
+	public string pRemoteHostGUID;
 
 	public Msg_UserCredentials()
 	{
 		HostFolderName = string.Empty;
+		pRemoteHostGUID = string.Empty;
 		AuthResultsMsg = string.Empty;
 		Port = string.Empty;
 		Address = string.Empty;
@@ -235,6 +244,11 @@ public class Msg_UserCredentials
 		}
 	}
 	public uint SessionId;
+
+	public Msg_UserCredentials Clone()
+	{
+		return (Msg_UserCredentials)MemberwiseClone();
+	}
 }
 
 [Serializable]
@@ -255,6 +269,7 @@ public class Msg_HostedUser
 	//Sep 22 2009 add local machine folder "alias" so remote access to a Local Machine can are saved with a
 	//seperate folder name structure.
 	public string pMachineAlias;
+	public long FileCount;
 
 	public Msg_HostedUser()
 	{
@@ -280,6 +295,31 @@ public class Msg_HostedUser
 	public string MachineFolderName { get { return pMachineAlias.Length > 0 ? pMachineAlias : pMachineName; } }
 
 	public uint Tag;
+
+	/// <summary>
+	/// Takes what the directory server knows of the user; the host folder and what is counted
+	/// here (space used, file count) stay.
+	/// </summary>
+	public void Update(Msg_HostedUser pOther)
+	{
+		pDisplayFirstName = pOther.pDisplayFirstName;
+		pDisplayLastName = pOther.pDisplayLastName;
+		pUserName = pOther.pUserName;
+		pMachineName = pOther.pMachineName;
+		UserOnlineSts = pOther.UserOnlineSts;
+		UserAuthSts = pOther.UserAuthSts;
+		pMachineGUID = pOther.pMachineGUID;
+		LastAccessDateUtc = pOther.LastAccessDateUtc;
+		SpaceAllocated = pOther.SpaceAllocated;
+		pMachineAlias = pOther.pMachineAlias;
+	}
+
+	public string Dump()
+	{
+		return string.Format("User:{0}@{1} Guid:{2} Online:{3} Auth:{4} Folder:{5} Used:{6} Allocated:{7} Files:{8}",
+			pUserName, pMachineName, pMachineGUID, UserOnlineSts.ToString(), UserAuthSts.ToString(), HostFolderName,
+			SpaceUsed.ToString("N0"), SpaceAllocated.ToString("N0"), FileCount.ToString("N0"));
+	}
 }
 
 [Serializable]
@@ -368,6 +408,13 @@ public class Msg_RemoteHost
 
 	[System.Xml.Serialization.XmlIgnoreAttribute]
 	public string FullHostName { get { return Msg_HostInfo.GetFullHostName(pUserName, pMachineName); } }
+
+	public string Dump()
+	{
+		return string.Format("Host:{0}@{1} Guid:{2} Online:{3} Auth:{4} Address:{5}:{6} Address2:{7}:{8} Used:{9} Allocated:{10} Edition:{11}",
+			pUserName, pMachineName, MachineGuid, UserOnlineSts.ToString(), UserAuthSts.ToString(), Address, Port,
+			Address2, Port2, SpaceUsed.ToString("N0"), SpaceAllocated.ToString("N0"), EditionCode.ToString());
+	}
 
 	[System.Xml.Serialization.XmlIgnoreAttribute]
 	public string IpAddress { get { return Address; } }

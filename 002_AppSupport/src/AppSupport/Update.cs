@@ -51,6 +51,8 @@ public class JobStatus
 	public int m_ErrorCode;
 
 	public string m_pErrorMsg;
+
+	public FileStsItem m_pJobFileInfoNative;
 }
 
 public class SessionInfo

@@ -105,6 +105,35 @@ namespace App.Messaging
             get { return HostedUser; }
         }
 
+        public string UserName
+        {
+            get { return HostedUser.pUserName; }
+        }
+
+        public string MachineName
+        {
+            get { return HostedUser.pMachineName; }
+        }
+
+        public string FullHostedUserName
+        {
+            get { return Msg_HostInfo.GetFullHostName(HostedUser.pUserName, HostedUser.pMachineName); }
+        }
+
+        /// <summary>
+        /// The user's folder under the hosted archive folder, as HostManager.GetHostedArchivePath2
+        /// makes it for a connecting client.
+        /// </summary>
+        public string HostedUserArchivePath
+        {
+            get { return string.Format("{0}\\{1}", Settings.HostedArchiveFolder, HostedUser.UserFolderName); }
+        }
+
+        public string SpaceAllocatedStr
+        {
+            get { return SizeFormatter.ByteToMegaByte(SpaceAllocated); }
+        }
+
 		public bool SetUserName(string pName)
         {
 			// Throws on a null name; surrounding whitespace is stripped so later case-insensitive
