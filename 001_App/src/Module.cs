@@ -60,10 +60,10 @@ internal partial class Module
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern int __CxxQueryExceptionSize ();	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe int __CxxDetectRethrow ( void* pExcept );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe int __CxxExceptionFilter ( void* pRN , void* exceptionPointers , int isTerminating , void* pExcept );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void* @new  ( uint cb );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void delete ( void* pUserData );	
+	[DllImport("msvcrt.dll",EntryPoint = "malloc",CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void* @new  ( uint cb );	
+	[DllImport("msvcrt.dll",EntryPoint = "free",CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void delete ( void* pUserData );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe int DestroyIcon (HICON__* hIcon );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern uint GetLastError ();	
+	[DllImport("Kernel32",EntryPoint = "GetLastError"), SuppressUnmanagedCodeSecurityAttribute()]	public static extern uint GetLastError ();	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint SHGetFileInfoA (sbyte* pszPath , uint dwFileAttributes , _SHFILEINFOA* psfi , uint cbFileInfo , uint uFlags );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void* malloc (uint _Size );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint ExtractIconExA ( sbyte* lpszFile , int nIconIndex , HICON__* * phiconLarge , HICON__* * phiconSmall , uint nIcons );	
@@ -76,10 +76,10 @@ internal partial class Module
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe sbyte* strncpy ( sbyte* strDest , sbyte* strSource , uint count );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe void* LoadImageA ( HINSTANCE__* hInst , sbyte* name , uint type , int cxDesired , int cyDesired , uint fuLoad );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe HICON__* LoadIconA (HINSTANCE__* hInstance , sbyte* lpIconName );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint strlen (sbyte* _Str );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint GetLongPathNameW ( ushort* lpwszShortPath , ushort* lpwszLongPath , uint cchBuffer );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint FormatMessageW (uint dwFlags , void* lpSource , uint dwMessageId , uint dwLanguageId , ushort* lpBuffer , uint nSize , sbyte** Arguments );	
-	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe int PlaySoundA(sbyte* pszSound , HINSTANCE__* hmod , uint fdwSound );	
+	[DllImport("msvcrt.dll",EntryPoint = "strlen",CallingConvention = CallingConvention.Cdecl), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint strlen (sbyte* _Str );	
+	[DllImport("Kernel32",EntryPoint = "GetLongPathNameW"), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint GetLongPathNameW ( ushort* lpwszShortPath , ushort* lpwszLongPath , uint cchBuffer );	
+	[DllImport("Kernel32",EntryPoint = "FormatMessageW"), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe uint FormatMessageW (uint dwFlags , void* lpSource , uint dwMessageId , uint dwLanguageId , ushort* lpBuffer , uint nSize , sbyte** Arguments );	
+	[DllImport("winmm.dll",EntryPoint = "PlaySoundA"), SuppressUnmanagedCodeSecurityAttribute()]	public static extern unsafe int PlaySoundA(sbyte* pszSound , HINSTANCE__* hmod , uint fdwSound );	
 	[MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurityAttribute()]	public static extern uint _WinMainCRTStartup ();	
 	#endregion	
 

@@ -15,21 +15,24 @@ namespace Win32Call
 	internal class DiskManagement
 	{
 		/// <summary>
-		/// Queries the root of the path's volume and returns total free bytes, not the per-user
-		/// quota. It returns 0 for a path that is not fully qualified or whose root is missing.
+		/// Queries the path's volume through its nearest existing folder and returns total free
+		/// bytes, not the per-user quota. It returns 0 for a path that is not fully qualified or
+		/// whose root is missing.
 		/// </summary>
 		public static long GetDiskFree(string pPath)
 		{
 			MyUnion lpFreeBytesAvailableToCaller = new MyUnion();
 			MyUnion lpTotalNumberOfBytes = new MyUnion();
 			MyUnion lpTotalNumberOfFreeBytes = new MyUnion();
-			//get root if not root
 			long freeSpace = 0;
 			string Root;
 			if (SizeFormatter.IsFullyQualifiedName(pPath))
 			{
 				System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(pPath);
-				Root = dir.Root.FullName;
+				// Under Linux the root "/" may be another file system than the path's.
+				while (!dir.Exists && dir.Parent != null)
+					dir = dir.Parent;
+				Root = dir.FullName;
 
 				if ((System.IO.Directory.Exists(Root)))
 				{

@@ -65,8 +65,8 @@ namespace Win32Call
 				pMsgBuf = (ushort*) System.Runtime.InteropServices.Marshal.AllocHGlobal(512);
 
 				if ((int) Module.FormatMessageW(FORMAT_FLAGS.FORMAT_MESSAGE_FROM_SYSTEM,
-					0, MsgId, 0x0400, // 1024
-					pMsgBuf, 256, 0) > 0)
+					null, MsgId, 0x0400, // 1024
+					pMsgBuf, 256, null) > 0)
 				{
 					IntPtr p = new IntPtr(pMsgBuf);
 					str = System.Runtime.InteropServices.Marshal.PtrToStringUni(p);

@@ -36,7 +36,7 @@ namespace Win32Call
 		IntPtr p = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(pSoundName);
 		void* ptr = p.ToPointer();
 
-		res = Module.PlaySoundA((sbyte*) ptr, 0, Flags);
+		res = Module.PlaySoundA((sbyte*) ptr, null, Flags);
 		System.Runtime.InteropServices.Marshal.FreeHGlobal( p );
 		return res;
 	}

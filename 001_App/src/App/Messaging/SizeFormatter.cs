@@ -191,7 +191,8 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// True for a drive path such as "C:\x" or a UNC path such as "\\server\share".
+		/// True for a drive path such as "C:\x" or a UNC path such as "\\server\share", and on Unix
+		/// for an absolute path such as "/x".
 		/// </summary>
 		public static bool IsFullyQualifiedName(string pPath)
 		{
@@ -199,7 +200,7 @@ namespace App.Messaging
 				return false;
 			if (pPath.Length >= 3 && char.IsLetter(pPath[0]) && pPath[1] == ':' && (pPath[2] == '\\' || pPath[2] == '/'))
 				return true;
-			return pPath.StartsWith("\\\\");
+			return pPath.StartsWith("\\\\") || (pPath[0] == '/' && Path.DirectorySeparatorChar == '/');
 		}
 
 		// ---- Hex. Bytes become two upper-case digits each with no separators, so 16 GUID bytes
