@@ -51,6 +51,16 @@ namespace Win32Call
 			return (byte) Module.GetDriveTypeA(DriveLetter);
 		}
 
+		/// <summary>
+		/// True when the file's volume is a local fixed disk (DRIVE_FIXED), where a shadow copy
+		/// can be made.
+		/// </summary>
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool IsLocalFixedDrive(string pFileName)
+		{
+			return GetDiskType(System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(pFileName))) == 3;
+		}
+
 		public static unsafe string LongPathName(string pShortName)
 		{
 			string str = string.Empty;
