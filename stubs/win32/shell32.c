@@ -92,3 +92,28 @@ EXPORT BOOL WINAPI Shell_NotifyIconA(DWORD dwMessage, const NOTIFYICONDATAA *lpD
 	pthread_mutex_unlock(&tray_lock);
 	return result;
 }
+
+/*
+ * shell32's icons: there is no shell here to draw file and stock icons, so none is handed out
+ * (no icon extracted, no file info); the program then shows its own application icon.
+ */
+EXPORT UINT WINAPI ExtractIconExA(const char *lpszFile, int nIconIndex, HICON *phiconLarge, HICON *phiconSmall, UINT nIcons)
+{
+	(void)lpszFile;
+	(void)nIconIndex;
+	if (phiconLarge != NULL && nIcons > 0)
+		phiconLarge[0] = NULL;
+	if (phiconSmall != NULL && nIcons > 0)
+		phiconSmall[0] = NULL;
+	return 0;
+}
+
+EXPORT UINT_PTR WINAPI SHGetFileInfoA(const char *pszPath, DWORD dwFileAttributes, void *psfi, UINT cbFileInfo, UINT uFlags)
+{
+	(void)pszPath;
+	(void)dwFileAttributes;
+	(void)uFlags;
+	if (psfi != NULL)
+		memset(psfi, 0, cbFileInfo);
+	return 0;
+}
