@@ -210,9 +210,15 @@ public class Msg_UserCredentials
 
 	public string HostFolderName;
 
+	/// <summary>
+	/// The GUID of the host the client logs in to, sent in the session login.
+	/// </summary>
+	public string pRemoteHostGUID;
+
 	public Msg_UserCredentials()
 	{
 		HostFolderName = string.Empty;
+		pRemoteHostGUID = string.Empty;
 		AuthResultsMsg = string.Empty;
 		Port = string.Empty;
 		Address = string.Empty;
@@ -235,6 +241,11 @@ public class Msg_UserCredentials
 		}
 	}
 	public uint SessionId;
+
+	public Msg_UserCredentials Clone()
+	{
+		return (Msg_UserCredentials)MemberwiseClone();
+	}
 }
 
 [Serializable]

@@ -76,6 +76,14 @@ public class SessionInfo
 	public QDateTime m_SessionEndTimeUtc;
 
 	public long m_RawDataTransferBytes;
+
+	/// <summary>
+	/// A session id as the token text traces and logs show, eight hex digits.
+	/// </summary>
+	public static string GetSessionTokenStr(uint SessionId)
+	{
+		return SessionId.ToString("X8");
+	}
 }
 
 [Serializable]

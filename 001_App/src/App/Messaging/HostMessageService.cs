@@ -417,7 +417,7 @@ namespace App.Messaging
 					{
 						// Check the passphrase
 
-						if ( 0 != String.Compare( RequestMessage.GetSessionAck( false ).pSecretPhrase, "PASSPHRASE_PLACEHOLDER" ) )
+						if ( 0 != String.Compare( RequestMessage.GetSessionAck( false ).pSecretPhrase, Message2.SessionPassPhrase ) )
 						{
 							Debug.Assert( false, "HostMsgSvc::HostCmdAuthenticate()" );
 							throw new MyAppException( 5007, "HostCmdAuthenticate(): Invalid passphrase.");
@@ -428,7 +428,7 @@ namespace App.Messaging
 						phraseInfo = new SecretPhraseInfo();
 						RequestMessage.ReadAckText( phraseInfo );
 
-						passPhrase = "PASSPHRASE_PLACEHOLDER";
+						passPhrase = Message2.SessionPassPhrase;
 						if ( 0 != String.Compare( phraseInfo.Phrase, passPhrase ) )
 						{
 							Debug.Assert( false, "HostMsgSvc::HostCmdAuthenticate()" );

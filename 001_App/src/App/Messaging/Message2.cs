@@ -929,12 +929,12 @@ internal partial class Message2
             if( encryptedAuthentication )
             {
                 Msg_Authenticate secureMsg = new Msg_Authenticate();
-                secureMsg.pSecretPhrase = "<secret-phrase>";
+                secureMsg.pSecretPhrase = SessionPassPhrase;
                 SerializeBody( "Msg_Authenticate", secureMsg );
             }
             else
             {
-                byte[] sessionMsg = Module.Serialize( "<secret-phrase>" );
+                byte[] sessionMsg = Module.Serialize( SessionPassPhrase );
                 Debug.Assert( sessionMsg.Length <= this.MaxPayloadSize, "CMsg::AuthMakeSessionAckMsg()" );
 
                 SetPayload( sessionMsg, 0, sessionMsg.Length );

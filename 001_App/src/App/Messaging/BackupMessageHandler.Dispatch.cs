@@ -1,0 +1,7 @@
+namespace App.Messaging
+{
+    internal partial class BackupMessageHandler
+    {
+        protected override void CheckMessages() { }
+    }
+}
