@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace App.Messaging
 {
 	#region class ClientMessageService
-	internal class ClientMessageService
+	internal partial class ClientMessageService
 	{
 		#region public: Class Definitions
 
