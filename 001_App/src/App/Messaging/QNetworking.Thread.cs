@@ -124,20 +124,19 @@ namespace App.Messaging
 					{
 						continue;
 					}
-					int signaled;
-					if ( IsSending || !MsgOut.IsEmpty() )
+					if ( ReceiveState != ConnectionState.ConnState_Begin && ReceiveDoneEvent.WaitOne( 0, false ) )
 					{
-						signaled = WaitHandle.WaitAny( WaitHandles, 20, false );
+						// No read could start (MsgIn full or throttled), so the receive event is
+						// left set and would end any wait at once: pause instead.
+						Thread.Sleep( 10 );
+					}
+					else if ( IsSending || !MsgOut.IsEmpty() )
+					{
+						WaitHandle.WaitAny( WaitHandles, 20, false );
 					}
 					else
 					{
-						signaled = WaitHandle.WaitAny( SendWaitHandles, 250, false );
-					}
-					// With no read in flight (MsgIn full or throttled) the receive event is left
-					// set and wakes the wait at once, so pause instead.
-					if ( 2 == signaled && ReceiveState != ConnectionState.ConnState_Begin )
-					{
-						Thread.Sleep( 10 );
+						WaitHandle.WaitAny( SendWaitHandles, 250, false );
 					}
 				}
 			}
