@@ -39,36 +39,46 @@ namespace App.Messaging
 						return entry.Connection;
 					}
 				}
-				Connection connection = null;
-				if (!pConnId.IsLocal)
-				{
-					string address = pConnId.Host;
-					int port = Settings.CurrentSettings.HostSettings.HostPort;
-					int separator = address.LastIndexOf(':');
-					if (separator > 0)
-					{
-						port = int.Parse(address.Substring(separator + 1));
-						address = address.Substring(0, separator);
-					}
-					connection = new Connection(pConnId, null);
-					connection.ConnectTo(address, port);
-				}
-				ClientCommands session = ConnectionManager.AddConnection2(pConnId, connection);
-				try
-				{
-					session.OpenSession2();
-				}
-				catch (Exception)
-				{
-					ConnectionManager.EndConnection3(session);
-					throw;
-				}
-				return session;
 			}
 			finally
 			{
 				Monitor.Exit(ConnectionManager.SyncRoot);
 			}
+
+			// Connecting and logging in run outside the lock, so the listener of this same
+			// process can accept and serve the link meanwhile.
+			Connection connection = null;
+			if (!pConnId.IsLocal)
+			{
+				string address = pConnId.Host;
+				int port = Settings.CurrentSettings.HostSettings.HostPort;
+				int separator = address.LastIndexOf(':');
+				if (separator > 0)
+				{
+					port = int.Parse(address.Substring(separator + 1));
+					address = address.Substring(0, separator);
+				}
+				connection = new Connection(pConnId, null);
+				connection.ConnectTo(address, port);
+			}
+			ClientCommands session;
+			lock (ConnectionManager.SyncRoot)
+			{
+				session = ConnectionManager.AddConnection2(pConnId, connection);
+			}
+			try
+			{
+				session.OpenSession2();
+			}
+			catch (Exception)
+			{
+				lock (ConnectionManager.SyncRoot)
+				{
+					ConnectionManager.EndConnection3(session);
+				}
+				throw;
+			}
+			return session;
 		}
 
 		/// <summary>
