@@ -169,10 +169,19 @@ namespace App.Messaging
 			{
 				if ( null == PeerCapabilities )
 				{
-					byte[] bytes = new byte[ msgSize ];
-					MsgIn.Read( bytes, msgSize, false, 0 );
-					CurrentMessage.FromBytes( bytes );
-					SetPeerCapabilities( CurrentMessage );
+					// Read under the queue lock: without a command-response queue the host
+					// service takes messages from MsgIn itself.
+					lock ( MsgIn.SyncRoot )
+					{
+						msgSize = MsgIn.GetMsgSize();
+						if ( msgSize > 0 )
+						{
+							byte[] bytes = new byte[ msgSize ];
+							MsgIn.Read( bytes, msgSize, false, 0 );
+							CurrentMessage.FromBytes( bytes );
+							SetPeerCapabilities( CurrentMessage );
+						}
+					}
 				}
 				if ( !HasCmdResponse )
 				{
