@@ -32,8 +32,8 @@ namespace App.Messaging
 
         /// <summary>
         /// Handles every complete message waiting for the host. Session commands go to the
-        /// authentication exchange; a remote peer gets nothing else served before it has passed
-        /// it, and the session ends. Each command gets its reply from its handler.
+        /// authentication exchange; a remote peer gets nothing else served before the session is
+        /// established, and the session ends. Each command gets its reply from its handler.
         /// </summary>
         protected override void CheckMessages()
         {
@@ -46,7 +46,7 @@ namespace App.Messaging
                     this.HandleAuthCommand();
                     continue;
                 }
-                if (!this.IsLocalConnection && this.SessionState != Job.Svc_Serving)
+                if (!this.IsLocalConnection && !this.IsSessionEstablished)
                 {
                     MyAppException authException = new MyAppException(5002, "Remote user authentication failure.");
                     this.SendMessage(this.ResponseMessage.MakeErrorFrom(authException));
@@ -118,6 +118,18 @@ namespace App.Messaging
                         this.SendMessage(this.ResponseMessage.MakeErrorFrom(new MyAppException(9002, string.Format("{0}Unknown command {1}.", this.HostErrorPrefix, Message2.CmdString(cmd)))));
                         break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// A host session past authentication, or, on a client's own link, the client session.
+        /// </summary>
+        private bool IsSessionEstablished
+        {
+            get
+            {
+                Job state = this.SessionState;
+                return state == Job.Svc_Serving || state == Job.Active || state == Job.JS_BR_Running;
             }
         }
 
