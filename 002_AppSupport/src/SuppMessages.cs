@@ -218,6 +218,11 @@ public class Msg_UserCredentials
 	public string HostFolderName;
 	public string pRemoteHostGUID;
 
+	/// <summary>
+	/// The GUID of the host the client logs in to, sent in the session login.
+	/// </summary>
+	public string pRemoteHostGUID;
+
 	public Msg_UserCredentials()
 	{
 		HostFolderName = string.Empty;
