@@ -216,7 +216,6 @@ public class Msg_UserCredentials
 	public string AuthResultsMsg;
 
 	public string HostFolderName;
-	public string pRemoteHostGUID;
 
 	/// <summary>
 	/// The GUID of the host the client logs in to, sent in the session login.
