@@ -276,7 +276,7 @@ namespace App.Messaging
                         // foreach item in folder set add file set
                         for( i=0; i<Profile.SrcFiles.FileSet.ItemCount; i++ ){
 
-                            pFolderItem=Profile.SrcFiles.FileSet[i];
+                            pFolderItem=Profile.SrcFiles.FileSet.get_Item(i);
                             SaveFile( pFolderItem );
                         }
 
@@ -679,7 +679,7 @@ namespace App.Messaging
                 if( 0<Profile.SrcFiles.FileSet.ItemCount ){
 
                     do{
-                        zw=Profile.SrcFiles.FileSet[i].FolderName;
+                        zw=Profile.SrcFiles.FileSet.get_Item(i).FolderName;
 
                         // get dropped root, and seek index
                         if( System.String.Compare( zw, 0, pFileName, 0, zw.Length, true )==0 ){

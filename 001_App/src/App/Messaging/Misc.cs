@@ -160,7 +160,7 @@ namespace App.Messaging
         BKM_GetFile = 130,
         BKM_ViewArchive = 129,
         BKM_ViewOpen = 128,
-        ErrorCode97 = 97,
+        BKM_GetFileStatus = 97,             // client GetHostFileStatus -> host HostCmdGetFileStatus2
         Client_Heartbeat3 = 96,
         BKM_SaveSessionShutdown = 95,
         SaveSessionComplete = BKM_SaveSessionShutdown,
