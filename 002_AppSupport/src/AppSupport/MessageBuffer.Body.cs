@@ -36,10 +36,34 @@ namespace AppSupport
 			this.WriteBody(body, body.Length);
 		}
 
+		// The body types of the keys; a body under any other name is read as the class so named.
+		private static readonly System.Collections.Hashtable s_BodyTypes = new System.Collections.Hashtable
+		{
+			{ StringTable.FileStatusKey(), typeof(Msg_FileStatus) },
+			{ StringTable.DecodeText1002Len40(), typeof(MsgStruct_FileStatus) },
+			{ StringTable.ArchiveStatusKey(), typeof(Msg_ArchiveStatus) },
+			{ StringTable.LegacyArchiveStatusKey(), typeof(MsgStruct_ArchiveStatus) },
+			{ StringTable.ErrorKey(), typeof(MsgStruct_Error) },
+			{ StringTable.HeartbeatKey(), typeof(Msg_Heartbeat) },
+			{ StringTable.HostedUserKey(), typeof(Msg_HostedUser) },
+			{ StringTable.LicenseRequestKey(), typeof(Msg_LicenseRequest) },
+			{ StringTable.HostInfoKey(), typeof(Msg_HostInfo) },
+			{ StringTable.RemoteHostKey(), typeof(Msg_RemoteHost) },
+			{ StringTable.UserCredentialsKey(), typeof(Msg_UserCredentials) },
+			{ StringTable.LicenseInfoKey(), typeof(Msg_LicenseInfo) },
+			{ StringTable.MachineInfoKey(), typeof(Msg_MachineInfo) },
+			{ StringTable.JobStatusKey(), typeof(Msg_JobStatus) },
+			{ StringTable.VersionInfoKey(), typeof(Msg_VersionInfo) },
+			{ StringTable.BackupStatsKey(), typeof(Msg_BackupStats) }
+		};
+
 		protected object Deserialize(string id)
 		{
 			byte[] body = this.ReadBody();
-			return Message2.FromXmlBytes(id, body, 0, body.Length);
+			Type type = (Type)s_BodyTypes[id];
+			if (type == null)
+				return Message2.FromXmlBytes(id, body, 0, body.Length);
+			return Message2.FromXmlBytes(type, id, body, 0, body.Length);
 		}
 	}
 }

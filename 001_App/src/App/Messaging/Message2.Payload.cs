@@ -65,6 +65,11 @@ namespace App.Messaging
 			{
 				throw new InvalidOperationException( string.Format( "No message body type {0}.", xmlTag ) );
 			}
+			return FromXmlBytes( type, xmlTag, bytes, ofst, len );
+		}
+
+		public static object FromXmlBytes( Type type, string xmlTag, byte[] bytes, int ofst, int len )
+		{
 			XmlSerializer serializer = GetSerializer( type, xmlTag );
 			using ( MemoryStream ms = new MemoryStream( bytes, ofst, len, false ) )
 			{
