@@ -52,6 +52,10 @@ public class CFileCalc : JobThread
 
 			itemList.Add( pFolderItem );
 			Id = pFolderItem.Id;
+
+			// The first item starts the calculation job, which then keeps every item current.
+			if( Ready )
+				StartJob2();
 		}
 
 		Monitor.Exit( itemList );
@@ -245,8 +249,27 @@ public class CFileCalc : JobThread
 	}
 
 
+	/// <summary>
+	/// Keeps the folder items current: each stale one is calculated again, and the list is
+	/// looked at again every second, until the job is canceled.
+	/// </summary>
 	protected override void JobHandler()
 	{
+		while( !CancelRequest )
+		{
+			Monitor.Enter( itemList );
+			FolderItem[]	items = (FolderItem[]) itemList.ToArray( typeof( FolderItem ) );
+			Monitor.Exit( itemList );
+
+			foreach( FolderItem FI in items )
+			{
+				if( CancelRequest )
+					break;
+				if( FI.IsStale )
+					FI.Recalc();
+			}
+			Thread.Sleep( 1000 );
+		}
 	}
 
 
