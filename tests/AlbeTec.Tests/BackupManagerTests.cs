@@ -12,20 +12,28 @@ namespace AlbeTec.Tests
 {
     /// <summary>
     /// One manager for the tests below, set up as the main window does. It needs a stored sign-in
-    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens.
+    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens: the stand-in's
+    /// fixture starts it, loads the settings pointing at it and signs in as its owner account.
     /// </summary>
-    public class ManagerFixture
+    public sealed class ManagerFixture : IDisposable
     {
         internal BackupManager Manager;
         public string Folder;
+        readonly DirectoryServerFixture Server;
 
         public ManagerFixture()
         {
             AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
-            Settings.Load(string.Empty);
+            Server = new DirectoryServerFixture();
             Manager = new BackupManager(800);
             Folder = Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Folder);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(Folder, true);
         }
 
         /// <summary>

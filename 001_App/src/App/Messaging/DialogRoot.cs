@@ -298,7 +298,7 @@ namespace App.Messaging
 					AppDataFolderPath = CPath.ConcatPath(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), AppName, true);
 					break;
 			}
-			FileIoManager.EnsureDirectory(AppDataFolderPath);
+			FileIoManager.CreateDirectory(AppDataFolderPath);
 		}
 
 		public static string AppDataFolder
