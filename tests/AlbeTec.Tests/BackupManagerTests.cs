@@ -25,6 +25,8 @@ namespace AlbeTec.Tests
         {
             AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
             Server = new DirectoryServerFixture();
+            // No licence key is stored: the start's SetLicense leaves the unlicensed edition.
+            License.ClearCurrentLicense();
             Manager = new BackupManager(800);
             Folder = Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Folder);
@@ -34,6 +36,9 @@ namespace AlbeTec.Tests
         {
             Server.Dispose();
             Directory.Delete(Folder, true);
+            // Deleting a profile keeps its run history (.tsh).
+            foreach (string left in Directory.GetFiles(AppEnvironment.AppDataFolder, Path.GetFileName(Folder) + "-*"))
+                File.Delete(left);
         }
 
         /// <summary>
@@ -57,11 +62,10 @@ namespace AlbeTec.Tests
         }
     }
 
-    [CollectionDefinition("Manager")]
-    public class ManagerCollection : ICollectionFixture<ManagerFixture> { }
-
-    [Collection("Manager")]
-    public class BackupManagerTests
+    // The manager replaces the directory client and the settings that the other tests of the
+    // "Settings" collection use, so it runs in that collection, not beside it.
+    [Collection("Settings")]
+    public class BackupManagerTests : IClassFixture<ManagerFixture>
     {
         readonly ManagerFixture Fx;
 
@@ -182,6 +186,10 @@ namespace AlbeTec.Tests
         [Fact]
         public void QueuedDriveKeyStartsTheProfileWhoseTaggedDestinationIsOnIt()
         {
+            // Two profiles need an edition that keeps several (the unlicensed one keeps only the
+            // last saved); no key can be made here, so the edition is set as LicenseTests do.
+            Edition edition = Edition2.EditionCode;
+            Edition2.EditionCode = Edition.Professional;
             BackupProfile p = Fx.NewProfile("media");
             p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
             BackupProfile tagged = Fx.Manager.SaveProfile(p);
@@ -204,6 +212,7 @@ namespace AlbeTec.Tests
             {
                 Fx.Manager.RemoveBackupProfile(tagged.ProfileGuid);
                 Fx.Manager.RemoveBackupProfile(untagged.ProfileGuid);
+                Edition2.EditionCode = edition;
             }
         }
 
