@@ -12,20 +12,33 @@ namespace AlbeTec.Tests
 {
     /// <summary>
     /// One manager for the tests below, set up as the main window does. It needs a stored sign-in
-    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens.
+    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens: the stand-in's
+    /// fixture starts it, loads the settings pointing at it and signs in as its owner account.
     /// </summary>
-    public class ManagerFixture
+    public sealed class ManagerFixture : IDisposable
     {
         internal BackupManager Manager;
         public string Folder;
+        readonly DirectoryServerFixture Server;
 
         public ManagerFixture()
         {
             AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
-            Settings.Load(string.Empty);
+            Server = new DirectoryServerFixture();
+            // No licence key is stored: the start's SetLicense leaves the unlicensed edition.
+            License.ClearCurrentLicense();
             Manager = new BackupManager(800);
             Folder = Path.Combine(Path.GetTempPath(), "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             Directory.CreateDirectory(Folder);
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+            Directory.Delete(Folder, true);
+            // Deleting a profile keeps its run history (.tsh).
+            foreach (string left in Directory.GetFiles(AppEnvironment.AppDataFolder, Path.GetFileName(Folder) + "-*"))
+                File.Delete(left);
         }
 
         /// <summary>
@@ -49,11 +62,10 @@ namespace AlbeTec.Tests
         }
     }
 
-    [CollectionDefinition("Manager")]
-    public class ManagerCollection : ICollectionFixture<ManagerFixture> { }
-
-    [Collection("Manager")]
-    public class BackupManagerTests
+    // The manager replaces the directory client and the settings that the other tests of the
+    // "Settings" collection use, so it runs in that collection, not beside it.
+    [Collection("Settings")]
+    public class BackupManagerTests : IClassFixture<ManagerFixture>
     {
         readonly ManagerFixture Fx;
 
@@ -174,6 +186,10 @@ namespace AlbeTec.Tests
         [Fact]
         public void QueuedDriveKeyStartsTheProfileWhoseTaggedDestinationIsOnIt()
         {
+            // Two profiles need an edition that keeps several (the unlicensed one keeps only the
+            // last saved); no key can be made here, so the edition is set as LicenseTests do.
+            Edition edition = Edition2.EditionCode;
+            Edition2.EditionCode = Edition.Professional;
             BackupProfile p = Fx.NewProfile("media");
             p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
             BackupProfile tagged = Fx.Manager.SaveProfile(p);
@@ -196,6 +212,7 @@ namespace AlbeTec.Tests
             {
                 Fx.Manager.RemoveBackupProfile(tagged.ProfileGuid);
                 Fx.Manager.RemoveBackupProfile(untagged.ProfileGuid);
+                Edition2.EditionCode = edition;
             }
         }
 
