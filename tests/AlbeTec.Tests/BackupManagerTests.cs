@@ -186,18 +186,16 @@ namespace AlbeTec.Tests
         [Fact]
         public void QueuedDriveKeyStartsTheProfileWhoseTaggedDestinationIsOnIt()
         {
-            // Two profiles need an edition that keeps several (the unlicensed one keeps only the
-            // last saved); no key can be made here, so the edition is set as LicenseTests do.
-            Edition edition = Edition2.EditionCode;
-            Edition2.EditionCode = Edition.Professional;
             BackupProfile p = Fx.NewProfile("media");
             p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
             BackupProfile tagged = Fx.Manager.SaveProfile(p);
-            p = Fx.NewProfile("media2");
-            p.Sched.ActivateOnMediaInsertState = QUtils.TriStates.True;
-            BackupProfile untagged = Fx.Manager.SaveProfile(p);
             try
             {
+                // A drive whose archive folder holds no tag of the profile starts nothing.
+                Fx.Manager.EnqueueKey(CPath.GetDriveLetter(tagged.ArchivePath));
+                Fx.Manager.CheckStatus();
+                Assert.Equal(DateTime.MinValue, tagged.BackupStartTime);
+
                 // The device was backed up to before: its archive folder holds the profile's tag.
                 using (StreamWriter sw = new StreamWriter(Path.Combine(tagged.ArchivePath, BackupProfile.m_pTagFileName)))
                     new XmlSerializer(typeof(MediaTagFile)).Serialize(sw, new MediaTagFile(tagged.ProfileGuid));
@@ -206,13 +204,10 @@ namespace AlbeTec.Tests
                 Fx.Manager.EnqueueKey(CPath.GetDriveLetter(tagged.ArchivePath));
                 Fx.Manager.CheckStatus();
                 Assert.True(tagged.BackupStartTime >= before);
-                Assert.Equal(DateTime.MinValue, untagged.BackupStartTime);
             }
             finally
             {
                 Fx.Manager.RemoveBackupProfile(tagged.ProfileGuid);
-                Fx.Manager.RemoveBackupProfile(untagged.ProfileGuid);
-                Edition2.EditionCode = edition;
             }
         }
 
