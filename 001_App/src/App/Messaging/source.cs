@@ -294,7 +294,10 @@ public class BwDay {
 	}
 	public BwDay() {
 		Initialize();
-		intervals.Add(new BwInterval());
+		// A single interval for the whole day, as the Intervals setter makes of an empty list.
+		BwInterval b = new BwInterval();
+		b.DurationSec = BwInterval.m_MaxDurationSec;
+		intervals.Add(b);
 	}
 	public string Dump() {
 		int b;
