@@ -1,9 +1,11 @@
+using System.IO;
 using System.Windows.Forms;
 using App.Messaging;
 using Xunit;
 
 namespace AlbeTec.Tests
 {
+    [Collection("Settings")]
     public class SettingsWindowTests
     {
         internal class Window : SettingsWindow
@@ -18,6 +20,8 @@ namespace AlbeTec.Tests
         [Fact]
         public void Ok_SavesTheChangedSetting_Cancel_KeepsTheOldOne()
         {
+            // The program loads its settings at start (MainWdw.Initialize) before any window opens.
+            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-window.xml"));
             bool old = Settings.LoadCopy().HideWhenMinimized;
             try
             {
