@@ -6,6 +6,7 @@ using Xunit;
 
 namespace AlbeTec.Tests
 {
+    [Collection("Settings")]
     public class BackupWizardTests
     {
         /// <summary>
@@ -43,6 +44,10 @@ namespace AlbeTec.Tests
             string src = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             string dest = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
             File.WriteAllText(Path.Combine(src, "a.txt"), "some data");
+            // The program loads its settings at start (MainWdw.Initialize); a profile reads them.
+            string settings = Path.Combine(Path.GetTempPath(), "albetec-settings-wizard.xml");
+            File.Delete(settings);
+            Settings.Load(settings);
             try
             {
                 // Any message box on the way (free space, temp space) is answered and makes the test fail.
