@@ -6,6 +6,7 @@ using Xunit;
 
 namespace AlbeTec.Tests
 {
+    [Collection("Settings")]
     public class RestoreExportTests
     {
         /// <summary>
@@ -31,6 +32,8 @@ namespace AlbeTec.Tests
         [Fact]
         public void Export_WritesTheHeaderAndOneRowPerArchivedFile()
         {
+            // The program loads its settings at start, before any profile is made.
+            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-export.xml"));
             var profile = new BackupProfile();
             profile.m_pArchiveTree = new CArchive();
             var archived = new DateTime(2020, 5, 1, 10, 0, 0, DateTimeKind.Utc);
