@@ -15,7 +15,7 @@ using App.Messaging;
 /// </summary>
 public class CFileCalc : JobThread
 {
-	protected ArrayList		itemList;
+	protected ArrayList		itemList = new ArrayList();
 
 
 	/// <summary>

@@ -5,8 +5,16 @@ using Xunit;
 
 namespace AlbeTec.Tests
 {
+    [Collection("Settings")]
     public class FileIoManagerTests
     {
+        // The program loads its settings before anything else (MainWdw.Initialize); these are
+        // the defaults, from a file that does not exist.
+        public FileIoManagerTests()
+        {
+            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
+        }
+
         static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "fileio-" + Guid.NewGuid().ToString("N"));

@@ -13,8 +13,16 @@ namespace AlbeTec.Tests
     /// profile's own archive controller, and a session over TCP between this process's host
     /// listener and a client from the ConnectionManager.
     /// </summary>
+    [Collection("Settings")]
     public class MessageStackTests
     {
+        // The program loads its settings before anything else (MainWdw.Initialize); these are
+        // the defaults, from a file that does not exist.
+        public MessageStackTests()
+        {
+            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
+        }
+
         static string NewDir(string name)
         {
             string dir = Path.Combine(Path.GetTempPath(), "albetec-" + name + "-" + Guid.NewGuid().ToString("N"));

@@ -6,8 +6,16 @@ using Xunit;
 
 namespace AlbeTec.Tests
 {
+    [Collection("Settings")]
     public class PurgeConfirmTests
     {
+        // The program loads its settings before anything else (MainWdw.Initialize); these are
+        // the defaults, from a file that does not exist.
+        public PurgeConfirmTests()
+        {
+            Settings.Load(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
+        }
+
         /// <summary>
         /// Runs ClientCommands' purge step over an archive of two old files with confirmation on.
         /// The MsgDlg it shows modally is answered by the test through its own buttons.
