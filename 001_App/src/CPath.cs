@@ -913,7 +913,8 @@ public partial class CPath
     /// <summary>
     /// The reverse of MakeAlbeTecPath with SetDrive: "E_\image.gif" with suffix "_" gives
     /// "E:\image.gif". A first part that is not a letter followed by the suffix was a UNC path:
-    /// "server\Data\image.gif" gives "\\server\Data\image.gif".
+    /// "server\Data\image.gif" gives "\\server\Data\image.gif"; where paths have no drives it
+    /// was rooted at '/': "data/image.gif" gives "/data/image.gif".
     /// </summary>
     public static String MakeClientPath(String pArchivePath, String pDriveSuffix)
     {
@@ -925,6 +926,8 @@ public partial class CPath
             && Char.IsLetter(FirstPart[0])
             && 0 == String.Compare(FirstPart, 1, pDriveSuffix, 0, pDriveSuffix.Length, true) )
             Val = Char.ToUpper(FirstPart[0]) + ":" + pArchivePath.Substring(FirstPart.Length);
+        else if ( Path.DirectorySeparatorChar == '/' )
+            Val = "/" + pArchivePath;
         else
             Val = @"\\" + pArchivePath;
 
@@ -975,8 +978,11 @@ public partial class CPath
         String  Val;
 
         // "e:\image.gif" with SetDrive and suffix "_" gives "E_\image.gif". Without SetDrive it
-        // gives "\image.gif". The input must be in "x:\" form.
-        if ( false == IsUncPath(pFileName) )
+        // gives "\image.gif". The input must be in "x:\" form, or rooted at '/' where there are
+        // no drives: "/data/image.gif" gives "data/image.gif" either way.
+        if ( pFileName[0] == '/' && false == IsUncPath(pFileName) )
+            Val = pFileName.Substring(1);
+        else if ( false == IsUncPath(pFileName) )
         {
             int Len;
             char        Letter;

@@ -30,6 +30,15 @@ namespace AlbeTec.Tests
             return dir;
         }
 
+        // The program skips sources in the system temp folder (ClientCommands.IsFolderAllowed), so
+        // the source folder lies beside the test assembly.
+        static string NewSourceDir()
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "albetec-src-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
         static string[] MakeSource(string dir)
         {
             string sub = Path.Combine(dir, "sub");
@@ -84,7 +93,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void LocalArchive_BacksUpVersionsViewsAndRestores()
         {
-            string src = NewDir("src"), dest = NewDir("dest"), restore = NewDir("restore");
+            string src = NewSourceDir(), dest = NewDir("dest"), restore = NewDir("restore");
             string[] files = MakeSource(src);
             BackupProfile profile = LocalProfile(src, dest);
 
@@ -117,7 +126,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void RemoteSession_OverTcp_LogsInAndRestoresFromTheHostArchive()
         {
-            string src = NewDir("src"), hosted = NewDir("hosted"), restore = NewDir("restore");
+            string src = NewSourceDir(), hosted = NewDir("hosted"), restore = NewDir("restore");
             string[] files = MakeSource(src);
             Settings.CurrentSettings.HostSettings.HostedArchivePath = hosted;
             Settings.CurrentSettings.HostSettings.ArchiveType = CHostSettings.GetArchiveTypeStr(ArchiveTypes.Native);

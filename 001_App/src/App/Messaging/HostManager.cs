@@ -295,8 +295,12 @@ namespace App.Messaging
 		public static string GetHostedArchivePath2(Msg_UserCredentials credentials)
 		{
 			string hostFolderName = credentials.HostFolderName;
-			Debug.Assert(hostFolderName != null, "HostMgr::GetHostedArchivePath()");
-			Debug.Assert(hostFolderName.Length > 0, "HostMgr::GetHostedArchivePath()");
+			// The current user comes with no host folder (GetHostCredentials); its archive is the
+			// hosted archive folder itself.
+			if (string.IsNullOrEmpty(hostFolderName))
+			{
+				return Settings.HostedArchiveFolder;
+			}
 			Debug.Assert(hostFolderName[0] != '\\', "HostMgr::GetHostedArchivePath()");
 			return string.Format("{0}\\{1}", Settings.HostedArchiveFolder, hostFolderName);
 		}
