@@ -13,11 +13,28 @@ namespace AlbeTec.Tests
     /// profile's own archive controller, and a session over TCP between this process's host
     /// listener and a client from the ConnectionManager.
     /// </summary>
+    [Collection("Settings")]
     public class MessageStackTests
     {
+        // The program loads its settings before anything else (MainWdw.Initialize); these are
+        // the defaults, from a file that does not exist.
+        public MessageStackTests()
+        {
+            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
+        }
+
         static string NewDir(string name)
         {
             string dir = Path.Combine(Path.GetTempPath(), "albetec-" + name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        // The program skips sources in the system temp folder (ClientCommands.IsFolderAllowed), so
+        // the source folder lies beside the test assembly.
+        static string NewSourceDir()
+        {
+            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "albetec-src-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
@@ -76,7 +93,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void LocalArchive_BacksUpVersionsViewsAndRestores()
         {
-            string src = NewDir("src"), dest = NewDir("dest"), restore = NewDir("restore");
+            string src = NewSourceDir(), dest = NewDir("dest"), restore = NewDir("restore");
             string[] files = MakeSource(src);
             BackupProfile profile = LocalProfile(src, dest);
 
@@ -109,7 +126,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void RemoteSession_OverTcp_LogsInAndRestoresFromTheHostArchive()
         {
-            string src = NewDir("src"), hosted = NewDir("hosted"), restore = NewDir("restore");
+            string src = NewSourceDir(), hosted = NewDir("hosted"), restore = NewDir("restore");
             string[] files = MakeSource(src);
             Settings.CurrentSettings.HostSettings.HostedArchivePath = hosted;
             Settings.CurrentSettings.HostSettings.ArchiveType = CHostSettings.GetArchiveTypeStr(ArchiveTypes.Native);
