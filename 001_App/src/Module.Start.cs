@@ -12,7 +12,7 @@ internal partial class Module
 	private const int SW_SHOWNORMAL = 1;
 
 	[STAThread]
-	static unsafe void Main(string[] args)
+	internal static unsafe void Main(string[] args)
 	{
 		HINSTANCE__* hInst = (HINSTANCE__*)Marshal.GetHINSTANCE(typeof(Module).Module).ToPointer();
 		// The command line without the program name, as WinMain gets it.

@@ -211,10 +211,12 @@ namespace AlbeTec
 				// re-raised.
 				if ( this.WindowState != FormWindowState.Normal )
 				{
+					// Restored before it is shown: shown minimized, its Resize (OnResize) would hide
+					// it to the tray again.
+					this.WindowState = FormWindowState.Normal;
+
 					this.Show();
 					this.BringToFront();
-
-					this.WindowState = FormWindowState.Normal;
 				}
 			}
 		}
@@ -2008,9 +2010,10 @@ namespace AlbeTec
 
 		protected void RestoreFromTray( object sender, System.EventArgs e )
 		{
+			// Restored before it is shown, as in ShowWindow.
+			this.WindowState = FormWindowState.Normal;
 			this.Show();
 			this.BringToFront();
-			this.WindowState = FormWindowState.Normal;
 		}
 
 		protected string DescribeMessage( ref Message pMsg )
@@ -2588,7 +2591,8 @@ namespace AlbeTec
 		{
 			try
 			{
-				Process.Start( "notepad.exe", TraceLog.LogFileName );
+				// Quoted, so the path reaches the editor as one argument with its separators.
+				Process.Start( "notepad.exe", string.Format( "\"{0}\"", TraceLog.LogFileName ) );
 			}
 			catch ( MyAppException )
 			{
@@ -2871,6 +2875,8 @@ namespace AlbeTec
 			if ( Win32Call.TrayIcon.Active )
 				Win32Call.TrayIcon.Tray.RemoveIcon();
 
+			// Application.Exit raises Closing on the open windows; the exit is already confirmed.
+			this.Closing -= new System.ComponentModel.CancelEventHandler( this.OnClosing );
 			Application.Exit();
 		}
 

@@ -1,0 +1,185 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using App.Messaging;
+using Xunit;
+
+namespace AlbeTec.Tests
+{
+    /// <summary>
+    /// The program's start sets the shared manager, tray icon and settings, so these tests run
+    /// alone.
+    /// </summary>
+    [CollectionDefinition("MainWindow", DisableParallelization = true)]
+    public class MainWindowCollection { }
+
+    [Collection("MainWindow")]
+    public class MainWindowTests
+    {
+        const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
+
+        /// <summary>
+        /// Starts the program through Main on a UI thread of its own, with a profile of the test's
+        /// own so that no new-profile wizard opens, cancels the sign-in the start asks for without a
+        /// stored account, hands the main window to the test once the message loop runs, and ends
+        /// the program as File, Exit does.
+        /// </summary>
+        static void Run(string[] args, Action<MainWdw> test)
+        {
+            AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
+            Settings.Load(string.Empty);
+            BackupProfile profile = new BackupProfile();
+            profile.Title = "i13-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            profile.IsLocalBackup = true;
+            profile.ArchivePath = Path.GetTempPath();
+            profile.IsManualBackup = true;
+            profile.Save(null);
+
+            // As in a new process: an earlier start's exit froze the manager (SetCurrentState Off).
+            typeof(BackupManager).GetField("m_bSleepFlag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            MainWdw.WindowHandle = IntPtr.Zero;
+            Thread ui = new Thread(() => Module.Main(args));
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            MainWdw wdw = null;
+            try
+            {
+                bool running = false;
+                for (int i = 0; i < 600 && !running; i++)
+                {
+                    Thread.Sleep(100);
+                    foreach (Form f in OpenForms())
+                    {
+                        if (f is LoginDlg && f.Modal && f.IsHandleCreated)
+                            f.BeginInvoke(new MethodInvoker(() => f.DialogResult = DialogResult.Cancel));
+                    }
+                    // The window's handle, which it keeps in WindowHandle (a hidden window is not
+                    // among the open forms).
+                    if (wdw == null && MainWdw.WindowHandle != IntPtr.Zero)
+                        wdw = (MainWdw)Control.FromHandle(MainWdw.WindowHandle);
+                    // In the message loop: past the constructor, no modal window open.
+                    if (wdw != null && wdw.IsHandleCreated)
+                    {
+                        IAsyncResult r = wdw.BeginInvoke(new Func<bool>(() => !HasModal()
+                            && !new StackTrace().ToString().Contains("MainWdw..ctor")));
+                        running = r.AsyncWaitHandle.WaitOne(2000) && (bool)wdw.EndInvoke(r);
+                    }
+                }
+                Assert.True(running, "the main window's message loop did not start");
+                test(wdw);
+            }
+            finally
+            {
+                if (wdw != null && ui.IsAlive)
+                    OnUi(wdw, () => typeof(MainWdw).GetMethod("TerminateApp2", Hidden).Invoke(wdw, null));
+                ui.Join(40000);
+                // Deleting a profile keeps its run history (.tsh).
+                foreach (string left in Directory.GetFiles(AppEnvironment.AppDataFolder, profile.Title + ".*"))
+                    File.Delete(left);
+            }
+        }
+
+        static void OnUi(MainWdw wdw, Action a)
+        {
+            wdw.Invoke(a);
+        }
+
+        static ArrayList OpenForms()
+        {
+            for (int i = 0; ; i++)
+            {
+                try { return new ArrayList(Application.OpenForms); }
+                catch (InvalidOperationException) when (i < 10) { Thread.Sleep(10); }
+            }
+        }
+
+        static bool HasModal()
+        {
+            foreach (Form f in OpenForms())
+                if (f.Modal && f.Visible)
+                    return true;
+            return false;
+        }
+
+        [Fact]
+        public void Main_WithH_StartsHidden_WithoutIt_Shown()
+        {
+            Run(new[] { "-h" }, wdw => OnUi(wdw, () =>
+            {
+                Assert.False(wdw.Visible);
+                // A double click on the tray icon brings it back.
+                Message dblclk = Message.Create(wdw.Handle, Win32Call.TrayIcon.m_CallbackMessage, IntPtr.Zero, new IntPtr(0x203));
+                typeof(MainWdw).GetMethod("WndProc", Hidden).Invoke(wdw, new object[] { dblclk });
+                Assert.True(wdw.Visible);
+            }));
+            Run(new string[0], wdw => OnUi(wdw, () => Assert.True(wdw.Visible)));
+        }
+
+        [Fact]
+        public void Disable_FromTheTrayMenuAndTheMenuItem_TogglesBackups()
+        {
+            Run(new string[0], wdw => OnUi(wdw, () =>
+            {
+                MenuItem disable = (MenuItem)typeof(MainWdw).GetField("m_pMnuDisable", Hidden).GetValue(wdw);
+                bool enabled = BackupProfile.BackupsEnabled;
+
+                // The tray popup's third item: command 900 + 2.
+                Message cmd = Message.Create(wdw.Handle, 0x111, new IntPtr(902), IntPtr.Zero);
+                typeof(MainWdw).GetMethod("WndProc", Hidden).Invoke(wdw, new object[] { cmd });
+                Assert.Equal(!enabled, BackupProfile.BackupsEnabled);
+                Assert.Equal(enabled ? "Enable" : "Disable", disable.Text);
+
+                disable.PerformClick();
+                Assert.Equal(enabled, BackupProfile.BackupsEnabled);
+                Assert.Equal(enabled ? "Disable" : "Enable", disable.Text);
+            }));
+        }
+
+        [Fact]
+        public void ArrivedDrive_IsTakenByTheRefreshThreadsCheckStatus()
+        {
+            Run(new string[0], wdw =>
+            {
+                Queue arrived = (Queue)typeof(BackupManager).GetField("m_hBackupProfileProcCodes", Hidden).GetValue(BackupManager.Manager2);
+                int queued = 0;
+                IntPtr volume = Marshal.AllocHGlobal(20);
+                try
+                {
+                    // DEV_BROADCAST_VOLUME for drive Q.
+                    Marshal.WriteInt32(volume, 0, 20);
+                    Marshal.WriteInt32(volume, 4, 2);
+                    Marshal.WriteInt32(volume, 8, 0);
+                    Marshal.WriteInt32(volume, 12, 1 << ('Q' - 'A'));
+                    Marshal.WriteInt16(volume, 16, 0);
+                    Message arrival = Message.Create(wdw.Handle, 0x219, new IntPtr(0x8000), volume);
+                    // The queue's lock holds CheckStatus off until the count is read.
+                    OnUi(wdw, () =>
+                    {
+                        lock (arrived.SyncRoot)
+                        {
+                            typeof(MainWdw).GetMethod("WndProc", Hidden).Invoke(wdw, new object[] { arrival });
+                            queued = arrived.Count;
+                        }
+                    });
+                }
+                finally
+                {
+                    Marshal.FreeHGlobal(volume);
+                }
+                Assert.Equal(1, queued);
+
+                for (int i = 0; i < 100 && arrived.Count > 0; i++)
+                    Thread.Sleep(100);
+                Assert.Empty(arrived);
+                foreach (BackupProfile p in BackupManager.Manager2.BackupProfiles)
+                    Assert.True(p.IsInitialized);
+            });
+        }
+    }
+}
