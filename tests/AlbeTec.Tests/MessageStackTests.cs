@@ -31,10 +31,10 @@ namespace AlbeTec.Tests
         }
 
         // The program skips sources in the system temp folder (ClientCommands.IsFolderAllowed), so
-        // the source folder lies beside the test assembly.
+        // the source folder lies in the user's home folder (a checkout may itself be under /tmp).
         static string NewSourceDir()
         {
-            string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "albetec-src-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "albetec-src-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
