@@ -2,12 +2,17 @@
  * Stand-in for Windows: the user32 entry points the program calls for its popup menu, its
  * windows and its icons. There is no Windows desktop here: menus keep their items, the window
  * calls keep the handles they are given and succeed, and a popup menu shows nothing, so no
- * command is chosen. See win32.h.
+ * command is chosen. The module's icon resources are the files <id>.ico beside this library,
+ * which LoadImageA hands out as icon handles of Mono's System.Drawing (libgdiplus bitmaps).
+ * See win32.h.
  */
 #define _GNU_SOURCE
 #include "win32.h"
 
+#include <dlfcn.h>
+#include <iconv.h>
 #include <pthread.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 
@@ -151,13 +156,120 @@ EXPORT BOOL WINAPI PostMessageA(HWND hWnd, UINT Msg, WPARAM wParam, LPARAM lPara
 	return TRUE;
 }
 
-/* The program has no Win32 resources here to load an image from. (Under Mono an icon handle is a
- * GDI+ bitmap of libgdiplus, so no handle can be made up either.) */
+#define IMAGE_ICON				1
+#define GDIP_OK					0
+#define GDIP_NOT_INITIALIZED	18
+
+/* The libgdiplus calls LoadImageA makes: Mono maps gdiplus to this library (/etc/mono/config). */
+static struct
+{
+	void *lib;
+	int (*Startup)(uintptr_t *token, const void *input, void *output);
+	int (*CreateBitmapFromFile)(const WCHAR *filename, void **bitmap);
+	int (*GetImageThumbnail)(void *image, UINT width, UINT height, void **thumb, void *abort, void *data);
+	int (*CreateHICONFromBitmap)(void *bitmap, HICON *hicon);
+	int (*DisposeImage)(void *image);
+} gdip;
+
+/* Binds the libgdiplus calls once; FALSE when the library or a call is missing. */
+static BOOL gdip_bind(void)
+{
+	void *lib;
+	pthread_mutex_lock(&user_lock);
+	if (gdip.lib != NULL || (lib = dlopen("libgdiplus.so.0", RTLD_NOW)) == NULL)
+	{
+		pthread_mutex_unlock(&user_lock);
+		return gdip.lib != NULL;
+	}
+	gdip.Startup = dlsym(lib, "GdiplusStartup");
+	gdip.CreateBitmapFromFile = dlsym(lib, "GdipCreateBitmapFromFile");
+	gdip.GetImageThumbnail = dlsym(lib, "GdipGetImageThumbnail");
+	gdip.CreateHICONFromBitmap = dlsym(lib, "GdipCreateHICONFromBitmap");
+	gdip.DisposeImage = dlsym(lib, "GdipDisposeImage");
+	if (gdip.Startup == NULL || gdip.CreateBitmapFromFile == NULL || gdip.GetImageThumbnail == NULL
+		|| gdip.CreateHICONFromBitmap == NULL || gdip.DisposeImage == NULL)
+	{
+		dlclose(lib);
+		pthread_mutex_unlock(&user_lock);
+		return FALSE;
+	}
+	gdip.lib = lib;
+	pthread_mutex_unlock(&user_lock);
+	return TRUE;
+}
+
+/* The icon resource id as a UTF-16 path to <id>.ico in this library's folder, or NULL. */
+static WCHAR *icon_path(UINT id)
+{
+	Dl_info info;
+	char path[4096];
+	const char *slash;
+	WCHAR *wpath;
+	char *in = path, *out;
+	size_t inleft, outleft;
+	iconv_t cd;
+	if (dladdr((void *)icon_path, &info) == 0 || info.dli_fname == NULL)
+		return NULL;
+	slash = strrchr(info.dli_fname, '/');
+	if (slash == NULL)
+		snprintf(path, sizeof(path), "%u.ico", id);
+	else
+		snprintf(path, sizeof(path), "%.*s/%u.ico", (int)(slash - info.dli_fname), info.dli_fname, id);
+	inleft = strlen(path);
+	outleft = (inleft + 1) * sizeof(WCHAR);
+	if ((wpath = calloc(inleft + 1, sizeof(WCHAR))) == NULL)
+		return NULL;
+	out = (char *)wpath;
+	if ((cd = iconv_open("UTF-16LE", "UTF-8")) == (iconv_t)-1)
+	{
+		free(wpath);
+		return NULL;
+	}
+	if (iconv(cd, &in, &inleft, &out, &outleft) == (size_t)-1)
+	{
+		free(wpath);
+		wpath = NULL;
+	}
+	iconv_close(cd);
+	return wpath;
+}
+
+/* Only the module's icons 1179 and 1180 (name is MAKEINTRESOURCE(id); hInst is ignored, since
+ * the module is the program): the file <id>.ico beside this library, scaled to cx x cy, as the
+ * icon handle Mono's System.Drawing makes and reads (Bitmap.GetHicon, Icon.FromHandle). */
 EXPORT HANDLE WINAPI LoadImageA(HINSTANCE hInst, const char *name, UINT type, int cx, int cy,
 	UINT fuLoad)
 {
-	win32_set_last_error(ERROR_RESOURCE_TYPE_NOT_FOUND);
-	return NULL;
+	UINT id = (UINT)(uintptr_t)name;
+	WCHAR *path;
+	void *image = NULL, *thumb = NULL;
+	HICON icon = NULL;
+	int status;
+	if (type != IMAGE_ICON || (uintptr_t)name > 0xFFFF || (id != 1179 && id != 1180) || cx <= 0
+		|| cy <= 0 || !gdip_bind() || (path = icon_path(id)) == NULL)
+	{
+		win32_set_last_error(ERROR_RESOURCE_TYPE_NOT_FOUND);
+		return NULL;
+	}
+	status = gdip.CreateBitmapFromFile(path, &image);
+	if (status == GDIP_NOT_INITIALIZED)
+	{
+		/* Mono's System.Drawing starts GDI+ on its first use; this call came before it. */
+		struct { UINT version; void *callback; BOOL noThread, noCodecs; } input = { 1, NULL, FALSE, FALSE };
+		uintptr_t token;
+		if (gdip.Startup(&token, &input, NULL) == GDIP_OK)
+			status = gdip.CreateBitmapFromFile(path, &image);
+	}
+	free(path);
+	if (status == GDIP_OK && gdip.GetImageThumbnail(image, cx, cy, &thumb, NULL, NULL) == GDIP_OK)
+		gdip.CreateHICONFromBitmap(thumb, &icon);
+	if (thumb != NULL)
+		gdip.DisposeImage(thumb);
+	if (image != NULL)
+		gdip.DisposeImage(image);
+	if (icon == NULL)
+		win32_set_last_error(ERROR_RESOURCE_TYPE_NOT_FOUND);
+	return icon;
 }
 
 /* The icon handles the program holds come from Mono's System.Drawing (a GDI+ bitmap of

@@ -122,6 +122,16 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
+        public void Start_LoadsTheModulesIcons_IntoTheTrayAndTheStatusBar()
+        {
+            Run(new string[0], wdw => OnUi(wdw, () =>
+            {
+                Assert.True(Win32Call.TrayIcon.Ready);
+                Assert.Equal(new System.Drawing.Size(16, 16), Win32Call.DSStsIcon.Main.GetIcon(ProcessingStage.stsPending).Size);
+            }));
+        }
+
+        [Fact]
         public void Disable_FromTheTrayMenuAndTheMenuItem_TogglesBackups()
         {
             Run(new string[0], wdw => OnUi(wdw, () =>
