@@ -273,7 +273,8 @@ EXPORT HANDLE WINAPI LoadImageA(HINSTANCE hInst, const char *name, UINT type, in
 }
 
 /* The icon handles the program holds come from Mono's System.Drawing (a GDI+ bitmap of
- * libgdiplus), which frees them when the Icon is disposed; so this frees nothing. */
+ * libgdiplus), which frees them when the Icon is disposed; so this frees nothing (those of
+ * LoadImageA, one a load, are kept). */
 EXPORT BOOL WINAPI DestroyIcon(HICON hIcon)
 {
 	if (hIcon == NULL)
