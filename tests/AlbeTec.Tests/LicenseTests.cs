@@ -60,5 +60,34 @@ namespace AlbeTec.Tests
                 Edition2.EditionCode = saved;
             }
         }
+    
+        class RawKey : License
+        {
+            // Decodes the fields of raw key bytes; nothing here makes or validates a key.
+            public RawKey(byte edition, ushort duration)
+            {
+                keyBytes = new byte[15];
+                keyBytes[8] = edition;
+                keyBytes[9] = (byte)duration;
+                keyBytes[10] = (byte)(duration >> 8);
+                Copy_RawTo_Data();
+            }
+        }
+
+        [Fact]
+        public void KeyBits_MapToTheEditionAndLicenceMethodThatEdition2GatesOn()
+        {
+            var pro = new RawKey(0x32, 0x1000 | 30);
+            Assert.Equal(Edition.Professional, pro.EditionCode);
+            Assert.Equal(3u, pro.FeatureCode);
+            Assert.Equal(LicenseMethodKind.Fixed, pro.LicenseMethod);
+            Assert.Equal(30u, pro.LicenseDuration);
+            Assert.True(Edition2.IsSupportedEdition(pro.EditionCode));
+
+            var host = new RawKey(0x08, 365);
+            Assert.Equal(Edition.EnterpriseHost, host.EditionCode);
+            Assert.Equal(LicenseMethodKind.Standard, host.LicenseMethod);
+            Assert.False(Edition2.IsSupportedEdition(new RawKey(0x05, 0).EditionCode));
+        }
     }
 }

@@ -106,5 +106,30 @@ namespace AlbeTec.Tests
             // Past the retry count the schedule goes back to its slots.
             Assert.Equal(nextSlot, daily.CalcNextSlot(lastStart, DateTime.MinValue, 3));
         }
+    
+        [Fact]
+        public void RunStates_SetTheNextTrigger_ASkippedRunAtOnce_ACompletedOneAtItsNextSlot()
+        {
+            Schedule daily = Make("Day");
+            var scheduler = new App.Messaging.BackupScheduler(o => 0);
+            scheduler.Schedule = daily;
+            try
+            {
+                DateTime start = DateTime.Now.AddDays(-1), end = start.AddMinutes(5);
+                DateTime slot = daily.CalcNextSlot(start, end, 0);
+                scheduler.SetSchedule2(BackupRunStates.RunComplete, start, end);
+                Assert.InRange((scheduler.ScheduleTime - slot).TotalSeconds, -1, 1);
+                scheduler.SetSchedule2(BackupRunStates.NoFilesFound, start, end);
+                Assert.InRange((scheduler.ScheduleTime - slot).TotalSeconds, -1, 1);
+
+                DateTime before = DateTime.Now;
+                scheduler.SetSchedule2(BackupRunStates.SkippedByUser, start, end);
+                Assert.True(scheduler.ScheduleTime >= before && scheduler.ScheduleTime <= DateTime.Now);
+            }
+            finally
+            {
+                scheduler.Stop3();
+            }
+        }
     }
 }
