@@ -19,7 +19,7 @@ namespace AlbeTec.Tests
     {
         internal BackupManager Manager;
         public string Folder;
-        readonly DirectoryServerFixture Server;
+        internal readonly DirectoryServerFixture Server;
 
         public ManagerFixture()
         {
@@ -211,19 +211,8 @@ namespace AlbeTec.Tests
             }
         }
 
-        /// <summary>
-        /// Puts version info into the cache the directory server fills.
-        /// </summary>
-        class DirectoryVersionInfo : HostManager
-        {
-            public static void Announce(Msg_VersionInfo pInfo)
-            {
-                VersionInfoCache = pInfo;
-            }
-        }
-
         [Fact]
-        public void AnnouncedUpdateIsDownloadedAndHandedOver()
+        public void UpdateAnnouncedByTheDirectoryServerIsDownloaded()
         {
             byte[] build = Encoding.ASCII.GetBytes("new build");
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -240,20 +229,25 @@ namespace AlbeTec.Tests
                 ctx.Response.Close();
             }, null);
 
-            Msg_VersionInfo info = new Msg_VersionInfo();
-            info.Action = 2;
-            info.pAppBuildStrNew = "9.0.0.1";
-            info.pDownloadUrl = "http://127.0.0.1:" + port + "/Setup.exe";
-            DirectoryVersionInfo.Announce(info);
+            // The stand-in announces version.txt's build; the sign-in's heartbeat tells when it
+            // was written, which the host manager's pass then fetches.
+            string version = Path.Combine(Fx.Server.DataFolder, "version.txt");
+            File.WriteAllText(version, "99.0.0.1\thttp://127.0.0.1:" + port + "/Setup.exe\n");
+            File.SetLastWriteTimeUtc(version, DateTime.UtcNow.AddMinutes(-1));
             try
             {
-                Fx.Manager.CheckStatus();
-                WaitFor(delegate { Fx.Manager.CheckStatus(); return Fx.Manager.UpdateFileName.Length > 0; });
+                Fx.Server.SignInAs(DirectoryServerFixture.Owner, DirectoryServerFixture.OwnerPassword);
+                WaitFor(delegate
+                {
+                    HostManager.CheckStatus2();
+                    Fx.Manager.CheckStatus();
+                    return Fx.Manager.UpdateFileName.Length > 0;
+                });
                 Assert.Equal(build, File.ReadAllBytes(Fx.Manager.UpdateFileName));
             }
             finally
             {
-                DirectoryVersionInfo.Announce(null);
+                File.Delete(version);
                 server.Stop();
             }
         }
