@@ -4,7 +4,7 @@ using Xunit;
 
 namespace AlbeTec.Tests
 {
-    [Collection("Edition")]
+    [Collection("Settings")]
     public class LicenseTests
     {
         [Fact]
