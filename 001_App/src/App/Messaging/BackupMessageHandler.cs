@@ -138,7 +138,9 @@ namespace App.Messaging
             Debug.Assert(num != 0, "CMsgHandler::AuthenticateUser()");
             if (!this.IsLocalConnection && (this.Credentials2.AuthResults == 1))
             {
-                string hostArchiveFolder = HostManager.GetHostedArchivePath2(this.Credentials2);
+                // The folder is passed with its separator, so a host folder name with a dot (an
+                // e-mail user name) is not taken for a file name's extension.
+                string hostArchiveFolder = CPath.SetBackslashSuffix(HostManager.GetHostedArchivePath2(this.Credentials2));
                 this.SetArchiveFolder2(hostArchiveFolder);
             }
             return this.Credentials2;
