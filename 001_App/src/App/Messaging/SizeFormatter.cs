@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
 namespace App.Messaging
@@ -126,18 +125,15 @@ namespace App.Messaging
 		}
 
 		/// <summary>
-		/// Reads count serialized strings one after another from the buffer, as the other
-		/// decrypted login payloads are read with Module.DeserializeMany.
+		/// Reads count serialized strings one after another from the buffer with
+		/// Module.DeserializeMany, as the other decrypted login payloads are read.
 		/// </summary>
 		public static string[] abm(byte[] buffer, int count)
 		{
+			object[] objects = Module.DeserializeMany(buffer, count);
 			string[] values = new string[count];
-			BinaryFormatter bf = new BinaryFormatter();
-			using (MemoryStream ms = new MemoryStream(buffer, false))
-			{
-				for (int i = 0; i < count; i++)
-					values[i] = (string)bf.Deserialize(ms);
-			}
+			for (int i = 0; i < count; i++)
+				values[i] = (string)objects[i];
 			return values;
 		}
 
