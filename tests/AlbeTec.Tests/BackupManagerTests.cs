@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Xml.Serialization;
 using App.Messaging;
@@ -208,47 +205,6 @@ namespace AlbeTec.Tests
             finally
             {
                 Fx.Manager.RemoveBackupProfile(tagged.ProfileGuid);
-            }
-        }
-
-        [Fact]
-        public void UpdateAnnouncedByTheDirectoryServerIsDownloaded()
-        {
-            byte[] build = Encoding.ASCII.GetBytes("new build");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            HttpListener server = new HttpListener();
-            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-            server.Start();
-            server.BeginGetContext(delegate (IAsyncResult ar)
-            {
-                HttpListenerContext ctx = server.EndGetContext(ar);
-                ctx.Response.OutputStream.Write(build, 0, build.Length);
-                ctx.Response.Close();
-            }, null);
-
-            // The stand-in announces version.txt's build; the sign-in's heartbeat tells when it
-            // was written, which the host manager's pass then fetches.
-            string version = Path.Combine(Fx.Server.DataFolder, "version.txt");
-            File.WriteAllText(version, "99.0.0.1\thttp://127.0.0.1:" + port + "/Setup.exe\n");
-            File.SetLastWriteTimeUtc(version, DateTime.UtcNow.AddMinutes(-1));
-            try
-            {
-                Fx.Server.SignInAs(DirectoryServerFixture.Owner, DirectoryServerFixture.OwnerPassword);
-                WaitFor(delegate
-                {
-                    HostManager.CheckStatus2();
-                    Fx.Manager.CheckStatus();
-                    return Fx.Manager.UpdateFileName.Length > 0;
-                });
-                Assert.Equal(build, File.ReadAllBytes(Fx.Manager.UpdateFileName));
-            }
-            finally
-            {
-                File.Delete(version);
-                server.Stop();
             }
         }
     }

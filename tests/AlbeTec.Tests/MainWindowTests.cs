@@ -2,8 +2,11 @@ using System;
 using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using App.Messaging;
@@ -105,6 +108,82 @@ namespace AlbeTec.Tests
                 if (f.Modal && f.Visible)
                     return true;
             return false;
+        }
+
+        /// <summary>
+        /// The program, started as a process of its own from a copy of its folder (a profile
+        /// there keeps its data in that folder), signs in to the directory stand-in with the
+        /// stored account, takes the build that the stand-in announces and hands it to the updater
+        /// stand-in beside it, which records it in TrueUpdater.log, and exits.
+        /// </summary>
+        [Fact]
+        public void UpdateAnnouncedByTheDirectoryServer_IsDownloadedAndHandedToTheUpdater()
+        {
+            byte[] build = Encoding.ASCII.GetBytes("new build");
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            HttpListener web = new HttpListener();
+            web.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            web.Start();
+            web.BeginGetContext(delegate (IAsyncResult ar)
+            {
+                HttpListenerContext ctx = web.EndGetContext(ar);
+                ctx.Response.OutputStream.Write(build, 0, build.Length);
+                ctx.Response.Close();
+            }, null);
+
+            AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
+            string user = RegistryHelper.GetValue("UserName"), hash = RegistryHelper.GetValue("_drowssap");
+            string app = Path.Combine(Path.GetTempPath(), "albetec-app-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(app);
+            Process program = null;
+            using (DirectoryServerFixture server = new DirectoryServerFixture())
+            {
+                try
+                {
+                    // The stand-in announces version.txt's build; the heartbeat tells when it was written.
+                    string version = Path.Combine(server.DataFolder, "version.txt");
+                    File.WriteAllText(version, "99.0.0.1\thttp://127.0.0.1:" + port + "/Setup.exe\n");
+                    File.SetLastWriteTimeUtc(version, DateTime.UtcNow.AddMinutes(-1));
+
+                    foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+                        File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
+                    BackupProfile profile = new BackupProfile();
+                    profile.Title = "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+                    profile.IsLocalBackup = true;
+                    profile.ArchivePath = Path.GetTempPath();
+                    profile.IsManualBackup = true;
+                    profile.Save(null);
+                    File.Move(Path.Combine(AppEnvironment.AppDataFolder, profile.Title + ".tsf"), Path.Combine(app, profile.Title + ".tsf"));
+                    int dsPort = Settings.CurrentSettings.DirectoryServerPort;
+                    Settings.Load(Path.Combine(app, "Settings.xml"));
+                    Settings.CurrentSettings.DirectoryServerPort = dsPort;
+                    Settings.CurrentSettings.RegistryMode = (int)RegistryStore.RegistryMode2.RM_User;
+                    Settings.CurrentSettings.Save();
+                    // The account that the sign-in dialog stores.
+                    RegistryHelper.SetValue(new QProperty("UserName", DirectoryServerFixture.Owner));
+                    RegistryHelper.SetValue(new QProperty("_drowssap", TestUser.Hash(DirectoryServerFixture.OwnerPassword)));
+
+                    ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(app, "AlbeTec.exe") + "\"");
+                    start.UseShellExecute = false;
+                    program = Process.Start(start);
+                    Assert.True(program.WaitForExit(120000), "the program did not hand over to the updater and exit");
+                    string[] handed = File.ReadAllLines(Path.Combine(app, "TrueUpdater.log"));
+                    Assert.Single(handed);
+                    Assert.Equal(build, File.ReadAllBytes(handed[0]));
+                }
+                finally
+                {
+                    if (program != null && !program.HasExited)
+                        program.Kill();
+                    RegistryHelper.SetValue(new QProperty("UserName", user));
+                    RegistryHelper.SetValue(new QProperty("_drowssap", hash));
+                    web.Stop();
+                    Directory.Delete(app, true);
+                }
+            }
         }
 
         [Fact]

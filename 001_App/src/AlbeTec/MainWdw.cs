@@ -3196,9 +3196,10 @@ namespace AlbeTec
 
 				nStage++;
 
-				// A downloaded update hands over to the updater, which replaces the program.
+				// A downloaded update hands over to the updater, which replaces the program. It runs
+				// after this refresh, so the refresh thread is not left waiting while the exit stops it.
 				if ( BackupManager.Manager2.UpdateFileName.Length > 0 )
-					UpdateApp2();
+					BeginInvoke( new MethodInvoker( UpdateApp2 ) );
 
 			} //-- try()
 			catch ( MyAppException )
