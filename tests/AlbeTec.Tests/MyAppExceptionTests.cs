@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using App.Messaging;
 using Xunit;
 
@@ -9,8 +9,9 @@ namespace AlbeTec.Tests
         [Fact]
         public void Constructing_LogsTheError_AndSetWarningMarksItsCode()
         {
-            var logged = new List<string>();
-            TraceLog.TraceHandler handler = (sw, level, text) => { logged.Add(level + ":" + text); return 0; };
+            // Tests running beside this one log too: a snapshot is read while they add.
+            var logged = new ConcurrentQueue<string>();
+            TraceLog.TraceHandler handler = (sw, level, text) => { logged.Enqueue(level + ":" + text); return 0; };
             TraceLog.AddHandler(handler);
             try
             {
