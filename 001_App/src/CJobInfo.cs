@@ -27,11 +27,9 @@ public class CJobInfo
 
 	protected object m_Lock;
 	protected string m_pTitle;
-	protected string m_pProfileGuid;
 	protected JobActions m_JobAction;
 	protected JobRunStates m_RunState;
 	protected JobRunStates m_AbortReason;
-	protected bool m_UserInitiatedJob;
 	protected ArrayList m_Exceptions;
 	protected int m_NumErrors;
 	protected int m_NumWarnings;
@@ -46,18 +44,14 @@ public class CJobInfo
 	protected long m_UpdatedSize;
 	protected string m_pCurrentFileName;
 	protected long m_CurrentFileSize;
-	protected DateTime m_StartTime;
 
 	public CJobInfo(string pTitle, string pProfileGuid)
 	{
 		m_Lock = new object();
 		m_pTitle = (pTitle != null) ? pTitle : string.Empty;
-		m_pProfileGuid = (pProfileGuid != null) ? pProfileGuid : string.Empty;
 		m_JobAction = JobActions.Undefined;
 		m_RunState = JobRunStates.Idle;
 		m_AbortReason = JobRunStates.Idle;
-		// A job counts as the user's until the scheduler says it started it.
-		m_UserInitiatedJob = true;
 		m_Exceptions = new ArrayList();
 		m_NumErrors = 0;
 		m_NumWarnings = 0;
@@ -72,7 +66,6 @@ public class CJobInfo
 		m_UpdatedSize = 0L;
 		m_pCurrentFileName = string.Empty;
 		m_CurrentFileSize = 0L;
-		m_StartTime = DateTime.MinValue;
 	}
 
 	/// <summary>
@@ -85,10 +78,7 @@ public class CJobInfo
 			return;
 
 		lock (m_Lock)
-		{
 			m_RunState = JobRunStates.Running;
-			m_StartTime = DateTime.Now;
-		}
 		TraceLog.WriteSwitch(TraceLog.AppSwitch, QTraceLevel.Verbose, "JobInfo::NotifyJobStart(): {0} {1}", m_pTitle, m_JobAction.ToString());
 		RaiseJobStatus(JobEventType.JobStart, null);
 	}
@@ -308,11 +298,8 @@ public class CJobInfo
 		}
 	}
 
-	public bool UserInitiatedJob
-	{
-		get { return m_UserInitiatedJob; }
-		set { m_UserInitiatedJob = value; }
-	}
+	// A job counts as the user's until the scheduler says it started it.
+	public bool UserInitiatedJob { get; set; } = true;
 
 	public bool IsJobFinished
 	{

@@ -72,8 +72,6 @@ internal partial class Module
 		if (hIcon == null)
 			return new Icon(SystemIcons.Application, 16, 16);
 
-		Icon pIcon = (Icon)Icon.FromHandle(new IntPtr(hIcon)).Clone();
-		DestroyIcon(hIcon);
-		return pIcon;
+		return Win32Call.TrayIcon.CreateIconFromHandle(new IntPtr(hIcon));
 	}
 }

@@ -148,9 +148,7 @@ static char *utf16_to_utf8(const WCHAR *s)
 	return out;
 }
 
-/* UTF-8 into a UTF-16 buffer of size chars with its terminator; returns the chars written, not
- * counting the terminator, or -1 when it does not fit. */
-static long utf8_to_utf16(const char *s, WCHAR *out, size_t size)
+long win32_utf8_to_utf16(const char *s, WCHAR *out, size_t size)
 {
 	const unsigned char *p = (const unsigned char *)s;
 	size_t n = 0;
@@ -322,7 +320,7 @@ EXPORT DWORD WINAPI FormatMessageW(DWORD dwFlags, const void *lpSource, DWORD dw
 	}
 	snprintf(line, sizeof(line), "%s.%s", text,
 		(dwFlags & FORMAT_MESSAGE_MAX_WIDTH_MASK) != 0 ? "" : "\r\n");
-	n = utf8_to_utf16(line, lpBuffer, nSize);
+	n = win32_utf8_to_utf16(line, lpBuffer, nSize);
 	if (n < 0)
 	{
 		win32_set_last_error(ERROR_INSUFFICIENT_BUFFER);

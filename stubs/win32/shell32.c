@@ -1,62 +1,35 @@
 /*
  * Stand-in for Windows: shell32's Shell_NotifyIconA. There is no task bar here: the notification
- * area icons are kept (window, id, callback message, icon, tip) and added, changed and removed as
- * on Windows, but not shown. See win32.h.
+ * area icons are kept by window and id, and added, changed and removed as on Windows, but not
+ * shown, so their callback message, icon and tip go nowhere. See win32.h.
  */
 #include "win32.h"
 
 #include <pthread.h>
-#include <stddef.h>
 #include <stdlib.h>
 #include <string.h>
 
 #define NIM_ADD			0
 #define NIM_MODIFY		1
 #define NIM_DELETE		2
-#define NIF_MESSAGE		0x01
-#define NIF_ICON		0x02
-#define NIF_TIP			0x04
 
-/* The record's first part, the same in every version; from version 2 the tip is 128 chars. */
+/* The record's first part, the same in every version. */
 typedef struct
 {
 	DWORD cbSize;
 	HWND hWnd;
 	UINT uID;
-	UINT uFlags;
-	UINT uCallbackMessage;
-	HICON hIcon;
-	char szTip[128];
 } NOTIFYICONDATAA;
-
-#define NOTIFYICONDATAA_V1_SIZE		(offsetof(NOTIFYICONDATAA, szTip) + 64)
 
 typedef struct tray_icon
 {
 	struct tray_icon *next;
 	HWND hWnd;
 	UINT uID;
-	UINT uCallbackMessage;
-	HICON hIcon;
-	char szTip[128];
 } tray_icon;
 
 static pthread_mutex_t tray_lock = PTHREAD_MUTEX_INITIALIZER;
 static tray_icon *tray;
-
-static void update_icon(tray_icon *icon, const NOTIFYICONDATAA *data)
-{
-	size_t tip_size = data->cbSize <= NOTIFYICONDATAA_V1_SIZE ? 64 : 128;
-	if ((data->uFlags & NIF_MESSAGE) != 0)
-		icon->uCallbackMessage = data->uCallbackMessage;
-	if ((data->uFlags & NIF_ICON) != 0)
-		icon->hIcon = data->hIcon;
-	if ((data->uFlags & NIF_TIP) != 0)
-	{
-		strncpy(icon->szTip, data->szTip, tip_size - 1);
-		icon->szTip[tip_size - 1] = 0;
-	}
-}
 
 EXPORT BOOL WINAPI Shell_NotifyIconA(DWORD dwMessage, const NOTIFYICONDATAA *lpData)
 {
@@ -75,15 +48,12 @@ EXPORT BOOL WINAPI Shell_NotifyIconA(DWORD dwMessage, const NOTIFYICONDATAA *lpD
 		{
 			icon->hWnd = lpData->hWnd;
 			icon->uID = lpData->uID;
-			update_icon(icon, lpData);
 			icon->next = tray;
 			tray = icon;
 		}
 	}
 	else if (icon == NULL)
 		result = FALSE;
-	else if (dwMessage == NIM_MODIFY)
-		update_icon(icon, lpData);
 	else if (dwMessage == NIM_DELETE)
 	{
 		*link = icon->next;

@@ -1,6 +1,6 @@
 /*
  * Stand-in for Windows: kernel32's waitable timers. Each timer keeps its state (due time, period,
- * signaled, completion routine); a thread of its own waits for the due time and then starts the
+ * completion routine); a thread of its own waits for the due time and then starts the
  * completion routine on a new thread, where Windows would queue it as an APC to the thread that
  * set the timer. A named timer is one object for every CreateWaitableTimer of that name until
  * its last handle is closed. Nothing here can wake a suspended machine. See win32.h.
@@ -20,8 +20,6 @@ typedef struct wtimer
 	struct wtimer *next;
 	char *name;
 	int refs;
-	BOOL manual_reset;
-	BOOL signaled;
 	BOOL armed;
 	BOOL closing;
 	BOOL has_thread;
@@ -102,7 +100,6 @@ static void *timer_thread(void *p)
 		{
 			PTIMERAPCROUTINE routine = t->routine;
 			void *arg = t->arg;
-			t->signaled = TRUE;
 			if (t->period > 0)
 				t->due += (int64_t)t->period * 10000;
 			else
@@ -138,7 +135,6 @@ EXPORT HANDLE WINAPI CreateWaitableTimerA(void *lpTimerAttributes, BOOL bManualR
 		return NULL;
 	}
 	t->refs = 1;
-	t->manual_reset = bManualReset;
 	pthread_cond_init(&t->cond, NULL);
 	t->next = timers;
 	timers = t;
@@ -176,7 +172,6 @@ EXPORT BOOL WINAPI SetWaitableTimer(HANDLE hTimer, const int64_t *lpDueTime, LON
 	t->period = lPeriod;
 	t->routine = pfnCompletionRoutine;
 	t->arg = lpArgToCompletionRoutine;
-	t->signaled = FALSE;
 	t->armed = TRUE;
 	pthread_cond_signal(&t->cond);
 	pthread_mutex_unlock(&timers_lock);
@@ -186,7 +181,7 @@ EXPORT BOOL WINAPI SetWaitableTimer(HANDLE hTimer, const int64_t *lpDueTime, LON
 	return TRUE;
 }
 
-/* Stops a pending timer; its signaled state stays as it is. */
+/* Stops a pending timer. */
 EXPORT BOOL WINAPI CancelWaitableTimer(HANDLE hTimer)
 {
 	wtimer *t;

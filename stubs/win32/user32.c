@@ -10,7 +10,6 @@
 #include "win32.h"
 
 #include <dlfcn.h>
-#include <iconv.h>
 #include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -38,14 +37,6 @@ typedef struct menu
 
 static pthread_mutex_t user_lock = PTHREAD_MUTEX_INITIALIZER;
 static menu *menus;
-static HWND foreground_window;
-static struct
-{
-	HWND hWnd;
-	UINT Msg;
-	WPARAM wParam;
-	LPARAM lParam;
-} last_posted;
 
 /* The menu of the handle, or NULL; call with user_lock held. */
 static menu *find_menu(HMENU h)
@@ -122,12 +113,7 @@ EXPORT BOOL WINAPI TrackPopupMenu(HMENU hMenu, UINT uFlags, int x, int y, int nR
 
 EXPORT BOOL WINAPI SetForegroundWindow(HWND hWnd)
 {
-	if (hWnd == NULL)
-		return FALSE;
-	pthread_mutex_lock(&user_lock);
-	foreground_window = hWnd;
-	pthread_mutex_unlock(&user_lock);
-	return TRUE;
+	return hWnd != NULL;
 }
 
 /* Restores a minimized window and activates it. */
@@ -138,21 +124,12 @@ EXPORT BOOL WINAPI OpenIcon(HWND hWnd)
 		win32_set_last_error(ERROR_INVALID_WINDOW_HANDLE);
 		return FALSE;
 	}
-	pthread_mutex_lock(&user_lock);
-	foreground_window = hWnd;
-	pthread_mutex_unlock(&user_lock);
 	return TRUE;
 }
 
-/* No window reads a queue here; the last message posted is kept. */
+/* No window reads a queue here, so the message goes nowhere. */
 EXPORT BOOL WINAPI PostMessageA(HWND hWnd, UINT Msg, WPARAM wParam, LPARAM lParam)
 {
-	pthread_mutex_lock(&user_lock);
-	last_posted.hWnd = hWnd;
-	last_posted.Msg = Msg;
-	last_posted.wParam = wParam;
-	last_posted.lParam = lParam;
-	pthread_mutex_unlock(&user_lock);
 	return TRUE;
 }
 
@@ -205,9 +182,6 @@ static WCHAR *icon_path(UINT id)
 	char path[4096];
 	const char *slash;
 	WCHAR *wpath;
-	char *in = path, *out;
-	size_t inleft, outleft;
-	iconv_t cd;
 	if (dladdr((void *)icon_path, &info) == 0 || info.dli_fname == NULL)
 		return NULL;
 	slash = strrchr(info.dli_fname, '/');
@@ -215,22 +189,14 @@ static WCHAR *icon_path(UINT id)
 		snprintf(path, sizeof(path), "%u.ico", id);
 	else
 		snprintf(path, sizeof(path), "%.*s/%u.ico", (int)(slash - info.dli_fname), info.dli_fname, id);
-	inleft = strlen(path);
-	outleft = (inleft + 1) * sizeof(WCHAR);
-	if ((wpath = calloc(inleft + 1, sizeof(WCHAR))) == NULL)
+	/* UTF-16 takes no more chars than UTF-8 takes bytes. */
+	if ((wpath = calloc(strlen(path) + 1, sizeof(WCHAR))) == NULL)
 		return NULL;
-	out = (char *)wpath;
-	if ((cd = iconv_open("UTF-16LE", "UTF-8")) == (iconv_t)-1)
-	{
-		free(wpath);
-		return NULL;
-	}
-	if (iconv(cd, &in, &inleft, &out, &outleft) == (size_t)-1)
+	if (win32_utf8_to_utf16(path, wpath, strlen(path) + 1) < 0)
 	{
 		free(wpath);
 		wpath = NULL;
 	}
-	iconv_close(cd);
 	return wpath;
 }
 

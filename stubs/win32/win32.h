@@ -8,6 +8,7 @@
 #ifndef WIN32_STUB_H
 #define WIN32_STUB_H
 
+#include <stddef.h>
 #include <stdint.h>
 
 /* Only the Windows entry points leave the library (it is built with -fvisibility=hidden). */
@@ -66,5 +67,8 @@ int64_t win32_filetime_now(void);
 void win32_set_last_error(DWORD error);
 /* The Windows error code for a C errno value. */
 DWORD win32_error_from_errno(int err);
+/* UTF-8 into a UTF-16 buffer of size chars with its terminator; returns the chars written, not
+ * counting the terminator, or -1 when it does not fit. */
+long win32_utf8_to_utf16(const char *s, WCHAR *out, size_t size);
 
 #endif

@@ -27,6 +27,21 @@ namespace AlbeTec.Tests
         const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Instance;
 
         /// <summary>
+        /// A manual profile of the test's own in the data folder, so that the start opens no
+        /// new-profile wizard.
+        /// </summary>
+        static BackupProfile SaveManualProfile()
+        {
+            BackupProfile profile = new BackupProfile();
+            profile.Title = "i13-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            profile.IsLocalBackup = true;
+            profile.ArchivePath = Path.GetTempPath();
+            profile.IsManualBackup = true;
+            profile.Save(null);
+            return profile;
+        }
+
+        /// <summary>
         /// Starts the program through Main on a UI thread of its own, with a profile of the test's
         /// own so that no new-profile wizard opens, cancels the sign-in the start asks for without a
         /// stored account, hands the main window to the test once the message loop runs, and ends
@@ -36,12 +51,7 @@ namespace AlbeTec.Tests
         {
             AppEnvironment.RegMode = RegistryStore.RegistryMode2.RM_User;
             Settings.Load(string.Empty);
-            BackupProfile profile = new BackupProfile();
-            profile.Title = "i13-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            profile.IsLocalBackup = true;
-            profile.ArchivePath = Path.GetTempPath();
-            profile.IsManualBackup = true;
-            profile.Save(null);
+            BackupProfile profile = SaveManualProfile();
 
             // As in a new process: an earlier start's exit froze the manager (SetCurrentState Off).
             typeof(BackupManager).GetField("m_bSleepFlag", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
@@ -150,12 +160,7 @@ namespace AlbeTec.Tests
 
                     foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
                         File.Copy(file, Path.Combine(app, Path.GetFileName(file)));
-                    BackupProfile profile = new BackupProfile();
-                    profile.Title = "i11-" + Guid.NewGuid().ToString("N").Substring(0, 8);
-                    profile.IsLocalBackup = true;
-                    profile.ArchivePath = Path.GetTempPath();
-                    profile.IsManualBackup = true;
-                    profile.Save(null);
+                    BackupProfile profile = SaveManualProfile();
                     File.Move(Path.Combine(AppEnvironment.AppDataFolder, profile.Title + ".tsf"), Path.Combine(app, profile.Title + ".tsf"));
                     int dsPort = Settings.CurrentSettings.DirectoryServerPort;
                     Settings.Load(Path.Combine(app, "Settings.xml"));

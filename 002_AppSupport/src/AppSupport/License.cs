@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using App.Messaging;
 
 namespace AppSupport
 {
@@ -46,12 +45,12 @@ namespace AppSupport
 
 		public static void ApplyLicense(License new_val) {
 			License.CurLicense=new_val;
-			Edition2.EditionCode = CurLicense.EditionCode;
+			EditionFeatures.EditionCode = CurLicense.EditionCode;
 		}
 
 		public static void ResetToUnlicensed() {
 			License.CurLicense=new License(null,0);
-			Edition2.EditionCode = CurLicense.EditionCode;
+			EditionFeatures.EditionCode = CurLicense.EditionCode;
 		}
 
 		public License() { InitializeDefaults(); }//LicenseInfo
@@ -125,7 +124,7 @@ namespace AppSupport
 							is_rejected = true;
 					}
 
-					if(!is_rejected && Edition2.IsSupportedEdition(this.EditionCode)) {
+					if(!is_rejected && EditionFeatures.IsEditionEnabled(this.EditionCode)) {
 
 						if((int)this.LicenseMethod<15) {
 
@@ -135,18 +134,6 @@ namespace AppSupport
 				}
 			}
 			ValidFlag = is_valid;
-		}
-
-		protected void mn() {//CopyRawToData: the key bytes in field order, low byte first; the last two are the CRC
-			LicenseData.SerialNumberLower=(ushort)CMath.GetUInt32(KeyBytes,0,2);
-			LicenseData.SerialNumberUpper=KeyBytes[2];
-			LicenseData.VersionMin=(ushort)CMath.GetUInt32(KeyBytes,3,2);
-			LicenseData.VersionMax=(ushort)CMath.GetUInt32(KeyBytes,5,2);
-			LicenseData.ProductNameCode=KeyBytes[7];
-			LicenseData.EditionCode=KeyBytes[8];
-			LicenseData.LicenseDuration=(ushort)CMath.GetUInt32(KeyBytes,9,2);
-			LicenseData.nLicenses=(ushort)CMath.GetUInt32(KeyBytes,11,2);
-			LicenseData.CRC=(ushort)CMath.GetUInt32(KeyBytes,13,2);
 		}
 
 		protected byte GetLowByte(ushort b) { return (byte)b; }//LowByte
@@ -228,23 +215,23 @@ namespace AppSupport
 
 		public uint ProductNameCode { get { return LicenseData.ProductNameCode; } }
 
-		public Edition EditionCode { get { return (Edition)(LicenseData.EditionCode&15); } }
+		public Options EditionCode { get { return (Options)(LicenseData.EditionCode&15); } }
 
 		public uint FeatureCode { get { return ((uint)LicenseData.EditionCode)>>4; } }
 
 		public uint SerialNumber { get { return ((uint)LicenseData.SerialNumberUpper<<16|LicenseData.SerialNumberLower); } }
 
-		public uint MaxMajorVersion { get { return (uint)(LicenseData.VersionMax & 0xFF); } }//MaxMajorVersion
+		public uint MaxMajorVersion { get { return LicenseData.VersionMax & 0xFF; } }//MaxMajorVersion
 
 		public uint MaxMinorVersion { get { return 0xFF; } }
 
-		public uint MinMajorVersion { get { return (uint)(LicenseData.VersionMin & 0xFF); } }//MinMajorVersion
+		public uint MinMajorVersion { get { return LicenseData.VersionMin & 0xFF; } }//MinMajorVersion
 
 		public uint MinMinorVersion { get { return 0; } }
 
 		public Modes LicenseMethod { get { return (Modes)(LicenseData.LicenseDuration >> 12); } }
 
-		public uint LicenseDuration { get { return (uint)(LicenseData.LicenseDuration & 0x0FFF); }
+		public uint LicenseDuration { get { return LicenseData.LicenseDuration & 0x0FFF; }
 			protected set { LicenseData.LicenseDuration = (ushort)(LicenseData.LicenseDuration & 0xF000);
 				LicenseData.LicenseDuration = (ushort)(LicenseData.LicenseDuration | (value & 0x0FFF)); } }
 
@@ -262,8 +249,8 @@ namespace AppSupport
 			get { return (LicenseKeyText!=null)&&(LicenseKeyText.Length==License.KeyCharCount); }
 		}
 
-		public int MaxHostedUserCount {get{int user_count=Edition2.MaxHostedUsers;
-				if(this.EditionCode==Edition.Administrative)
+		public int MaxHostedUserCount {get{int user_count=EditionFeatures.MaxHostedUsers;
+				if(this.EditionCode==Options.PsychoPro)
 					user_count=Math.Max(user_count,this.LicenseCount);
 				return user_count;
 			}}

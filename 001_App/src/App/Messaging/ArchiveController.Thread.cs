@@ -41,13 +41,6 @@ namespace App.Messaging
 							break;
 
 						case ArchiveController.ArchiveAction.CAT_RestoreFiles:
-							// The constructor sets the items and then the options after this thread
-							// has started.
-							CountdownTimer timer = new CountdownTimer(5000.0);
-							while (Volatile.Read(ref this.restoreOptions) == null && !timer.Done)
-							{
-								Thread.Sleep(5);
-							}
 							this.Connection.RestoreItems2(this.archiveItems, this.restoreOptions);
 							break;
 

@@ -101,14 +101,14 @@ namespace App.Messaging
 
 		
 		/// <summary>
-		/// pRestoreInfo is read after the thread has started, so the thread may run before
-		/// archiveItems and restoreOptions are set.
+		/// pRestoreInfo is read before the thread starts, so the thread finds archiveItems and
+		/// restoreOptions set.
 		/// </summary>
 		public ArchiveController(ArchiveController.ArchiveAction Action, BackupProfile pProfile, ArchiveRequestInfo pRestoreInfo, ArchiveController.NotifyCallback2 pNotifyCallback)
 		{
-			this.InitController(Action, pProfile, pNotifyCallback);
 			this.archiveItems = pRestoreInfo.ArchiveItems;
 			this.restoreOptions = pRestoreInfo.m_pRestoreOptions;
+			this.InitController(Action, pProfile, pNotifyCallback);
 		}
 
 		

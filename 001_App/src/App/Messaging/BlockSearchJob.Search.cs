@@ -39,7 +39,7 @@ namespace App.Messaging
 			// One block cached beyond the current one is enough for the search, and keeps the next
 			// request going out while the current one is in use.
 			this.Source = new HostBlockManager( HostFileSize, BlockSize, SeekOffset, RequestBlockCount, 1 );
-			// A search runs up to a minute between watchdog resets.
+			// A search runs up to five minutes between watchdog resets.
 			this.JobTimeoutMsec = CountdownTimer.MinutesToMsec( 5 );
 			this.TimeoutExceptionCode = 3553;
 		}

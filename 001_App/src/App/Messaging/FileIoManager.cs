@@ -1220,13 +1220,13 @@ namespace App.Messaging
                         archive.EnsureFolder(version + 1);
                         target = archive.GetVersionPath(version + 1);
                         EnsureDirectory(target);
-                        CopyOrMove(false, source, (FileStream) null, target, null);
+                        MoveFile(source, target);
                     }
                 }
             }
             target = archive.GetVersionPath(FileVersionArchive.CurrentVersion);
             EnsureDirectory(target);
-            CopyOrMove(false, fileName, (FileStream) null, target, null);
+            MoveFile(fileName, target);
             TraceLog.WriteSwitch(TraceLog.FileIOSwitch, QTraceLevel.Verbose, "FileIoMgr::VersionFile(): {0} is now {1}, MaxVersions:{2}.", fileName, target, maxVersions.ToString());
         }
 

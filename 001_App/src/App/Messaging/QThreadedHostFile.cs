@@ -254,7 +254,7 @@ namespace App.Messaging
 							}
 							else
 							{
-								FileIoManager.CopyOrMove( true, SrcFile.FullName, null, Target, null );
+								FileIoManager.CopyFile( SrcFile.FullName, Target );
 							}
 							FileIoManager.SetFileTimestamp( Target, SrcFile.LastWriteTimeUtc, true );
 							Stats.m_Touched.Count++;

@@ -4,7 +4,7 @@ namespace App.Messaging {
 	internal partial class ThroughputTimer {
 		/// <summary>
 		/// Starts a new averaging period, as at the start of each file: the byte count and the
-		/// clock restart, while the peak and the target are kept.
+		/// clock restart, while the target is kept.
 		/// </summary>
 		public void agx() {
 			startTime = DateTime.Now;
@@ -13,24 +13,18 @@ namespace App.Messaging {
 			lastChunk = 0L;
 		}
 		/// <summary>
-		/// Starts over as if new, as at the start of a session: the peak is cleared and the target
-		/// goes back to the configured one until the schedule is read again.
+		/// Starts over as if new, as at the start of a session: the target goes back to the
+		/// configured one until the schedule is read again.
 		/// </summary>
 		public void Reset() {
 			agx();
-			peakRate = 0.0;
 			targetRate = configuredTarget;
 		}
 		/// <summary>
-		/// Runs after each recorded chunk: keeps the peak of the average rate and, with a
-		/// bandwidth setting, scales the target by the duty rate of its schedule for the time of
-		/// day, read again every 10 seconds.
+		/// Runs after each recorded chunk: with a bandwidth setting, scales the target by the duty
+		/// rate of its schedule for the time of day, read again every 10 seconds.
 		/// </summary>
 		protected void ahc() {
-			double rate = GetCurrentThroughput();
-			if (rate > peakRate) {
-				peakRate = rate;
-			}
 			if (setting != null && limiter.Done) {
 				limiter.Restart();
 				try {

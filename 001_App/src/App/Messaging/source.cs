@@ -826,7 +826,6 @@ public partial class QDateTime {
 	[System.Xml.Serialization.XmlIgnoreAttribute]
 	public bool IsDefined { [return: MarshalAs(UnmanagedType.U1)]
 		get{ return dateTime != DateTime.MinValue;}}
-	public static double TimeSpanSeconds( TimeSpan ts ) { return (double)ts.Ticks / (double)TimeSpan.TicksPerSecond; }
 	public static string ToCurrentInfoString(DateTime dt) {
 		return dt.ToString();
 	}
