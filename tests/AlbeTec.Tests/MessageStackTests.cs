@@ -93,7 +93,8 @@ namespace AlbeTec.Tests
         [Fact]
         public void LocalArchive_BacksUpVersionsViewsAndRestores()
         {
-            string src = NewSourceDir(), dest = NewDir("dest"), restore = NewDir("restore");
+            // A dot in the destination folder's name is no file extension.
+            string src = NewSourceDir(), dest = NewDir("dest.1"), restore = NewDir("restore");
             string[] files = MakeSource(src);
             BackupProfile profile = LocalProfile(src, dest);
 

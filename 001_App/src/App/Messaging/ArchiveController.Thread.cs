@@ -23,7 +23,8 @@ namespace App.Messaging
 					this.Connection.SetProfile(this.profile);
 					if (this.profile.DestSettings.IsLocalBackup)
 					{
-						this.Connection.SetArchiveFolder3(this.profile.DestSettings.ArchiveFolder);
+						// With its separator, as the hosted folder: a dot in the name is no extension.
+						this.Connection.SetArchiveFolder3(CPath.SetBackslashSuffix(this.profile.DestSettings.ArchiveFolder));
 					}
 					this.profile.JobInfo.LogOpEvent(JobEventType.SessionStart, this.profile.Title, this.profile.DestSettings.ArchiveFullName);
 
