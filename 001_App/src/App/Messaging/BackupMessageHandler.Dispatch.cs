@@ -198,7 +198,9 @@ namespace App.Messaging
                 this.SaveStep = 1;
                 TraceLog.WriteSwitch(TraceLog.MsgHandlerSwitch, QTraceLevel.Verbose, "[{0}]MsgHandler::BeginSaveFile(): {1} {2}", this.ConnectionName, this.CurrentFileStatus.Dump(), this.ActiveSave.Describe());
                 this.ResponseMessage = this.RequestMessage.CreateResponseWith("Msg_FileStatus", this.CurrentFileStatus);
-                this.ResponseMessage.ResponseDone = (this.PendingChecksum == null);
+                // A resume waits for the ack: it takes the recomputed CRC, or, in transform mode,
+                // readies the host file to go on encrypting.
+                this.ResponseMessage.ResponseDone = (0 == (action & (ushort)FileAction.FA_Resume));
             }
             catch (MyAppException)
             {
