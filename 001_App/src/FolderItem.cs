@@ -624,6 +624,7 @@ public partial class FolderItem
 	[ XmlIgnoreAttribute() ]
 	public bool ExcludesEnabled
 	{
+		get { return useExcludes; }
 		set
 		{
 			if( useExcludes != value )
@@ -640,6 +641,7 @@ public partial class FolderItem
 	[ XmlIgnoreAttribute() ]
 	public bool IncludesEnabled
 	{
+		get { return useIncludes; }
 		set
 		{
 			if( useIncludes != value )

@@ -45,7 +45,7 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Saves every file of one source item: the files of a folder, filtered by its include
-		/// and exclude lists, or the item itself when it is a file.
+		/// and exclude lists where the edition has them, or the item itself when it is a file.
 		/// </summary>
 		protected void SaveFile( FolderItem pFolderItem )
 		{
@@ -57,9 +57,13 @@ namespace App.Messaging
 				pp.m_pPathName = pFolderItem.FolderName;
 				pp.m_SkipAttrs = pFolderItem.SkipAttributes;
 				pp.m_Recurse = pFolderItem.Recurse;
-				pp.m_pIncludeList = new ArrayList( pFolderItem.Includes );
-				pp.m_pExcludeList = new ArrayList( pFolderItem.Excludes );
-				pp.m_pFolderExcludeList = new ArrayList( pFolderItem.FolderExcludes );
+				// The lists apply in the editions that have them, as when the folder is counted.
+				if( pFolderItem.IncludesEnabled )
+					pp.m_pIncludeList = new ArrayList( pFolderItem.Includes );
+				if( pFolderItem.ExcludesEnabled ){
+					pp.m_pExcludeList = new ArrayList( pFolderItem.Excludes );
+					pp.m_pFolderExcludeList = new ArrayList( pFolderItem.FolderExcludes );
+				}
 				pp.m_pFileItemCallbackDelegate = delegate( PathParams pParams, FileInfo pFI ){
 					files.Add( pFI.FullName );
 				};
