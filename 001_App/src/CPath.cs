@@ -954,6 +954,14 @@ public partial class CPath
     }
 
     /// <summary>
+    /// MakeAlbeTecPath with SetDrive.
+    /// </summary>
+    public static String MakeAlbeTecPath(String pFileName, String pDriveSuffix)
+    {
+        return MakeAlbeTecPath(pFileName, true, pDriveSuffix);
+    }
+
+    /// <summary>
     /// Make the archive path for a source file.
     /// </summary>
     /// <remarks>
@@ -962,11 +970,6 @@ public partial class CPath
     /// 2) \\\\server\\Data\\image.gif. The leading \\\\ is dropped.
     /// Throws if the result is longer than the max path length.
     /// </remarks>
-    public static String MakeAlbeTecPath(String pFileName, String pDriveSuffix)
-    {
-        return MakeAlbeTecPath(pFileName, true, pDriveSuffix);
-    }
-
     public static String MakeAlbeTecPath
         (
         String  pFileName,

@@ -710,8 +710,8 @@ namespace DirectoryServer
 
 		private unsafe int HeaderSessionId
 		{
-			get { return *(int*)((byte*)m_Msg.RawMessage + 12); }
-			set { *(int*)((byte*)m_Msg.RawMessage + 12) = value; }
+			get { return m_Msg.RawMessage->Header.SessionId; }
+			set { m_Msg.RawMessage->Header.SessionId = value; }
 		}
 
 		private void Expect(SubCommand sub)
@@ -738,7 +738,7 @@ namespace DirectoryServer
 			m_Msg.BeginRequest(false);
 			SendLogin();
 
-			Expect((SubCommand)258);
+			Expect(SubCommand.ClientLogin);
 			Msg_UserCredentials creds = m_Msg.ReadUserCredentials();
 			string refused = m_Records.CheckAccount(creds.pUserName, creds.pPwdHash);
 			if (refused != null)

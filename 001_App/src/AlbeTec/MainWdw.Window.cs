@@ -87,7 +87,7 @@ namespace AlbeTec
 					break;
 			}
 
-			bool bChanged = ( string.Compare( pLabel.Text, sText, false ) != 0 );
+			bool bChanged = SizeFormatter.Differs( pLabel.Text, sText );
 			if ( bChanged && bUpdate )
 				pLabel.Text = sText;
 

@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace AlbeTec
 {
 	/// <summary>
-	/// Message box built from properties: "DialogTitle", "Label1" (the message) and "DialogMode"
-	/// (0 OK, 1 Yes and No, 2 Yes, Yes to All, No and Cancel).
+	/// Message box built from properties: "DialogTitle" and "Label1" (the message), with Yes,
+	/// Yes to All, No and Cancel ("DialogMode" 2, the one mode its caller asks for).
 	/// </summary>
 	public class MsgDlg : System.Windows.Forms.Form
 	{
@@ -17,11 +17,9 @@ namespace AlbeTec
 		public const DialogResult YesToAll = (DialogResult)128;
 
 		/// <summary>
-		/// The answer: Yes, No, Cancel, OK or YesToAll. Closing the window answers Cancel.
+		/// The answer: Yes, No, Cancel or YesToAll. Closing the window answers Cancel.
 		/// </summary>
 		public DialogResult Result;
-
-		protected int m_Mode;
 
 		private System.Windows.Forms.Label Label1;
 		private System.Windows.Forms.Button Button_Yes;
@@ -38,24 +36,6 @@ namespace AlbeTec
 			Result = DialogResult.Cancel;
 			Text = pProps.get_Value( "DialogTitle" );
 			Label1.Text = pProps.get_Value( "Label1" );
-
-			string pMode = pProps.get_Value( "DialogMode" );
-			m_Mode = ( pMode == null ) ? 0 : Convert.ToInt32( pMode );
-			switch( m_Mode )
-			{
-				case 2:
-					break;
-				case 1:
-					Button_YesToAll.Visible = false;
-					Button_Cancel.Visible = false;
-					break;
-				default:
-					Button_Yes.Text = "OK";
-					Button_YesToAll.Visible = false;
-					Button_No.Visible = false;
-					Button_Cancel.Visible = false;
-					break;
-			}
 		}
 
 		/// <summary>
@@ -149,7 +129,7 @@ namespace AlbeTec
 
 		private void Button_Yes_Click(object sender, System.EventArgs e)
 		{
-			Answer( ( m_Mode == 1 || m_Mode == 2 ) ? DialogResult.Yes : DialogResult.OK );
+			Answer( DialogResult.Yes );
 		}
 
 		private void Button_YesToAll_Click(object sender, System.EventArgs e)

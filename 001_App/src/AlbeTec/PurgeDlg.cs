@@ -32,11 +32,8 @@ namespace AlbeTec
 			// Required for Windows Form Designer support.
 			InitializeComponent();
 
-			BackupProfile[] pProfiles = BackupProfile.GetPurgeableProfiles( null );
-			foreach( BackupProfile pProfile in pProfiles )
-			{
-				ComboBox_Profile.Items.Add( new ProfileItem( pProfile ) );
-			}
+			ComboBox_Profile.DisplayMember = "Title";
+			ComboBox_Profile.Items.AddRange( BackupProfile.GetPurgeableProfiles( null ) );
 			if( ComboBox_Profile.Items.Count > 0 )
 				ComboBox_Profile.SelectedIndex = 0;
 			else
@@ -179,7 +176,7 @@ namespace AlbeTec
 		/// </summary>
 		private void ComboBox_Profile_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			QPurgeSettings pSettings = ((ProfileItem)ComboBox_Profile.SelectedItem).Profile.DestSettings.PurgeSettings;
+			QPurgeSettings pSettings = ((BackupProfile)ComboBox_Profile.SelectedItem).DestSettings.PurgeSettings;
 			Spinner_MaxAgeDays.Value = Math.Min( pSettings.MaxAgeDays, (int)Spinner_MaxAgeDays.Maximum );
 			CheckBox_PurgeOrphans.Checked = pSettings.PurgeOrphanedItems;
 			CheckBox_Confirm.Checked = pSettings.ConfirmPurge;
@@ -187,7 +184,7 @@ namespace AlbeTec
 
 		private void Button_OK_Click(object sender, System.EventArgs e)
 		{
-			SelectedProfile = ((ProfileItem)ComboBox_Profile.SelectedItem).Profile;
+			SelectedProfile = (BackupProfile)ComboBox_Profile.SelectedItem;
 
 			PurgeSettings = new QPurgeSettings();
 			PurgeSettings.Enabled = true;
@@ -197,24 +194,6 @@ namespace AlbeTec
 
 			this.DialogResult = DialogResult.OK;
 			this.Close();
-		}
-
-		/// <summary>
-		/// A list entry showing the profile's title.
-		/// </summary>
-		private class ProfileItem
-		{
-			public BackupProfile Profile;
-
-			public ProfileItem( BackupProfile pProfile )
-			{
-				Profile = pProfile;
-			}
-
-			public override string ToString()
-			{
-				return Profile.Title;
-			}
 		}
 	}
 }

@@ -174,8 +174,8 @@ namespace AlbeTec
 		}
 
 		/// <summary>
-		/// This dialog closes first, so the caller's action does not open its windows on top of
-		/// it.
+		/// This dialog is hidden first, so the caller's action does not open its windows on top
+		/// of it, and closed once the action returns.
 		/// </summary>
 		private void Hand( System.EventHandler pHandler )
 		{

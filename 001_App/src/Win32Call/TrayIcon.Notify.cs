@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using System.Threading;
 using App.Messaging;
 
@@ -98,11 +97,7 @@ internal partial class TrayIcon
             Data.uCallbackMessage = (uint)m_CallbackMessage;
             Data.hIcon = (HICON__*)m_pIconToPaint.Handle.ToPointer();
             // The tip is ANSI text of at most 63 characters and its terminating zero.
-            byte[] Tip = Encoding.Default.GetBytes(m_IconHoverText);
-            int n = Math.Min(Tip.Length, 63);
-            for(int i = 0;i<n;++i)
-               Data.szTip[i] = (sbyte)Tip[i];
-            Data.szTip[n] = 0;
+            Module.CopyStringToBuffer(m_IconHoverText, Data.szTip, 64);
 
             if(Module.Shell_NotifyIconA((uint)NotifyMessage, &Data) == 0)
                throw new MyAppException(4506, m_pIconErrMsg);

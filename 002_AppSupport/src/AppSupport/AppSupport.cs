@@ -106,35 +106,27 @@ namespace AppSupport
         Code0 = 0
     }
 
-    /// <summary>
-    /// The edition code of a licence, in the order EditionFeatures' switches test it; Free is the
-    /// default (storage is limited up to Free, features start above it).
-    /// </summary>
     internal enum Options
     {
         /// <summary>
-        /// Level1Alt equals Free, so a switch cannot have a case for each.
+        /// Level1Alt equals Level1, so a switch cannot have a case for each.
         /// </summary>
         Level0 = 0,
         Level15 = 15,
-        PsychoPro = 8,
-        ClientOnly = 6,
-        Professional = 4,
-        Plus = 3,
-        Standard = 2,
-        Free = 1,
+        Level8 = 8,
+        Level6 = 6,
+        Level4 = 4,
+        Level3 = 3,
+        Level2 = 2,
+        Level1 = 1,
         Level1Alt = 1
     }
 
-    /// <summary>
-    /// The licence method (top 4 bits of LicenseDuration); a keyless licence has 0, which never
-    /// expires.
-    /// </summary>
     internal enum Modes
     {
         Mode15 = 15,
-        Term = 1,
-        PerpetualMajVersion = 0
+        Mode1 = 1,
+        Mode0 = 0
     }
 
     internal enum Priorities

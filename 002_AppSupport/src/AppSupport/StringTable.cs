@@ -13,7 +13,6 @@ namespace AppSupport
 		public static string CredentialsTooLargeText() { return "CredentialsTooLargeText"; }
 		public static string DecodeText0Len14() { return "DecodeText0Len14"; }
 		public static string DecodeText0Len76() { return "DecodeText0Len76"; }
-		public static string DecodeText74Len2() { return "DecodeText74Len2"; }
 		public static string DecodeText384Len88() { return "DecodeText384Len88"; }
 		public static string DecodeText472Len72() { return "DecodeText472Len72"; }
 		public static string DecodeText544Len36() { return "DecodeText544Len36"; }
@@ -24,21 +23,16 @@ namespace AppSupport
 		public static string DecodeText1624Len42() { return "DecodeText1624Len42"; }
 		public static string DecodeText1666Len42() { return "DecodeText1666Len42"; }
 		public static string DecodeText1760Len80() { return "DecodeText1760Len80"; }
-		public static string DecodeText1840Len14() { return "DecodeText1840Len14"; }
-		public static string DecodeText1840Len30() { return "DecodeText1840Len30"; }
 		public static string DecodeText2612Len52() { return "DecodeText2612Len52"; }
 		public static string DecodeText2914Len50() { return "DecodeText2914Len50"; }
 		public static string DecodeText2914Len92() { return "DecodeText2914Len92"; }
 		public static string DecodeText3066Len28() { return "DecodeText3066Len28"; }
-		public static string DecodeText3094Len16() { return "DecodeText3094Len16"; }
 		public static string DecodeText3478Len18() { return "DecodeText3478Len18"; }
-		public static string DecodeText4472Len28() { return "DecodeText4472Len28"; }
 		public static string DecodeText4548Len78() { return "DecodeText4548Len78"; }
 		public static string DecodeText4910Len112() { return "DecodeText4910Len112"; }
 		public static string DecodeText5022Len76() { return "DecodeText5022Len76"; }
 		public static string DecodeText5098Len22() { return "DecodeText5098Len22"; }
 		public static string DecodeText5120Len16() { return "DecodeText5120Len16"; }
-		public static string DecodeText5542Len36() { return "DecodeText5542Len36"; }
 		public static string DecodeText5578Len20() { return "DecodeText5578Len20"; }
 		public static string DecodeText5764Len56() { return "DecodeText5764Len56"; }
 		public static string DecodeText5820Len156() { return "DecodeText5820Len156"; }
@@ -48,30 +42,21 @@ namespace AppSupport
 		public static string DecodeText6800Len26() { return "DecodeText6800Len26"; }
 		public static string DecodeText6854Len14() { return "DecodeText6854Len14"; }
 		public static string DecodeText6890Len24() { return "DecodeText6890Len24"; }
-		public static string DecodeText6932Len14() { return "DecodeText6932Len14"; }
-		public static string DecodeText7038Len40() { return "DecodeText7038Len40"; }
 		public static string DecodeText7150Len48() { return "DecodeText7150Len48"; }
 		public static string DecodeText7286Len12() { return "DecodeText7286Len12"; }
 		public static string DecodeText7644Len28() { return "DecodeText7644Len28"; }
 		public static string DecodeText7774Len52() { return "DecodeText7774Len52"; }
 		public static string DecodeText8208Len28() { return "DecodeText8208Len28"; }
-		public static string DecodeText8236Len32() { return "DecodeText8236Len32"; }
 		public static string DecodeText9074Len42() { return "DecodeText9074Len42"; }
 		public static string DecodeText9676Len132() { return "DecodeText9676Len132"; }
-		public static string DecodeText9808Len64() { return "DecodeText9808Len64"; }
 		public static string DecodeText9942Len14() { return "DecodeText9942Len14"; }
 		public static string DecodeText10138Len22() { return "DecodeText10138Len22"; }
-		public static string DecodeText10192Len48() { return "DecodeText10192Len48"; }
 		public static string DecodeText10276Len42() { return "DecodeText10276Len42"; }
 		public static string DecodeText10318Len28() { return "DecodeText10318Len28"; }
 		public static string DecodeText10346Len8() { return "DecodeText10346Len8"; }
-		public static string DecodeText11054Len46() { return "DecodeText11054Len46"; }
 		public static string DecodeText11228Len108() { return "DecodeText11228Len108"; }
-		public static string DecodeText11358Len40() { return "DecodeText11358Len40"; }
 		public static string DecodeText11574Len68() { return "DecodeText11574Len68"; }
 		public static string DecodeText11776Len28() { return "DecodeText11776Len28"; }
-		public static string DecodeText11848Len76() { return "DecodeText11848Len76"; }
-		public static string DecodeText12274Len22() { return "DecodeText12274Len22"; }
 		public static string DecodeText12786Len56() { return "DecodeText12786Len56"; }
 		public static string DecodeText12912Len50() { return "DecodeText12912Len50"; }
 		public static string DecodeText13336Len26() { return "DecodeText13336Len26"; }

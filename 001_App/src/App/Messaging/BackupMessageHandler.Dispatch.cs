@@ -61,7 +61,6 @@ namespace App.Messaging
 
                     case CommandCode.AS_END_SESSION:
                         this.AbortAll2();
-                        this.EntryEnumerator = null;
                         this.ResponseMessage.ResponseDone = true;
                         this.SendMessage(this.ResponseMessage);
                         break;
@@ -69,7 +68,6 @@ namespace App.Messaging
                     case CommandCode.PC_CANCEL_OP:
                         // The cancelled command gets no further reply.
                         this.AbortAll2();
-                        this.EntryEnumerator = null;
                         break;
 
                     case CommandCode.BKM_SaveOpen:
@@ -271,10 +269,8 @@ namespace App.Messaging
             if (exception != null)
             {
                 this.EntryEnumerator = null;
-                exception.Message = this.HostErrorPrefix + exception.Message;
-                this.ResponseMessage = this.ResponseMessage.MakeErrorFrom(exception);
             }
-            this.SendMessage(this.ResponseMessage);
+            this.SendReply(exception);
         }
 
         /// <summary>
@@ -362,7 +358,6 @@ namespace App.Messaging
                     QFileVersionInfo version = versions[status.VersionIndex];
                     path = archive.GetVersionPath(version.Version);
                     status.FileStatus = (ushort)FileStatusValues.Found;
-                    status.FileSize = version.FileSize;
                     status.FileAttributes = version.FileAttributes;
                     status.pFileTimeStamp.DT = version.ModDateUtc;
                 }
@@ -379,12 +374,7 @@ namespace App.Messaging
             {
                 exception = new MyAppException(3239, ArchiveErrorPrefix, otherException);
             }
-            if (exception != null)
-            {
-                exception.Message = this.HostErrorPrefix + exception.Message;
-                this.ResponseMessage = this.ResponseMessage.MakeErrorFrom(exception);
-            }
-            this.SendMessage(this.ResponseMessage);
+            this.SendReply(exception);
         }
 
         /// <summary>
@@ -416,6 +406,14 @@ namespace App.Messaging
             {
                 exception = new MyAppException(3239, ArchiveErrorPrefix, otherException);
             }
+            this.SendReply(exception);
+        }
+
+        /// <summary>
+        /// Sends the response, or, after a failed command, the error named as the host's.
+        /// </summary>
+        private void SendReply(MyAppException exception)
+        {
             if (exception != null)
             {
                 exception.Message = this.HostErrorPrefix + exception.Message;

@@ -552,6 +552,7 @@ namespace App.Messaging
             }
             this.SaveFileCleanup2();
             this.ResetBackupSession();
+            this.EntryEnumerator = null;
             return;
         }
 

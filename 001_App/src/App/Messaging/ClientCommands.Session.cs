@@ -97,10 +97,7 @@ namespace App.Messaging
 			pReqFileStatus.VersioningMethod=(ushort)Profile.Algorithm.VersioningMethodCode;
 			pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
 
-			SendMessage.SetCommandWithBody( CommandCode.BKM_GetFileStatus, "Msg_FileStatus", pReqFileStatus );
-			SendEndSession();
-
-			return ReceiveMessage.GetFileStatus();
+			return SendCommand( CommandCode.BKM_GetFileStatus, "Msg_FileStatus", pReqFileStatus ).GetFileStatus();
 		}
 
 		/// <summary>

@@ -28,8 +28,8 @@ namespace App.Messaging
 		public delegate void DataServiceCallback(ProcessingStage stage);
 
 		/// <summary>
-		/// The message code of each request; the server answers with the same code. The first
-		/// six have their names in ByteCodes, the others take the free codes after them.
+		/// The message code of each request; the server answers with the same code. The codes
+		/// are ByteCodes from 200 up: five have names there, the others take the free codes.
 		/// </summary>
 		internal enum DSRequest
 		{
@@ -575,7 +575,7 @@ namespace App.Messaging
 			m_sSignInErrMsg = string.Empty;
 			m_NextHeartbeat = DateTime.MinValue;
 			SetStatus(ProcessingStage.SignedIn);
-			TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Info, "DSMgr::SignIn(): Signed in, session {0}.", m_SessionId.ToString("X8"));
+			TraceLog.WriteSwitch(TraceLog.DSMgrSwitch, QTraceLevel.Info, "DSMgr::SignIn(): Signed in, session {0}.", SessionInfo.GetSessionTokenStr((uint)m_SessionId));
 			Heartbeat();
 		}
 
@@ -727,12 +727,9 @@ namespace App.Messaging
 			ReadFrame(m_hLinkStream, pMsg);
 		}
 
-		/// <summary>
-		/// The session id goes in the header's session field (bytes 12 to 15).
-		/// </summary>
 		protected unsafe void SetSessionId()
 		{
-			*(int*)((byte*)m_hMsg.RawMessage + 12) = m_SessionId;
+			m_hMsg.RawMessage->Header.SessionId = m_SessionId;
 		}
 
 		/// <summary>

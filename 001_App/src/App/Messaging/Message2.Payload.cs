@@ -149,15 +149,15 @@ namespace App.Messaging
 		{
 			int word = (int)CmdWord;
 			StringBuilder sb = new StringBuilder( CmdString( CmdWord ) );
-			if ( ( ( word >> 15 ) & 1 ) != 0 )
+			if ( HasResponseFlag( CmdWord ) )
 				sb.Append( "|Rsp" );
 			if ( ( ( word >> 13 ) & 1 ) != 0 )
 				sb.Append( "|Done" );
 			if ( ( ( word >> 12 ) & 1 ) != 0 )
 				sb.Append( "|Enc" );
-			if ( ( ( word >> 11 ) & 1 ) != 0 )
+			if ( HasCancelFlag( CmdWord ) )
 				sb.Append( "|Cancel" );
-			if ( ( ( word >> 10 ) & 1 ) != 0 )
+			if ( HasBurstFlag( CmdWord ) )
 				sb.Append( "|Burst" );
 			return sb.ToString();
 		}

@@ -117,7 +117,7 @@ namespace App.Messaging
         Client_Auth_Share2 = (int)SubCommand.ClientSecureRegForCreate,
         Client_Authenticate2 = (int)SubCommand.ClientSecureRegInit,
         Client_Auth_Share = (int)SubCommand.ClientRegForCreate,
-        Client_Auth_ChallengeResponse = 258,    // the client login (SubCommand 258)
+        Client_Auth_ChallengeResponse = (int)SubCommand.ClientLogin,
         Client_Authenticate = (int)SubCommand.ClientRegInitialize,
         Max = 243,
         ErrorCode242 = 242,
@@ -231,7 +231,7 @@ namespace App.Messaging
         ClientResumeForValidate = 261,
         ClientRegForCreate = 260,
         ServerCreateSession = 259,
-        FlagValue258 = 258,
+        ClientLogin = 258,
         ClientResumeBasic = 257,
         ClientRegInitialize = 256,
         FlagValue104 = 104,

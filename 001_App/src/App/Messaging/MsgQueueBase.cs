@@ -34,11 +34,6 @@ namespace App.Messaging
 			ReadyEvent = new ManualResetEvent( false );
 		}
 
-		public int Capacity
-		{
-			get { return Buffer.Length; }
-		}
-
 		public int Count()
 		{
 			lock ( SyncRoot )

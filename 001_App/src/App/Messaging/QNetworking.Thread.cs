@@ -187,7 +187,7 @@ namespace App.Messaging
 				{
 					break;
 				}
-				bool isResponse = 0 != ( MsgIn.PeekByte( 1 ) & 0x80 );
+				bool isResponse = Message2.HasResponseFlag( MsgIn.PeekCmd2() );
 				MessageQueue target = isResponse ? CmdResp : MsgHandler;
 				if ( target.FreeSpace() < msgSize + MessageEncryptor.DfltEncryptionPadding )
 				{

@@ -53,8 +53,8 @@ namespace App.Messaging
 
         /// <summary>
         /// Adds the selected rows of the folder contents, or all of them, to the restore list.
-        /// A row already in the list is not added twice. The new row shows the full path and the
-        /// file's size, time and version as OnVersionClick does.
+        /// A row already in the list is not added twice. The new row shows the full path, the
+        /// file's size and time, and the number of its selected version.
         /// </summary>
         protected void dhm(bool bAll)
         {

@@ -46,11 +46,6 @@ namespace App.Messaging
             m_hRetryTimer = new CountdownTimer((uint)CountdownTimer.HoursToMsec(1), false);
         }
 
-        public UpdateMgrStates State
-        {
-            get { return m_State; }
-        }
-
         /// <summary>
         /// One step: Idle asks for the version info and, on an announced update the handler
         /// grants, starts the download; a finished download is handed to the ready handler, after

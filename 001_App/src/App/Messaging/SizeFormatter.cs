@@ -49,7 +49,6 @@ namespace App.Messaging
 
 		public static string FormatSize(long size) { return FormatByteStatusString(size, 1, null); }
 		public static string FormatSize(ulong size) { return FormatUnits(size, 1, null); }
-		public static string FormatSize(int size) { return FormatByteStatusString(size, 1, null); }
 		public static string FormatBytes(long size) { return FormatByteStatusString(size, 1, null); }
 		public static string ConvFileSizeToStr(long size) { return FormatByteStatusString(size, 1, null); }
 		public static string abm(long size) { return FormatByteStatusString(size, 1, null); }
@@ -90,7 +89,7 @@ namespace App.Messaging
 
 		/// <summary>
 		/// Decimal places that show numSig significant digits of value: 3 digits give 0 places
-		/// for 123.4, 1 for 12.34 and 3 for 0.01234. Kept within 0..15, the range of Math.Round.
+		/// for 123.4, 1 for 12.34 and 4 for 0.01234. Kept within 0..15, the range of Math.Round.
 		/// </summary>
 		public static int abm(double value, int numSig)
 		{
