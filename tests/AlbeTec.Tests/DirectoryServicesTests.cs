@@ -61,10 +61,7 @@ namespace AlbeTec.Tests
             File.WriteAllText(Path.Combine(DataFolder, "hostedusers.txt"),
                 Owner + "\t" + UserManager.ComputerName + "\t" + Guest + "\t" + UserManager.ComputerName + "\t500\n");
 
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Shared.FreePort();
 
             ProcessStartInfo start = new ProcessStartInfo("mono",
                 string.Format("\"{0}\" {1} \"{2}\"", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DirectoryServer.exe"), port, DataFolder));

@@ -8,24 +8,15 @@ namespace AlbeTec.Tests
     [Collection("Settings")]
     public class FileIoManagerTests
     {
-        // The program loads its settings before anything else (MainWdw.Initialize); these are
-        // the defaults, from a file that does not exist.
         public FileIoManagerTests()
         {
-            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
-        }
-
-        static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "fileio-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
+            Shared.LoadDefaultSettings();
         }
 
         [Fact]
         public void CopyFile_ThroughTheQueue_WritesAnIdenticalFile()
         {
-            string folder = NewFolder();
+            string folder = Shared.NewDir("fileio");
             string source = Path.Combine(folder, "a.bin");
             string target = Path.Combine(folder, "sub", "b.bin");
             byte[] data = new byte[100000];
@@ -44,7 +35,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void VersionFile_ThroughTheQueue_KeepsMaxVersionsNewestFirst()
         {
-            string root = NewFolder();
+            string root = Shared.NewDir("fileio");
             FileVersionArchive archive = new FileVersionArchive(ArchiveTypes.Native, root, @"C:\data\report.txt", 3, true, false);
             FileIoManager fileIo = new FileIoManager();
             for (int i = 1; i <= 4; i++)
@@ -65,7 +56,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void CopyFile_OfAMissingSource_ReportsTheErrorToTheCaller()
         {
-            string folder = NewFolder();
+            string folder = Shared.NewDir("fileio");
             FileIoManager fileIo = new FileIoManager();
             MyAppException e = Assert.Throws<MyAppException>(() => fileIo.CopyFile(Path.Combine(folder, "none.bin"), Path.Combine(folder, "x.bin"), null, true));
             Assert.Equal(10237, e.ErrorCode);

@@ -130,10 +130,7 @@ namespace AlbeTec.Tests
         public void UpdateAnnouncedByTheDirectoryServer_IsDownloadedAndHandedToTheUpdater()
         {
             byte[] build = Encoding.ASCII.GetBytes("new build");
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Shared.FreePort();
             HttpListener web = new HttpListener();
             web.Prefixes.Add("http://127.0.0.1:" + port + "/");
             web.Start();

@@ -16,18 +16,9 @@ namespace AlbeTec.Tests
     [Collection("Settings")]
     public class MessageStackTests
     {
-        // The program loads its settings before anything else (MainWdw.Initialize); these are
-        // the defaults, from a file that does not exist.
         public MessageStackTests()
         {
-            Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
-        }
-
-        static string NewDir(string name)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "albetec-" + name + "-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            return dir;
+            Shared.LoadDefaultSettings();
         }
 
         // The program skips sources in the system temp folder (ClientCommands.IsFolderAllowed), so
@@ -94,7 +85,7 @@ namespace AlbeTec.Tests
         public void LocalArchive_BacksUpVersionsViewsAndRestores()
         {
             // A dot in the destination folder's name is no file extension.
-            string src = NewSourceDir(), dest = NewDir("dest.1"), restore = NewDir("restore");
+            string src = NewSourceDir(), dest = Shared.NewDir("dest.1"), restore = Shared.NewDir("restore");
             string[] files = MakeSource(src);
             BackupProfile profile = LocalProfile(src, dest);
 
@@ -127,7 +118,7 @@ namespace AlbeTec.Tests
         [Fact]
         public void RemoteSession_OverTcp_LogsInAndRestoresFromTheHostArchive()
         {
-            string src = NewSourceDir(), hosted = NewDir("hosted"), restore = NewDir("restore");
+            string src = NewSourceDir(), hosted = Shared.NewDir("hosted"), restore = Shared.NewDir("restore");
             string[] files = MakeSource(src);
             Settings.CurrentSettings.HostSettings.HostedArchivePath = hosted;
             Settings.CurrentSettings.HostSettings.ArchiveType = CHostSettings.GetArchiveTypeStr(ArchiveTypes.Native);

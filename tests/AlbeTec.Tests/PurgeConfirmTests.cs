@@ -9,11 +9,9 @@ namespace AlbeTec.Tests
     [Collection("Settings")]
     public class PurgeConfirmTests
     {
-        // The program loads its settings before anything else (MainWdw.Initialize); these are
-        // the defaults, from a file that does not exist.
         public PurgeConfirmTests()
         {
-            Settings.Load(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "albetec-settings-" + Guid.NewGuid().ToString("N") + ".xml"));
+            Shared.LoadDefaultSettings();
         }
 
         /// <summary>
