@@ -12,7 +12,7 @@
 //                    hosted user name, the hosted user's machine name, quota in MB (TAB-separated;
 //                    reread when it changes)
 //   version.txt      the newest version: its build string (four numbers) TAB download address
-//   archivekeys.txt  each account's archive password, made by the server when first asked
+//   archivekeys.txt  each account's archive password, made at the account's first heartbeat
 //   jobstatus.log, backupstats.log, mail.log   what it records (also written to its output)
 // Machines and sessions are kept in memory. A licence request is always refused.
 
@@ -83,8 +83,6 @@ namespace DirectoryServer
 
 	internal class Records
 	{
-		public const int HeartbeatSeconds = 180;
-
 		private readonly string m_Folder;
 		private readonly object m_Lock = new object();
 		private Dictionary<string, string> m_Accounts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -307,7 +305,7 @@ namespace DirectoryServer
 				byte[] bytes = new byte[16];
 				using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
 					rng.GetBytes(bytes);
-				key = BitConverter.ToString(bytes).Replace("-", string.Empty);
+				key = SizeFormatter.ToHexString(bytes);
 				m_ArchiveKeys[user] = key;
 				File.AppendAllText(Path.Combine(m_Folder, "archivekeys.txt"), user + "\t" + key + Environment.NewLine);
 				Log("archive password made for {0}", user);
@@ -374,10 +372,8 @@ namespace DirectoryServer
 			lock (m_Lock)
 			{
 				GetMachine(s);
+				// The server's time and the next heartbeat in 180 s are the message's defaults.
 				Msg_Heartbeat hb = new Msg_Heartbeat();
-				DateTime now = DateTime.UtcNow;
-				hb.pDSTimeUtc.DT = now;
-				hb.pNextDSHeartbeatUtc.DT = now.AddSeconds(HeartbeatSeconds);
 				hb.pNextHUCheckUtc.DT = Changed("hu|" + s.User + "|" + s.MachineName, HostedUsersSignature(HostedUsersOf(s)));
 				hb.pNextHostInfoCheckUtc.DT = Changed("host|" + s.User + "|" + s.Guid, HostInfoSignature(BuildHostInfo(s)));
 				hb.pNextVersionInfoCheckUtc.DT = File.Exists(VersionFile) ? RoundUp(File.GetLastWriteTimeUtc(VersionFile)) : DateTime.MinValue;
@@ -687,9 +683,6 @@ namespace DirectoryServer
 						Serve();
 				}
 			}
-			catch (EndOfStreamException)
-			{
-			}
 			catch (IOException)
 			{
 			}
@@ -752,23 +745,19 @@ namespace DirectoryServer
 			Guid = creds.pMachineGUID;
 			MachineName = creds.pMachineName;
 
-			byte[] key = new byte[32];
-			byte[] iv = new byte[16];
 			byte[] id = new byte[4];
 			using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
 			{
-				rng.GetBytes(key);
-				rng.GetBytes(iv);
 				do
 					rng.GetBytes(id);
 				while (BitConverter.ToInt32(id, 0) == 0 || BitConverter.ToInt32(id, 0) == -1);
 			}
+			// A new cipher has a random key and IV of its own.
 			m_Cipher = new SessionCipher();
-			m_Cipher.CreateEncryptor(key, iv);
 			m_SessionId = BitConverter.ToInt32(id, 0);
 			SecureBlob blob = new SecureBlob();
-			blob.Salt = key;
-			blob.Digest = iv;
+			blob.Salt = m_Cipher.GetKey();
+			blob.Digest = m_Cipher.GetIv();
 			blob.Sequence = (uint)m_SessionId;
 			m_Msg.WriteSecureBlob(clientKey, blob);
 			SendLogin();
