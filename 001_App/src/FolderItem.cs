@@ -150,14 +150,15 @@ public partial class FolderItem
 
 
 	/// <summary>
-	/// Marks the item Calculating, walks the folder through CPath.GetFileCount and copies the
-	/// totals back; a path that is not a directory yields zero count and size.
+	/// Marks the item Calculating, walks the folder through CPath.GetFileCount (an existing file
+	/// counts as its one file) and copies the totals back; a path that does not exist yields
+	/// zero count and size.
 	/// </summary>
 	public void Recalc()
 	{
 		CalcSts = FICalcSts.Calculating;
 
-		if( SizeFormatter.IsDirectory( folderName ) == true )
+		if( SizeFormatter.IsDirectory( folderName ) == true || File.Exists( folderName ) == true )
 		{
 			if( trackFileItems == true )
 			{
@@ -203,7 +204,10 @@ public partial class FolderItem
 						= new CPath.NotifyCallback( FileItemCallback );
 				}
 
-				CPath.GetFileCount( PP );
+				if( File.Exists( folderName ) == true )
+					FileItemCallback( PP, new FileInfo( folderName ) );
+				else
+					CPath.GetFileCount( PP );
 				// Copies the final totals once more after the walk, whether or not progress
 				// callbacks fired.
 				FileItemCallback( PP );

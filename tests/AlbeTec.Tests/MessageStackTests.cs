@@ -116,6 +116,18 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
+        public void FileSource_IsBackedUpAsOneFile()
+        {
+            string file = Path.Combine(NewSourceDir(), "added.txt"), dest = Shared.NewDir("dest");
+            File.WriteAllText(file, "a file added as a source");
+            BackupProfile profile = LocalProfile(file, dest);
+
+            profile.RunNow();
+            WaitDone(profile);
+            Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(ArchivedCopy(dest, file, 0)));
+        }
+
+        [Fact]
         public void RemoteSession_OverTcp_LogsInAndRestoresFromTheHostArchive()
         {
             string src = NewSourceDir(), hosted = Shared.NewDir("hosted"), restore = Shared.NewDir("restore");
