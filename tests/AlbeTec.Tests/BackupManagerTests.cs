@@ -113,6 +113,22 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
+        public void ProfileHistoryIsKeptByTheNextStart()
+        {
+            BackupProfile p = Fx.Manager.SaveProfile(Fx.NewProfile("History"));
+            try
+            {
+                p.BackupCompleteStartTime = SecondsNow();
+                Fx.Manager = new BackupManager(800);
+                Assert.Equal(p.get_BackupCompleteStartTime(false), p.get_BackupCompleteStartTime(true));
+            }
+            finally
+            {
+                Fx.Manager.RemoveBackupProfile(p.ProfileGuid);
+            }
+        }
+
+        [Fact]
         public void QueuedManualRequestIsRunByCheckStatus()
         {
             BackupProfile p = Fx.Manager.SaveProfile(Fx.NewProfile("manual"));

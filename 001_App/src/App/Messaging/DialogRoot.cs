@@ -147,9 +147,10 @@ namespace App.Messaging
 			{
 				RegistryStore store = new RegistryStore(AppEnvironment.RegMode, GetAppKeyPath(), true);
 				string[] subKeys = store.GetSubKeyNames2();
+				Array.Sort(keysToSave, StringComparer.OrdinalIgnoreCase);
 				for (int i = 0; i < subKeys.Length; i++)
 				{
-					if (Array.BinarySearch(keysToSave, subKeys[i]) < 0)
+					if (Array.BinarySearch(keysToSave, subKeys[i], StringComparer.OrdinalIgnoreCase) < 0)
 					{
 						store.DeleteSubKey2(subKeys[i]);
 					}
