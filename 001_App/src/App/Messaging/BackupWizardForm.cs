@@ -42,6 +42,9 @@ namespace App.Messaging
 		protected int RemoteSelectionCount;
 		protected System.Drawing.Image PreviewImage;
 		protected String ImagePath;
+		// Made once: a new Font set on a step label counts as a change and paints the step again.
+		protected static readonly Font StepBoldFont= new Font( "Tahoma", 8f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)) );
+		protected static readonly Font StepRegularFont= new Font( StepBoldFont, FontStyle.Regular );
 
 		#endregion Protected Data Members, Constants and Windows Objects
 
@@ -1426,22 +1429,18 @@ namespace App.Messaging
 			Color pLabelColor= Settings.CurrentSettings.UISettings.ProfileTextColor.Color;
 			Color pLabelSelColor= Settings.CurrentSettings.m_pUISettings.ProfileSelTextColor.Color;
 
-			// A new pair of fonts is created on each paint and is kept by the label.
-			Font pBoldFont= new Font( "Tahoma", 8f, FontStyle.Bold, GraphicsUnit.Point, ((byte)(0)) );
-			Font pRegularFont= new Font( pBoldFont, FontStyle.Regular );
-
 			Label StepFlowLabel= (Label)QGraphics.FindChildControl( (Control)b, "Label_StepFlow" );
 			if( StepFlowLabel != null )
 			{
 				if( pMyNextWizardStep == CurrentStep )
 				{
 					StepFlowLabel.ForeColor= pLabelSelColor;
-					StepFlowLabel.Font= pBoldFont;
+					StepFlowLabel.Font= StepBoldFont;
 				}
 				else
 				{
 					StepFlowLabel.ForeColor= pLabelColor;
-					StepFlowLabel.Font= pRegularFont;
+					StepFlowLabel.Font= StepRegularFont;
 				}
 				StepFlowLabel.TextAlign= ContentAlignment.MiddleCenter; // center the text.
 			}
