@@ -1357,7 +1357,7 @@ public partial class BackupProfile
 						RunState = BackupRunStates.RunComplete;
 						// On success the recorded start time becomes the completion baseline and
 						// the last backup becomes now. Any error aborts the run instead.
-						BackupCompleteStartTime = m_BackupStartTime;
+						BackupCompleteStartTime = BackupStartTime;
 						LastBackup = DateTime.Now;
 						}
 					else

@@ -125,6 +125,8 @@ namespace AlbeTec.Tests
             profile.RunNow();
             WaitDone(profile);
             Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(ArchivedCopy(dest, file, 0)));
+            // A completed run keeps its start as the schedule's completion baseline.
+            Assert.NotEqual(DateTime.MinValue, profile.get_BackupCompleteStartTime(true));
         }
 
         [Fact]
