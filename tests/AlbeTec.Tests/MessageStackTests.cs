@@ -116,6 +116,28 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
+        public void LocalZipArchive_IsListedAndAFileRestoredFromIt()
+        {
+            string src = NewSourceDir(), dest = Shared.NewDir("zipdest"), restore = Shared.NewDir("restore");
+            string[] files = MakeSource(src);
+            BackupProfile profile = LocalProfile(src, Path.Combine(dest, "MyArchive.zip"));
+            profile.DestSettings.ArchiveTypeCode = ArchiveTypes.Zip;
+            profile.RunNow();
+            WaitDone(profile);
+
+            profile.ViewArchive();
+            WaitDone(profile);
+            Assert.Equal(files.Length, (int)profile.m_pArchiveTree.FileStats.Count);
+
+            TreeNode sub = profile.m_pArchiveTree.FindFolderNode(Path.GetDirectoryName(files[2]));
+            RestoreOptions options = new RestoreOptions();
+            options.m_pRestorePath = restore;
+            profile.RestoreFiles(new ArchiveRequestInfo(profile.ProfileGuid, new TreeNode[] { sub }, options));
+            WaitDone(profile);
+            AssertRestored(restore, new[] { files[2] });
+        }
+
+        [Fact]
         public void RemoteSession_OverTcp_LogsInAndRestoresFromTheHostArchive()
         {
             string src = NewSourceDir(), hosted = Shared.NewDir("hosted"), restore = Shared.NewDir("restore");

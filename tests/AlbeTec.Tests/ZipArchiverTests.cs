@@ -43,7 +43,7 @@ namespace AlbeTec.Tests
             ZipArchiver client = new ZipArchiver(single.ArchiveName);
             client.Password = password;
             string target = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".out");
-            client.bdm(target, true);
+            client.bdm(target, entryName, true);
             client.bdo(true);
             return target;
         }

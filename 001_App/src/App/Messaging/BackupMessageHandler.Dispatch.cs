@@ -241,17 +241,22 @@ namespace App.Messaging
                 this.LastFileStatus = request;
                 if (this.EntryEnumerator == null)
                 {
-                    if (this.CurrentArchiveType == ArchiveTypes.Zip || this.CurrentArchiveType == ArchiveTypes.Packed)
+                    if (this.CurrentArchiveType == ArchiveTypes.Packed)
                     {
                         throw new MyAppException(3240, string.Format("{0}, listing not supported for {1} archives.", ArchiveErrorPrefix, this.CurrentArchiveType));
                     }
                     ArrayList files = new ArrayList();
                     this.ArchiveDirectory = new DirectoryInfo(this.ArchiveFolder);
-                    if (this.ArchiveDirectory.Exists)
+                    if (this.CurrentArchiveType == ArchiveTypes.Zip)
+                    {
+                        this.OpenMasterArchive(this.GetArchivePath(request.pArchiveName));
+                        files.AddRange(this.MasterArchive.ListEntries());
+                    }
+                    else if (this.ArchiveDirectory.Exists)
                     {
                         this.CollectArchiveFiles(this.ArchiveDirectory, true, files);
                     }
-                    this.ArchiveEntries = (FileSystemInfo[])files.ToArray(typeof(FileSystemInfo));
+                    this.ArchiveEntries = files.ToArray();
                     this.EntryEnumerator = this.ArchiveEntries.GetEnumerator();
                     TraceLog.WriteSwitch(TraceLog.MsgHandlerSwitch, QTraceLevel.Verbose, "[{0}]MsgHandler::ViewArchive(): {1} files in {2}.", this.ConnectionName, this.ArchiveEntries.Length.ToString("N0"), this.ArchiveFolder);
                 }
@@ -306,16 +311,30 @@ namespace App.Messaging
                 this.EntryEnumerator = null;
                 return (int)SubCommand.BurstComplete;
             }
-            FileInfo file = (FileInfo)this.EntryEnumerator.Current;
             Msg_FileStatus status = new Msg_FileStatus();
             status.ArchiveType = (ushort)this.CurrentArchiveType;
-            status.pFileName = this.GetNativeClientFileName2(file.FullName);
             status.FileStatus = (ushort)FileStatusValues.Found;
-            status.FileSize = (ulong)file.Length;
-            status.FileAttributes = (uint)file.Attributes;
-            status.pFileTimeStamp.DT = FileIoManager.GetFileTimestamp(file, true);
-            FileVersionArchive archive = this.ResolveArchive(status.pFileName, (int)this.LastFileStatus.MaxVersions, this.LastFileStatus.UseDriveSpecifier, this.LastFileStatus.UseLastWriteTime);
-            status.FileVersionItems = archive.ListVersions(this.LastFileStatus.VersioningMethod > 0);
+            FileEntry entry = this.EntryEnumerator.Current as FileEntry;
+            if (entry != null)
+            {
+                // A zip entry is the one version the archive keeps.
+                QFileVersionInfo version = new QFileVersionInfo();
+                status.pFileName = entry.FileName;
+                status.FileSize = version.FileSize = entry.FileSize;
+                status.FileAttributes = version.FileAttributes = entry.FileAttributes;
+                status.pFileTimeStamp = version.pModDateUtc = entry.Timestamp;
+                status.FileVersionItems = new QFileVersionInfo[] { version };
+            }
+            else
+            {
+                FileInfo file = (FileInfo)this.EntryEnumerator.Current;
+                status.pFileName = this.GetNativeClientFileName2(file.FullName);
+                status.FileSize = (ulong)file.Length;
+                status.FileAttributes = (uint)file.Attributes;
+                status.pFileTimeStamp.DT = FileIoManager.GetFileTimestamp(file, true);
+                FileVersionArchive archive = this.ResolveArchive(status.pFileName, (int)this.LastFileStatus.MaxVersions, this.LastFileStatus.UseDriveSpecifier, this.LastFileStatus.UseLastWriteTime);
+                status.FileVersionItems = archive.ListVersions(this.LastFileStatus.VersioningMethod > 0);
+            }
             message.SetPayload(Message2.ToXmlBytes("Msg_FileStatus", status));
             quota.Count = quota.Count - 1;
             return (quota.Count > 0) ? 0 : (int)SubCommand.BurstPartial;

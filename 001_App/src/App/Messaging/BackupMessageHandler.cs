@@ -42,7 +42,7 @@ namespace App.Messaging
         protected DirectoryInfo ArchiveDirectory;
         protected string RestoreFolder;
         protected IComparer NameComparer;
-        protected FileSystemInfo[] ArchiveEntries;
+        protected object[] ArchiveEntries;
         protected IEnumerator EntryEnumerator;
         protected uint ReceivedCrc;
         protected Msg_FileStatus LastFileStatus;

@@ -2316,7 +2316,7 @@ namespace App.Messaging
 							pCmarror.Password=GetArchivePassword();
 	                    }
 
-						pCmarror.bdm( pTargetFileName, true );
+						pCmarror.bdm( pTargetFileName, CurrentFileName, true );
 						pCmarror.bdo(true);
 						pCmarror.StopThread(false);
 	                }
