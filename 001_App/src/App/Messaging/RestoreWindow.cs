@@ -443,7 +443,7 @@ namespace App.Messaging
 
         protected void OnRemoveSelectedClick(object sender, EventArgs e)
         {
-            IEnumerator enumerator = this.SelectedItemsView.SelectedItems.GetEnumerator();
+            IEnumerator enumerator = new ArrayList(this.SelectedItemsView.SelectedItems).GetEnumerator();
             while (enumerator.MoveNext())
             {
                 ((ListViewItem)enumerator.Current).Remove();
@@ -536,7 +536,7 @@ namespace App.Messaging
 
         protected void OnRemoveAllClick(object sender, EventArgs e)
         {
-            IEnumerator enumerator = this.SelectedItemsView.Items.GetEnumerator();
+            IEnumerator enumerator = new ArrayList(this.SelectedItemsView.Items).GetEnumerator();
             while (enumerator.MoveNext())
             {
                 ((ListViewItem)enumerator.Current).Remove();
