@@ -392,6 +392,7 @@ public class CArchive
 					char[] pDelim = new char[Module.UMAX_PATH];
 					pDelim.Initialize();
 					pDelim[0] = '\\';
+					pDelim[1] = '/';
 
 					TreeNode pCurNode;
 					String[] pPathAry;
@@ -401,14 +402,14 @@ public class CArchive
 					// server part, e.g. \\srv\share\a gives "\\srv", "share", "a".
 					if(CPath.IsUncPath(ParentName))
 					{
-						TmpStr = ParentName.Substring(2);
-						pPathAry = TmpStr.Split(pDelim);
-						pPathAry[0] = @"\\" + pPathAry[0];
+						TmpStr = ParentName;
+						pPathAry = ParentName.Substring(2).Split(pDelim);
+						pPathAry[0] = ParentName.Substring(0, 2) + pPathAry[0];
 					}
 					else
 					{
 						TmpStr = ParentName;
-						pPathAry = ParentName.Split(pDelim);
+						pPathAry = ParentName.Split(pDelim, StringSplitOptions.RemoveEmptyEntries);
 					}
 
 					pCurNode = root;
@@ -416,14 +417,9 @@ public class CArchive
 
 					for (int Idx = 0; Idx < pPathAry.Length; Idx++)
 					{
-						if (ParentName.Length == 0)
-						{
-							ParentName = pPathAry[Idx];
-						}
-						else
-						{
-							ParentName = ParentName + @"\" + pPathAry[Idx];
-						}
+						// The folder's name is the path up to this part, with the separators it has,
+						// '\' or '/'.
+						ParentName = TmpStr.Substring(0, TmpStr.IndexOf(pPathAry[Idx], ParentName.Length, StringComparison.Ordinal) + pPathAry[Idx].Length);
 
 						if(!folderNodes.Contains(ParentName.ToLower()))
 						{
