@@ -198,10 +198,10 @@ public partial class CPath
             // UNC paths have no drive root here, so the result is empty.
             Val = pFullName.Substring(0,0);
         }
-        else if ( Path.IsPathRooted(pFullName) )
+        else if ( IsRooted(pFullName) )
         {
             // This assumes the "x:" form. Taking at most 3 characters lets "c:" come back as "c:".
-            Debug.Assert(pFullName[1] == Path.VolumeSeparatorChar, "CPath::GetRoot()");
+            Debug.Assert(pFullName[1] == ':', "CPath::GetRoot()");
             int Len = Math.Min(3,pFullName.Length);
             Val = pFullName.Substring(0,Len);
         }
@@ -210,6 +210,12 @@ public partial class CPath
     }
 
 
+
+    // Rooted as on Windows: a drive-letter path ("x:\") is rooted here too, beside one at '/'.
+    static bool IsRooted(String pFullName)
+    {
+        return Path.IsPathRooted(pFullName) || SizeFormatter.IsFullyQualifiedName(pFullName);
+    }
 
     //
     // Return the volume for the path ("c:\" or the leading part of a unc path).
@@ -242,9 +248,9 @@ public partial class CPath
             Temp.Append(pFullName,0,Pos+1);
             Val = Temp.ToString();
         }
-        else if ( Path.IsPathRooted(pFullName) )
+        else if ( IsRooted(pFullName) )
         {
-            Debug.Assert(pFullName[1] == Path.VolumeSeparatorChar, "CPath::GetVolume()");
+            Debug.Assert(pFullName[1] == ':', "CPath::GetVolume()");
             int Len = Math.Min(3,pFullName.Length);
             Val = pFullName.Substring(0,Len);
         }
@@ -290,10 +296,10 @@ public partial class CPath
         if ( IsUncPath(pFullName) )
             // "\\\\server\\vault\\image.gif"
             Pos = 2;
-        else if ( Path.IsPathRooted(pFullName) )
+        else if ( IsRooted(pFullName) )
         {
             // "d:\\images\\image.gif"
-            Debug.Assert(pFullName[1] == Path.VolumeSeparatorChar, "CPath::GetFullNameNoRoot()");
+            Debug.Assert(pFullName[1] == ':', "CPath::GetFullNameNoRoot()");
             Pos = 3;
         }
         else
@@ -559,7 +565,7 @@ public partial class CPath
         // "c:\temp\x") gives "d:\temp\x".
         if ( IsUncPath(pFullName) )
             throw new PathException(10710,String.Format("CPath::SetVolume(): Invalid path {0}.",pFullName));
-        if ( ! Path.IsPathRooted(pFullName) )
+        if ( ! IsRooted(pFullName) )
             throw new PathException(10711,String.Format("CPath::SetVolume(): Invalid path {0}.",pFullName));
 
         StringBuilder   Temp;

@@ -17,6 +17,7 @@
 #include <sys/utsname.h>
 
 #define DRIVE_NO_ROOT_DIR	1
+#define DRIVE_REMOVABLE		2
 #define DRIVE_FIXED			3
 #define DRIVE_REMOTE		4
 
@@ -185,13 +186,16 @@ EXPORT DWORD WINAPI GetLastError(void)
 	return last_error;
 }
 
-/* Free space of the file system holding the folder: to the caller (what an unprivileged user may
- * fill), total size and total free. Any of the three pointers may be NULL. */
+/* Free space of the file system holding the folder (a drive letter's, see drive.c): to the
+ * caller (what an unprivileged user may fill), total size and total free. Any of the three
+ * pointers may be NULL. */
 EXPORT BOOL WINAPI GetDiskFreeSpaceExA(const char *lpDirectoryName, uint64_t *lpFreeBytesAvailableToCaller,
 	uint64_t *lpTotalNumberOfBytes, uint64_t *lpTotalNumberOfFreeBytes)
 {
 	struct statvfs st;
-	if (statvfs(lpDirectoryName != NULL ? lpDirectoryName : ".", &st) != 0)
+	char buf[4096];
+	BOOL removable;
+	if (statvfs(lpDirectoryName != NULL ? win32_host_path(lpDirectoryName, buf, sizeof(buf), &removable) : ".", &st) != 0)
 	{
 		win32_set_last_error(win32_error_from_errno(errno));
 		return FALSE;
@@ -205,15 +209,19 @@ EXPORT BOOL WINAPI GetDiskFreeSpaceExA(const char *lpDirectoryName, uint64_t *lp
 	return TRUE;
 }
 
-/* An existing folder is on a fixed drive, or a remote one when a network file system holds it;
- * anything else has no root directory. */
+/* An existing folder (a drive letter's, see drive.c) is on a fixed drive, on the removable one,
+ * or on a remote one when a network file system holds it; anything else has no root directory. */
 EXPORT UINT WINAPI GetDriveTypeA(const char *lpRootPathName)
 {
-	const char *path = lpRootPathName != NULL ? lpRootPathName : ".";
+	char buf[4096];
+	BOOL removable = FALSE;
+	const char *path = lpRootPathName != NULL ? win32_host_path(lpRootPathName, buf, sizeof(buf), &removable) : ".";
 	struct stat sb;
 	struct statfs sf;
 	if (stat(path, &sb) != 0 || !S_ISDIR(sb.st_mode) || statfs(path, &sf) != 0)
 		return DRIVE_NO_ROOT_DIR;
+	if (removable)
+		return DRIVE_REMOVABLE;
 	switch ((uint32_t)sf.f_type)
 	{
 		case 0x6969:		/* NFS */

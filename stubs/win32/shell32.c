@@ -1,7 +1,8 @@
 /*
  * Stand-in for Windows: shell32's Shell_NotifyIconA. There is no task bar here: the notification
  * area icons are kept by window and id, and added, changed and removed as on Windows, but not
- * shown, so their callback message, icon and tip go nowhere. See win32.h.
+ * shown, so their callback message, icon and tip go nowhere. Their window is the one drive
+ * arrivals are posted to (drive.c). See win32.h.
  */
 #include "win32.h"
 
@@ -50,6 +51,7 @@ EXPORT BOOL WINAPI Shell_NotifyIconA(DWORD dwMessage, const NOTIFYICONDATAA *lpD
 			icon->uID = lpData->uID;
 			icon->next = tray;
 			tray = icon;
+			win32_drive_window(icon->hWnd, TRUE);
 		}
 	}
 	else if (icon == NULL)
@@ -57,6 +59,7 @@ EXPORT BOOL WINAPI Shell_NotifyIconA(DWORD dwMessage, const NOTIFYICONDATAA *lpD
 	else if (dwMessage == NIM_DELETE)
 	{
 		*link = icon->next;
+		win32_drive_window(icon->hWnd, FALSE);
 		free(icon);
 	}
 	pthread_mutex_unlock(&tray_lock);

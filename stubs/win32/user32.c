@@ -1,9 +1,10 @@
 /*
  * Stand-in for Windows: the user32 entry points the program calls for its popup menu, its
  * windows and its icons. There is no Windows desktop here: menus keep their items, the window
- * calls keep the handles they are given and succeed, and a popup menu shows nothing, so no
- * command is chosen. The module's icon resources are the files <id>.ico beside this library,
- * which LoadImageA hands out as icon handles of Mono's System.Drawing (libgdiplus bitmaps).
+ * calls keep the handles they are given and succeed, a posted message goes to the window through
+ * Mono's X11 driver, and a popup menu shows nothing, so no command is chosen. The module's icon
+ * resources are the files <id>.ico beside this library, which LoadImageA hands out as icon
+ * handles of Mono's System.Drawing (libgdiplus bitmaps).
  * See win32.h.
  */
 #define _GNU_SOURCE
@@ -127,9 +128,67 @@ EXPORT BOOL WINAPI OpenIcon(HWND hWnd)
 	return TRUE;
 }
 
-/* No window reads a queue here, so the message goes nowhere. */
+#define X_CLIENT_MESSAGE	33
+
+/* Xlib's XClientMessageEvent in an XEvent's 24 longs. */
+typedef union
+{
+	struct
+	{
+		int type;
+		unsigned long serial;
+		int send_event;
+		void *display;
+		unsigned long window;
+		unsigned long message_type;
+		int format;
+		long l[5];
+	} c;
+	long pad[24];
+} x_event;
+
+/* The Xlib calls PostMessageA makes, on a display connection of its own. */
+static struct
+{
+	void *display;
+	unsigned long post_atom;
+	int (*SendEvent)(void *display, unsigned long w, int propagate, long mask, x_event *event);
+	int (*Flush)(void *display);
+} x11;
+
+/* Mono's X11 driver (XplatUIX11) reads an X ClientMessage of its atom _SWF_PostMessageAtom on a
+ * window as a message posted to it: window handle, message, wParam and lParam are its first four
+ * values, which the X server carries as 32 bits each (a pointer in lParam must lie below 2 GB).
+ * Without a display or a window the message goes nowhere. */
 EXPORT BOOL WINAPI PostMessageA(HWND hWnd, UINT Msg, WPARAM wParam, LPARAM lParam)
 {
+	x_event event = { 0 };
+	void *lib;
+	pthread_mutex_lock(&user_lock);
+	if (x11.display == NULL && (lib = dlopen("libX11.so.6", RTLD_NOW)) != NULL)
+	{
+		void *(*OpenDisplay)(const char *) = dlsym(lib, "XOpenDisplay");
+		unsigned long (*InternAtom)(void *, const char *, int) = dlsym(lib, "XInternAtom");
+		x11.SendEvent = dlsym(lib, "XSendEvent");
+		x11.Flush = dlsym(lib, "XFlush");
+		if (OpenDisplay != NULL && InternAtom != NULL && x11.SendEvent != NULL && x11.Flush != NULL
+			&& (x11.display = OpenDisplay(NULL)) != NULL)
+			x11.post_atom = InternAtom(x11.display, "_SWF_PostMessageAtom", FALSE);
+	}
+	if (x11.display != NULL && hWnd != NULL)
+	{
+		event.c.type = X_CLIENT_MESSAGE;
+		event.c.window = (unsigned long)(uintptr_t)hWnd;
+		event.c.message_type = x11.post_atom;
+		event.c.format = 32;
+		event.c.l[0] = (long)(uintptr_t)hWnd;
+		event.c.l[1] = (long)Msg;
+		event.c.l[2] = (long)wParam;
+		event.c.l[3] = (long)lParam;
+		x11.SendEvent(x11.display, event.c.window, FALSE, 0, &event);
+		x11.Flush(x11.display);
+	}
+	pthread_mutex_unlock(&user_lock);
 	return TRUE;
 }
 

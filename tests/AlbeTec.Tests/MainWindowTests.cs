@@ -1,11 +1,12 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -232,45 +233,36 @@ namespace AlbeTec.Tests
             }));
         }
 
+        /// <summary>
+        /// The Windows stand-in's removable drive Q stands for a folder that is absent at the
+        /// start; once it is created the stand-in posts the drive's arrival to the main window,
+        /// and the refresh thread's CheckStatus takes the drive letter that WndProc queued.
+        /// </summary>
         [Fact]
-        public void ArrivedDrive_IsTakenByTheRefreshThreadsCheckStatus()
+        public void DriveFolderCreated_ArrivesThroughTheMessageLoop_AtCheckStatus()
         {
-            Run(new string[0], wdw =>
+            string drive = Path.Combine(Path.GetTempPath(), "albetec-q-" + Guid.NewGuid().ToString("N"));
+            var logged = new ConcurrentQueue<string>();
+            TraceLog.TraceHandler handler = (sw, level, text) => { logged.Enqueue(text); return 0; };
+            Environment.SetEnvironmentVariable("WIN32_REMOVABLE_DRIVE", "Q:" + drive);
+            TraceLog.AddHandler(handler);
+            try
             {
-                Queue arrived = (Queue)typeof(BackupManager).GetField("m_hBackupProfileProcCodes", Hidden).GetValue(BackupManager.Manager2);
-                int queued = 0;
-                IntPtr volume = Marshal.AllocHGlobal(20);
-                try
+                Run(new string[0], wdw =>
                 {
-                    // DEV_BROADCAST_VOLUME for drive Q.
-                    Marshal.WriteInt32(volume, 0, 20);
-                    Marshal.WriteInt32(volume, 4, 2);
-                    Marshal.WriteInt32(volume, 8, 0);
-                    Marshal.WriteInt32(volume, 12, 1 << ('Q' - 'A'));
-                    Marshal.WriteInt16(volume, 16, 0);
-                    Message arrival = Message.Create(wdw.Handle, 0x219, new IntPtr(0x8000), volume);
-                    // The queue's lock holds CheckStatus off until the count is read.
-                    OnUi(wdw, () =>
-                    {
-                        lock (arrived.SyncRoot)
-                        {
-                            typeof(MainWdw).GetMethod("WndProc", Hidden).Invoke(wdw, new object[] { arrival });
-                            queued = arrived.Count;
-                        }
-                    });
-                }
-                finally
-                {
-                    Marshal.FreeHGlobal(volume);
-                }
-                Assert.Equal(1, queued);
-
-                for (int i = 0; i < 100 && arrived.Count > 0; i++)
-                    Thread.Sleep(100);
-                Assert.Empty(arrived);
-                foreach (BackupProfile p in BackupManager.Manager2.BackupProfiles)
-                    Assert.True(p.IsInitialized);
-            });
+                    Directory.CreateDirectory(drive);
+                    for (int i = 0; i < 100 && !logged.Contains("Manager::CheckStatus(): drive Q arrived."); i++)
+                        Thread.Sleep(100);
+                    Assert.Contains("Manager::CheckStatus(): drive Q arrived.", logged);
+                    Assert.True(CPath.IsRemovableMedia(@"Q:\Backup", true));
+                });
+            }
+            finally
+            {
+                TraceLog.RemoveHandler(handler);
+                Environment.SetEnvironmentVariable("WIN32_REMOVABLE_DRIVE", null);
+                Directory.Delete(drive);
+            }
         }
     }
 }
