@@ -1,11 +1,11 @@
 /*
- * Stand-in for Windows: drive letters and a removable drive. A drive-letter path is read as
- * MONO_IOMAP=all reads it, the letter dropped and '\' a separator ("C:\" is "/"), except on the
- * removable drive that the setting WIN32_REMOVABLE_DRIVE names with the folder standing for it,
- * as "Q:/path/to/folder": its paths lie under that folder, and it is present while the folder
- * exists. When the folder appears, the window that shows a tray icon (Shell_NotifyIconA) is
- * posted WM_DEVICECHANGE / DBT_DEVICEARRIVAL with the drive's DEV_BROADCAST_VOLUME, as Windows
- * broadcasts it. See win32.h.
+ * Stand-in for Windows: a removable drive. The setting WIN32_REMOVABLE_DRIVE names its letter
+ * and the folder standing for it, as "Q:/path/to/folder": the drive's paths lie under that
+ * folder, and it is present while the folder exists. Other drive-letter paths are left as they
+ * are, as Mono's file access leaves them (a relative name, so no drive is found). When the folder
+ * appears, the window that shows a tray icon (Shell_NotifyIconA) is posted WM_DEVICECHANGE /
+ * DBT_DEVICEARRIVAL with the drive's DEV_BROADCAST_VOLUME, as Windows broadcasts it.
+ * See win32.h.
  */
 #include "win32.h"
 
@@ -50,11 +50,10 @@ const char *win32_host_path(const char *path, char *buf, size_t size, BOOL *remo
 	const char *folder;
 	char *p;
 	*removable = FALSE;
-	if (path == NULL || !isalpha((unsigned char)path[0]) || path[1] != ':')
+	if (path == NULL || path[0] == 0 || path[1] != ':' || (folder = removable_folder(path[0])) == NULL)
 		return path;
-	folder = removable_folder(path[0]);
-	*removable = folder != NULL;
-	snprintf(buf, size, "%s%s", folder != NULL ? folder : "", path + 2);
+	*removable = TRUE;
+	snprintf(buf, size, "%s%s", folder, path + 2);
 	for (p = buf; *p; p++)
 		if (*p == '\\')
 			*p = '/';

@@ -186,7 +186,7 @@ EXPORT DWORD WINAPI GetLastError(void)
 	return last_error;
 }
 
-/* Free space of the file system holding the folder (a drive letter's, see drive.c): to the
+/* Free space of the file system holding the folder (or the removable drive's, drive.c): to the
  * caller (what an unprivileged user may fill), total size and total free. Any of the three
  * pointers may be NULL. */
 EXPORT BOOL WINAPI GetDiskFreeSpaceExA(const char *lpDirectoryName, uint64_t *lpFreeBytesAvailableToCaller,
@@ -209,7 +209,7 @@ EXPORT BOOL WINAPI GetDiskFreeSpaceExA(const char *lpDirectoryName, uint64_t *lp
 	return TRUE;
 }
 
-/* An existing folder (a drive letter's, see drive.c) is on a fixed drive, on the removable one,
+/* An existing folder (or the removable drive's, drive.c) is on a fixed drive, on the removable one,
  * or on a remote one when a network file system holds it; anything else has no root directory. */
 EXPORT UINT WINAPI GetDriveTypeA(const char *lpRootPathName)
 {

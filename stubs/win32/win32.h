@@ -70,8 +70,8 @@ DWORD win32_error_from_errno(int err);
 /* UTF-8 into a UTF-16 buffer of size chars with its terminator; returns the chars written, not
  * counting the terminator, or -1 when it does not fit. */
 long win32_utf8_to_utf16(const char *s, WCHAR *out, size_t size);
-/* The path as this system has it (drive.c): a drive-letter path into buf, other paths as they
- * are; removable tells whether it is on the removable drive. */
+/* The path as this system has it (drive.c): a path on the removable drive into buf, other paths
+ * as they are; removable tells which. */
 const char *win32_host_path(const char *path, char *buf, size_t size, BOOL *removable);
 /* The window that added (add) or deleted a tray icon, which drive arrivals are posted to. */
 void win32_drive_window(HWND hWnd, BOOL add);
