@@ -377,7 +377,8 @@ namespace AlbeTec
 
 				nStage++;
 
-				ApplyWindowPlacement();
+				// Placed on Load, after the form's auto-scaling, which would scale the saved size.
+				this.Load += delegate { ApplyWindowPlacement(); };
 
 				// Set up delegates for UI refresh.
 				nStage++;
