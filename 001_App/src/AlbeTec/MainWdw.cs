@@ -211,11 +211,13 @@ namespace AlbeTec
 				// re-raised.
 				if ( this.WindowState != FormWindowState.Normal )
 				{
-					// Restored before it is shown: shown minimized, its Resize (OnResize) would hide
-					// it to the tray again.
+					// Restored before it is shown. Mono still reports it minimized while it is shown,
+					// so its Resize (OnResize), which would hide it to the tray again, is off meanwhile.
 					this.WindowState = FormWindowState.Normal;
 
+					this.Resize -= new System.EventHandler( this.OnResize );
 					this.Show();
+					this.Resize += new System.EventHandler( this.OnResize );
 					this.BringToFront();
 				}
 			}
@@ -2011,9 +2013,11 @@ namespace AlbeTec
 
 		protected void RestoreFromTray( object sender, System.EventArgs e )
 		{
-			// Restored before it is shown, as in ShowWindow.
+			// Restored before it is shown, and shown without OnResize, as in ShowWindow.
 			this.WindowState = FormWindowState.Normal;
+			this.Resize -= new System.EventHandler( this.OnResize );
 			this.Show();
+			this.Resize += new System.EventHandler( this.OnResize );
 			this.BringToFront();
 		}
 
