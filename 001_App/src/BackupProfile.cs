@@ -467,6 +467,8 @@ public partial class BackupProfile
 			DateTime t = DateTime.Now;
 
 			BackupStartTime = t;
+			if (Settings.CurrentSettings.SoundsOn)
+				Win32Call.QSound.PlayAppEventSound("BackupStart");
 
 			// Only a profile that has never completed a run is marked InitialPartial. Later
 			// statuses are left alone.
@@ -1365,6 +1367,8 @@ public partial class BackupProfile
 						m_JobInfo.AbortReason = JobRunStates.Abort_Error;
 						RunState = BackupRunStates.Aborted;
 						}
+					if (Settings.CurrentSettings.SoundsOn)
+						Win32Call.QSound.PlayAppEventSound(m_JobInfo.HasErrors ? "BackupFinishError" : "BackupFinishOk");
 					break;
 
 				case BackupRunStates.CancelRequest:
