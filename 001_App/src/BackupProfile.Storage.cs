@@ -174,6 +174,9 @@ public partial class BackupProfile
 		stats.NotificationSetting = Notifications;
 		stats.FilesTotalCount = TotalFileCount;
 		stats.FilesTotalSize = TotalSize;
+		// The size and file count the profile's panel shows.
+		stats.ArchiveSize = TotalSize;
+		stats.ArchiveFileCount = TotalFileCount;
 		// Minutes east of UTC, for the local run times below.
 		stats.UtcOffset = (long)TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).TotalMinutes;
 		stats.LastRunStartTime = BackupStartTime.ToString(m_pDateTimeRegistryStr, System.Globalization.DateTimeFormatInfo.InvariantInfo);
@@ -182,6 +185,11 @@ public partial class BackupProfile
 		stats.LastRunStatusMsg = GetRunStateStr(rs);
 		stats.LastRunXfrBytes = m_SessionInfo.m_RawDataTransferBytes;
 		stats.LastRunStaleFileCount = (uint)ChangedFileCount;
+		stats.LastRunFileUpdateCount = (uint)m_JobInfo.UpdatedCount;
+		stats.LastRunFileUpdateSize = m_JobInfo.UpdatedSize;
+		MyAppException pLastError = m_JobInfo.LastException;
+		if (pLastError != null)
+			stats.LastRunErrCode = (uint)pLastError.ErrorCode;
 
 		m_BackupStatsCallback(stats);
 		}

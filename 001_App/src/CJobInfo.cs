@@ -320,6 +320,32 @@ public class CJobInfo
 	}
 
 	/// <summary>
+	/// What the job end carries: the last error, or the last warning when there was no error;
+	/// null when there was neither.
+	/// </summary>
+	public MyAppException LastException
+	{
+		get
+		{
+			lock (m_Lock)
+			{
+				if (m_Exceptions.Count == 0)
+					return null;
+				MyAppException pException = (MyAppException)m_Exceptions[m_Exceptions.Count - 1];
+				for (int i = m_Exceptions.Count - 1; i >= 0; i--)
+				{
+					if (!((MyAppException)m_Exceptions[i]).Warning)
+					{
+						pException = (MyAppException)m_Exceptions[i];
+						break;
+					}
+				}
+				return pException;
+			}
+		}
+	}
+
+	/// <summary>
 	/// Percent done, 0 to 100.
 	/// </summary>
 	public float Progress
@@ -346,6 +372,16 @@ public class CJobInfo
 	public int TotalItemCount
 	{
 		get { return m_TotalItemCount; }
+	}
+
+	public int UpdatedCount
+	{
+		get { return m_UpdatedCount; }
+	}
+
+	public long UpdatedSize
+	{
+		get { return m_UpdatedSize; }
 	}
 
 	/// <summary>
@@ -435,19 +471,8 @@ public class CJobInfo
 			sts.m_UpdatedFileCount = m_UpdatedCount;
 			sts.m_JobFileSize = m_TotalSize;
 			sts.m_JobFileCount = m_TotalItemCount;
-			// The job end carries the last error, or the last warning when there was no error.
-			if (pException == null && EventType == JobEventType.JobEnd && m_Exceptions.Count > 0)
-			{
-				pException = (MyAppException)m_Exceptions[m_Exceptions.Count - 1];
-				for (int i = m_Exceptions.Count - 1; i >= 0; i--)
-				{
-					if (!((MyAppException)m_Exceptions[i]).Warning)
-					{
-						pException = (MyAppException)m_Exceptions[i];
-						break;
-					}
-				}
-			}
+			if (pException == null && EventType == JobEventType.JobEnd)
+				pException = LastException;
 			if (pException != null)
 			{
 				sts.m_ErrorCode = pException.ErrorCode;

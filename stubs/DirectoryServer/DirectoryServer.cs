@@ -625,9 +625,9 @@ namespace DirectoryServer
 
 		public void BackupStats(Session s, Msg_BackupStats stats)
 		{
-			string line = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}", DateTime.UtcNow.ToString("u", CultureInfo.InvariantCulture), s.User, s.MachineName,
+			string line = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}\t{12}\t{13}", DateTime.UtcNow.ToString("u", CultureInfo.InvariantCulture), s.User, s.MachineName,
 				stats.pProfileName, stats.pProfileGuid, stats.LastRunStartTime, stats.LastRunEndTime, stats.LastRunStatus, stats.LastRunErrCode,
-				stats.FilesTotalCount, stats.ArchiveSize);
+				stats.FilesTotalCount, stats.ArchiveSize, stats.ArchiveFileCount, stats.LastRunFileUpdateCount, stats.LastRunFileUpdateSize);
 			lock (m_Lock)
 			{
 				File.AppendAllText(Path.Combine(m_Folder, "backupstats.log"), line + Environment.NewLine);

@@ -124,6 +124,13 @@ namespace AlbeTec.Tests
 
                 Fx.Manager.CheckStatus();
                 Assert.True(p.BackupStartTime >= before);
+
+                // The pass after the run sends its statistics: the code of the warning that skips a
+                // source in the temp folder, the files, the archive's size and file count, and no
+                // file updated.
+                WaitFor(() => p.RunState != BackupRunStates.Running);
+                Fx.Manager.CheckStatus();
+                Assert.EndsWith("\t3123\t1\t4\t1\t0\t0" + Environment.NewLine, Fx.Server.ReadRecord("backupstats.log"));
             }
             finally
             {
