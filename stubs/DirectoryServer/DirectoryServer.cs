@@ -595,7 +595,8 @@ namespace DirectoryServer
 
 		/// <summary>
 		/// Records a job's status; one that asks for a notification gets the e-mail it would
-		/// send to the account logged.
+		/// send to the account logged, when the profile's notification settings ask for it: on,
+		/// and on completion for a success or on error for an error.
 		/// </summary>
 		public void JobStatus(Session s, Msg_JobStatus status)
 		{
@@ -608,7 +609,9 @@ namespace DirectoryServer
 			{
 				File.AppendAllText(Path.Combine(m_Folder, "jobstatus.log"), line + Environment.NewLine);
 				Log("job status: {0}", line);
-				if (status.m_Notify != 0)
+				NotificationSettings notify = profile.m_pNotificationSettings;
+				bool error = (job.m_JobRunState & JobRunStates.Abort_Error) != 0;
+				if (status.m_Notify != 0 && notify.Enabled && (error ? notify.OnError : notify.OnComplete))
 				{
 					StringBuilder mail = new StringBuilder();
 					mail.AppendFormat("To: {0}", s.User).AppendLine();

@@ -209,7 +209,7 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
-        public void FinishedJobStatus_ReachesTheServer_WithItsNotification()
+        public void FinishedJobStatus_ReachesTheServer_AndIsMailedWhenItsNotificationsAreOn()
         {
             Assert.Equal(ProcessingStage.SignedIn, m_Server.SignInAs(DirectoryServerFixture.Owner, DirectoryServerFixture.OwnerPassword));
             Msg_JobStatus status = new Msg_JobStatus();
@@ -218,12 +218,17 @@ namespace AlbeTec.Tests
             status.m_pJobStatus.m_JobRunState = JobRunStates.Finished;
             status.m_pJobStatus.m_ProcessedFileCount = 12;
             status.m_Notify = 1;
+            status.m_pProfileInfo.m_pNotificationSettings.Enabled = false;
 
             DS.SendJobStatus(status);
 
             string record = m_Server.ReadRecord("jobstatus.log");
             Assert.Contains("Documents", record);
             Assert.Contains("Finished", record);
+            Assert.Equal(string.Empty, m_Server.ReadRecord("mail.log"));
+
+            status.m_pProfileInfo.m_pNotificationSettings.Enabled = true;
+            DS.SendJobStatus(status);
             Assert.Contains("To: " + DirectoryServerFixture.Owner, m_Server.ReadRecord("mail.log"));
         }
     }
