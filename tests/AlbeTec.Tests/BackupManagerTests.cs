@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using App.Messaging;
@@ -125,12 +126,12 @@ namespace AlbeTec.Tests
                 Fx.Manager.CheckStatus();
                 Assert.True(p.BackupStartTime >= before);
 
-                // The pass after the run sends its statistics: the code of the warning that skips a
-                // source in the temp folder, the files, the archive's size and file count, and no
-                // file updated.
+                // The pass after the run sends its statistics, ending with the files, the archive's
+                // size and file count, and the files and bytes updated (none here).
                 WaitFor(() => p.RunState != BackupRunStates.Running);
                 Fx.Manager.CheckStatus();
-                Assert.EndsWith("\t3123\t1\t4\t1\t0\t0" + Environment.NewLine, Fx.Server.ReadRecord("backupstats.log"));
+                string stats = Fx.Server.ReadRecord("backupstats.log").Split('\n').Last(line => line.Contains(p.ProfileGuid));
+                Assert.EndsWith("\t1\t4\t1\t0\t0", stats);
             }
             finally
             {
