@@ -595,7 +595,8 @@ namespace DirectoryServer
 
 		/// <summary>
 		/// Records a job's status; one that asks for a notification gets the e-mail it would
-		/// send to the account logged.
+		/// send to the account logged, when the profile's notification settings ask for it: on,
+		/// and on completion for a success or on error for an error.
 		/// </summary>
 		public void JobStatus(Session s, Msg_JobStatus status)
 		{
@@ -608,7 +609,9 @@ namespace DirectoryServer
 			{
 				File.AppendAllText(Path.Combine(m_Folder, "jobstatus.log"), line + Environment.NewLine);
 				Log("job status: {0}", line);
-				if (status.m_Notify != 0)
+				NotificationSettings notify = profile.m_pNotificationSettings;
+				bool error = (job.m_JobRunState & JobRunStates.Abort_Error) != 0;
+				if (status.m_Notify != 0 && notify.Enabled && (error ? notify.OnError : notify.OnComplete))
 				{
 					StringBuilder mail = new StringBuilder();
 					mail.AppendFormat("To: {0}", s.User).AppendLine();
@@ -625,9 +628,9 @@ namespace DirectoryServer
 
 		public void BackupStats(Session s, Msg_BackupStats stats)
 		{
-			string line = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}", DateTime.UtcNow.ToString("u", CultureInfo.InvariantCulture), s.User, s.MachineName,
+			string line = string.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}\t{7}\t{8}\t{9}\t{10}\t{11}\t{12}\t{13}", DateTime.UtcNow.ToString("u", CultureInfo.InvariantCulture), s.User, s.MachineName,
 				stats.pProfileName, stats.pProfileGuid, stats.LastRunStartTime, stats.LastRunEndTime, stats.LastRunStatus, stats.LastRunErrCode,
-				stats.FilesTotalCount, stats.ArchiveSize);
+				stats.FilesTotalCount, stats.ArchiveSize, stats.ArchiveFileCount, stats.LastRunFileUpdateCount, stats.LastRunFileUpdateSize);
 			lock (m_Lock)
 			{
 				File.AppendAllText(Path.Combine(m_Folder, "backupstats.log"), line + Environment.NewLine);

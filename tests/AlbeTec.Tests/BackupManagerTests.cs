@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Xml.Serialization;
 using App.Messaging;
@@ -140,6 +141,13 @@ namespace AlbeTec.Tests
 
                 Fx.Manager.CheckStatus();
                 Assert.True(p.BackupStartTime >= before);
+
+                // The pass after the run sends its statistics, ending with the files, the archive's
+                // size and file count, and the files and bytes updated (none here).
+                WaitFor(() => p.RunState != BackupRunStates.Running);
+                Fx.Manager.CheckStatus();
+                string stats = Fx.Server.ReadRecord("backupstats.log").Split('\n').Last(line => line.Contains(p.ProfileGuid));
+                Assert.EndsWith("\t1\t4\t1\t0\t0", stats);
             }
             finally
             {
