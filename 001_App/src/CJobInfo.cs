@@ -139,7 +139,10 @@ public class CJobInfo
 			m_pCurrentFileName = (pFileName != null) ? pFileName : string.Empty;
 			m_CurrentFileSize = FileLength;
 			if (EventType == JobEventType.FileUpdated)
+			{
+				m_UpdatedCount++;
 				m_UpdatedSize += FileLength;
+			}
 			else if (EventType == JobEventType.FileFinished || EventType == JobEventType.Purge_FileProcessed)
 				m_ProcessedSize += FileLength;
 		}
@@ -196,7 +199,6 @@ public class CJobInfo
 			m_TotalItemCount = TotalCount;
 			m_TotalSize = TotalSize;
 			m_ProcessedCount = ProcessedCount;
-			m_UpdatedCount = UpdatedCount;
 
 			// The purge dialog reads its bar from these counts.
 			m_ProgressInfo.Total.Count = TotalCount;

@@ -100,6 +100,8 @@ namespace AlbeTec.Tests
             File.SetLastWriteTime(files[0], DateTime.Now.AddHours(2));
             profile.RunNow();
             WaitDone(profile);
+            // The job counts the file it updated, whichever backup pass saved it.
+            Assert.Equal(1, profile.JobInfo.UpdatedCount);
             Assert.Equal(File.ReadAllBytes(files[0]), File.ReadAllBytes(ArchivedCopy(dest, files[0], 0)));
             Assert.Equal(old, File.ReadAllBytes(ArchivedCopy(dest, files[0], 1)));
             Assert.True(Directory.Exists(Path.Combine(dest, Settings.CurrentSettings.HostSettings.VersionFolderPrefix + "1")));
