@@ -145,6 +145,8 @@ namespace AlbeTec.Tests
                 // The pass after the run sends its statistics, ending with the files, the archive's
                 // size and file count, and the files and bytes updated (none here).
                 WaitFor(() => p.RunState != BackupRunStates.Running);
+                // The panel's count of the sources runs in the background.
+                WaitFor(() => p.TotalFileCount == 1);
                 Fx.Manager.CheckStatus();
                 string stats = Fx.Server.ReadRecord("backupstats.log").Split('\n').Last(line => line.Contains(p.ProfileGuid));
                 Assert.EndsWith("\t1\t4\t1\t0\t0", stats);
