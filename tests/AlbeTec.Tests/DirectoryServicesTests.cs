@@ -76,6 +76,9 @@ namespace AlbeTec.Tests
             Settings.CurrentSettings.DirectoryServerAddress = "127.0.0.1";
             Settings.CurrentSettings.DirectoryServerPort = port;
             DirectoryServices.DSManager = new DirectoryServices(stage => m_Stages.Add(stage));
+            // Its link thread signs in at once with the credentials it finds: that ends first, so
+            // that each sign-in below is answered by its own result.
+            NextSignInResult();
             SignInAs(Owner, OwnerPassword);
         }
 
@@ -89,6 +92,12 @@ namespace AlbeTec.Tests
             {
             }
             TestUser.Set(user, password);
+            return NextSignInResult();
+        }
+
+        private ProcessingStage NextSignInResult()
+        {
+            ProcessingStage stage;
             do
                 Assert.True(m_Stages.TryTake(out stage, 20000), "no sign-in result");
             while (stage == ProcessingStage.Connecting || stage == ProcessingStage.stsNoCmd);
