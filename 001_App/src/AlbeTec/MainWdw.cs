@@ -2417,9 +2417,10 @@ namespace AlbeTec
 		//--------------------------------------------------------------------
 		protected void RestoreFiles2( bool bCheckOnly )
 		{
+			BackupProfile pProfile = null;
 			try
 			{
-				BackupProfile pProfile = BackupManager.Manager2.SelectedProfile;
+				pProfile = BackupManager.Manager2.SelectedProfile;
 				// The profile stays disabled while the archive is read and files are restored. It
 				// is enabled again after the restore loop.
 				pProfile.Enabled = false;
@@ -2482,6 +2483,11 @@ namespace AlbeTec
 			{
 				new MyAppException( 3056, "MainWdw::RestoreFiles()", pEx,
 					MyAppException.ExceptionNotificationType.Dialog | MyAppException.ExceptionNotificationType.Log, "Restore Error" );
+			}
+			finally
+			{
+				if ( pProfile != null )
+					pProfile.Enabled = true;
 			}
 
 		} //-- RestoreFiles2()
