@@ -293,6 +293,7 @@ namespace AlbeTec
 			Label_Title.Text = "Starting...";
 			Button_Copy.Enabled = false;
 			Sync();
+			Button_Copy.Enabled = m_SeedRunning;
 		}
 
 		private void Sync()
@@ -337,6 +338,7 @@ namespace AlbeTec
 				// In SDM_ToHost the constructor has emptied TextBox_Key, so an empty key is passed
 				// then.
 				m_db.QueueSync(TextBox_Src.Text, TextBox_Dst.Text, TextBox_Key.Text, Callback, false);
+				m_SeedRunning = true;
 			}
 			catch(MyAppException e)
 			{
