@@ -121,7 +121,7 @@ namespace App.Messaging
 
         /// <summary>
         /// Hosted remote users who authenticate get their archive folder set here. Credentials may
-        /// be null, and only the assert checks for that.
+        /// be null, and then no archive folder is set.
         /// </summary>
         protected override Msg_UserCredentials AuthenticateUser(Msg_UserCredentials pUserCredentials)
         {
@@ -136,7 +136,7 @@ namespace App.Messaging
                 num = 1;
             }
             Debug.Assert(num != 0, "CMsgHandler::AuthenticateUser()");
-            if (!this.IsLocalConnection && (this.Credentials2.AuthResults == 1))
+            if (!this.IsLocalConnection && (this.Credentials2 != null) && (this.Credentials2.AuthResults == 1))
             {
                 // The folder is passed with its separator, so a host folder name with a dot (an
                 // e-mail user name) is not taken for a file name's extension.
@@ -270,7 +270,7 @@ namespace App.Messaging
             int num = 0;
             if (this.RestoreStream != null)
             {
-                this.RestoreStream.Close();
+                num = 1;
             }
             else
             {
