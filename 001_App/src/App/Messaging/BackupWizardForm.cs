@@ -100,6 +100,13 @@ namespace App.Messaging
 
 		public void RefreshFolderSizes( object src )
 		{
+			if( !IsHandleCreated || IsDisposed )
+				return;
+			if( InvokeRequired )
+			{
+				BeginInvoke( new System.Threading.TimerCallback( RefreshFolderSizes ), src );
+				return;
+			}
 			if( CurrentStep != (WizardSteps)(-1) )
 			{
 				int ntItemIdx;
@@ -964,7 +971,7 @@ namespace App.Messaging
 			{
 				// Limit the number of items we can select.
 				int nNumFilesFolders= dlgOpenFile.FileNames.Length;
-				int nNumFilesFoldersAllowed= CheckFolderLimits( nNumFilesFolders );
+				int nNumFilesFoldersAllowed= Math.Min( CheckFolderLimits( nNumFilesFolders ), nNumFilesFolders );
 
 				int ntItemIdx;
 				// Only the first nNumFilesFoldersAllowed chosen files are considered; entries
