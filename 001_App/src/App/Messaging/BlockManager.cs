@@ -588,7 +588,7 @@ namespace App.Messaging
 			start = now;
 			// The decrypt buffer is filled with whole blocks starting at the aligned encrypted
 			// offset, so the requested position can fall inside the first block.
-			decrypted = this.CryptFile.DecryptBlocks( alignedIndex, this.DecryptBuffer, 0, this.DecryptBuffer.Length / this.BlockSize );
+			decrypted = this.CryptFile.DecryptBlocks( alignedIndex, this.DecryptBuffer, 0, (Int32) this.CryptFile.ToBlockNumber( this.DecryptBuffer.Length ) );
 			end = System.DateTime.Now;
 			elapsed = end - start;
 			System.TimeSpan decryptTime = elapsed;
@@ -596,7 +596,7 @@ namespace App.Messaging
 			// The offset of the requested plain position within the decrypted data starts at the
 			// aligned block.
 			offset = (int) seekIndex - (int) plainIndex;
-			count = Math.Min( this.TransformBlockLength, decrypted );
+			count = Math.Min( this.TransformBlockLength, decrypted - offset );
 			Debug.Assert( count + offset <= decrypted, "QTransformBlockMgr::GetBlock2(): Decrypt count" );
 			Array.Copy( this.DecryptBuffer, offset, destination, 0, count );
 			trace = new StringBuilder( 512 );
