@@ -251,7 +251,7 @@ namespace App.Messaging
 
                     ArchiveStatus=ReceiveMessage.GetArchiveStatus();
 
-                    Profile.DestSettings.ArchiveTypeCode=(ArchiveTypes)pMsg_ArchiveStatus.ArchiveType;
+                    Profile.DestSettings.ArchiveTypeCode=(ArchiveTypes)ArchiveStatus.ArchiveType;
 
                     // Hosts that do not report a separate transmit type are assumed to transmit in
                     // their archive type.
@@ -796,6 +796,9 @@ namespace App.Messaging
 
                         // prompt host to resume stream, else resend it
                         if( TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_ResumeRequest )!=0 ){
+
+                            xkd.FS=System.IO.File.Open( xkd.TmpFileName, System.IO.FileMode.Open, 
+                                System.IO.FileAccess.Read, System.IO.FileShare.Read );
 
                             TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_Resumable );
                         }
@@ -1988,6 +1991,10 @@ namespace App.Messaging
                 throw new MyAppException( 3140, 
                     "CClientCmds::PurgeArchive()", e );
             }
+            finally {
+
+                EndOperation();
+            }
             return zu;
         }
 
@@ -2190,6 +2197,7 @@ namespace App.Messaging
             StringBuilder o3;
             ZipArchiver pCmarror;
 			long nLastFileSize=0;
+			bool bTargetWritten=false;
 			string pTargetFileName;
 
         // Pull file from archive/host
@@ -2220,9 +2228,11 @@ namespace App.Messaging
 
 				ReportItemEvent( JobEventType.FileStarted, CurrentFileName, 0L );
 
-				// With RestoreNewerOnly, an existing target is skipped without a date comparison.
+				// With RestoreNewerOnly, an existing target is skipped unless the archived version is newer.
 				if( vq.m_RestoreNewerOnly
-					&& FileIoManager.FileExists(pTargetFileName) ){
+					&& FileIoManager.FileExists(pTargetFileName)
+					&& FileIoManager.GetFileTimestamp(pTargetFileName, true)
+						>=pXZarchFileHeader.GetFileTimeUtc((int)pXZarchFileHeader.m_SelectedVersionIndex) ){
 
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() Skipping restore of {0}.", pTargetFileName );
 				}
@@ -2260,6 +2270,8 @@ namespace App.Messaging
 	                    pLocalZarchivedFileName, pTargetFileName, eax.ToString() );
 
 					FileIoManager.bfy(zw);
+
+					bTargetWritten=true;
 
 	                // Times and attributes are set only after the file is in place. A read-only
 	                // attribute applied earlier would block the move or the write.
@@ -2371,7 +2383,9 @@ namespace App.Messaging
 
 				Profile.JobInfo.AddException(xkt);
 				// On unexpected errors the partly written target is removed before rethrowing.
-				FileIoManager.ForceDeleteFile(pTargetFileName, false);
+				if( bTargetWritten ){
+					FileIoManager.ForceDeleteFile(pTargetFileName, false);
+				}
 
 				throw xkt;
 			}
