@@ -130,7 +130,8 @@ namespace App.Messaging
 			try
 			{
 				store = new RegistryStore(RegistryStore.RegistryMode2.RM_Machine, AutoRunPath, true);
-				store.SetKeyValue2(new QProperty(AppEnvironment.AppName, string.Empty));
+				string existingValue = store.GetKeyValue2(AppEnvironment.AppName);
+				store.SetKeyValue2(new QProperty(AppEnvironment.AppName, existingValue ?? string.Empty));
 				result = true;
 			}
 			catch (RegistryException ex)
