@@ -632,6 +632,7 @@ namespace App.Messaging
                         catch (ArchiveException)
                         {
                             failed = true;
+                            throw;
                         }
                         catch (MyAppException)
                         {
@@ -666,7 +667,7 @@ namespace App.Messaging
                         }
                     }
                     // The source of a streamed move is removed only after a successful copy. An
-                    // ArchiveException sets failed, so the source is kept.
+                    // ArchiveException is thrown on before this, so the source is kept.
                     if (!Copy && !failed)
                     {
                         ForceDeleteFile(srcFile, true);
