@@ -781,9 +781,15 @@ namespace App.Messaging
 							arrayLists1 = arrayLists1.GetRange(0, maxHostedUserCount);
 						}
 						Monitor.Enter(HostManager.SyncLock);
-						HostManager.HostedUsersFromServer = arrayLists1;
-						HostManager.SyncHostedUsers2(arrayLists1, HostManager.HostedUsers);
-						Monitor.Exit(HostManager.SyncLock);
+						try
+						{
+							HostManager.HostedUsersFromServer = arrayLists1;
+							HostManager.SyncHostedUsers2(arrayLists1, HostManager.HostedUsers);
+						}
+						finally
+						{
+							Monitor.Exit(HostManager.SyncLock);
+						}
 					}
 					catch (ServiceException)
 					{
