@@ -178,7 +178,7 @@ internal partial class Message2
             Debug.Assert( true, "CMsg::Init(): Msg Hdr size too big." );
 
             // Create Message Memory
-            MessageBuffer = ( MessageUnion* )( Module.@new( 32u ) );
+            MessageBuffer = ( MessageUnion* )( Marshal.AllocHGlobal( 32 ).ToPointer() );
 
             if( maxPayload > 1044480 )
             {
@@ -823,8 +823,8 @@ internal partial class Message2
             if( SubCmd != SubCommand.ClientSecureRegInit && SubCmd != SubCommand.ClientSecureResume )
             {
                 var content = GetPayload();
-                loginResult.Cipher = ( ushort )CMath.GetUInt32( content, 0, 2 );
-                loginResult.SslVersion = ( ushort )CMath.GetUInt32( content, 2, 2 );
+                loginResult.Cipher = ( ushort )CMath.GetUInt32( content, 2, 2 );
+                loginResult.SslVersion = ( ushort )CMath.GetUInt32( content, 0, 2 );
                 loginResult.PublicKey = Module.Deserialize( content, 4 ) as string;
             }
             else
@@ -1522,9 +1522,19 @@ internal partial class Message2
         #region Implement Finalizable
 
 
-        public void Dispose()
+        public unsafe void Dispose()
         {
+            if( MessageBuffer != null )
+            {
+                Marshal.FreeHGlobal( new IntPtr( MessageBuffer ) );
+                MessageBuffer = null;
+            }
             GC.SuppressFinalize( this );
+        }
+
+        ~Message2()
+        {
+            Dispose();
         }
 
         #endregion
