@@ -45,6 +45,7 @@ namespace App.Messaging
         protected void OnCancelClick(Object sender, EventArgs e)
         {
             // Abort job.
+            m_Timer.Change(Timeout.Infinite, Timeout.Infinite);
             this.DialogResult = DialogResult.Cancel;
             this.Close();
         }
@@ -53,6 +54,22 @@ namespace App.Messaging
         ///  Progress updater handler.
         protected void UpdateProgress(Object state)
         {
+            if (this.InvokeRequired)
+            {
+                try
+                {
+                    this.BeginInvoke(new TimerCallback(UpdateProgress), state);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+                return;
+            }
+            if (this.IsDisposed)
+            {
+                return;
+            }
+
             CJobInfo pJobInfo = m_Profile.JobInfo;
 
             // Get file count
