@@ -349,7 +349,15 @@ namespace App.Messaging
 						)
 				{
 					TraceLog.WriteSwitch( TraceLog.ConnectSwitch, QTraceLevel.Verbose, "[{0}]CConnection::EndConnection(): socket shutdown.", this.ConnectionName );
-					Socket.Shutdown( SocketShutdown.Both );
+					try
+					{
+						Socket.Shutdown( SocketShutdown.Both );
+					}
+					catch ( SocketException e )
+					{
+						// The socket is still closed below, so a peer reset does not stop teardown.
+						new RetryableException( MyAppException.SetWarning(4408), this.GetLostMessage(), e );
+					}
 					TraceLog.WriteSwitch( TraceLog.ConnectSwitch, QTraceLevel.Max, "[{0}]CConnection::EndConnection(): socket close.", this.ConnectionName );
 					Socket.Close();
 
