@@ -194,7 +194,7 @@ namespace App.Messaging
 		public void ReplaceFile( SessionToken token, System.IO.FileStream stream ) {
 			// The old stream is released before its temp file is deleted, so that the delete is
 			// not blocked by an open handle.
-			this.ReleaseOwner( token );
+			this.ReleaseOwner( null );
 			FileIoManager.DeleteFile2( this.TmpFileName );
 			this.TmpFileName = stream.Name;
 			this.OpenStream = stream;
