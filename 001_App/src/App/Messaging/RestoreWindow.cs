@@ -279,8 +279,7 @@ namespace App.Messaging
                             break;
                     }
                     // If the writer cannot be created, the error box is shown and the traversal
-                    // still runs. The outer catch then swallows the resulting failure, so the
-                    // export ends silently.
+                    // still runs. The outer catch then reports the resulting failure.
                     try
                     {
                         this.ExportWriterInstance = new ExportWriter(fileName, ExportWriter.ExportFormat.FF_Csv, this.ExportRecord);
@@ -295,6 +294,7 @@ namespace App.Messaging
             }
             catch (Exception)
             {
+                MessageBox.Show("Export did not complete. The export file may be incomplete.", "Export Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }
             finally
             {
@@ -374,12 +374,18 @@ namespace App.Messaging
                     this.ExportRecord.SetAt(name, value);
                 }
 
-                // In the All, Join and MissingAndOrphaned views, the File Date column holds the
-                // source file's modification time, but only when the file is listed.
+                // In the All, Join and MissingAndOrphaned views, the File Date and File Size columns
+                // hold the source file's modification time and size, but only when the file is listed.
                 if (found && (this.Filter != ArchiveFilter.Missing) && (this.Filter != ArchiveFilter.Orphaned))
                 {
                     name = "File Date";
                     value = QDateTime.ToDfltString(item.m_pFileItem.m_LastModTime);
+                    if (this.ExportRecord.Exists(name))
+                    {
+                        this.ExportRecord.SetAt(name, value);
+                    }
+                    name = "File Size";
+                    value = item.m_pFileItem.m_FileSize.ToString();
                     if (this.ExportRecord.Exists(name))
                     {
                         this.ExportRecord.SetAt(name, value);
