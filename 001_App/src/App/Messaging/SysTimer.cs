@@ -287,6 +287,7 @@ namespace App.Messaging
 		// closers:
 		public void Dispose()
 		{
+			DisposeTimer();
 			GC.SuppressFinalize(this);
 		}
 	}
