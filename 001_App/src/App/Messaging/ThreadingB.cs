@@ -352,7 +352,7 @@ namespace App.Messaging
 
 				try
 				{
-					if (WaitReady((int)nProgressTimeoutMs))
+					if (WaitReady((int)nProgressTimeoutMs) || Halted)
 					{
 						if (fStopOnCancel)
 							StopThread(false);
@@ -681,6 +681,8 @@ namespace App.Messaging
 					if(RunOnce)		
 						break;
 				}
+				if (exceptionCode != 0)
+					Error						= new MyAppException(exceptionCode, String.Format("QTaskThread::JobHandler() {0}", Name));
 			}
 			catch(MyAppException mex)
 			{
