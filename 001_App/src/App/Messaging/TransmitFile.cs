@@ -247,13 +247,26 @@ namespace App.Messaging
 				}
 				catch (ArchiveException)
 				{
+					this.TransmitStream.Close();
+					this.TransmitStream = null;
+					if (fileName.Length != 0)
+					{
+						FileIoManager.DeleteFile2(fileName);
+					}
 					throw;
 				}
 				catch (MyAppException)
 				{
+					this.TransmitStream.Close();
+					this.TransmitStream = null;
+					if (fileName.Length != 0)
+					{
+						FileIoManager.DeleteFile2(fileName);
+					}
 					throw;
 				}
-				// The stream on the source is replaced here without being closed.
+				// The stream on the source is closed and replaced here by a stream on the copy.
+				this.TransmitStream.Close();
 				this.TransmitStream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.Read);
 				result = true;
 			}
