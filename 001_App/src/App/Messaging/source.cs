@@ -696,9 +696,12 @@ namespace App.Messaging {
 		/// <summary>
 		/// Time still owed for the last chunk at the target rate. For example, 1,000,000 bytes at
 		/// 500,000 Bps is 2 s, or 20,000,000 ticks, after lastUpdate. The result is clamped to 0
-		/// once that moment has passed. With targetRate at 0 the division is infinite or NaN.
+		/// once that moment has passed. With targetRate at 0 there is no target and the result is 0.
 		/// </summary>
 		public long GetRemainingTicks() {
+			if (targetRate == 0.0) {
+				return 0L;
+			}
 			TimeSpan b;
 			DateTime e;
 			DateTime f;
