@@ -32,7 +32,7 @@ public class ArchiveSettings
 
 	/// <summary>
 	/// Brings the path in line with the archive type. A local Zip archive needs a file name, so if
-	/// the path is not an existing folder or has no extension, the default archive name is set on
+	/// the path is an existing folder or has no extension, the default archive name is set on
 	/// it. Other local types need a folder, so a trailing file part is removed. Remote paths are
 	/// left as they are.
 	/// </summary>
@@ -42,7 +42,7 @@ public class ArchiveSettings
 		{
 			if (archiveTypeCode == ArchiveTypes.Zip)
 			{
-				if (!SizeFormatter.DirExists(archiveFullName) || System.IO.Path.GetExtension(archiveFullName).Length == 0)
+				if (SizeFormatter.DirExists(archiveFullName) || System.IO.Path.GetExtension(archiveFullName).Length == 0)
 					ArchiveFileName = m_ArchiveName;
 			}
 			else
