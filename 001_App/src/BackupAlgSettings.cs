@@ -73,8 +73,10 @@ public class BackupAlgSettings
 				case BackupMethod.BySizeIncreasing:
 					retval = "BySizeIncreasing";
 					break;
-				// Random has no case here, so it is written out as "OldestFirst". After saving and
-				// reloading, a Random setting therefore comes back as OldestFirst.
+				// Random is written out as "Random", which the setter reads back as Random.
+				case BackupMethod.Random:
+					retval = "Random";
+					break;
 				default:
 					retval = "OldestFirst";
 					break;
