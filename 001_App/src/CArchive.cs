@@ -153,14 +153,21 @@ public class CArchive
 
 				String Key = FName.ToLower();
 
+				// A duplicate folder is logged; the earlier node stays in the tree and index and
+				// takes this FileHeader, and the new node is unlinked.
 				if (folderNodes.Contains(Key))
 				{
 					TraceLog.WriteSwitch(TraceLog.ClientCmdsSwitch, QTraceLevel.Warning, "CArchive::AddNode() Key {0} already exists. {1}", Key, pFileSts.Dump());
+					if (Parent != null)
+					{
+						Parent.Nodes.Remove(pNode);
+					}
+					((TreeNode)folderNodes[Key]).Tag = pFileSts;
 				}
-
-				// A duplicate folder is logged and then replaces the earlier index entry; the
-				// earlier node stays in the tree.
-				folderNodes[Key] = pNode;
+				else
+				{
+					folderNodes[Key] = pNode;
+				}
 			}
 			else
 			{
