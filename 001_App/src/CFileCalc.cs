@@ -225,6 +225,7 @@ public class CFileCalc : JobThread
 		if( bFound == false )
 		{
 			Debug.Assert( false, "CFileCalc::FindFolderItem()" );
+			FI = null;
 		}
 
 		return FI;
