@@ -116,15 +116,21 @@ public class CFileSet
             WaitCalcComplete(FolderItem.m_MaxSizeCalcTimeMsec);
 
         long TotalSize = 0;
-        // Not released on exception, so a throw from get_Item while enumerating would leave the
-        // list locked.
+        // Released in a finally block, so a throw from get_Item while enumerating does not leave
+        // the list locked.
         Monitor.Enter(m_FolderList);
-        for (int i = 0; i < m_FolderList.Count; i++)
+        try
         {
-            FolderItem pItem = get_Item(i);
-            TotalSize += pItem.Size;
+            for (int i = 0; i < m_FolderList.Count; i++)
+            {
+                FolderItem pItem = get_Item(i);
+                TotalSize += pItem.Size;
+            }
         }
-        Monitor.Exit(m_FolderList);
+        finally
+        {
+            Monitor.Exit(m_FolderList);
+        }
 
         return TotalSize;
     }
@@ -230,14 +236,18 @@ public class CFileSet
             TraceLog.WriteSwitch(TraceLog.UtilSwitch, QTraceLevel.Max, "CFileSet::set_SkipAttributes(): Entry.");
 
 			Monitor.Enter(m_FolderList);
-
-			// Update all
-            for (int i = 0; i < m_FolderList.Count; i++)
-            {
-                get_Item(i).SkipAttributes = value;
-            }
-
-			Monitor.Exit(m_FolderList);
+			try
+			{
+				// Update all
+                for (int i = 0; i < m_FolderList.Count; i++)
+                {
+                    get_Item(i).SkipAttributes = value;
+                }
+			}
+			finally
+			{
+				Monitor.Exit(m_FolderList);
+			}
 			
 		}
 	}
@@ -298,16 +308,20 @@ public class CFileSet
             TraceLog.WriteSwitch(TraceLog.UtilSwitch, QTraceLevel.Max, "CFileSet::set_Dirty(): Entry.");
 
 			Monitor.Enter(m_FolderList);
-
-			// Mark all FolderItems dirty!
-			for (int i = 0; i < m_FolderList.Count; i++)
+			try
 			{
-				FolderItem pItem = get_Item(i);
-				pItem.Dirty = true;
+				// Mark all FolderItems dirty!
+				for (int i = 0; i < m_FolderList.Count; i++)
+				{
+					FolderItem pItem = get_Item(i);
+					pItem.Dirty = true;
 				
+				}
 			}
-
-			Monitor.Exit(m_FolderList);
+			finally
+			{
+				Monitor.Exit(m_FolderList);
+			}
 	
 		}
 
@@ -323,18 +337,22 @@ public class CFileSet
             bool IsStale = false;
             
             Monitor.Enter(m_FolderList);
-
-            for (int i = 0; i < m_FolderList.Count; i++)
+            try
             {
-                FolderItem pItem = get_Item(i);
-                if (pItem.IsStale)
+                for (int i = 0; i < m_FolderList.Count; i++)
                 {
-                    IsStale = true;
-                    break;
+                    FolderItem pItem = get_Item(i);
+                    if (pItem.IsStale)
+                    {
+                        IsStale = true;
+                        break;
+                    }
                 }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
 
             return IsStale;
         }
@@ -351,17 +369,21 @@ public class CFileSet
             bool Done = true;
 
             Monitor.Enter(m_FolderList);
-        
-            for(int i = 0; i<m_FolderList.Count; i++)
+            try
             {
-                if(!m_Calc.InitialCalcDone(this[i]))
+                for(int i = 0; i<m_FolderList.Count; i++)
                 {
-                    Done = false;
-					break;
-				}
+                    if(!m_Calc.InitialCalcDone(this[i]))
+                    {
+                        Done = false;
+						break;
+					}
+                }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
 
             return Done;
         }
@@ -377,13 +399,17 @@ public class CFileSet
             TraceLog.WriteSwitch(TraceLog.UtilSwitch, QTraceLevel.Max, "CFileSet::set_ChangeReferenceTime(): {0}.", value.ToString(QDateTime.DfltDateFormatStr, System.Globalization.DateTimeFormatInfo.InvariantInfo));
 
             Monitor.Enter(m_FolderList);
-
-            for (int i = 0; i < m_FolderList.Count; i++)
+            try
             {
-                get_Item(i).ChangeReferenceTime = value;
+                for (int i = 0; i < m_FolderList.Count; i++)
+                {
+                    get_Item(i).ChangeReferenceTime = value;
+                }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
         }
     }
 
@@ -397,14 +423,18 @@ public class CFileSet
             long Count = 0;
 
             Monitor.Enter(m_FolderList);
-
-            for (int i = 0; i < m_FolderList.Count; i++)
+            try
             {
-                FolderItem pItem = get_Item(i);
-                Count = Count + pItem.ChangedFileCount;
+                for (int i = 0; i < m_FolderList.Count; i++)
+                {
+                    FolderItem pItem = get_Item(i);
+                    Count = Count + pItem.ChangedFileCount;
+                }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
 
             return Count;
         }
@@ -420,13 +450,18 @@ public class CFileSet
 		{
 			long MaxLen = 0;
 			Monitor.Enter(m_FolderList);
-			for(int i = 0; i<m_FolderList.Count; i++)
+			try
 			{
-                FolderItem pItem = get_Item(i);
-                MaxLen = MaxLen + pItem.ChangedFileSize;
+				for(int i = 0; i<m_FolderList.Count; i++)
+				{
+                    FolderItem pItem = get_Item(i);
+                    MaxLen = MaxLen + pItem.ChangedFileSize;
+				}
 			}
-
-			Monitor.Exit(m_FolderList);
+			finally
+			{
+				Monitor.Exit(m_FolderList);
+			}
 
 			return MaxLen;
 		}
@@ -443,14 +478,18 @@ public class CFileSet
             long Count = 0;
 
             Monitor.Enter(m_FolderList);
-
-            for (int i = 0; i < m_FolderList.Count; i++)
+            try
             {
-                FolderItem pItem = get_Item(i);
-                Count = Count + pItem.Count;
+                for (int i = 0; i < m_FolderList.Count; i++)
+                {
+                    FolderItem pItem = get_Item(i);
+                    Count = Count + pItem.Count;
+                }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
 
             return Count;
         }
@@ -466,15 +505,19 @@ public class CFileSet
             long MaxSize = 0;
 
             Monitor.Enter(m_FolderList);
-
-            for (int i = 0; i < m_FolderList.Count; i++)
+            try
             {
-                FolderItem pItem = get_Item(i);
-                // Takes the largest single file across folders rather than a total.
-                MaxSize = Math.Max(MaxSize, pItem.LargestFileSize);
+                for (int i = 0; i < m_FolderList.Count; i++)
+                {
+                    FolderItem pItem = get_Item(i);
+                    // Takes the largest single file across folders rather than a total.
+                    MaxSize = Math.Max(MaxSize, pItem.LargestFileSize);
+                }
             }
-
-            Monitor.Exit(m_FolderList);
+            finally
+            {
+                Monitor.Exit(m_FolderList);
+            }
 
             return MaxSize;
         }
