@@ -239,7 +239,7 @@ public partial class CPath
                 throw new PathException(10704,String.Format("CPath::GetVolume(): Invalid unc volume name {0}.",pFullName));
 
             Temp = new StringBuilder(2048);
-            Pos = pFullName.IndexOf(cPathSep,Index);
+            Pos = pFullName.IndexOf(cPathSep,Index+1);
 
             if ( Pos < 0 )
                 throw new PathException(10704,String.Format("CPath::GetVolume(): Invalid unc volume name {0}.",pFullName));
