@@ -29,6 +29,7 @@ public class DecayTimer : App.Messaging.CountdownTimer
 		{
 			next_period = (int)(periodScaleFactor * next_period);
 			next_period = Math.Min(next_period, maxPeriodMsec);
+			basePeriodMsec = next_period;
 		}
 		base.Restart(next_period);
 	}	
