@@ -110,7 +110,7 @@ internal partial class Module
 				{
 					break;
 				}
-				si.Append((char)ch);
+				si.Append((char)(byte)ch);
 				z1 += 1;
 				if(z1 >= n)
 				{
@@ -138,7 +138,7 @@ internal partial class Module
 		System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf=new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 		MemoryStream ms=new MemoryStream();
 		bf.Serialize(ms,my_obj);
-		byte[] ba=ms.GetBuffer();
+		byte[] ba=ms.ToArray();
 		ms.Close();
 		return ba;
 	}
