@@ -244,6 +244,7 @@ public class QCrc : object
     {
         this.crcValue = pOther.crcValue;
         this.dataLength = pOther.dataLength;
+        this.method = pOther.method;
     }// Set()
 
 
