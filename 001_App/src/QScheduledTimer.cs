@@ -47,6 +47,10 @@ public class QScheduledTimer : App.Messaging.CountdownTimer
 				endTime = cur_time.AddMinutes(3);
 				break;
 			case ScheduledTimerModeT.STMT_1Hour:
+				endTime = cur_time.AddHours(1);
+				break;
+			case ScheduledTimerModeT.STMT_1Minute:
+				endTime = cur_time.AddMinutes(1);
 				break;
 			default:
 				so_today_time = cur_time.AddTicks(-cur_time.TimeOfDay.Ticks);
