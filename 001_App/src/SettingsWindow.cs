@@ -188,7 +188,12 @@ public partial class SettingsWindow : AlbeTec.SettingsForm {
    }
 
    private void m_OnCancelClick(object sender, System.EventArgs e) {
-      m_UpdateSettings();
+      m_ApplySoundPaths = false;
+      try {
+         m_UpdateSettings();
+      } finally {
+         m_ApplySoundPaths = true;
+      }
 
       Settings loadedSettings = Settings.LoadCopy();
       // m_UpdateSettings has already written the controls into m_pSettings. The object is then
@@ -596,6 +601,8 @@ public partial class SettingsWindow : AlbeTec.SettingsForm {
       }
    }
 
+   private bool m_ApplySoundPaths = true;
+
    private void m_UpdateSettings() {
       m_pSettings.WakeComputerOnStandBy = IncludeHiddenCheck.Checked;
       m_pSettings.KeepAwake = EncryptCheck.Checked;
@@ -619,11 +626,11 @@ public partial class SettingsWindow : AlbeTec.SettingsForm {
       m_pSettings.SoundsOn = ProtectCheck.Checked;
       // With sounds off, every event sound is cleared. The paths chosen in the dialog are not
       // written anywhere in that case.
-      if(ProtectCheck.Checked) {
+      if(m_ApplySoundPaths && ProtectCheck.Checked) {
          for(int i=0; i<m_TmpFilePaths.Length; i++) {
             RegistryHelper.SetAppEventKeyValue(SoundEventNames[i], m_TmpFilePaths[i]);
          }
-      } else {
+      } else if(m_ApplySoundPaths) {
          for(int i=0; i<m_TmpFilePaths.Length; i++) {
             RegistryHelper.SetAppEventKeyValue(SoundEventNames[i], string.Empty);
          }
