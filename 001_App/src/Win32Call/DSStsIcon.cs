@@ -58,7 +58,7 @@ internal class DSStsIcon
          m_PrevResourceId = ResourceId;
          // A failed load returns zero, which makes CreateIconFromHandle throw; the previous icon
          // has already been disposed by then.
-         IntPtr pv = NativeMethods.LoadImage(new IntPtr((int)m_hInst), new IntPtr((int)ResourceId), NativeMethods.IMAGE_ICON, 16, 16, 0);
+         IntPtr pv = NativeMethods.LoadImage(new IntPtr(m_hInst), new IntPtr((int)ResourceId), NativeMethods.IMAGE_ICON, 16, 16, 0);
          m_pCurIcon = TrayIcon.DisposeIcon(m_pCurIcon);
          IntPtr Ref = pv;
          m_pCurIcon = TrayIcon.CreateIconFromHandle(Ref);
