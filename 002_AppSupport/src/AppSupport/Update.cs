@@ -978,6 +978,11 @@ public class QColor
 
 	public string ColorCode
 	{
+		get
+		{
+			Color color = this.BaseColor;
+			return string.Format("{0}{4}{1}{4}{2}{4}{3}", color.A, color.R, color.G, color.B, QColor.ColorSeparator);
+		}
 		set
 		{
 			string[] parts = value.Split(new char[]
