@@ -276,9 +276,9 @@ public partial class CPath
 
 			S = new StringBuilder(2048);
 
-			// Searching from the same index finds that same separator, so the result stops at
-			// "\\server\", which includes the trailing separator.
-			iStart = pFullName.IndexOf(chSep, slash);
+			// Searching past the server separator finds the one after the share, so the result is
+			// "\\server\share\", which includes the trailing separator.
+			iStart = pFullName.IndexOf(chSep, slash+1);
 
 			if(iStart < 0)
 			{
