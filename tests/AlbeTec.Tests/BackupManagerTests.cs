@@ -91,6 +91,7 @@ namespace AlbeTec.Tests
             p.Description = "photos";
             // Differs from the default the schedule interval gives, so a load must keep it.
             p.Notifications.OverduePeriod = TimeSpan.FromDays(3).Ticks;
+            p.Algorithm.BackupAlgMethod = "Random";
             BackupProfile saved = Fx.Manager.SaveProfile(p);
             string file = Path.Combine(AppEnvironment.AppDataFolder, p.Title + ".tsf");
             Assert.True(File.Exists(file));
@@ -99,6 +100,7 @@ namespace AlbeTec.Tests
             Assert.True(copy.Equals(saved, true));
             Assert.Equal(saved.ProfileGuid, copy.ProfileGuid);
             Assert.Equal(TimeSpan.FromDays(3).Ticks, copy.Notifications.OverduePeriod);
+            Assert.Equal(BackupAlgSettings.BackupMethod.Random, copy.Algorithm.BackupAlgMethodCode);
 
             copy.Title = p.Title + "-renamed";
             Fx.Manager.UpdateBackupProfile2(saved.ProfileGuid, copy);

@@ -115,6 +115,19 @@ namespace AlbeTec.Tests
             profile.RestoreFiles(new ArchiveRequestInfo(profile.ProfileGuid, new TreeNode[] { profile.m_pArchiveTree.RootNode }, options));
             WaitDone(profile);
             AssertRestored(restore, files);
+
+            // Restoring newer files only: an older local copy is replaced, a newer one is kept.
+            string older = Directory.GetFiles(restore, "a.txt", SearchOption.AllDirectories)[0];
+            string newer = Directory.GetFiles(restore, "c.txt", SearchOption.AllDirectories)[0];
+            File.WriteAllText(older, "older local copy");
+            File.SetLastWriteTime(older, new DateTime(2000, 1, 1));
+            File.WriteAllText(newer, "newer local copy");
+            File.SetLastWriteTime(newer, DateTime.Now.AddDays(1));
+            options.m_RestoreNewerOnly = true;
+            profile.RestoreFiles(new ArchiveRequestInfo(profile.ProfileGuid, new TreeNode[] { profile.m_pArchiveTree.RootNode }, options));
+            WaitDone(profile);
+            Assert.Equal(File.ReadAllBytes(files[0]), File.ReadAllBytes(older));
+            Assert.Equal("newer local copy", File.ReadAllText(newer));
         }
 
         [Fact]
@@ -136,10 +149,13 @@ namespace AlbeTec.Tests
         {
             string src = NewSourceDir(), dest = Shared.NewDir("zipdest"), restore = Shared.NewDir("restore");
             string[] files = MakeSource(src);
-            BackupProfile profile = LocalProfile(src, Path.Combine(dest, "MyArchive.zip"));
+            BackupProfile profile = LocalProfile(src, Path.Combine(dest, "Mine.zip"));
             profile.DestSettings.ArchiveTypeCode = ArchiveTypes.Zip;
+            // The wizard fixes the name up; a zip file the user named keeps its name.
+            profile.DestSettings.FixArchiveName();
             profile.RunNow();
             WaitDone(profile);
+            Assert.True(File.Exists(Path.Combine(dest, "Mine.zip")));
 
             profile.ViewArchive();
             WaitDone(profile);

@@ -43,6 +43,11 @@ namespace AlbeTec.Tests
                 h.FileTimeUtc = new QDateTime(archived);
                 profile.m_pArchiveTree.AddNode(h);
             }
+            // A folder's own entry after its files joins the node made for them.
+            var tree = new CArchive();
+            tree.AddNode(new FileHeader("/home/docs/a.txt"));
+            tree.AddNode(new FileHeader("/home/docs") { Attributes = (uint)FileAttributes.Directory });
+            Assert.Single(tree.RootNode.Nodes[0].Nodes);
             string csv = Path.GetTempFileName();
             try
             {
@@ -56,6 +61,22 @@ namespace AlbeTec.Tests
                     @"C:\docs\a.txt,Orphaned,,," + date + ",1234,0.0",
                     "\"C:\\docs\\b,c.txt\",Orphaned,,," + date + ",1234,0.0",
                 }, File.ReadAllLines(csv));
+
+                // A file the profile backs up gets its own size beside the archived one.
+                string src = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "albetec-export-" + Guid.NewGuid().ToString("N"));
+                string file = Path.Combine(Directory.CreateDirectory(src).FullName, "d.txt");
+                File.WriteAllText(file, "listed");
+                var listed = new BackupProfile();
+                listed.SrcFiles.FileSet.AddFile(src, 0, true);
+                listed.SrcFiles.FileSet.FolderItems[0].Recalc();
+                listed.m_pArchiveTree = new CArchive();
+                var header = new FileHeader(file) { FileSize = 4 };
+                header.FileTimeUtc = new QDateTime(archived);
+                listed.m_pArchiveTree.AddNode(header);
+                using (var window = new Window(listed))
+                    window.Export(csv);
+                Directory.Delete(src, true);
+                Assert.Equal("6", File.ReadAllLines(csv)[1].Split(',')[3]);
             }
             finally
             {

@@ -23,6 +23,7 @@ namespace AlbeTec.Tests
             // The program loads its settings at start (MainWdw.Initialize) before any window opens.
             Settings.Load(Path.Combine(Path.GetTempPath(), "albetec-settings-window.xml"));
             bool old = Settings.LoadCopy().HideWhenMinimized;
+            string oldSound = RegistryHelper.GetAppEventKeyValue2("BackupStart");
             try
             {
                 // Cancel after a change: the window asks, the answer Yes closes it, nothing is saved.
@@ -37,6 +38,18 @@ namespace AlbeTec.Tests
                     Assert.Equal(DialogResult.Cancel, window.DialogResult);
                 }
                 Assert.Equal(old, Settings.LoadCopy().HideWhenMinimized);
+
+                // Cancel with sounds off writes no sound path: the chosen sounds stay.
+                RegistryHelper.SetAppEventKeyValue("BackupStart", "start.wav");
+                copy = Settings.LoadCopy();
+                copy.SoundsOn = false;
+                using (new DialogAnswerer(f => DialogAnswerer.Click(f, "Yes")))
+                using (var window = new Window(copy))
+                {
+                    window.Show();
+                    window.Cancel();
+                }
+                Assert.Equal("start.wav", RegistryHelper.GetAppEventKeyValue2("BackupStart"));
 
                 // OK: the change is in the edited copy, which the caller saves as MainWdw does.
                 copy = Settings.LoadCopy();
@@ -55,6 +68,7 @@ namespace AlbeTec.Tests
                 Settings restore = Settings.LoadCopy();
                 restore.HideWhenMinimized = old;
                 restore.Save();
+                RegistryHelper.SetAppEventKeyValue("BackupStart", oldSound);
             }
         }
     }
