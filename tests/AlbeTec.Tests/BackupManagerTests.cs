@@ -10,7 +10,7 @@ namespace AlbeTec.Tests
 {
     /// <summary>
     /// One manager for the tests below, set up as the main window does. It needs a stored sign-in
-    /// the directory stand-in (issue 10) accepts, so that no sign-in dialog opens: the stand-in's
+    /// the directory stand-in accepts, so that no sign-in dialog opens: the stand-in's
     /// fixture starts it, loads the settings pointing at it and signs in as its owner account.
     /// </summary>
     public sealed class ManagerFixture : IDisposable
