@@ -503,11 +503,11 @@ public class CJobInfo
 
 		StringBuilder sb = new StringBuilder(256);
 		sb.Append(QDateTime.ToDfltString(DateTime.Now));
-		sb.AppendFormat(",{0}", SizeFormatter.abp(pEventName));
-		sb.AppendFormat(",{0}", SizeFormatter.abp(m_JobAction.ToString()));
-		sb.AppendFormat(",{0}", SizeFormatter.abp(m_pTitle));
-		sb.AppendFormat(",{0}", SizeFormatter.abp(pItem));
-		sb.AppendFormat(",{0}", SizeFormatter.abp(pDetail));
+		sb.AppendFormat(",{0}", SizeFormatter.CsvField(pEventName));
+		sb.AppendFormat(",{0}", SizeFormatter.CsvField(m_JobAction.ToString()));
+		sb.AppendFormat(",{0}", SizeFormatter.CsvField(m_pTitle));
+		sb.AppendFormat(",{0}", SizeFormatter.CsvField(pItem));
+		sb.AppendFormat(",{0}", SizeFormatter.CsvField(pDetail));
 		sb.Append(Environment.NewLine);
 
 		try

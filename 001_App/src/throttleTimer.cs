@@ -26,13 +26,13 @@ public class ThrottleTimer : App.Messaging.CountdownTimer
 
 		double seconds = this.TranspiredTime.TotalSeconds;
 		sb.Append(String.Format("TotalUnits:{0}, TotalTranspiredtime:{1} Sec", 
-			App.Messaging.SizeFormatter.abl(this.TotalUnits), seconds.ToString()));
+			App.Messaging.SizeFormatter.FormatNumber(this.TotalUnits), seconds.ToString()));
 
 		sb.Append(String.Format(", FirstStart:{0}, LastEnd:{1}", 
 			QDateTime.ToDfltString(this.FirstStart), QDateTime.ToDfltString(this.LastEnd)));
 
 		sb.Append(String.Format(", MaxDataRate:{0}{1}/Sec, AvgDataRate:{2}",
-			App.Messaging.SizeFormatter.abl(this.MaxDataRate), this.DataUnit,this.GetAvgRateText()));
+			App.Messaging.SizeFormatter.FormatNumber(this.MaxDataRate), this.DataUnit,this.GetAvgRateText()));
 
 		return sb.ToString();
 	}
@@ -104,7 +104,7 @@ public class ThrottleTimer : App.Messaging.CountdownTimer
 	// get transfer rate
 	protected string GetAvgRateText()
 	{
-		return String.Format("{0}{1}/sec", App.Messaging.SizeFormatter.abl(AvgDataRate), this.DataUnit);
+		return String.Format("{0}{1}/sec", App.Messaging.SizeFormatter.FormatNumber(AvgDataRate), this.DataUnit);
 	}
 
 	public override bool Done

@@ -24,7 +24,7 @@ namespace AlbeTec.Tests
             {
                 Assert.Equal("1,023 bytes", SizeFormatter.FormatSize(1023L));
                 Assert.Equal("1.0 KB", SizeFormatter.FormatSize(1024));
-                Assert.Equal("1.5 KB", SizeFormatter.abm(1536L));
+                Assert.Equal("1.5 KB", SizeFormatter.FormatSize(1536L));
                 Assert.Equal("1.0 MB", SizeFormatter.ConvFileSizeToStr(1048576L));
                 Assert.Equal("3.0 GB", SizeFormatter.FormatSize(3UL << 30));
                 Assert.Equal("2.00 GB", SizeFormatter.FormatByteStatusString(2048L * 1048576, 2, null));
@@ -35,13 +35,13 @@ namespace AlbeTec.Tests
         [Fact]
         public void Numbers_KeepThreeSignificantDigits_AndRatesStepBy1000()
         {
-            Assert.Equal(2, SizeFormatter.abm(1.234, 3));
-            Assert.Equal(0, SizeFormatter.abm(1234.0, 3));
-            Assert.Equal(3, SizeFormatter.abm(0.0123, 2));
+            Assert.Equal(2, SizeFormatter.SignificantDecimals(1.234, 3));
+            Assert.Equal(0, SizeFormatter.SignificantDecimals(1234.0, 3));
+            Assert.Equal(3, SizeFormatter.SignificantDecimals(0.0123, 2));
             Invariant(() =>
             {
-                Assert.Equal("12.3 KBps", SizeFormatter.abm(12345.0, "Bps"));
-                Assert.Equal("512 Bps", SizeFormatter.abm(512.0, "Bps"));
+                Assert.Equal("12.3 KBps", SizeFormatter.FormatRate(12345.0, "Bps"));
+                Assert.Equal("512 Bps", SizeFormatter.FormatRate(512.0, "Bps"));
             });
         }
 
@@ -64,11 +64,11 @@ namespace AlbeTec.Tests
         [Fact]
         public void CsvField_IsQuotedOnlyWhenItHoldsACommaQuoteOrLineBreak()
         {
-            Assert.Equal("plain text", SizeFormatter.abp("plain text"));
-            Assert.Equal("\"a,b\"", SizeFormatter.abp("a,b"));
-            Assert.Equal("\"say \"\"hi\"\"\"", SizeFormatter.abp("say \"hi\""));
-            Assert.Equal("\"two\nlines\"", SizeFormatter.abp("two\nlines"));
-            Assert.Equal("", SizeFormatter.abp(null));
+            Assert.Equal("plain text", SizeFormatter.CsvField("plain text"));
+            Assert.Equal("\"a,b\"", SizeFormatter.CsvField("a,b"));
+            Assert.Equal("\"say \"\"hi\"\"\"", SizeFormatter.CsvField("say \"hi\""));
+            Assert.Equal("\"two\nlines\"", SizeFormatter.CsvField("two\nlines"));
+            Assert.Equal("", SizeFormatter.CsvField(null));
         }
     }
 }

@@ -41,7 +41,7 @@ namespace AlbeTec
 
 				ListViewItem pItem = new ListViewItem( FileVersionArchive.Increment( pInfo.Version ).ToString() );
 				pItem.SubItems.Add( pInfo.ModDateUtc.ToLocalTime().ToString() );
-				pItem.SubItems.Add( SizeFormatter.abm( pInfo.FileSize ) );
+				pItem.SubItems.Add( SizeFormatter.FormatSize( pInfo.FileSize ) );
 				pItem.Tag = ntVersionIdx;
 				ListView_Versions.Items.Add( pItem );
 				if( ntVersionIdx == pHeader.m_SelectedVersionIndex )

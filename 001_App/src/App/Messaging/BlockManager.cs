@@ -288,8 +288,8 @@ namespace App.Messaging
 							}
 							summary.AppendFormat( " Offset:{0}", offset.ToString( "N0" ) );
 							summary.AppendFormat( " MaxRange:{0}", maxRange.ToString( "N0" ) );
-							summary.Append( String.Format( " Throughput Avg:{0}", SizeFormatter.abm( throughput.GetCurrentThroughput(), "Bps" ) ) );
-							summary.Append( String.Format( " Target:{0}", SizeFormatter.abm( throughput.TargetThroughputUps, "Bps" ) ) );
+							summary.Append( String.Format( " Throughput Avg:{0}", SizeFormatter.FormatRate( throughput.GetCurrentThroughput(), "Bps" ) ) );
+							summary.Append( String.Format( " Target:{0}", SizeFormatter.FormatRate( throughput.TargetThroughputUps, "Bps" ) ) );
 							TraceLog.WriteSwitch( TraceLog.BlkMgrSwitch, traceLevel, summary.ToString() );
 						}
 					}

@@ -819,7 +819,7 @@ namespace App.Messaging
                             SetResumeFile( pFileName );
 
 					        TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::SaveFile(): Saving file {0}, size:{1}.", pFileName, 
-							        SizeFormatter.abm(FileIoManager.GetFileSize(pFileName)) );
+							        SizeFormatter.FormatSize(FileIoManager.GetFileSize(pFileName)) );
 
                             nBSNCount=1; // set bSaveNow
 
@@ -990,7 +990,7 @@ namespace App.Messaging
                 Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3123), zq ) );
                 bOK=false;
             }
-            else if( SizeFormatter.abl( Settings.CurrentSettings.SystemSettings.TmpDir ) 
+            else if( SizeFormatter.IsNotEmpty( Settings.CurrentSettings.SystemSettings.TmpDir ) 
                 && CPath.IsSubdir( pPath, Settings.CurrentSettings.SystemSettings.TmpDir ) ){
 
                 string zm;
@@ -1221,7 +1221,7 @@ namespace App.Messaging
                 zm.AppendFormat("ClientCmds::TransmitFile(): Begin transmitting file {0} ({1})",
                     p, h.Name);
                 zm.AppendFormat(", Native Sz:{0} Transmit Sz:{1}",
-					SizeFormatter.abm(ze4), SizeFormatter.abm(nByteLength)); 
+					SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)); 
                 zm.AppendFormat(", Host Archive Type:{0}.", 
                     CHostSettings.GetArchiveTypeStr(ArchiveStatus.TheArchiveType) );
                 zm.AppendFormat(", Trans Type:{0}.", 
@@ -1266,7 +1266,7 @@ namespace App.Messaging
                 try {
                     zr=new StringBuilder(256);
                     zr.Append(string.Format("ClientCmds::SaveFile(): Completed saving file {0}", p));
-                    zr.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.abm(ze4), SizeFormatter.abm(nByteLength)));
+                    zr.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)));
                     zr.Append(string.Format(", {0}", TransferStats.Describe()));
                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, zr.ToString() );
                 }
@@ -1973,7 +1973,7 @@ namespace App.Messaging
 				long nCount;
 				nCount=zu.Count;
                 ngx = string.Format("Purged {0} files ({1})", 
-					nCount.ToString("N0"), SizeFormatter.abm(zu.Size) );
+					nCount.ToString("N0"), SizeFormatter.FormatSize(zu.Size) );
 										
                 // Add job event log item
                 Profile.JobInfo.LogOpEvent( JobEventType.PurgeOpFinish, 

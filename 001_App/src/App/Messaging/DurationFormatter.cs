@@ -31,7 +31,7 @@ namespace App.Messaging {
 			}
 
 			string format_string;
-			int precision = SizeFormatter.abm(factor, num_sig);
+			int precision = SizeFormatter.SignificantDecimals(factor, num_sig);
 			format_string = string.Format("N{0}", precision.ToString());
 
 			factor = Math.Round(factor, precision);

@@ -40,7 +40,7 @@ namespace App.Messaging
 
         /// <summary>
         /// Writes one CSV line from the properties: the names when bNames is true, otherwise the
-        /// values. Each field is passed through SizeFormatter.abp and fields are joined by commas,
+        /// values. Each field is passed through SizeFormatter.CsvField and fields are joined by commas,
         /// with no comma before the first.
         /// </summary>
         public void WriteColumns(QProperties pProps, [MarshalAs(UnmanagedType.U1)] bool bNames)
@@ -53,7 +53,7 @@ namespace App.Messaging
                     line.Append(",");
                 }
                 string value = bNames ? pProps.get_NameAt(index) : pProps.get_ValueAt(index);
-                line.Append(SizeFormatter.abp(value));
+                line.Append(SizeFormatter.CsvField(value));
             }
             this.dgh(line.ToString());
         }

@@ -420,7 +420,7 @@ namespace App.Messaging
 				throw new AppErrorException(3702, string.Format("User {0} is not an authorized {1}.", userName, "Hosted User"));
 			}
 			num = hostedUser.SpaceAllocated;
-			TraceLog.WriteSwitch(TraceLog.HostMgrSwitch, QTraceLevel.Verbose, string.Format("HostMgr::GetHUStorageQuota(): Quota for {0} is {1}.", userName, SizeFormatter.abm(num)));
+			TraceLog.WriteSwitch(TraceLog.HostMgrSwitch, QTraceLevel.Verbose, string.Format("HostMgr::GetHUStorageQuota(): Quota for {0} is {1}.", userName, SizeFormatter.FormatSize(num)));
 			return num;
 		}
 

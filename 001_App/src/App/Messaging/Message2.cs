@@ -841,7 +841,7 @@ internal partial class Message2
         {
             Msg_UserCredentials userCreds;
 
-            string[] aValue = SizeFormatter.abm( MessageEncryptor.abz( GetPayloadFrom( 0 ) ), 6 );
+            string[] aValue = SizeFormatter.DeserializeStrings( MessageEncryptor.abz( GetPayloadFrom( 0 ) ), 6 );
 
             Debug.Assert( aValue.Length == 6, "CMsg::AuthGetClientLoginMsg()" );
 

@@ -29,7 +29,7 @@ namespace App.Messaging
 			this.OwnerName = pOwnerToken.UserName;
 			this.FileGuid = pOwnerToken.MachineGuid;
 			this.TmpFileName = pTmpFileName;
-			if( SizeFormatter.abl( pNativeFileName ) ) {
+			if( SizeFormatter.IsNotEmpty( pNativeFileName ) ) {
 				this.NativeFileName = pNativeFileName;
 			}
 		}
@@ -39,20 +39,20 @@ namespace App.Messaging
 			String plural;
 			System.Text.StringBuilder builder = new System.Text.StringBuilder( 128 );
 
-			if( SizeFormatter.abl( this.OwnerName ) ) {
+			if( SizeFormatter.IsNotEmpty( this.OwnerName ) ) {
 				builder.Append( String.Format( "Name:{0}", this.OwnerName ) );
 			}
-			if( SizeFormatter.abl( this.TmpFileName ) ) {
+			if( SizeFormatter.IsNotEmpty( this.TmpFileName ) ) {
 				builder.Append( String.Format( " Tmp:{0}", this.TmpFileName ) );
 			}
-			if( SizeFormatter.abl( this.NativeFileName ) ) {
+			if( SizeFormatter.IsNotEmpty( this.NativeFileName ) ) {
 				builder.Append( String.Format( " Native:{0}", this.NativeFileName ) );
 			}
 			builder.Append( String.Format( " Crc:{0}", this.FileCrc.Dump() ) );
-			if( SizeFormatter.abl( this.TmpFileName ) ) {
-				builder.AppendFormat( " Sz:{0}", SizeFormatter.abm( FileIoManager.GetFileSize( this.TmpFileName ) ) );
+			if( SizeFormatter.IsNotEmpty( this.TmpFileName ) ) {
+				builder.AppendFormat( " Sz:{0}", SizeFormatter.FormatSize( FileIoManager.GetFileSize( this.TmpFileName ) ) );
 			}
-			if( SizeFormatter.abl( this.FileGuid ) ) {
+			if( SizeFormatter.IsNotEmpty( this.FileGuid ) ) {
 				builder.Append( String.Format( " Guid:{0}", this.FileGuid ) );
 			}
 			if( this.Owners.Count > 1 ) {

@@ -87,7 +87,7 @@ namespace App.Messaging
                 }
                 else
                 {
-                    item.SubItems.Add(SizeFormatter.abm(header.FileSize));
+                    item.SubItems.Add(SizeFormatter.FormatSize(header.FileSize));
                     item.SubItems.Add(header.FileTimeUtc.ToLocalTime().ToString());
                     QFileVersionInfo info = header.m_pFileVersionInfo[header.m_SelectedVersionIndex];
                     item.SubItems.Add((info != null) ? FileVersionArchive.Increment(info.Version).ToString() : string.Empty);

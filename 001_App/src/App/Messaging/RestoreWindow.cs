@@ -207,7 +207,7 @@ namespace App.Messaging
                 int imageIndex = this.IconCount;
                 this.IconCount++;
                 item.ImageIndex = imageIndex;
-                sizeText = SizeFormatter.abm(header.FileSize);
+                sizeText = SizeFormatter.FormatSize(header.FileSize);
                 versionCount = header.m_pFileVersionInfo.Length.ToString();
             }
             else
@@ -528,7 +528,7 @@ namespace App.Messaging
                 QFileVersionInfo info = header.m_pFileVersionInfo[header.m_SelectedVersionIndex];
                 item.SubItems.Clear();
                 item.Text = header.pFileName;
-                string str = SizeFormatter.abm(info.FileSize);
+                string str = SizeFormatter.FormatSize(info.FileSize);
                 item.SubItems.Add(str);
                 DateTime time = info.pModDateUtc.ToLocalTime();
                 item.SubItems.Add(time.ToString());

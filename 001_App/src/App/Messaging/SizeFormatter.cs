@@ -23,7 +23,6 @@ namespace App.Messaging
 		public static bool IsString(string s) { return !string.IsNullOrEmpty(s); }
 		public static bool Valid(string s) { return !string.IsNullOrEmpty(s); }
 		public static bool IsNonEmptyString(string s) { return !string.IsNullOrEmpty(s); }
-		public static bool abl(string s) { return !string.IsNullOrEmpty(s); }
 
 		/// <summary>
 		/// True when the texts differ, compared case-sensitively; null counts as empty. Callers
@@ -51,8 +50,6 @@ namespace App.Messaging
 		public static string FormatSize(ulong size) { return FormatUnits(size, 1, null); }
 		public static string FormatBytes(long size) { return FormatByteStatusString(size, 1, null); }
 		public static string ConvFileSizeToStr(long size) { return FormatByteStatusString(size, 1, null); }
-		public static string abm(long size) { return FormatByteStatusString(size, 1, null); }
-		public static string abm(ulong size) { return FormatUnits(size, 1, null); }
 
 		/// <summary>
 		/// Size text with the given number of decimals for KB and above; a null provider uses the
@@ -91,7 +88,7 @@ namespace App.Messaging
 		/// Decimal places that show numSig significant digits of value: 3 digits give 0 places
 		/// for 123.4, 1 for 12.34 and 4 for 0.01234. Kept within 0..15, the range of Math.Round.
 		/// </summary>
-		public static int abm(double value, int numSig)
+		public static int SignificantDecimals(double value, int numSig)
 		{
 			int digits = 1;
 			if (value != 0.0 && !double.IsNaN(value) && !double.IsInfinity(value))
@@ -103,16 +100,16 @@ namespace App.Messaging
 		/// A count or rate with three significant digits and group separators; the caller adds
 		/// the unit.
 		/// </summary>
-		public static string abl(double value)
+		public static string FormatNumber(double value)
 		{
-			return value.ToString("N" + abm(value, 3).ToString());
+			return value.ToString("N" + SignificantDecimals(value, 3).ToString());
 		}
 
 		/// <summary>
 		/// A rate per second in steps of 1000 with a K, M, G or T prefix on the unit, as
 		/// "12.3 KBps".
 		/// </summary>
-		public static string abm(double rate, string unitName)
+		public static string FormatRate(double rate, string unitName)
 		{
 			int prefix = 0;
 			while (Math.Abs(rate) >= 1000.0 && prefix < RatePrefixes.Length - 1)
@@ -120,14 +117,14 @@ namespace App.Messaging
 				rate /= 1000.0;
 				prefix++;
 			}
-			return string.Format("{0} {1}{2}", abl(rate), RatePrefixes[prefix], unitName);
+			return string.Format("{0} {1}{2}", FormatNumber(rate), RatePrefixes[prefix], unitName);
 		}
 
 		/// <summary>
 		/// Reads count serialized strings one after another from the buffer with
 		/// Module.DeserializeMany, as the other decrypted login payloads are read.
 		/// </summary>
-		public static string[] abm(byte[] buffer, int count)
+		public static string[] DeserializeStrings(byte[] buffer, int count)
 		{
 			object[] objects = Module.DeserializeMany(buffer, count);
 			string[] values = new string[count];
@@ -242,7 +239,7 @@ namespace App.Messaging
 		/// One CSV field: text holding a comma, a quote or a line break is put in quotes with
 		/// each quote doubled; other text is returned as it is, and null gives an empty field.
 		/// </summary>
-		public static string abp(string field)
+		public static string CsvField(string field)
 		{
 			if (field == null)
 				return string.Empty;

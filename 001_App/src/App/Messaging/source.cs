@@ -677,9 +677,9 @@ namespace App.Messaging {
 			System.Text.StringBuilder b = new System.Text.StringBuilder(256);
 			try {
 				b.Append("Throughput");
-				b.Append(string.Format(" Avg:{0}", SizeFormatter.abm(GetCurrentThroughput(), unitName)));
+				b.Append(string.Format(" Avg:{0}", SizeFormatter.FormatRate(GetCurrentThroughput(), unitName)));
 				if (configuredTarget > 0.0) {
-					b.Append(string.Format(" Target:{0}", SizeFormatter.abm(targetRate, unitName)));
+					b.Append(string.Format(" Target:{0}", SizeFormatter.FormatRate(targetRate, unitName)));
 				}
 			} catch (Exception ex) {
 				new MyAppException(10652, "ThroughputTimer", ex);
@@ -910,7 +910,7 @@ public partial class QDateTime {
 		return f.ToString();
 	}
 	/// <summary>
-	/// An empty or failing input, as judged by SizeFormatter.abl, leaves the result at MinValue,
+	/// An empty or failing input, as judged by SizeFormatter.IsNotEmpty, leaves the result at MinValue,
 	/// which IsDefined treats as unset. A format ending in 'Z' marks the text as UTC, and the
 	/// parsed value is then passed through ToUniversalTime. Parse failures are rethrown as error
 	/// 11802 or 11803.
@@ -922,7 +922,7 @@ public partial class QDateTime {
 		DateTime n;
 		DateTime o = DateTime.MinValue;
 		try {
-			if (SizeFormatter.abl(b)) {
+			if (SizeFormatter.IsNotEmpty(b)) {
 				e = false;
 				if (c[c.Length - 1] == 'Z') {
 					e = true;
