@@ -11,7 +11,7 @@ namespace AppSupport
 	{
 		public byte[] EncryptFinalBlock( byte[] Buffer, int Length )
 		{
-			return this.abz( Buffer, Length );
+			return this.Encrypt( Buffer, Length );
 		}
 
 		/// <summary>
@@ -19,24 +19,9 @@ namespace AppSupport
 		/// </summary>
 		public int DecryptFinalBlock( byte[] Buffer, int Length )
 		{
-			byte[] plain = this.abz( Buffer, 0, Length );
+			byte[] plain = this.Decrypt( Buffer, 0, Length );
 			Array.Copy( plain, 0, Buffer, 0, plain.Length );
 			return plain.Length;
-		}
-
-		public static string ExportPublicKeyXml()
-		{
-			return MessageEncryptor.aby();
-		}
-
-		public static byte[] EncryptWithPublicKey( string PublicKeyXml, byte[] Data )
-		{
-			return MessageEncryptor.abz( PublicKeyXml, Data );
-		}
-
-		public static byte[] DecryptWithPrivateKey( byte[] Data )
-		{
-			return MessageEncryptor.abz( Data );
 		}
 	}
 }

@@ -30,7 +30,7 @@ namespace App.Messaging
 
 				// Login; the host answers with the session key.
 				byte[] login = EncodeLogin( pCredentials );
-				msg.SetCommandWithPayload( CommandCode.ClientCreateSession, MessageEncryptor.abz( hostKey.PublicKey, login ) );
+				msg.SetCommandWithPayload( CommandCode.ClientCreateSession, MessageEncryptor.EncryptWithPublicKey( hostKey.PublicKey, login ) );
 				msg.SubCmd = (SubCommand)CommandCode.Client_Auth_ChallengeResponse;
 				KeyBlock sessionKey = new KeyBlock();
 				SendAndReceive( msg ).ReadSessionId( sessionKey );

@@ -583,7 +583,7 @@ internal partial class Message2
             if( PayloadSize > 0 )
             {
                 // Encrypt Msg payload
-                byte[] resultBytes = encrypter.abz( PayloadBuffer, PayloadSize );
+                byte[] resultBytes = encrypter.Encrypt( PayloadBuffer, PayloadSize );
 
                 // Update Header/Msg
                 enc.Encrypted = true;
@@ -601,7 +601,7 @@ internal partial class Message2
             // Decrypt Msg payload
             if( PayloadSize > 0 )
             {
-                byte[] resultBytes = encrypter.abz( PayloadBuffer, 0, PayloadSize );
+                byte[] resultBytes = encrypter.Decrypt( PayloadBuffer, 0, PayloadSize );
 
                 Encrypted = false;
 
@@ -782,13 +782,13 @@ internal partial class Message2
                 Msg_Authenticate secureMsg = new Msg_Authenticate();
                 secureMsg.SSLVersion = 0;
                 secureMsg.Cipher = 1;
-                secureMsg.pPublicKey = MessageEncryptor.aby();
+                secureMsg.pPublicKey = MessageEncryptor.ExportPublicKeyXml();
                 SerializeBody( "Msg_Authenticate", secureMsg );
             }
             else
             {
                 // Build/Encode Payload
-                var publicKeyBytes = Module.Serialize( MessageEncryptor.aby() );
+                var publicKeyBytes = Module.Serialize( MessageEncryptor.ExportPublicKeyXml() );
 
                 var bytesPayload = new byte[publicKeyBytes.Length + 4];
                 bytesPayload.Initialize();
@@ -841,7 +841,7 @@ internal partial class Message2
         {
             Msg_UserCredentials userCreds;
 
-            string[] aValue = SizeFormatter.DeserializeStrings( MessageEncryptor.abz( GetPayloadFrom( 0 ) ), 6 );
+            string[] aValue = SizeFormatter.DeserializeStrings( MessageEncryptor.DecryptWithPrivateKey( GetPayloadFrom( 0 ) ), 6 );
 
             Debug.Assert( aValue.Length == 6, "CMsg::AuthGetClientLoginMsg()" );
 
@@ -879,7 +879,7 @@ internal partial class Message2
 
             Debug.Assert( testLen != 0, "CMsg::AuthMakeSessionIdMsg" );
 
-            byte[] encSrvBytes = MessageEncryptor.abz( sessionMagic, bytesPayload );
+            byte[] encSrvBytes = MessageEncryptor.EncryptWithPublicKey( sessionMagic, bytesPayload );
 
             SetPayload( encSrvBytes, 0, encSrvBytes.Length );
 
@@ -887,7 +887,7 @@ internal partial class Message2
 
         public void ReadSessionId(KeyBlock xCreds)
         {
-            object[] clientCredsArray = Module.DeserializeMany( MessageEncryptor.abz( GetPayloadFrom( 0 ) ), 2 );
+            object[] clientCredsArray = Module.DeserializeMany( MessageEncryptor.DecryptWithPrivateKey( GetPayloadFrom( 0 ) ), 2 );
 
             xCreds.Key = clientCredsArray[0] as byte[];
             xCreds.Iv = clientCredsArray[1] as byte[];

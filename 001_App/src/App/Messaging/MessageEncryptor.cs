@@ -65,7 +65,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Encrypts the first len bytes of data.
 		/// </summary>
-		public byte[] abz( byte[] data, int len )
+		public byte[] Encrypt( byte[] data, int len )
 		{
 			return Transform( data, 0, len, true );
 		}
@@ -73,7 +73,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Decrypts len bytes of data starting at ofst.
 		/// </summary>
-		public byte[] abz( byte[] data, int ofst, int len )
+		public byte[] Decrypt( byte[] data, int ofst, int len )
 		{
 			return Transform( data, ofst, len, false );
 		}
@@ -99,15 +99,15 @@ namespace App.Messaging
 		/// <summary>
 		/// This process's public key, as XML.
 		/// </summary>
-		public static string aby()
+		public static string ExportPublicKeyXml()
 		{
 			return KeyPair.ToXmlString( false );
 		}
 
 		/// <summary>
-		/// Decrypts with this process's private key what abz(publicKey, data) encrypted.
+		/// Decrypts with this process's private key what EncryptWithPublicKey(publicKey, data) encrypted.
 		/// </summary>
-		public static byte[] abz( byte[] data )
+		public static byte[] DecryptWithPrivateKey( byte[] data )
 		{
 			RSACryptoServiceProvider rsa = KeyPair;
 			int blockSize = rsa.KeySize / 8;
@@ -133,7 +133,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Encrypts data with the peer's public key (XML), in as many RSA blocks as it needs.
 		/// </summary>
-		public static byte[] abz( string publicKey, byte[] data )
+		public static byte[] EncryptWithPublicKey( string publicKey, byte[] data )
 		{
 			using ( RSACryptoServiceProvider rsa = new RSACryptoServiceProvider() )
 			{
