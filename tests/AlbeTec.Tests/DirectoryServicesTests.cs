@@ -149,7 +149,7 @@ namespace AlbeTec.Tests
             Assert.True(DS.SignInFailed);
             Assert.NotEqual(0, DS.SignInErrCode);
             Assert.NotEmpty(DS.SignInErrMsg);
-            Assert.Throws<ServiceException>(() => DS.cgx());
+            Assert.Throws<ServiceException>(() => DS.GetHostInfo());
         }
 
         [Fact]
@@ -160,7 +160,7 @@ namespace AlbeTec.Tests
             info.HostModeEnb = true;
             info.LocalIPAddress = "127.0.0.1";
             info.LocalPort = "11037";
-            DS.cgt(info);
+            DS.UpdateMachineInfo(info);
 
             Assert.Equal(ProcessingStage.SignedIn, m_Server.SignInAs(DirectoryServerFixture.Guest, DirectoryServerFixture.GuestPassword));
             ArrayList hosts = HostManager.GetRemoteHostList(false);

@@ -208,7 +208,7 @@ namespace App.Messaging
 		/// Checks the credentials a remote client gave this host: the reply says whether the user
 		/// is one of its hosted users, and gives the user's host folder.
 		/// </summary>
-		public Msg_UserCredentials cgx(Msg_UserCredentials pCredentials)
+		public Msg_UserCredentials GetHostCredentials(Msg_UserCredentials pCredentials)
 		{
 			lock (m_RequestLock)
 			{
@@ -222,7 +222,7 @@ namespace App.Messaging
 		/// <summary>
 		/// This machine's host info, with the archive password of the account.
 		/// </summary>
-		public Msg_HostInfo cgx()
+		public Msg_HostInfo GetHostInfo()
 		{
 			lock (m_RequestLock)
 			{
@@ -235,7 +235,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The host access test: what the server knows of the host these credentials name.
 		/// </summary>
-		public Msg_UserCredentials cgy(Msg_UserCredentials pCredentials)
+		public Msg_UserCredentials TestHostAccess(Msg_UserCredentials pCredentials)
 		{
 			lock (m_RequestLock)
 			{
@@ -249,7 +249,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The hosts this user may back up to, as Msg_RemoteHost items.
 		/// </summary>
-		public ArrayList cgy()
+		public ArrayList GetRemoteHosts()
 		{
 			lock (m_RequestLock)
 			{
@@ -268,7 +268,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reports the space and file counts of hosted users (HostedUserInfo items).
 		/// </summary>
-		public void cgt(ArrayList alHostedUsers)
+		public void UpdateHostedUsers(ArrayList alHostedUsers)
 		{
 			lock (m_RequestLock)
 			{
@@ -284,7 +284,7 @@ namespace App.Messaging
 		/// <summary>
 		/// Reports this machine's address, port, host mode and hosted space.
 		/// </summary>
-		public void cgt(Msg_MachineInfo pMachineInfo)
+		public void UpdateMachineInfo(Msg_MachineInfo pMachineInfo)
 		{
 			lock (m_RequestLock)
 			{
@@ -298,7 +298,7 @@ namespace App.Messaging
 		/// The users this host holds archives for, as locked HostedUserInfo items: their sizes
 		/// are the ones the server last recorded.
 		/// </summary>
-		public ArrayList dzl()
+		public ArrayList GetHostedUsers()
 		{
 			lock (m_RequestLock)
 			{
@@ -317,7 +317,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The newest version the server offers, against the one running.
 		/// </summary>
-		public Msg_VersionInfo dzm()
+		public Msg_VersionInfo GetVersionInfo()
 		{
 			Msg_VersionInfo pRunning = new Msg_VersionInfo();
 			pRunning.MajorVersionOld = License.MajorVersion;
@@ -335,7 +335,7 @@ namespace App.Messaging
 		/// <summary>
 		/// The account's policy and branding.
 		/// </summary>
-		public Msg_AccountInfo dzn()
+		public Msg_AccountInfo GetAccountInfo()
 		{
 			lock (m_RequestLock)
 			{

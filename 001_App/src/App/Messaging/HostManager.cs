@@ -270,7 +270,7 @@ namespace App.Messaging
 		{
 			if (!UserManager.IsCurrentUser(credentials))
 			{
-				Msg_UserCredentials msgUserCredentials = DirectoryServices.DSManager.cgx(credentials);
+				Msg_UserCredentials msgUserCredentials = DirectoryServices.DSManager.GetHostCredentials(credentials);
 				return msgUserCredentials;
 			}
 			else
@@ -436,7 +436,7 @@ namespace App.Messaging
 			msgUserCredential = null;
 			try
 			{
-				msgUserCredential = DirectoryServices.DSManager.cgy(credentials);
+				msgUserCredential = DirectoryServices.DSManager.TestHostAccess(credentials);
 				string str = string.Empty;
 				MessageBoxIcon messageBoxIcon;
 				if (credentials == null || msgUserCredential == null)
@@ -601,7 +601,7 @@ namespace App.Messaging
 				{
 					// A failed user update is ignored. Sizes still differ next time, so they are
 					// sent again.
-					DirectoryServices.DSManager.cgt(arrayLists);
+					DirectoryServices.DSManager.UpdateHostedUsers(arrayLists);
 				}
 			}
 			catch (ServiceException)
@@ -660,7 +660,7 @@ namespace App.Messaging
 				TraceLog.WriteSwitch(TraceLog.HostMgrSwitch, QTraceLevel.Info, "HostMgr::CheckMachineInfo(): Updating DS. {0}", msgMachineInfo.Dump());
 				try
 				{
-					DirectoryServices.DSManager.cgt(msgMachineInfo);
+					DirectoryServices.DSManager.UpdateMachineInfo(msgMachineInfo);
 					now = DateTime.Now;
 					DateTime dateTime = now;
 					// The sent time and the 4-hour timer advance only after a successful send.
@@ -684,7 +684,7 @@ namespace App.Messaging
 				if (!useCache || HostManager.HostInfoCache == null || HostManager.HostInfoCache.pArchivePassword.Length == 0)
 				{
 					// A service failure keeps the old cache and the old fetch time.
-					HostManager.HostInfoCache = DirectoryServices.DSManager.cgx();
+					HostManager.HostInfoCache = DirectoryServices.DSManager.GetHostInfo();
 					DateTime now = DateTime.Now;
 					DateTime dateTime = now;
 					HostManager.HostInfoFetchTime = dateTime;
@@ -708,7 +708,7 @@ namespace App.Messaging
 			}
 			try
 			{
-				HostManager.RemoteHostsCache = DirectoryServices.DSManager.cgy();
+				HostManager.RemoteHostsCache = DirectoryServices.DSManager.GetRemoteHosts();
 				DateTime now = DateTime.Now;
 				DateTime dateTime = now;
 				HostManager.RemoteHostsFetchTime = dateTime;
@@ -762,7 +762,7 @@ namespace App.Messaging
 					try
 					{
 						TraceLog.WriteSwitch(TraceLog.HostMgrSwitch, QTraceLevel.Verbose, "HostMgr::DSGetHostedUsers(): Get HUs.");
-						ArrayList arrayLists1 = DirectoryServices.DSManager.dzl();
+						ArrayList arrayLists1 = DirectoryServices.DSManager.GetHostedUsers();
 						// Enterprise allows the larger of the licence limit and the server's
 						// MaxHostedUsers. Extra users beyond that are dropped from the end.
 						int maxHostedUserCount = License.CurLicense.MaxHostedUserCount;
@@ -887,7 +887,7 @@ namespace App.Messaging
 							// throttle.
 							HostManager.VersionInfoRequestTime = dateTime3;
 							TraceLog.WriteSwitch(TraceLog.HostMgrSwitch, QTraceLevel.Verbose, "HostMgr::DSGetVersionInfo(): Acquiring Version Info.");
-							HostManager.VersionInfoCache = DirectoryServices.DSManager.dzm();
+							HostManager.VersionInfoCache = DirectoryServices.DSManager.GetVersionInfo();
 							DateTime now2 = DateTime.Now;
 							DateTime dateTime4 = now2;
 							HostManager.VersionInfoCheckTime = dateTime4;
@@ -920,7 +920,7 @@ namespace App.Messaging
 		{
 			try
 			{
-				HostManager.AccountInfoCache = DirectoryServices.DSManager.dzn();
+				HostManager.AccountInfoCache = DirectoryServices.DSManager.GetAccountInfo();
 				DateTime now = DateTime.Now;
 				DateTime dateTime = now;
 				HostManager.AccountInfoFetchTime = dateTime;
