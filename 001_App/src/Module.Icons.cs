@@ -43,7 +43,7 @@ internal partial class Module
 	/// The icon the shell shows for files of this name's type; the file need not exist, so it
 	/// serves the archived files of the restore window.
 	/// </summary>
-	public static Icon um(string pFileName)
+	public static Icon GetFileTypeIcon(string pFileName)
 	{
 		return GetShellIcon(pFileName, FILE_ATTRIBUTE_NORMAL, SHGFI_ICON | SHGFI_SMALLICON | SHGFI_USEFILEATTRIBUTES);
 	}

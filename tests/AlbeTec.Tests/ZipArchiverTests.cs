@@ -43,8 +43,8 @@ namespace AlbeTec.Tests
             ZipArchiver client = new ZipArchiver(single.ArchiveName);
             client.Password = password;
             string target = Path.Combine(dir, Guid.NewGuid().ToString("N") + ".out");
-            client.bdm(target, entryName, true);
-            client.bdo(true);
+            client.QueueExtract(target, entryName, true);
+            client.WaitForJob(true);
             return target;
         }
 

@@ -30,7 +30,7 @@ namespace App.Messaging
 			this.MatchAvailable = new AutoResetEvent( false );
 			// The search should keep up with the link, whose speed is set in bits per second.
 			this.Options = new ThroughputTimer( (double) Settings.DataTransferSpeed / 8, "Bps" );
-			this.BlockMgr = new BlockManager( pSourceStream, BlockSize, new BlockManager.WatchdogCallback( this.bnn ) );
+			this.BlockMgr = new BlockManager( pSourceStream, BlockSize, new BlockManager.WatchdogCallback( this.CheckWatchdog ) );
 			// Compressed or encrypted data only lines up at block boundaries, so there the search
 			// steps a block at a time; plain data is searched at every byte.
 			if( !bCompressedArchive ) {
@@ -51,7 +51,7 @@ namespace App.Messaging
 		/// block that is not found is dropped. What is left after the last host block goes out as
 		/// misses, then the done marker. Crc covers the whole local file.
 		/// </summary>
-		protected void bnk() {
+		protected void SearchBlocks() {
 			long fileSize;
 			long found;
 			long range;
@@ -64,7 +64,7 @@ namespace App.Messaging
 				while( true ) {
 					while( this.Source.IsCacheDry() ) {
 						Thread.Sleep( 10 );
-						this.bnn( false );
+						this.CheckWatchdog( false );
 					}
 					if( this.Source.NextBlock2() <= 0 ) {
 						break;
@@ -85,7 +85,7 @@ namespace App.Messaging
 						this.SendMisses( found );
 						this.SendHit( found );
 					}
-					this.bnn( true );
+					this.CheckWatchdog( true );
 				}
 				this.SendMisses( fileSize );
 				QBlockMatchInfo done = new QBlockMatchInfo();
@@ -106,7 +106,7 @@ namespace App.Messaging
 		/// queued matches: throws once the job is canceled or its clock has run out, and restarts
 		/// the clock when asked.
 		/// </summary>
-		protected void bnn( bool ResetWatchdogTimer ) {
+		protected void CheckWatchdog( bool ResetWatchdogTimer ) {
 			this.CheckRunning( ResetWatchdogTimer );
 		}
 

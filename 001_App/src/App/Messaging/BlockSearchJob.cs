@@ -32,7 +32,7 @@ namespace App.Messaging
 
 		protected override void JobHandler() {
 			try {
-				this.bnk();
+				this.SearchBlocks();
 			}
 			catch( MyAppException appError ) {
 				this.Error = appError;
@@ -73,10 +73,10 @@ namespace App.Messaging
 			if( this.MatchQueue.Count >= BlockSearchJob.MaxQueueLength ) {
 				do {
 					Thread.Sleep( 100 );
-					this.bnn( false );
+					this.CheckWatchdog( false );
 				} while( this.MatchQueue.Count >= BlockSearchJob.MaxQueueLength );
 			}
-			this.bnn( true );
+			this.CheckWatchdog( true );
 			this.MatchQueue.Enqueue( match );
 			this.MatchAvailable.Set();
 		}

@@ -110,14 +110,14 @@ namespace App.Messaging
 
 		public bool IsHostConnected()
 		{
-			return HostChannel.OwnerConnection.atn();
+			return HostChannel.OwnerConnection.IsLinkActive();
 		}
 
 		public bool IsActivityRunning()
 		{
             bool bok;
 
-            if( ActiveConnection!=null && ActiveConnection.ato()
+            if( ActiveConnection!=null && ActiveConnection.IsLinkRunning()
                 && SessionState==Job.JS_BR_Running ){
 
                 bok=true;
@@ -1064,7 +1064,7 @@ namespace App.Messaging
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "CClientCmds::TransmitFile(): Entry, transmitting {0} ({1}). ResumeLvl:{2}", 
                     p, pn, dep.ToString() );
 
-				TransferStats.agx();
+				TransferStats.StartPeriod();
 
 				ReportItemEvent( JobEventType.FileTransmitStart, p, nByteLength );
 
@@ -2269,7 +2269,7 @@ namespace App.Messaging
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::GetFile() Rcvd file {0}, restore to {1}. Archive Type={2}.",
 	                    pLocalZarchivedFileName, pTargetFileName, eax.ToString() );
 
-					FileIoManager.bfy(zw);
+					FileIoManager.CreateTargetFolder(zw);
 
 					bTargetWritten=true;
 
@@ -2328,8 +2328,8 @@ namespace App.Messaging
 							pCmarror.Password=GetArchivePassword();
 	                    }
 
-						pCmarror.bdm( pTargetFileName, CurrentFileName, true );
-						pCmarror.bdo(true);
+						pCmarror.QueueExtract( pTargetFileName, CurrentFileName, true );
+						pCmarror.WaitForJob(true);
 						pCmarror.StopThread(false);
 	                }
 					UpdatedCount++;

@@ -23,14 +23,14 @@ namespace App.Messaging
             this.ResetState();
             this.AppendMode = Append;
             this.Header = pHdr;
-            this.dgl(pFileName);
+            this.OpenFile(pFileName);
         }
 
         public ExportWriter(string pFileName, ExportFormat Format, QProperties pHdr)
         {
             this.ResetState();
             this.Header = pHdr;
-            this.dgl(pFileName);
+            this.OpenFile(pFileName);
         }
 
         public void WriteValues(QProperties pProps)
@@ -55,7 +55,7 @@ namespace App.Messaging
                 string value = bNames ? pProps.get_NameAt(index) : pProps.get_ValueAt(index);
                 line.Append(SizeFormatter.CsvField(value));
             }
-            this.dgh(line.ToString());
+            this.WriteLine(line.ToString());
         }
 
         /// <summary>

@@ -1276,7 +1276,7 @@ namespace App.Messaging
         /// <summary>
         /// Makes sure the folder a restored file goes to exists.
         /// </summary>
-        public static void bfy(string pFolderName)
+        public static void CreateTargetFolder(string pFolderName)
         {
             if (SizeFormatter.IsNotEmpty(pFolderName))
             {

@@ -611,7 +611,7 @@ namespace App.Messaging
 			{
 				flag = true;
 			}
-			string localAddress = LinkOpener.cqn();
+			string localAddress = LinkOpener.GetLocalIpAddress();
 			// An empty address is ignored, so a lookup failure does not count as a change.
 			if (localAddress.Length > 0 && string.Compare(localAddress, HostManager.LastLocalIPAddress, true) != 0)
 			{

@@ -36,7 +36,7 @@ namespace App.Messaging
 		/// <summary>
 		/// This machine's address, empty when there is none.
 		/// </summary>
-		public static string cqn()
+		public static string GetLocalIpAddress()
 		{
 			return AppSupport.ShellHelper.GetLocalIpAddress();
 		}

@@ -43,7 +43,7 @@ namespace App.Messaging
 		/// True while the link is up and the worker has not been asked to halt.
 		/// </summary>
 		[return: MarshalAs( UnmanagedType.U1 )]
-		public bool atn()
+		public bool IsLinkActive()
 		{
 			return Connected && RunState < QThreading.ThreadRunStates.HaltRequest;
 		}
@@ -52,7 +52,7 @@ namespace App.Messaging
 		/// True while the link is up and its worker thread runs.
 		/// </summary>
 		[return: MarshalAs( UnmanagedType.U1 )]
-		public bool ato()
+		public bool IsLinkRunning()
 		{
 			return Connected && null != WorkerThread && WorkerThread.IsAlive;
 		}

@@ -13,7 +13,7 @@ namespace App.Messaging
         /// profile without an archive tree leaves the views empty; GetRootNodeCount then reports
         /// it.
         /// </summary>
-        protected void dhh(BackupProfile pProfile)
+        protected void ApplyProfile(BackupProfile pProfile)
         {
             this.Profile = pProfile;
             this.Options = new RestoreOptions();
@@ -42,7 +42,7 @@ namespace App.Messaging
         /// <summary>
         /// Opens the named folder: selecting its node in the folder tree lists its contents.
         /// </summary>
-        protected void dhj(string pFolderName)
+        protected void OpenFolder(string pFolderName)
         {
             TreeNode node = this.FolderTree.FindFolderNode(pFolderName);
             if (node != null)
@@ -56,7 +56,7 @@ namespace App.Messaging
         /// A row already in the list is not added twice. The new row shows the full path, the
         /// file's size and time, and the number of its selected version.
         /// </summary>
-        protected void dhm(bool bAll)
+        protected void AddToRestoreList(bool bAll)
         {
             System.Collections.IEnumerable items = bAll ? (System.Collections.IEnumerable)this.FolderContentsView.Items : this.FolderContentsView.SelectedItems;
             foreach (ListViewItem source in items)
@@ -102,7 +102,7 @@ namespace App.Messaging
         /// window grows or shrinks by its height and the Advanced button tells which way it
         /// goes next.
         /// </summary>
-        protected void dhn(bool bShow)
+        protected void SetDetailsVisible(bool bShow)
         {
             if (bShow != this.ShowDetails)
             {

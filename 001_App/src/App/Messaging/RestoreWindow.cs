@@ -34,7 +34,7 @@ namespace App.Messaging
         public RestoreWindow(ArchiveViewMode Mode, BackupProfile pProfile)
         {
             this.WireEvents();
-            this.dhh(pProfile);
+            this.ApplyProfile(pProfile);
             this.UpdateButtons();
             this.SetMode(Mode);
         }
@@ -200,7 +200,7 @@ namespace App.Messaging
             // Attribute bit 0x10 marks a directory; every other entry is treated as a file.
             if ((header.Attributes & 0x10) == 0)
             {
-                Icon icon = Module.um(str);
+                Icon icon = Module.GetFileTypeIcon(str);
                 // Each file adds a new icon and takes the next index from IconCount, so IconCount
                 // must stay in step with the number of images in ShellImageList.
                 this.ShellImageList.Images.Add(icon);
@@ -440,7 +440,7 @@ namespace App.Messaging
 
         protected void OnOpenClick(object sender, EventArgs e)
         {
-            this.dhm(false);
+            this.AddToRestoreList(false);
         }
 
         protected void OnFormLoad(object sender, EventArgs e)
@@ -464,7 +464,7 @@ namespace App.Messaging
 
         /// <summary>
         /// A leaf entry that is not a directory is added to the restore list. Folders and nodes
-        /// with children are passed to dhj by path.
+        /// with children are passed to OpenFolder by path.
         /// </summary>
         protected void OnFileDoubleClick(object sender, EventArgs e)
         {
@@ -474,11 +474,11 @@ namespace App.Messaging
                 FileHeader header = this.GetFileHeader(item);
                 if ((((TreeNode)item.Tag).Nodes.Count == 0) && !header.IsDir)
                 {
-                    this.dhm(false);
+                    this.AddToRestoreList(false);
                 }
                 else
                 {
-                    this.dhj(header.pFileName);
+                    this.OpenFolder(header.pFileName);
                 }
             }
         }
@@ -513,7 +513,7 @@ namespace App.Messaging
 
         protected void OnRestoreClick(object sender, EventArgs e)
         {
-            this.dhm(true);
+            this.AddToRestoreList(true);
         }
 
         protected void OnVersionClick(object sender, EventArgs e)
@@ -600,7 +600,7 @@ namespace App.Messaging
 
         protected void OnToggleDetailsClick(object sender, EventArgs e)
         {
-            this.dhn(!this.ShowDetails);
+            this.SetDetailsVisible(!this.ShowDetails);
         }
 
         protected void OnOptionsClick(object sender, EventArgs e)
@@ -632,7 +632,7 @@ namespace App.Messaging
                     this.RemoveAllButton.Visible = false;
                     this.RestoreButton.Visible = false;
                     this.OptionsButton.Visible = false;
-                    this.dhn(false);
+                    this.SetDetailsVisible(false);
                     this.CancelButton.Text = "Close";
                     break;
 
@@ -645,7 +645,7 @@ namespace App.Messaging
                     this.AddAllButton.Visible = true;
                     this.RemoveButton.Visible = true;
                     this.RemoveAllButton.Visible = true;
-                    this.dhn(true);
+                    this.SetDetailsVisible(true);
                     if (this.Mode == ArchiveViewMode.VAM_Restore)
                     {
                         this.RestoreButton.Visible = true;

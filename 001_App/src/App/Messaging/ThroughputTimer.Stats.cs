@@ -6,7 +6,7 @@ namespace App.Messaging {
 		/// Starts a new averaging period, as at the start of each file: the byte count and the
 		/// clock restart, while the target is kept.
 		/// </summary>
-		public void agx() {
+		public void StartPeriod() {
 			startTime = DateTime.Now;
 			bytesTransferred = 0L;
 			lastUpdate = DateTime.MinValue;
@@ -17,14 +17,14 @@ namespace App.Messaging {
 		/// configured one until the schedule is read again.
 		/// </summary>
 		public void Reset() {
-			agx();
+			StartPeriod();
 			targetRate = configuredTarget;
 		}
 		/// <summary>
 		/// Runs after each recorded chunk: with a bandwidth setting, scales the target by the duty
 		/// rate of its schedule for the time of day, read again every 10 seconds.
 		/// </summary>
-		protected void ahc() {
+		protected void UpdateTargetRate() {
 			if (setting != null && limiter.Done) {
 				limiter.Restart();
 				try {

@@ -691,7 +691,7 @@ namespace App.Messaging {
 			DateTime c = DateTime.Now;
 			lastUpdate = c;
 			lastChunk = b;
-			ahc();
+			UpdateTargetRate();
 		}
 		/// <summary>
 		/// Time still owed for the last chunk at the target rate. For example, 1,000,000 bytes at
