@@ -329,7 +329,7 @@ namespace App.Messaging
 		/// Pings the state of the task thread regularly to display percentage for complete.
 		/// </summary>
 		/// <exception cref="MyAppException"/>
-		public void WaitWithProgress(QProgressInfo thdProgress, uint nProgressTimeoutMs, bool fStopOnCancel )
+		public void WaitWithProgress(QProgressInfo thdProgress, uint nTimeoutExceptionCode, bool fStopOnCancel )
 		{
 			while(true)
 			{
@@ -352,7 +352,7 @@ namespace App.Messaging
 
 				try
 				{
-					if (WaitReady((int)nProgressTimeoutMs) || Halted)
+					if (WaitReady((int)nTimeoutExceptionCode) || Halted)
 					{
 						if (fStopOnCancel)
 							StopThread(false);
