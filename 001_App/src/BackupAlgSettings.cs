@@ -20,7 +20,7 @@ public class BackupAlgSettings
 
 		backupMethod = BackupMethod.OldestFirst;
 		versioningMethod = VersioningMethods.VMT_None;
-		maxVersions = FileVersionArchive.MaxRetries;
+		maxVersions = FileVersionArchive.DefaultMaxVersions;
 		transmitMethod = TransmitMethodT.TMT_None;
 	}
 
