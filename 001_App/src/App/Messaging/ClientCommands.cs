@@ -98,9 +98,9 @@ namespace App.Messaging
             s_InProcessFiles.RemoveAll2();
 		}
 
-		public void SetProfile(BackupProfile b)
+		public void SetProfile(BackupProfile pProfile)
 		{
-			Profile=b;
+			Profile=pProfile;
 		}
 
 		public bool IsBackingUp()
@@ -130,13 +130,13 @@ namespace App.Messaging
 			return bok;
 		}
 
-		public void AbortRequest2(bool b)
+		public void AbortRequest2(bool bWait)
 		{
 			// If thread blocked, wake it up, by setting AbortEvent 
 			// to active. Thread polls AbortEvent on a small interval.
 			// When abort requested, the state will be set to pending.
 
-			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::AbortRequest(): Entry, wait:{0}", b.ToString() );
+			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::AbortRequest(): Entry, wait:{0}", bWait.ToString() );
 
             if( IsBackingUp() ){ // if op running...
                 AbortState=ReportLevel.SES_AbortPending; // set to pending abort
@@ -144,19 +144,19 @@ namespace App.Messaging
 
                 // The wait is 6000 sleeps of 5 ms each, bounded by a 30000 ms countdown.
                 // AbortEvent is reset afterwards even if the operation is still running.
-                if( b ){ // wait up to the 30 seconds for operation to end
+                if( bWait ){ // wait up to the 30 seconds for operation to end
                     int nIterLim=6000;
                     int nIterDly=5;
 
-                    CountdownTimer ze=new CountdownTimer((double)(nIterDly*nIterLim));
+                    CountdownTimer pWaitTimer=new CountdownTimer((double)(nIterDly*nIterLim));
 
                     while( IsBackingUp()
-                        && !ze.Done
-                        && b ){
+                        && !pWaitTimer.Done
+                        && bWait ){
 
                         System.Threading.Thread.Sleep( nIterDly );
                     }
-                    if( b && IsBackingUp() ){
+                    if( bWait && IsBackingUp() ){
                         TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::AbortRequest(): not yet halted." );
                     }
                 }
@@ -182,13 +182,13 @@ namespace App.Messaging
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::SaveItems(): Entry" );
 
                 int i;
-                string zv;
+                string pPassword;
                 bool bNoSaveItems=false;
                 FileItem pFileItem;
                 BackupFileList.BackupFileListItem pItem;
                 BackupFileList pFL;
                 Msg_ArchiveStatus pMsg_ArchiveStatus;
-                BackupAlgSettings.BackupMethod zw;
+                BackupAlgSettings.BackupMethod nFileOrder;
                 FolderItem pFolderItem;
                 MyAppException[] pWarningsArr;
                 int nAlgState;
@@ -206,16 +206,16 @@ namespace App.Messaging
                 nAlgState=InitializeBackupMode2();
 
                 // Files are ordered by size when only their existence is compared
-                zw=Profile.Algorithm.BackupAlgMethodCode;
+                nFileOrder=Profile.Algorithm.BackupAlgMethodCode;
                 
                 // The selection of the order is based only on the starting state. Later states
                 // reuse the same list pFL.
                 if( StateTable[nAlgState,3]==(int)CompareMethod.Compare_Exist ){
 
-                    zw=BackupAlgSettings.BackupMethod.BySizeIncreasing;
+                    nFileOrder=BackupAlgSettings.BackupMethod.BySizeIncreasing;
                 }
 
-                pFL=Profile.GetBFL(zw);
+                pFL=Profile.GetBFL(nFileOrder);
 
                 // Initialize job event log
                 Profile.JobInfo.LogOpEvent( JobEventType.BackupOpStart, 
@@ -232,15 +232,15 @@ namespace App.Messaging
                     pMsg_ArchiveStatus=new Msg_ArchiveStatus();
                     pMsg_ArchiveStatus.pArchiveName=Profile.DestSettings.ArchiveFileName;
                     pMsg_ArchiveStatus.ArchiveType=(ushort)Profile.DestSettings.ArchiveTypeCode;
-                    zv=string.Empty;
+                    pPassword=string.Empty;
                     try {
-                        zv=GetArchivePassword();
+                        pPassword=GetArchivePassword();
                     }
                     catch( AppErrorException e ){
 
                         throw new BackupException( e.ErrorCode, e.Message, e );
                     }
-                    pMsg_ArchiveStatus.pEK=zv;
+                    pMsg_ArchiveStatus.pEK=pPassword;
                     
                     // The password is sent in the open message so the host can open an encrypted
                     // archive. A failure to get it is rethrown as a BackupException carrying the
@@ -325,10 +325,10 @@ namespace App.Messaging
             }
             catch( System.Exception e ){
 
-                MyAppException f=new MyAppException( 3126, 
+                MyAppException pError=new MyAppException( 3126, 
                     string.Format("Error during {0}.", "backup"), e);
-                Profile.JobInfo.AddException( f );
-                throw f;
+                Profile.JobInfo.AddException( pError );
+                throw pError;
             }
             finally{
 
@@ -427,12 +427,12 @@ namespace App.Messaging
 		protected int CheckFileStale( string pFileName, string pZipFileName )
 		{
 			Msg_FileStatus pMsgFileStatus;
-			System.DateTime zx;
-			System.DateTime zi;
+			System.DateTime tSrcTimeUtc;
+			System.DateTime tHostTimeUtc;
 			bool bStale;
 			double rSecDiff;
-			string zr;
-			System.DateTime zq;
+			string pHostTimeStr;
+			System.DateTime tSrcTimeLocal;
 			int nState=0;
 
 			bStale=false;
@@ -443,14 +443,14 @@ namespace App.Messaging
 			// The host is never queried for it.
 			if( ModeCompareMethod==CompareMethod.Compare_New ){
 
-				zq=FileIoManager.GetFileTimestamp(pFileName, false);
+				tSrcTimeLocal=FileIoManager.GetFileTimestamp(pFileName, false);
 
-				if( zq<=LastBackupTime ){
+				if( tSrcTimeLocal<=LastBackupTime ){
 					return 0;
 				}
 			}
 				// Get the stamp of the file from the local file system
-			zx=FileIoManager.GetFileTimestamp(pFileName, true);
+			tSrcTimeUtc=FileIoManager.GetFileTimestamp(pFileName, true);
 
 				// Get the timestamp of the file from the host
 			pMsgFileStatus=GetHostFileStatus(pZipFileName);
@@ -460,7 +460,7 @@ namespace App.Messaging
 			if( pMsgFileStatus.FileStatus==2 ){ // exists but is an admin file
 				bStale=true; // save over admin files
 			}
-			zi=pMsgFileStatus.FileTimeUtc;
+			tHostTimeUtc=pMsgFileStatus.FileTimeUtc;
 
             if( ModeCompareMethod!=CompareMethod.Compare_Exist || bStale ){ 
 
@@ -479,11 +479,11 @@ namespace App.Messaging
 
                     if( !bFormatChanged ){
 
-                        CompareMethod zw=ModeCompareMethod;
+                        CompareMethod nDateCompareMethod=ModeCompareMethod;
                         TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, string.Format("ClientCmds::IsFileStale(): {0}", pFileName) + string.Format(" Src:{0} Ref:{1} Method:{2}.",
-                                QDateTime.ToDfltString(zx), QDateTime.ToDfltString(zi), zw.ToString()) );
-                        TimeSpan zs=zx-zi;
-                        rSecDiff=zs.TotalSeconds;
+                                QDateTime.ToDfltString(tSrcTimeUtc), QDateTime.ToDfltString(tHostTimeUtc), nDateCompareMethod.ToString()) );
+                        TimeSpan tTimeDiff=tSrcTimeUtc-tHostTimeUtc;
+                        rSecDiff=tTimeDiff.TotalSeconds;
 
                         // if date difference is exactly one hour, then it is likely
                         // a daylight saving situation and the files do not really differ
@@ -496,19 +496,19 @@ namespace App.Messaging
                 }
             }
 
-			if( zi>System.DateTime.MinValue ){
+			if( tHostTimeUtc>System.DateTime.MinValue ){
 
-                zr=QDateTime.ToDfltString(QDateTime.ToLocalTime(zi));
+                pHostTimeStr=QDateTime.ToDfltString(QDateTime.ToLocalTime(tHostTimeUtc));
             }
 			else {
-				zr="N/A";
+				pHostTimeStr="N/A";
 			}
 
-            CompareMethod zt=ModeCompareMethod;
+            CompareMethod nCompareMethod=ModeCompareMethod;
             int nStale=bStale? 1: 0;
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, string.Format("ClientCmds::IsFileStale(): {0} Stale:{1}",
                 pFileName, nStale.ToString()) + string.Format(" Src:{0} Ref:{1} Method:{2}.",
-                QDateTime.ToDfltString(QDateTime.ToLocalTime(zx)), zr, zt.ToString()) );
+                QDateTime.ToDfltString(QDateTime.ToLocalTime(tSrcTimeUtc)), pHostTimeStr, nCompareMethod.ToString()) );
 
             // Bit 0 of the result is the stale flag and bit 1 is the comparison-was-made flag.
             // SaveFile2 relies on this layout, reading (r & 1) as "save allowed" and (r >> 1) as
@@ -524,8 +524,8 @@ namespace App.Messaging
 		protected int InitializeBackupMode2()
 		{
 			int i;
-            int zu=0;
-            string zr;
+            int nState=0;
+            string pLastFileName;
 
             // columns: mode, next state, resume, compare method
 			StateTable = new int[(int)BackupState.nBUModes,4];
@@ -584,12 +584,12 @@ namespace App.Messaging
             bool bLastBuPresent=LastBackupTime!=System.DateTime.MinValue;
 
             // resume support
-            zr=RegistryHelper.GetValueInSubKey( Profile.Title, "LastFile" );
+            pLastFileName=RegistryHelper.GetValueInSubKey( Profile.Title, "LastFile" );
 
             bool bInterrupted;
-            if( zr.Length>0 ){
+            if( pLastFileName.Length>0 ){
 
-                ResumeFileName=zr;
+                ResumeFileName=pLastFileName;
                 bInterrupted=true;
             }
             else {
@@ -598,41 +598,41 @@ namespace App.Messaging
             }
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                 "ClientCmds::InitializeBackupMode(): Profile:{0}, Interrupted:{1}, File:{2}",
-                Profile.Title, bInterrupted.ToString(), zr );
+                Profile.Title, bInterrupted.ToString(), pLastFileName );
 
 
             // compute index for current state
             if( bInterrupted ){
-                zu |= 1;
+                nState |= 1;
             }
             if( bLastBuPresent ){
-                zu |= 2;
+                nState |= 2;
             }
 
             // set control vars
-            CurrentState = zu;
+            CurrentState = nState;
             ResumePending = ModeResume;
 
-            BackupState nmodx=(BackupState)StateTable[zu,0];
+            BackupState nMode=(BackupState)StateTable[nState,0];
 
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::InitializeBackupMode(): State {0}, Mode {1}",
-                zu.ToString(), nmodx.ToString() );
+                nState.ToString(), nMode.ToString() );
 
-            return zu;
+            return nState;
         }
 
 		protected int NextBackupState2()
 		{
-			int zu;
-			int zw=CurrentState;
+			int nNextState;
+			int nPrevState=CurrentState;
 
-			zu = StateTable[zw,1];
+			nNextState = StateTable[nPrevState,1];
 
 			// save for next state
-			CurrentState=zu;
+			CurrentState=nNextState;
 
-            BackupState nmodz=(BackupState)StateTable[zw,0];
-            BackupState nmoLnx=(BackupState)StateTable[zu,0];
+            BackupState nPrevMode=(BackupState)StateTable[nPrevState,0];
+            BackupState nNextMode=(BackupState)StateTable[nNextState,0];
 
 			// When the next state does not resume, the stored resume file name is cleared. A later
 			// run then will not start in an interrupted state.
@@ -646,17 +646,17 @@ namespace App.Messaging
 
             // LastBackup is advanced only when leaving state 4, the Compare_Date pass. An
             // interrupted run therefore never moves the Compare_New cutoff forward.
-            if( zw==4 ){
+            if( nPrevState==4 ){
 
                 Profile.LastBackup
                     =Profile.BackupStartTime;
 			}
 
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, string.Format("ClientCmds::NextBackupState(): State {0}->{1}",
-               zw.ToString(), zu.ToString()) + string.Format(", Mode {0}->{1}.",
-               nmodz.ToString(), nmoLnx.ToString()) );
+               nPrevState.ToString(), nNextState.ToString()) + string.Format(", Mode {0}->{1}.",
+               nPrevMode.ToString(), nNextMode.ToString()) );
 
-			return zu;
+			return nNextState;
 		}
 
 		protected void SetResumeFile( string pLastFileSaved )
@@ -668,7 +668,7 @@ namespace App.Messaging
         protected string MapDestinationPath( string pFileName )
         {
             int i;
-            string zw;
+            string pFolderName;
             string pFP=pFileName;
 
             // identify drop folder if drop rooting
@@ -679,12 +679,12 @@ namespace App.Messaging
                 if( 0<Profile.SrcFiles.FileSet.ItemCount ){
 
                     do{
-                        zw=Profile.SrcFiles.FileSet.get_Item(i).FolderName;
+                        pFolderName=Profile.SrcFiles.FileSet.get_Item(i).FolderName;
 
                         // get dropped root, and seek index
-                        if( System.String.Compare( zw, 0, pFileName, 0, zw.Length, true )==0 ){
+                        if( System.String.Compare( pFolderName, 0, pFileName, 0, pFolderName.Length, true )==0 ){
 
-                            pFP=CPath.Reparent( pFileName, zw );
+                            pFP=CPath.Reparent( pFileName, pFolderName );
                             break;
                         }
                         i++;
