@@ -723,15 +723,15 @@ namespace App.Messaging
             return bSkip;
         }
 
-		protected int SaveFile2( string pFileName, bool bno )
+		protected int SaveFile2( string pFileName, bool bForceSave )
 		{
-            string ze=pFileName;
+            string pDestFileName=pFileName;
             int nBSNCount=1;
             ResumeLevel nResumeLevel;
 
             try {
-                string zk;
-                ArchiveTypes zm;
+                string pPassword;
+                ArchiveTypes nTransmitType;
 
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "ClientCmds::SaveFile(): Entry. File:{0}.", pFileName );
 
@@ -745,16 +745,16 @@ namespace App.Messaging
                 }
                 catch( System.ArgumentException ae ){
 
-                    string ry=string.Format("Skipping file {0}. Invalid character(s) found. {1}", pFileName, ae.Message);
-                    throw new MyAppException( 1015, ry );
+                    string pMessage=string.Format("Skipping file {0}. Invalid character(s) found. {1}", pFileName, ae.Message);
+                    throw new MyAppException( 1015, pMessage );
                 }
 
                 ReportItemEvent( JobEventType.FileStarted, pFileName, FileIoManager.GetFileSize(pFileName) );
 
-				bool bto;
+				bool bResumePending;
                 // ResumePending is captured before SkipForResume clears it. That way the file
                 // being resumed still looks up its resume record.
-                bto=ResumePending;
+                bResumePending=ResumePending;
                 // A skipped resume file returns 0, so the list item stays unprocessed for the next
                 // state pass.
                 if( SkipForResume(pFileName) ){
@@ -768,7 +768,7 @@ namespace App.Messaging
                     // correct invalid file names for destination files only
                     // this does not corrupt the source file names
                     try {
-                        ze=CPath.RepairFileName( pFileName, true );
+                        pDestFileName=CPath.RepairFileName( pFileName, true );
                     }
                     catch( PathException e ){
 
@@ -777,38 +777,38 @@ namespace App.Messaging
                     }
 
                     // Locate resume record
-                    InProcessFile xkd=null;
+                    InProcessFile pResumeFile=null;
                     // Resume records exist only for remote backups on hosts that support resume
                     // mode. They are keyed by profile and repaired destination name, with an empty
                     // session and 0.
-                    if( bto && Profile.IsEffectiveRemoteBackup
+                    if( bResumePending && Profile.IsEffectiveRemoteBackup
                         && HostMsg.SupportsResumeMode ){
 
                         // identify stream by file and profile only
-                        xkd=s_InProcessFiles.Find2( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze );
+                        pResumeFile=s_InProcessFiles.Find2( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName );
                     }
 
-                    if( xkd!=null ){
+                    if( pResumeFile!=null ){
 
                         // update stream with active file
-                        xkd.FS=System.IO.File.Open( xkd.TmpFileName, System.IO.FileMode.Open, 
+                        pResumeFile.FS=System.IO.File.Open( pResumeFile.TmpFileName, System.IO.FileMode.Open, 
                             System.IO.FileAccess.Read, System.IO.FileShare.Read );
 
                         // prompt host to resume stream, else resend it
-                        if( TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_ResumeRequest )!=0 ){
+                        if( TransmitResumableFile( pResumeFile, Profile, pFileName, pDestFileName, ResumeLevel.RESLVL_ResumeRequest )!=0 ){
 
-                            xkd.FS=System.IO.File.Open( xkd.TmpFileName, System.IO.FileMode.Open, 
+                            pResumeFile.FS=System.IO.File.Open( pResumeFile.TmpFileName, System.IO.FileMode.Open, 
                                 System.IO.FileAccess.Read, System.IO.FileShare.Read );
 
-                            TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_Resumable );
+                            TransmitResumableFile( pResumeFile, Profile, pFileName, pDestFileName, ResumeLevel.RESLVL_Resumable );
                         }
                     }
                     else {
-                        bool bIsAllowed=bno;
-                        if( !bno ){
+                        bool bIsAllowed=bForceSave;
+                        if( !bForceSave ){
 
                             // If cannot save file, go to next file
-                            int nStale=CheckFileStale( pFileName, ze );
+                            int nStale=CheckFileStale( pFileName, pDestFileName );
                             bIsAllowed=(nStale & 1)!=0;
                             nBSNCount=nStale>>1;
                         }
@@ -823,36 +823,36 @@ namespace App.Messaging
 
                             nBSNCount=1; // set bSaveNow
 
-                            if( !ze.Equals(pFileName) ){
+                            if( !pDestFileName.Equals(pFileName) ){
 
                                 Profile.JobInfo.AddException(
                                     new MyAppException( MyAppException.SetWarning(3118), 
-                                        string.Format("Corrected invalid file name {0} to {1}", pFileName, ze) ) );
+                                        string.Format("Corrected invalid file name {0} to {1}", pFileName, pDestFileName) ) );
                             }
 
-                            QProgressInfo.QProgressCallback zx
+                            QProgressInfo.QProgressCallback pProgressCallback
                                 =new QProgressInfo.QProgressCallback( ForwardProgress );
 
                             if( Profile.DestSettings.Relay ){
 
-                                zm=ArchiveTypes.Native;
+                                nTransmitType=ArchiveTypes.Native;
                             }
                             else {
-                                zm=(ArchiveTypes)ArchiveStatus.TransmitMethod;
+                                nTransmitType=(ArchiveTypes)ArchiveStatus.TransmitMethod;
                             }
 
-                            TransmitFile xk2=new TransmitFile( pFileName, zm, true, zx );
+                            TransmitFile pTransmitFile=new TransmitFile( pFileName, nTransmitType, true, pProgressCallback );
 
                             if( Profile.DestSettings.IsEncryptedArchive() ){
 
-                                zk=GetArchivePassword();
+                                pPassword=GetArchivePassword();
                             }
                             else {
-                                zk=string.Empty;
+                                pPassword=string.Empty;
                             }
 
                             // setup with stream and password
-                            xk2.PrepareFile2( Profile, zk );
+                            pTransmitFile.PrepareFile2( Profile, pPassword );
 
                             // Only Native and Encrypted transmissions are resumable. Those files
                             // are registered in the shared static manager. Other types get a
@@ -871,19 +871,19 @@ namespace App.Messaging
                             }
 
                             // register subtask with manager
-                            InProcessFile xk4=null;
+                            InProcessFile pInProcessFile=null;
 
                             if( nResumeLevel==ResumeLevel.RESLVL_Resumable ){
-                                xk4=s_InProcessFiles.Add2(
-                                    new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze, xk2.Stream.Name );
+                                pInProcessFile=s_InProcessFiles.Add2(
+                                    new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName, pTransmitFile.Stream.Name );
                             }
                             else {
-                                xk4=new InProcessFile( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze, xk2.Stream.Name );
+                                pInProcessFile=new InProcessFile( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName, pTransmitFile.Stream.Name );
                             }
 
-                            xk4.FS=xk2.Stream;
+                            pInProcessFile.FS=pTransmitFile.Stream;
 
-                            TransmitResumableFile( xk4, Profile, pFileName, ze, nResumeLevel );
+                            TransmitResumableFile( pInProcessFile, Profile, pFileName, pDestFileName, nResumeLevel );
                         }
                     }
                 }
@@ -895,16 +895,16 @@ namespace App.Messaging
 			}
 			catch( MyAppException e ){
 
-                string zw=string.Empty;
+                string pMessagePrefix=string.Empty;
                 if( e.IsWarning() ){
 
-					zw=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+					pMessagePrefix=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
                 }
                 else {
-					zw=string.Format("Unable to process file {0} during backup. ",pFileName);
+					pMessagePrefix=string.Format("Unable to process file {0} during backup. ",pFileName);
                 }
 
-                e.Message = zw + e.Message;
+                e.Message = pMessagePrefix + e.Message;
 
                 Profile.JobInfo.AddException( e );
                 
@@ -933,25 +933,25 @@ namespace App.Messaging
                     break; // Go to next file
                 }
 			}
-			catch( System.IO.IOException g ){
+			catch( System.IO.IOException e ){
 	
-				string rs=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
-                Profile.JobInfo.AddException( new MyAppException( 1011, rs, g ));
+				string pMessage=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+                Profile.JobInfo.AddException( new MyAppException( 1011, pMessage, e ));
 				// Go to the next file
 			}
 			catch( System.UnauthorizedAccessException e ){
 
-				string st;
-				st=string.Format("Unable to access file {0} during backup, skipping. ", pFileName);
-                Profile.JobInfo.AddException( new MyAppException( 1010, st, e ));
+				string pMessage;
+				pMessage=string.Format("Unable to access file {0} during backup, skipping. ", pFileName);
+                Profile.JobInfo.AddException( new MyAppException( 1010, pMessage, e ));
 				// Go to the next file
 			}
 			catch( System.Exception e ){
 
-                string rs=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
-				MyAppException zm=new MyAppException( 1025, rs, e );
-                Profile.JobInfo.AddException( zm );
-                throw zm;
+                string pMessage=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+				MyAppException pError=new MyAppException( 1025, pMessage, e );
+                Profile.JobInfo.AddException( pError );
+                throw pError;
 			}
 
 			return nBSNCount;
@@ -978,24 +978,24 @@ namespace App.Messaging
             // are excluded. This keeps the backup from copying its own output or work files.
             if( DestinationArchive.IsLocal && CPath.IsSubdir( pPath, DestinationArchive.Archive ) ){
 
-                string zk;
-                zk=string.Format("Backup of destination archive folder {0} is not allowed, skipping.", pPath);
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3125), zk ) );
+                string pMessage;
+                pMessage=string.Format("Backup of destination archive folder {0} is not allowed, skipping.", pPath);
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3125), pMessage ) );
                 bOK=false;
             }
             else if( CPath.IsSubdir( pPath, System.IO.Path.GetTempPath() ) ){
 
-                string zq;
-                zq=string.Format("Backup of system temp folder {0} is not allowed, skipping.", pPath );
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3123), zq ) );
+                string pMessage;
+                pMessage=string.Format("Backup of system temp folder {0} is not allowed, skipping.", pPath );
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3123), pMessage ) );
                 bOK=false;
             }
             else if( SizeFormatter.IsNotEmpty( Settings.CurrentSettings.SystemSettings.TmpDir ) 
                 && CPath.IsSubdir( pPath, Settings.CurrentSettings.SystemSettings.TmpDir ) ){
 
-                string zm;
-                zm=string.Format("Backup of temp folder {0} is not allowed, skipping.", pPath );
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3124), zm ) );
+                string pMessage;
+                pMessage=string.Format("Backup of temp folder {0} is not allowed, skipping.", pPath );
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3124), pMessage ) );
                 bOK=false;
             }
             return bOK;
