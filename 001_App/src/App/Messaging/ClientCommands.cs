@@ -1033,40 +1033,40 @@ namespace App.Messaging
 			}
 		}
 
-		protected int TransmitResumableFile(InProcessFile pXFerStream, BackupProfile po, string p, string sap, ResumeLevel dep)
+		protected int TransmitResumableFile(InProcessFile pXFerStream, BackupProfile pProfile, string pFileName, string pDestFileName, ResumeLevel nResumeLevel)
 		{
 			Msg_FileStatus pReqFileStatus, pMsg_FileStatus;
-			FileAction k;
-            FileStream h=pXFerStream.FS;
-			StringBuilder zm;
-			StringBuilder zr;
+			FileAction nHostXferAlg;
+            FileStream pTransmitStream=pXFerStream.FS;
+			StringBuilder pBeginMsg;
+			StringBuilder pDoneMsg;
 
-			long ze4;
+			long nNativeSize;
 			long nByteLength;
             long nBytesTransmitted;
-            FileInfo pXSys_FileInfoKit;
+            FileInfo pSrcFileInfo;
 			FileAction nxferAlg;
-			FileIoManager.CrcRecalcJob pSEIB;
+			FileIoManager.CrcRecalcJob pCrcJob;
 			QCrc qCrc;
-			uint n;
-			HostFile pC_MSS_Chas;
-            string pn;
+			uint nHeaderCrc;
+			HostFile pTransmitHostFile;
+            string pTmpFileName;
 
 			try{
 
-                pn=h.Name;
-                nByteLength=h.Length;
+                pTmpFileName=pTransmitStream.Name;
+                nByteLength=pTransmitStream.Length;
                 
-                pXSys_FileInfoKit=new FileInfo( p );
-                ze4=pXSys_FileInfoKit.Length;
+                pSrcFileInfo=new FileInfo( pFileName );
+                nNativeSize=pSrcFileInfo.Length;
                 nBytesTransmitted=0;
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "CClientCmds::TransmitFile(): Entry, transmitting {0} ({1}). ResumeLvl:{2}", 
-                    p, pn, dep.ToString() );
+                    pFileName, pTmpFileName, nResumeLevel.ToString() );
 
 				TransferStats.StartPeriod();
 
-				ReportItemEvent( JobEventType.FileTransmitStart, p, nByteLength );
+				ReportItemEvent( JobEventType.FileTransmitStart, pFileName, nByteLength );
 
 				// Tell server application to create the file
 
@@ -1074,26 +1074,26 @@ namespace App.Messaging
 
                 // compute relative destination path
                 pReqFileStatus.pFileName=
-                    MapDestinationPath( sap );
+                    MapDestinationPath( pDestFileName );
 
                 // Action 0 leaves the final action to the host until the send completes. Bit 16384
                 // asks the host to resume. The host echoes that bit in its reply if it accepts.
                 pReqFileStatus.Action=0; // defer till after send completes
-				if(dep==ResumeLevel.RESLVL_ResumeRequest){
+				if(nResumeLevel==ResumeLevel.RESLVL_ResumeRequest){
 					pReqFileStatus.Action=16384; // resume send
                 }
-				pReqFileStatus.Options=(ushort)po.DestSettings.Options;
-				pReqFileStatus.ArchiveType=(ushort)po.DestSettings.ArchiveTypeCode;
-				pReqFileStatus.pArchiveName=po.DestSettings.ArchiveFileName;
+				pReqFileStatus.Options=(ushort)pProfile.DestSettings.Options;
+				pReqFileStatus.ArchiveType=(ushort)pProfile.DestSettings.ArchiveTypeCode;
+				pReqFileStatus.pArchiveName=pProfile.DestSettings.ArchiveFileName;
                 pReqFileStatus.FileStatus=1;
-				pReqFileStatus.FileSize=(ulong)h.Length;
-				pReqFileStatus.UncompressedFileSize=(ulong)pXSys_FileInfoKit.Length;
-				pReqFileStatus.FileAttributes=(uint)pXSys_FileInfoKit.Attributes;
+				pReqFileStatus.FileSize=(ulong)pTransmitStream.Length;
+				pReqFileStatus.UncompressedFileSize=(ulong)pSrcFileInfo.Length;
+				pReqFileStatus.FileAttributes=(uint)pSrcFileInfo.Attributes;
 
-                System.DateTime y=FileIoManager.GetFileTimestamp( pXSys_FileInfoKit, true );
-				pReqFileStatus.pFileTimeStamp.DT=y;
-				pReqFileStatus.VersioningMethod=(ushort)po.Algorithm.VersioningMethodCode;
-				pReqFileStatus.MaxVersions=(ushort)po.Algorithm.MaxVersions;
+                System.DateTime tFileTimeUtc=FileIoManager.GetFileTimestamp( pSrcFileInfo, true );
+				pReqFileStatus.pFileTimeStamp.DT=tFileTimeUtc;
+				pReqFileStatus.VersioningMethod=(ushort)pProfile.Algorithm.VersioningMethodCode;
+				pReqFileStatus.MaxVersions=(ushort)pProfile.Algorithm.MaxVersions;
 				pReqFileStatus.BlockSize=(uint)Settings.GetEffectiveSetting( Settings.CurrentSettings.InternalSettings.Block_BlockSize, 0 );
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "CClientCmds::TransmitFile(): Cmd_FileSaveStart {0}", pReqFileStatus.Dump() );
@@ -1109,20 +1109,20 @@ namespace App.Messaging
 				if( HostMsg.SupportsBackupAlg ){
 
 					pMsg_FileStatus=ReceiveMessage.GetFileStatus();
-                    bool yw=CMath.IntToBool( pMsg_FileStatus.Action & 16384 );
+                    bool bResumeAccepted=CMath.IntToBool( pMsg_FileStatus.Action & 16384 );
 
-                    k=pMsg_FileStatus.Action_BackupMethod;
+                    nHostXferAlg=pMsg_FileStatus.Action_BackupMethod;
 
                     // If bit 1 of TransmitMethodCode is clear, the host's choice of algorithm is
                     // used. Otherwise the standard method stays in effect.
-                    if( !CMath.IsBitSet( (uint)po.Algorithm.TransmitMethodCode, 1u ) ){
+                    if( !CMath.IsBitSet( (uint)pProfile.Algorithm.TransmitMethodCode, 1u ) ){
 
                         // use the method chosen by the host
-                        nxferAlg=k;
+                        nxferAlg=nHostXferAlg;
                     }
 
 					// Verify resume transmit method and file match                        
-					if( dep==ResumeLevel.RESLVL_ResumeRequest && yw ){
+					if( nResumeLevel==ResumeLevel.RESLVL_ResumeRequest && bResumeAccepted ){
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "CClientCmds::TransmitFile(): resume ack, resume at {0}", 
 						    pMsg_FileStatus.SeekOffset.ToString("N0") );
@@ -1137,14 +1137,14 @@ namespace App.Messaging
 							pMsg_FileStatus=WaitForAck2( SendMessage ).GetFileStatus();
 						}
 
-                        bool ywr=false;
+                        bool bMismatch=false;
 
-                        ArchiveTypes zj=(ArchiveTypes)ArchiveStatus.TransmitMethod;
-						switch( zj ){
+                        ArchiveTypes nTransmitType=(ArchiveTypes)ArchiveStatus.TransmitMethod;
+						switch( nTransmitType ){
 
 						case ArchiveTypes.Encrypted: {
                             // compare data
-                            pC_MSS_Chas=new HostFile( h.Name );
+                            pTransmitHostFile=new HostFile( pTransmitStream.Name );
 
                             // For Encrypted transfers, either the whole-file header CRC is
                             // compared, or a CRC is computed up to the host's SeekOffset. Native
@@ -1152,23 +1152,23 @@ namespace App.Messaging
                             // pXFerStream.Crc. Standard transmission then continues from there.
                             if( HostMsg.SupportsFileSaveUseHdrCrc ){
 
-                                n=pC_MSS_Chas.CRC;
-							    if( n != pMsg_FileStatus.Crc ){
+                                nHeaderCrc=pTransmitHostFile.CRC;
+							    if( nHeaderCrc != pMsg_FileStatus.Crc ){
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
-                                        QCrc.DumpCrc(n), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-							        ywr=true;
+                                        QCrc.DumpCrc(nHeaderCrc), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
+							        bMismatch=true;
                                 }
                             }
                             else {
-							    qCrc=pC_MSS_Chas.ComputeCrc((long)pMsg_FileStatus.SeekOffset);
+							    qCrc=pTransmitHostFile.ComputeCrc((long)pMsg_FileStatus.SeekOffset);
 
 							    if( qCrc.Crc!=pMsg_FileStatus.Crc ){
 							    
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
                                         QCrc.DumpCrc(qCrc.Crc), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-							        ywr=true;
+							        bMismatch=true;
 							    }
                             }
 							break;
@@ -1176,22 +1176,22 @@ namespace App.Messaging
 						case ArchiveTypes.Native: {
                             // get file crc
 
-							QProgressInfo xkv=new QProgressInfo(
+							QProgressInfo pProgressInfo=new QProgressInfo(
 								new QProgressInfo.QProgressCallback( ForwardProgress ) );
 
-							pSEIB=new FileIoManager.CrcRecalcJob(
-								h, pXFerStream.Crc, 0L, 
+							pCrcJob=new FileIoManager.CrcRecalcJob(
+								pTransmitStream, pXFerStream.Crc, 0L, 
 								(long)pMsg_FileStatus.SeekOffset );
 
-                            FileIoManager.RecalcCrcCore(pSEIB, xkv);
+                            FileIoManager.RecalcCrcCore(pCrcJob, pProgressInfo);
 
-                            pXFerStream.Crc.Set( pSEIB.m_pOutputCrc );
+                            pXFerStream.Crc.Set( pCrcJob.m_pOutputCrc );
 							if( pXFerStream.Crc.Crc
 								!= pMsg_FileStatus.Crc ){
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
                                         pXFerStream.Crc.Dump(),QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-								ywr=true;
+								bMismatch=true;
 							}
 
 							break;
@@ -1203,7 +1203,7 @@ namespace App.Messaging
 
                         // On a CRC mismatch the host gets a Nak and 3111 is returned. SaveFile2
                         // then re-sends the whole stream.
-                        if( ywr ){
+                        if( bMismatch ){
 		                    // files differ, cancel the resume
                             CancelSend2();
                             return 3111;
@@ -1213,20 +1213,20 @@ namespace App.Messaging
 						nBytesTransmitted=(long)pMsg_FileStatus.SeekOffset;
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "CClientCmds::TransmitFile(): resuming {0} ({1}) at {2}.",
-							p, pn, nBytesTransmitted.ToString("N0") );
+							pFileName, pTmpFileName, nBytesTransmitted.ToString("N0") );
 					}
                 }
 
-                zm=new StringBuilder(512);
-                zm.AppendFormat("ClientCmds::TransmitFile(): Begin transmitting file {0} ({1})",
-                    p, h.Name);
-                zm.AppendFormat(", Native Sz:{0} Transmit Sz:{1}",
-					SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)); 
-                zm.AppendFormat(", Host Archive Type:{0}.", 
+                pBeginMsg=new StringBuilder(512);
+                pBeginMsg.AppendFormat("ClientCmds::TransmitFile(): Begin transmitting file {0} ({1})",
+                    pFileName, pTransmitStream.Name);
+                pBeginMsg.AppendFormat(", Native Sz:{0} Transmit Sz:{1}",
+					SizeFormatter.FormatSize(nNativeSize), SizeFormatter.FormatSize(nByteLength)); 
+                pBeginMsg.AppendFormat(", Host Archive Type:{0}.", 
                     CHostSettings.GetArchiveTypeStr(ArchiveStatus.TheArchiveType) );
-                zm.AppendFormat(", Trans Type:{0}.", 
+                pBeginMsg.AppendFormat(", Trans Type:{0}.", 
                     CHostSettings.GetArchiveTypeStr(ArchiveStatus.TheTransmitMethod) );
-                TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, zm.ToString() );
+                TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, pBeginMsg.ToString() );
 
                 ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, nBytesTransmitted );
 
@@ -1234,41 +1234,41 @@ namespace App.Messaging
 				
                 case FileAction.FA_BackupAlgBlock: {
 
-					TransmitFileBlocks( h, pReqFileStatus, pMsg_FileStatus );
+					TransmitFileBlocks( pTransmitStream, pReqFileStatus, pMsg_FileStatus );
 					break;
 				}
 				case FileAction.FA_BackupAlgDirect: {
-					TransmitFileDirect( h, nBytesTransmitted, po, pReqFileStatus );
+					TransmitFileDirect( pTransmitStream, nBytesTransmitted, pProfile, pReqFileStatus );
 					break;
                 }
 				default: {
-					TransmitFileStandard( pXFerStream, nBytesTransmitted, po, pReqFileStatus );
+					TransmitFileStandard( pXFerStream, nBytesTransmitted, pProfile, pReqFileStatus );
 					break;
 				}
 				}
 
 				// The stream is closed here and again in finally. This keeps it from leaking on
 				// the exception path.
-				h.Close();
+				pTransmitStream.Close();
 
 				// clear resume state
-				s_InProcessFiles.Delete2( new SessionToken( string.Empty, po.ProfileGuid, 0 ) );
+				s_InProcessFiles.Delete2( new SessionToken( string.Empty, pProfile.ProfileGuid, 0 ) );
 
 				SetResumeFile( string.Empty );
 
 				UpdatedCount++;
-				// ze4 is the native source size, not the transmitted size nByteLength. It is what
+				// nNativeSize is the native source size, not the transmitted size nByteLength. It is what
 				// BytesTransferred and the FileUpdated event report.
-				BytesTransferred+=ze4;
+				BytesTransferred+=nNativeSize;
 
-                ReportItemEvent( JobEventType.FileUpdated, p, ze4 );
+                ReportItemEvent( JobEventType.FileUpdated, pFileName, nNativeSize );
 
                 try {
-                    zr=new StringBuilder(256);
-                    zr.Append(string.Format("ClientCmds::SaveFile(): Completed saving file {0}", p));
-                    zr.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)));
-                    zr.Append(string.Format(", {0}", TransferStats.Describe()));
-                    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, zr.ToString() );
+                    pDoneMsg=new StringBuilder(256);
+                    pDoneMsg.Append(string.Format("ClientCmds::SaveFile(): Completed saving file {0}", pFileName));
+                    pDoneMsg.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.FormatSize(nNativeSize), SizeFormatter.FormatSize(nByteLength)));
+                    pDoneMsg.Append(string.Format(", {0}", TransferStats.Describe()));
+                    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, pDoneMsg.ToString() );
                 }
                 catch( System.Exception e ){
 
@@ -1293,13 +1293,13 @@ namespace App.Messaging
 			finally {
 
 				// this is here in the event of an exception
-				h.Close();
+				pTransmitStream.Close();
 			}
 
             return 0;
         }
 
-		protected void TransmitFileDirect( FileStream pSS, long nSeekOffset, BackupProfile po, Msg_FileStatus tr )
+		protected void TransmitFileDirect( FileStream pSS, long nSeekOffset, BackupProfile pProfile, Msg_FileStatus pReqFileStatus )
 		{
             try {
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose,
@@ -1308,10 +1308,10 @@ namespace App.Messaging
 				// Transmit the file
 				MsgHandler.AttachStream2( pSS );
 
-                ReportItemEvent( JobEventType.FileUpdating, tr.pFileName, (long)tr.FileSize );
+                ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, (long)pReqFileStatus.FileSize );
 
 				// signal end of file transmission to host
-				CompleteFileSend( tr );
+				CompleteFileSend( pReqFileStatus );
 			}
 			catch( ArchiveException ){
 
@@ -1332,7 +1332,7 @@ namespace App.Messaging
 			}
 		}
 
-		protected void TransmitFileStandard( InProcessFile pXFerStream, long nSeekOffset, BackupProfile po, Msg_FileStatus tr )
+		protected void TransmitFileStandard( InProcessFile pXFerStream, long nSeekOffset, BackupProfile pProfile, Msg_FileStatus pReqFileStatus )
 		{
             try {
                 int nRead;
@@ -1351,7 +1351,7 @@ namespace App.Messaging
                 if( nBurstLength<=0 ){
 
                     nBurstLength=GetMaxBurstSize();
-                    if( !po.IsEffectiveRemoteBackup ){
+                    if( !pProfile.IsEffectiveRemoteBackup ){
                         nBurstLength*=10;
                     }
                 }
@@ -1362,12 +1362,12 @@ namespace App.Messaging
                 // continuing a CRC that resume may already have advanced.
                 while( (nRead=pSS.Read( ReadBuffer.Bfr, 0, nBurstLength ))>0 ){
 
-                    SendFileBursts( ReadBuffer.Bfr, nRead, tr );
+                    SendFileBursts( ReadBuffer.Bfr, nRead, pReqFileStatus );
                     pCrc.UpdateCRC32( ReadBuffer.Bfr, 0, nRead );
                 }
 
-                tr.Crc=pCrc.Crc;
-                CompleteFileSend( tr );
+                pReqFileStatus.Crc=pCrc.Crc;
+                CompleteFileSend( pReqFileStatus );
 			}
 			catch( ArchiveException ){
 
@@ -1404,35 +1404,35 @@ namespace App.Messaging
 					!= ArchiveTypes.Native ? true : false );
 
                 QBlockMatchInfo pHitBlock;
-				QBfr mby;
+				QBfr pMissBuffer;
                 int nBlockInfoArrCnt, nChunk;
 				QBlockMatchInfo pNextReq;
 				byte flagMissData;
-				int nGlobalOffset;
-                CountdownTimer nNextIdleTimer;
+				int nBlockRequestCount;
+                CountdownTimer pBurstTimer;
 
                 // Init search machine
                 nBlockInfoArrCnt=QBlockInfoArr.GetMaxSerializeItems( GetPayloadSize() );
                 nChunk=GetMaxBurstSize();
                 // The request size is the number of block infos one payload holds times the bursts
                 // per request. It is raised to at least HostBlockManager.DfltBlockRequestCnt.
-                nGlobalOffset=GetBurstPayloadCount()*nBlockInfoArrCnt;
-                nGlobalOffset=System.Math.Max( nGlobalOffset, HostBlockManager.DfltBlockRequestCnt );
+                nBlockRequestCount=GetBurstPayloadCount()*nBlockInfoArrCnt;
+                nBlockRequestCount=System.Math.Max( nBlockRequestCount, HostBlockManager.DfltBlockRequestCnt );
 
                 BlockSearch=new BlockSearchJob(
                     pSS, 
 					(long)pMsgFileStatus.SeekOffset,
                     (long)pMsgFileStatus.FileSize,
-					(int)pMsgFileStatus.BlockSize, nGlobalOffset, bCompressedArchive,
+					(int)pMsgFileStatus.BlockSize, nBlockRequestCount, bCompressedArchive,
 					nChunk );
 
-				RequestHostBlocks( nGlobalOffset );
+				RequestHostBlocks( nBlockRequestCount );
 				BlockSearch.StartJob2(); // start search
 
                 pHitBlock=null;
 
-                nNextIdleTimer=new CountdownTimer( (double)CountdownTimer.SecondsToMsec(5) );
-                mby=new QBfr( nChunk, false );
+                pBurstTimer=new CountdownTimer( (double)CountdownTimer.SecondsToMsec(5) );
+                pMissBuffer=new QBfr( nChunk, false );
 
                 while( !AbortReq && !BlockSearch.Halted ){
 
@@ -1451,11 +1451,11 @@ namespace App.Messaging
 
                             // Buffered miss data is sent before any hit. The host then receives
                             // data in file order.
-                            if( mby.Count > 0 ){
+                            if( pMissBuffer.Count > 0 ){
                                 // flush buffered miss data
 
-                                SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-                                mby.Clear();
+                                SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+                                pMissBuffer.Clear();
                             }
 
                         // accumulate hits and determine size of hit burst
@@ -1468,9 +1468,9 @@ namespace App.Messaging
                                 +pHitBlock.m_SeekIndex ){
 
 		                        // If burst timer expired, flush hit burst
-                                if( nNextIdleTimer.Done ){
+                                if( pBurstTimer.Done ){
 
-			                        nNextIdleTimer.Restart();
+			                        pBurstTimer.Restart();
 		                            SendHitBlock2( pHitBlock, pReqFileStatus, (int)pMsgFileStatus.BlockSize );
                                     
 			                        pHitBlock=pNextReq;
@@ -1482,7 +1482,7 @@ namespace App.Messaging
                             }
                             else {
 			                    // non continuous block, flush hit block burst
-			                    nNextIdleTimer.Restart();
+			                    pBurstTimer.Restart();
 		                        SendHitBlock2( pHitBlock, pReqFileStatus, (int)pMsgFileStatus.BlockSize );
                                 
                                 pHitBlock=pNextReq;
@@ -1491,7 +1491,7 @@ namespace App.Messaging
                         else if( pNextReq.m_Action==QBlockMatchInfo.BlockMatchAction.BMA_Miss ){
 
                             // accumulate up to miss buffer size, send in portions
-							nNextIdleTimer.Restart();
+							pBurstTimer.Restart();
 
                             if( pHitBlock!=null ){
 
@@ -1501,23 +1501,23 @@ namespace App.Messaging
 
 							// The miss buffer is flushed when the next chunk would not fit. This
 							// assumes a single miss chunk is at most nChunk bytes.
-							if( pNextReq.m_Count > mby.SpaceRemaining ){
-								SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-								mby.Clear();
+							if( pNextReq.m_Count > pMissBuffer.SpaceRemaining ){
+								SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+								pMissBuffer.Clear();
 							}
 
-							mby.Append( pNextReq.m_pData, 0, pNextReq.m_Count );
+							pMissBuffer.Append( pNextReq.m_pData, 0, pNextReq.m_Count );
 						}
                         else if( pNextReq.m_Action==QBlockMatchInfo.BlockMatchAction.BMA_Done ){ // end of file data marker
 
 							// flush remaining file data
-                            flagMissData=(byte)((mby.Count>0 && pHitBlock!=null)? 0: 1);
+                            flagMissData=(byte)((pMissBuffer.Count>0 && pHitBlock!=null)? 0: 1);
                             System.Diagnostics.Debug.Assert( flagMissData==1,
                                 "CClientCmds::TransmitFileBlockMethod(): eof with both hit & miss data.");
                             
-							if( mby.Count > 0 ){
-								SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-								mby.Clear();
+							if( pMissBuffer.Count > 0 ){
+								SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+								pMissBuffer.Clear();
 							}
 
 							if( pHitBlock != null ){
@@ -1536,7 +1536,7 @@ namespace App.Messaging
 					// Get new block requests when the input queue is drained
 					if( BlockSearch.InQueueCount == 0 ){
 
-						RequestHostBlocks( nGlobalOffset );
+						RequestHostBlocks( nBlockRequestCount );
 					}
                 }
 
@@ -1576,16 +1576,16 @@ namespace App.Messaging
 
 		protected void SendFileBursts( byte[] pData, int cnt, Msg_FileStatus pReqFileStatus )
 		{
-            Message2 sc;
+            Message2 pMsg;
             
-            ClientMessageService.TransferBuffer kb=new ClientMessageService.TransferBuffer( pReqFileStatus.pFileName, pData, 0, cnt );
+            ClientMessageService.TransferBuffer pTransferBuffer=new ClientMessageService.TransferBuffer( pReqFileStatus.pFileName, pData, 0, cnt );
             ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( SendFileBurst );
 
-			sc=new Message2( GetPayloadSize() );
-            sc.SetCommandOnly( CommandCode.BKM_FileSaveBurst );
+			pMsg=new Message2( GetPayloadSize() );
+            pMsg.SetCommandOnly( CommandCode.BKM_FileSaveBurst );
 
-			while( kb.RemainingCount>0 ){
-                SendBurst3( sc, pCBofs, kb ); 
+			while( pTransferBuffer.RemainingCount>0 ){
+                SendBurst3( pMsg, pCBofs, pTransferBuffer ); 
 			}
         }
 
@@ -1620,7 +1620,7 @@ namespace App.Messaging
             return nSetSaveCmdNumber;
 		}
 
-		protected void SendHitBlock2( QBlockMatchInfo pBlock, Msg_FileStatus pReqFileStatus, int bBSNSrcFileBlockCount )
+		protected void SendHitBlock2( QBlockMatchInfo pBlock, Msg_FileStatus pReqFileStatus, int nBlockSize )
 		{
             try {
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
@@ -1630,8 +1630,8 @@ namespace App.Messaging
 				SendEndSession();
 				// A hit reports m_Count times the block size as progress bytes, although only the
 				// hit descriptor is sent.
-				int nLen=pBlock.m_Count*bBSNSrcFileBlockCount;
-				TransferStats.RecordBytes( pBlock.m_Count*bBSNSrcFileBlockCount<<3 ); // bits
+				int nLen=pBlock.m_Count*nBlockSize;
+				TransferStats.RecordBytes( pBlock.m_Count*nBlockSize<<3 ); // bits
                 ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, nLen );
 			}
             catch( MyAppException ){
@@ -1645,41 +1645,41 @@ namespace App.Messaging
 			}
 		}
 
-		protected void RequestHostBlocks( int zxt )
+		protected void RequestHostBlocks( int nMaxRequestCount )
 		{
-            QBlockMatchInfo pFBH;
+            QBlockMatchInfo pBlockRequest;
             
             try {
 
-                pFBH=BlockSearch.DequeueMatch();
+                pBlockRequest=BlockSearch.DequeueMatch();
 
-                if( pFBH!=null ){
+                if( pBlockRequest!=null ){
 
                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
-                        "CClientCmds::GetHostBlocks(): Issue request {0}", pFBH.Dump() );
+                        "CClientCmds::GetHostBlocks(): Issue request {0}", pBlockRequest.Dump() );
 
                     // send commands to host
-                    int saz=pFBH.m_Count;
-                    long hu=pFBH.m_SeekIndex;
-			        QBlockMatchInfo tt=new QBlockMatchInfo( pFBH );
+                    int nRemaining=pBlockRequest.m_Count;
+                    long nSeekIndex=pBlockRequest.m_SeekIndex;
+			        QBlockMatchInfo pBurstRequest=new QBlockMatchInfo( pBlockRequest );
 
 			        // Send request as a series of maximal commands
-                    while( saz>0 ){
+                    while( nRemaining>0 ){
 
-				        tt.m_SeekIndex=hu;
-				        tt.m_Count=System.Math.Min( saz, zxt );
+				        pBurstRequest.m_SeekIndex=nSeekIndex;
+				        pBurstRequest.m_Count=System.Math.Min( nRemaining, nMaxRequestCount );
 
 				        TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, 
-                            "CClientCmds::GetHostBlocks(): Burst {0}", tt.Dump() );
+                            "CClientCmds::GetHostBlocks(): Burst {0}", pBurstRequest.Dump() );
 
-				        SendMessage.SetCommandWithBody( CommandCode.BKM_FileSaveHitReq, "QBlockMatchInfo", tt );
+				        SendMessage.SetCommandWithBody( CommandCode.BKM_FileSaveHitReq, "QBlockMatchInfo", pBurstRequest );
 				        ClientMessageService.BurstCallback pCB=new ClientMessageService.BurstCallback( ReceiveBlockInfos );
 				        GetBurst3( SendMessage, pCB );
-				        hu+=BlockSearch.BlockSize*tt.m_Count;
-				        saz-=tt.m_Count;
+				        nSeekIndex+=BlockSearch.BlockSize*pBurstRequest.m_Count;
+				        nRemaining-=pBurstRequest.m_Count;
 			        }
                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
-                        "CClientCmds::GetHostBlocks(): Exit {0}", pFBH.Dump() );
+                        "CClientCmds::GetHostBlocks(): Exit {0}", pBlockRequest.Dump() );
                 }
             }
             catch( MyAppException ){
@@ -1693,27 +1693,27 @@ namespace App.Messaging
 			}
         }
 
-		protected int ReceiveBlockInfos(Message2 aux, object pVoid)
+		protected int ReceiveBlockInfos(Message2 pMsg, object pVoid)
 		{
-            QBlockInfoArr xu=new QBlockInfoArr( aux.GetPayload() );
+            QBlockInfoArr pBlockInfos=new QBlockInfoArr( pMsg.GetPayload() );
 
-			if( xu==null ){
+			if( pBlockInfos==null ){
 
 				throw new MyAppException( 3108,
 					"CClientCmds::GetHostBlockHandler(): Did not receive expected block info from host." );
 			}
 
-			int ymn=xu.BlockInfoArr.Length;
+			int nBlockInfoCount=pBlockInfos.BlockInfoArr.Length;
 
 			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, 
-                "CClientCmds::GetHostBlockHandler(): Received {0} block infos", ymn.ToString() );
+                "CClientCmds::GetHostBlockHandler(): Received {0} block infos", nBlockInfoCount.ToString() );
 
 			// pass block infos to block matcher
 
-			int ixd;
-			for( ixd=0; ixd<xu.BlockInfoArr.Length; ixd++ ){	
+			int i;
+			for( i=0; i<pBlockInfos.BlockInfoArr.Length; i++ ){	
 
-				BlockSearch.EnqueueBlock( xu.BlockInfoArr[ixd] );
+				BlockSearch.EnqueueBlock( pBlockInfos.BlockInfoArr[i] );
 			}
             
             return 0;
