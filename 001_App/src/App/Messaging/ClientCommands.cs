@@ -1768,17 +1768,17 @@ namespace App.Messaging
 	/////////////////////////////////////////////////////////////////////////
 	// Methods - View
 	/////////////////////////////////////////////////////////////////////////
-		public void GetArchiveContents2( bool bme, VersioningMethods nVersioningMethod )
+		public void GetArchiveContents2( bool bIncludeSubfolders, VersioningMethods nVersioningMethod )
         {
             try {
-                string ztz;
-                Message2 pO_sock_QBfr_Mss;
-                ztz="Accessing archive...";
+                string pProgressText;
+                Message2 pMsg;
+                pProgressText="Accessing archive...";
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::GetArchiveContents()." );
 
                 StartOperation2(0);
-                Profile.JobInfo.ProgressStr=ztz;
+                Profile.JobInfo.ProgressStr=pProgressText;
 
                 System.Diagnostics.Debug.Assert( SessionActive,
                     "CClientCmds::GetArchiveContents(): Session not active." );
@@ -1791,10 +1791,10 @@ namespace App.Messaging
                 pMsg_ArchiveStatus=new Msg_ArchiveStatus();
                 pMsg_ArchiveStatus.pArchiveName=Profile.DestSettings.ArchiveFileName;
                 pMsg_ArchiveStatus.ArchiveType=(ushort)Profile.DestSettings.ArchiveTypeCode;
-                pO_sock_QBfr_Mss=new Message2();
+                pMsg=new Message2();
 
-                pO_sock_QBfr_Mss.SetCommandWithBody( CommandCode.BKM_ViewOpen, "Msg_ArchiveStatus", pMsg_ArchiveStatus );
-                pMsg_ArchiveStatus=SendAndReceive( pO_sock_QBfr_Mss ).GetArchiveStatus();
+                pMsg.SetCommandWithBody( CommandCode.BKM_ViewOpen, "Msg_ArchiveStatus", pMsg_ArchiveStatus );
+                pMsg_ArchiveStatus=SendAndReceive( pMsg ).GetArchiveStatus();
 
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info,
                     "ClientCmds::GetArchiveContents(): {0}", pMsg_ArchiveStatus.Dump() );
@@ -1802,7 +1802,7 @@ namespace App.Messaging
                 StartOperation2( (long)pMsg_ArchiveStatus.ArchiveFileCount );
                 ReportItemEvent( JobEventType.FileStarted, string.Empty, 0L );
 
-                Profile.JobInfo.ProgressStr=ztz;
+                Profile.JobInfo.ProgressStr=pProgressText;
                 int nFolderRecordLimit=500;
                 BurstStats=new ThroughputTimer( "ips"); // view
 
@@ -1813,13 +1813,13 @@ namespace App.Messaging
                 // Action here carries the record limit per burst, 500. Options bit 16 includes
                 // subfolders.
                 pReqFileStatus.Action=(ushort)nFolderRecordLimit; // max records
-                pReqFileStatus.Options=bme? (ushort)16: (ushort)0; // include sub folders
+                pReqFileStatus.Options=bIncludeSubfolders? (ushort)16: (ushort)0; // include sub folders
                 pReqFileStatus.VersioningMethod=(ushort)nVersioningMethod;
                 pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
-                pO_sock_QBfr_Mss.SetCommandWithBody( CommandCode.BKM_ViewArchive, "Msg_FileStatus", pReqFileStatus );
+                pMsg.SetCommandWithBody( CommandCode.BKM_ViewArchive, "Msg_FileStatus", pReqFileStatus );
 
                 ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( ReceiveArchiveBurst );
-                ReceiveBursts( pO_sock_QBfr_Mss, pCBofs );
+                ReceiveBursts( pMsg, pCBofs );
 
                 // ArchiveTree is filled in from host
 
@@ -1850,7 +1850,7 @@ namespace App.Messaging
 			}
         }
 
-        protected void ReceiveBursts(Message2 ZV, ClientMessageService.BurstCallback zx)
+        protected void ReceiveBursts(Message2 pMsg, ClientMessageService.BurstCallback pCallback)
         {
             bool bOK=false;
             
@@ -1859,7 +1859,7 @@ namespace App.Messaging
             do {
 
                 try {
-                    GetBurst2( ZV, zx, true );
+                    GetBurst2( pMsg, pCallback, true );
 
                     bOK=true;
                 }
@@ -1879,12 +1879,12 @@ namespace App.Messaging
             } while( !bOK );
         }
 
-		protected int ReceiveArchiveBurst( Message2 pO_dup_Mss, object pVoid )
+		protected int ReceiveArchiveBurst( Message2 pMsg, object pVoid )
 		{
             Msg_FileStatus pMsg_FileStatus=null;
             try {
 
-                pMsg_FileStatus=pO_dup_Mss.GetFileStatus();
+                pMsg_FileStatus=pMsg.GetFileStatus();
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "ClientCmds::ViewArchiveBurstHandler() {0}.", pMsg_FileStatus.pFileName );
 
                 FileHeader pXZarchFileHeader=new FileHeader();
@@ -1892,8 +1892,8 @@ namespace App.Messaging
                 pXZarchFileHeader.pFileName=pMsg_FileStatus.pFileName;
                 pXZarchFileHeader.Attributes=pMsg_FileStatus.FileAttributes;
                 pXZarchFileHeader.FileSize=pMsg_FileStatus.FileSize;
-                System.DateTime ybp=pMsg_FileStatus.FileTimeUtc;
-                pXZarchFileHeader.FileTimeUtc.DT=ybp;
+                System.DateTime tFileTimeUtc=pMsg_FileStatus.FileTimeUtc;
+                pXZarchFileHeader.FileTimeUtc.DT=tFileTimeUtc;
                 pXZarchFileHeader.m_pFileVersionInfo=pMsg_FileStatus.FileVersionItems;
                 ArchiveTree.AddNode( pXZarchFileHeader );
 
@@ -1920,7 +1920,7 @@ namespace App.Messaging
 	/////////////////////////////////////////////////////////////////////////
 		public FileStsItem PurgeArchive3()
 		{
-			FileStsItem zu=null;
+			FileStsItem pPurgeStats=null;
             try {
                 
 				if( !HostMsg.SupportsPurge ){
@@ -1944,40 +1944,40 @@ namespace App.Messaging
 				Profile.JobInfo.ProgressStr="Identifying purge items...";
 
 				// get tree subset to be deleted
-				CArchive pZorphan=ArchiveTree.BuildOrphanedArchiveItemsTree(Profile.GetBFL());
+				CArchive pOrphanTree=ArchiveTree.BuildOrphanedArchiveItemsTree(Profile.GetBFL());
 
-				StartOperation2( pZorphan.FileStats.Count );
+				StartOperation2( pOrphanTree.FileStats.Count );
 
                 Profile.JobInfo.ProgressStr="Purging archive...";
 
-                string ngx;
-                PurgeContext ti;
+                string pSummary;
+                PurgeContext pContext;
 
 				CArchive.TraverseTreeCallbackDelegate cb
 					=new CArchive.TraverseTreeCallbackDelegate(
 						PurgeTreeNode );
 
-				zu=new FileStsItem();
+				pPurgeStats=new FileStsItem();
 
 				// Versions with a timestamp before now minus MaxAgeSec are eligible. For example,
 				// MaxAgeSec 86400 purges versions older than one day.
 				TimeSpan purgeAge=TimeSpan.FromSeconds( (double)Profile.DestSettings.PurgeSettings.MaxAgeSec );
-				System.DateTime yzo=System.DateTime.UtcNow.Subtract( purgeAge );
-				ti=new PurgeContext( yzo, zu );
+				System.DateTime tMaxAgeUtc=System.DateTime.UtcNow.Subtract( purgeAge );
+				pContext=new PurgeContext( tMaxAgeUtc, pPurgeStats );
 				
 				// traverse node tree
-				CArchive.TraverseTree( pZorphan.RootNode, cb, ti );
+				CArchive.TraverseTree( pOrphanTree.RootNode, cb, pContext );
 
-				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::PurgeArchive(): Stats:{0}.", zu.Dump() );
+				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::PurgeArchive(): Stats:{0}.", pPurgeStats.Dump() );
 
 				long nCount;
-				nCount=zu.Count;
-                ngx = string.Format("Purged {0} files ({1})", 
-					nCount.ToString("N0"), SizeFormatter.FormatSize(zu.Size) );
+				nCount=pPurgeStats.Count;
+                pSummary = string.Format("Purged {0} files ({1})", 
+					nCount.ToString("N0"), SizeFormatter.FormatSize(pPurgeStats.Size) );
 										
                 // Add job event log item
                 Profile.JobInfo.LogOpEvent( JobEventType.PurgeOpFinish, 
-                    Profile.Title, Profile.DestSettings.ArchiveFullName, ngx );
+                    Profile.Title, Profile.DestSettings.ArchiveFullName, pSummary );
             }
             catch( MyAppException ){
 
@@ -1995,19 +1995,19 @@ namespace App.Messaging
 
                 EndOperation();
             }
-            return zu;
+            return pPurgeStats;
         }
 
-        protected CArchive.TreeTraverseResult PurgeTreeNode(System.Windows.Forms.TreeNode ek, object qocb)
+        protected CArchive.TreeTraverseResult PurgeTreeNode(System.Windows.Forms.TreeNode pNode, object pParams)
         {
-            CArchive.TreeTraverseResult num
+            CArchive.TreeTraverseResult nResult
                 =CArchive.TreeTraverseResult.TTR_Continue;
-            long ex=0;
+            long nPurgedSize=0;
 
-			PurgeContext pTraverTreeDagaIn=(PurgeContext)qocb;
+			PurgeContext pContext=(PurgeContext)pParams;
 
             FileHeader pXZarchFileHeader;
-			pXZarchFileHeader=CArchive.GetFileHeader(ek);
+			pXZarchFileHeader=CArchive.GetFileHeader(pNode);
 
 			Profile.GetBFL();
 
@@ -2018,7 +2018,7 @@ namespace App.Messaging
 				// find the first version older than the max age
 				for( j=0; j<pXZarchFileHeader.Versions; j++ ){
 				
-					if( pXZarchFileHeader.GetFileTimeUtc(j)<pTraverTreeDagaIn.m_MaxAgeDtUtc ){
+					if( pXZarchFileHeader.GetFileTimeUtc(j)<pContext.m_MaxAgeDtUtc ){
 						break;
 					}
 				}
@@ -2029,19 +2029,19 @@ namespace App.Messaging
 
 					if( Profile.DestSettings.PurgeSettings.ConfirmPurge ){
 
-						string ivj;
-                        ivj=string.Format("{0} file {1} from {2}?",
+						string pPrompt;
+                        pPrompt=string.Format("{0} file {1} from {2}?",
                             "Purge", pXZarchFileHeader.pFileName, "Archive".ToLower());
 
-						QProperties z;
-						z=new QProperties();
-                        z.AddInt( "DialogMode", 2 );
-                        z.Add( "DialogTitle", string.Format("{0} File", "Purge") );
-                        z.Add( "Label1", ivj );
+						QProperties pDialogProps;
+						pDialogProps=new QProperties();
+                        pDialogProps.AddInt( "DialogMode", 2 );
+                        pDialogProps.Add( "DialogTitle", string.Format("{0} File", "Purge") );
+                        pDialogProps.Add( "Label1", pPrompt );
 
                         AlbeTec.MsgDlg pDialog;
 
-						pDialog=new AlbeTec.MsgDlg( z );
+						pDialog=new AlbeTec.MsgDlg( pDialogProps );
                         pDialog.ShowDialog();
 
                         // Cancel halts the whole traversal. Yes purges this file. Result 128
@@ -2050,7 +2050,7 @@ namespace App.Messaging
                         switch( (int)pDialog.Result ) {
 
 						case (int)DialogResult.Cancel: {
-							num=CArchive.TreeTraverseResult.TTR_Halt;
+							nResult=CArchive.TreeTraverseResult.TTR_Halt;
 							bPurge=false;
 							break;
 						}
@@ -2080,29 +2080,29 @@ namespace App.Messaging
 						// relative to the version ordering used by GetFileTimeUtc.
 						pReqRetire.Versions=j; // versions to purge
 
-						Message2 di_sps_ha_qmss;
-						di_sps_ha_qmss=new Message2();
-						di_sps_ha_qmss.SetCommandWithBody( CommandCode.BKM_ArchDelFile, "Msg_DeleteFile", pReqRetire );
-						Msg_DeleteFile biw;
-						biw=(Msg_DeleteFile)SendAndReceive( di_sps_ha_qmss ).GetMessageBody("Msg_DeleteFile");
+						Message2 pMsg;
+						pMsg=new Message2();
+						pMsg.SetCommandWithBody( CommandCode.BKM_ArchDelFile, "Msg_DeleteFile", pReqRetire );
+						Msg_DeleteFile pReply;
+						pReply=(Msg_DeleteFile)SendAndReceive( pMsg ).GetMessageBody("Msg_DeleteFile");
 
-						ex=biw.pStats.Size;
-                        pTraverTreeDagaIn.m_pPurgeStats.Add( biw.pStats );
+						nPurgedSize=pReply.pStats.Size;
+                        pContext.m_pPurgeStats.Add( pReply.pStats );
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::TreeTraverseHandler_Purge(): purged {0}, Stats:{1}.",
-                            pReqRetire.Dump(), biw.pStats.Dump() );
+                            pReqRetire.Dump(), pReply.pStats.Dump() );
                         Profile.JobInfo.LogFileEvent( JobEventType.Purge_FilePurged,
-                            pReqRetire.pFileName, ex );
+                            pReqRetire.pFileName, nPurgedSize );
 					}
 				}
 
 				// Every non-directory file advances the purge progress, whether it was purged or
-				// not. ex stays 0 when nothing was deleted.
+				// not. nPurgedSize stays 0 when nothing was deleted.
 				ReportItemEvent( JobEventType.Purge_FileProcessed, 
-					pXZarchFileHeader.pFileName, ex );
+					pXZarchFileHeader.pFileName, nPurgedSize );
             }
 
-			return num;
+			return nResult;
 		}
   
 	#region Restore media
