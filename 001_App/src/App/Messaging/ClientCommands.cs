@@ -2109,22 +2109,22 @@ namespace App.Messaging
 
 		protected string ReceiveFileData( Msg_FileStatus pMsgFileStatus )
 		{
-			string pLocalZarchivedFileName=string.Empty;
+			string pTmpFileName=string.Empty;
             try {
             // Create a receiving file
-			    pLocalZarchivedFileName=FileIoManager.GetTempFileName2( Settings.CurrentSettings.SystemSettings.TmpDir );
+			    pTmpFileName=FileIoManager.GetTempFileName2( Settings.CurrentSettings.SystemSettings.TmpDir );
 
                 // A local archive is copied from the restore stream on a worker. Remote data is
                 // received in bursts into the temp file.
                 if( Profile.DestSettings.IsLocalBackup ){
 
 					// local restore
-					string qf;
-					qf=MsgHandler.GetRestoreStream2().Name;
+					string pRestoreFileName;
+					pRestoreFileName=MsgHandler.GetRestoreStream2().Name;
 					FileIoManager pFS;
 					pFS=new FileIoManager();
 
-					pFS.CopyFile( qf, pLocalZarchivedFileName, null, false );
+					pFS.CopyFile( pRestoreFileName, pTmpFileName, null, false );
 					while( !AbortReq && !pFS.WaitReady(
 						MyAppException.SetWarning(3167)) ){ 
 
@@ -2140,16 +2140,16 @@ namespace App.Messaging
                 else{
 
 				    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::RcvFileData(): Receiving to {0}. FileSts {1}.",
-                        pLocalZarchivedFileName, pMsgFileStatus.Dump() );
+                        pTmpFileName, pMsgFileStatus.Dump() );
 
-                    if( !System.IO.File.Exists( pLocalZarchivedFileName ) ){
+                    if( !System.IO.File.Exists( pTmpFileName ) ){
 
 					    System.Diagnostics.Debug.Assert( false,
                             "CClientCmds::RcvFileData()" );
 					    throw new MyAppException( 9006,
-						    string.Format("Error creating temporary file {0} for restore.", pLocalZarchivedFileName ) );
+						    string.Format("Error creating temporary file {0} for restore.", pTmpFileName ) );
 				    }
-				    RestoreStream=System.IO.File.Open( pLocalZarchivedFileName, System.IO.FileMode.Open,
+				    RestoreStream=System.IO.File.Open( pTmpFileName, System.IO.FileMode.Open,
 					    System.IO.FileAccess.Write, System.IO.FileShare.None );
 
 				    SendMessage.SetCommandOnly( CommandCode.BKM_GetFileData );
@@ -2162,17 +2162,17 @@ namespace App.Messaging
                     RestoreStream=null;
                     ThrowIfAbortRequested();
 
-		            System.IO.FileInfo pFF;
-		            pFF=new System.IO.FileInfo( pLocalZarchivedFileName);
+		            System.IO.FileInfo pTmpFileInfo;
+		            pTmpFileInfo=new System.IO.FileInfo( pTmpFileName);
 		            // The received temp file must match the size the host reported, or the restore
 		            // fails with 9012.
-		            if(pFF.Length!=(long)pMsgFileStatus.FileSize){
+		            if(pTmpFileInfo.Length!=(long)pMsgFileStatus.FileSize){
 			            System.Diagnostics.Debug.Assert( false,
                             "CClientCmds::RcvFileData(): file size mismatch." );
-                        long nfl=pFF.Length;
+                        long nReceivedSize=pTmpFileInfo.Length;
 					    throw new MyAppException( 9012, 
 						    string.Format("File size mismatch. Expected {0}, received {1}.", 
-						    pMsgFileStatus.FileSize.ToString(), nfl.ToString() ) );
+						    pMsgFileStatus.FileSize.ToString(), nReceivedSize.ToString() ) );
                     }
                 }
             }
@@ -2186,50 +2186,50 @@ namespace App.Messaging
 					string.Format("{0} of {1} failed.",
 					"Restore", CurrentFileName), e );
             }
-            return pLocalZarchivedFileName;
+            return pTmpFileName;
        	}
 
-		protected void RestoreFile(FileHeader pXZarchFileHeader, RestoreOptions vq )
+		protected void RestoreFile(FileHeader pXZarchFileHeader, RestoreOptions pOptions )
 		{
-            string zw;
+            string pTargetFolder;
             Msg_FileStatus pReqFileStatus;
-			string pLocalZarchivedFileName;
-            StringBuilder o3;
-            ZipArchiver pCmarror;
+			string pTmpFileName;
+            StringBuilder pMessage;
+            ZipArchiver pZipArchiver;
 			long nLastFileSize=0;
 			bool bTargetWritten=false;
 			string pTargetFileName;
 
         // Pull file from archive/host
-            pLocalZarchivedFileName=null;
+            pTmpFileName=null;
             pTargetFileName=null;
             try {
                 CurrentFileName=pXZarchFileHeader.pFileName;
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() {0}.", CurrentFileName );
-				string zxk;
-                zxk=System.IO.Path.GetFileName(CurrentFileName);
+				string pBaseFileName;
+                pBaseFileName=System.IO.Path.GetFileName(CurrentFileName);
 
-				if( vq.m_pRestorePath.Length > 0 ){
+				if( pOptions.m_pRestorePath.Length > 0 ){
 
-					string kqd;
-					kqd=CPath.MakeAlbeTecPath(CurrentFileName, true, 
+					string pRelativePath;
+					pRelativePath=CPath.MakeAlbeTecPath(CurrentFileName, true, 
                         Settings.CurrentSettings.HostSettings.ArchiveDriveSuffix);
 
-					zw=CPath.ConcatPath(vq.m_pRestorePath, kqd, false);
-					pTargetFileName=CPath.MakeFullPath(zw, zxk );
+					pTargetFolder=CPath.ConcatPath(pOptions.m_pRestorePath, pRelativePath, false);
+					pTargetFileName=CPath.MakeFullPath(pTargetFolder, pBaseFileName );
                 }
 				else { // restore to original path
-					zw=CPath.GetPath(CurrentFileName);
+					pTargetFolder=CPath.GetPath(CurrentFileName);
 					pTargetFileName=CurrentFileName;
 				}
-				System.Diagnostics.Debug.Assert( (zxk.Length > 0), 
-					string.Format("CClientCmds::GetFile(): invalid restore file name {0}", zxk ));
+				System.Diagnostics.Debug.Assert( (pBaseFileName.Length > 0), 
+					string.Format("CClientCmds::GetFile(): invalid restore file name {0}", pBaseFileName ));
 
 				ReportItemEvent( JobEventType.FileStarted, CurrentFileName, 0L );
 
 				// With RestoreNewerOnly, an existing target is skipped unless the archived version is newer.
-				if( vq.m_RestoreNewerOnly
+				if( pOptions.m_RestoreNewerOnly
 					&& FileIoManager.FileExists(pTargetFileName)
 					&& FileIoManager.GetFileTimestamp(pTargetFileName, true)
 						>=pXZarchFileHeader.GetFileTimeUtc((int)pXZarchFileHeader.m_SelectedVersionIndex) ){
@@ -2262,14 +2262,14 @@ namespace App.Messaging
 	                }
 
 				// receive file over the wire
-					pLocalZarchivedFileName=ReceiveFileData(pReqFileStatus);
+					pTmpFileName=ReceiveFileData(pReqFileStatus);
 
-	                ArchiveTypes eax;
-	                eax=(ArchiveTypes)pReqFileStatus.ArchiveType;
+	                ArchiveTypes nArchiveType;
+	                nArchiveType=(ArchiveTypes)pReqFileStatus.ArchiveType;
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::GetFile() Rcvd file {0}, restore to {1}. Archive Type={2}.",
-	                    pLocalZarchivedFileName, pTargetFileName, eax.ToString() );
+	                    pTmpFileName, pTargetFileName, nArchiveType.ToString() );
 
-					FileIoManager.CreateTargetFolder(zw);
+					FileIoManager.CreateTargetFolder(pTargetFolder);
 
 					bTargetWritten=true;
 
@@ -2278,15 +2278,15 @@ namespace App.Messaging
 	                if( pReqFileStatus.ArchiveType==(ushort)ArchiveTypes.Native ){
 					// do not change the file times/attr until restore completes
 
-						FileIoManager.MoveFile( pLocalZarchivedFileName, pTargetFileName );
+						FileIoManager.MoveFile( pTmpFileName, pTargetFileName );
 				        System.Diagnostics.Debug.Assert( System.IO.File.Exists(pTargetFileName),
 							string.Format("CClientCmds::GetFile(): Failed to restore file {0}", 
 	                        pTargetFileName ));
 						if(System.IO.File.Exists(pTargetFileName)){
 
-							System.DateTime ydc=pReqFileStatus.FileTimeUtc;
+							System.DateTime tFileTimeUtc=pReqFileStatus.FileTimeUtc;
 
-	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, ydc );
+	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, tFileTimeUtc );
 	                        System.IO.File.SetAttributes( pTargetFileName, (System.IO.FileAttributes)pReqFileStatus.FileAttributes );
 						}
 	                }
@@ -2295,7 +2295,7 @@ namespace App.Messaging
 						ThreadedHostFile pAsyncReceiver;
 						pAsyncReceiver=new ThreadedHostFile();
 
-						pAsyncReceiver.QueueDecrypt( pLocalZarchivedFileName, pTargetFileName,
+						pAsyncReceiver.QueueDecrypt( pTmpFileName, pTargetFileName,
 	                        GetArchivePassword(), false );
 						while( !AbortReq && !pAsyncReceiver.IsReady() ){
 
@@ -2305,59 +2305,59 @@ namespace App.Messaging
 						ThrowIfAbortRequested();
 						if(System.IO.File.Exists(pTargetFileName)){
 
-							System.DateTime ydp=pReqFileStatus.FileTimeUtc;
-	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, ydp );
+							System.DateTime tFileTimeUtc=pReqFileStatus.FileTimeUtc;
+	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, tFileTimeUtc );
 	                        System.IO.File.SetAttributes( pTargetFileName, (System.IO.FileAttributes)pReqFileStatus.FileAttributes );
 	                    }
 	                }
 	                else {
 	                // extract file
 
-						pCmarror=new ZipArchiver( pLocalZarchivedFileName );
+						pZipArchiver=new ZipArchiver( pTmpFileName );
 
 						// Set password to be used when decrypting the download file
 						if( Profile.DestSettings.IsLocalBackup ){
 
 							if( Profile.DestSettings.Encrypted ){ 
 
-								pCmarror.Password=GetArchivePassword();
+								pZipArchiver.Password=GetArchivePassword();
 	                        }
 						}
 						else {
 
-							pCmarror.Password=GetArchivePassword();
+							pZipArchiver.Password=GetArchivePassword();
 	                    }
 
-						pCmarror.QueueExtract( pTargetFileName, CurrentFileName, true );
-						pCmarror.WaitForJob(true);
-						pCmarror.StopThread(false);
+						pZipArchiver.QueueExtract( pTargetFileName, CurrentFileName, true );
+						pZipArchiver.WaitForJob(true);
+						pZipArchiver.StopThread(false);
 	                }
 					UpdatedCount++;
 
-					System.IO.FileInfo pFNF;
-					pFNF=new System.IO.FileInfo(pTargetFileName);
+					System.IO.FileInfo pTargetFileInfo;
+					pTargetFileInfo=new System.IO.FileInfo(pTargetFileName);
 
-					nLastFileSize=pFNF.Length;
+					nLastFileSize=pTargetFileInfo.Length;
 					BytesTransferred+=nLastFileSize;
 
-					Profile.JobInfo.LogFileEvent( JobEventType.FileUpdated, pTargetFileName, pFNF.Length );
+					Profile.JobInfo.LogFileEvent( JobEventType.FileUpdated, pTargetFileName, pTargetFileInfo.Length );
 					
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() Restore of {0} complete.", pTargetFileName );
 				}
             }
 			catch( MyAppException e ){
 
-				o3=new StringBuilder(128);
-                o3.AppendFormat("Unable to process file {0} during {1}", pXZarchFileHeader.pFileName, 
+				pMessage=new StringBuilder(128);
+                pMessage.AppendFormat("Unable to process file {0} during {1}", pXZarchFileHeader.pFileName, 
 					"Restore".ToLower() );
                 if( e.IsWarning() ){
 
-					o3.Append(", skipping");
+					pMessage.Append(", skipping");
                 }
 
-                o3.Append(".");
+                pMessage.Append(".");
 
-				e.Message =o3.ToString() + e.Message;
+				e.Message =pMessage.ToString() + e.Message;
 
 				Profile.JobInfo.AddException(e);
 
@@ -2378,16 +2378,16 @@ namespace App.Messaging
 			}
 			catch( System.Exception e ){
 
-                MyAppException xkt=new MyAppException( 3161,
+                MyAppException pError=new MyAppException( 3161,
 					"Restore", e );
 
-				Profile.JobInfo.AddException(xkt);
+				Profile.JobInfo.AddException(pError);
 				// On unexpected errors the partly written target is removed before rethrowing.
 				if( bTargetWritten ){
 					FileIoManager.ForceDeleteFile(pTargetFileName, false);
 				}
 
-				throw xkt;
+				throw pError;
 			}
 			finally {
 
@@ -2395,8 +2395,8 @@ namespace App.Messaging
 					RestoreStream.Close();
                 }
 				// free local work file
-				if( pLocalZarchivedFileName != null ){
-					FileIoManager.DeleteFile2(pLocalZarchivedFileName);
+				if( pTmpFileName != null ){
+					FileIoManager.DeleteFile2(pTmpFileName);
                 }
 
 			    // FileFinished is always reported, so progress advances even for skipped or failed
@@ -2405,17 +2405,17 @@ namespace App.Messaging
 			}
         }
 
-        protected int ReceiveFileBurst(Message2 sau, object y)
+        protected int ReceiveFileBurst(Message2 pMsg, object pVoid)
         {
 			try {
 				System.Diagnostics.Debug.Assert( ( ReceiveMessage.SubCmd
                     ==SubCommand.BKM_GetFileSend ), "CClientCmds::GetFileBurstHandler()" );
 
-				ReadBuffer.Length=sau.PayloadSize;
-				int lo=sau.ReadPayload( ReadBuffer.Bfr );
+				ReadBuffer.Length=pMsg.PayloadSize;
+				int nRead=pMsg.ReadPayload( ReadBuffer.Bfr );
 
-                if( lo>0 ){
-					RestoreStream.Write( ReadBuffer.Bfr, 0, lo );
+                if( nRead>0 ){
+					RestoreStream.Write( ReadBuffer.Bfr, 0, nRead );
                 }
             }
         	catch( System.IO.IOException e ){
