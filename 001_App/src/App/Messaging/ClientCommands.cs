@@ -669,7 +669,7 @@ namespace App.Messaging
         {
             int i;
             string pFolderName;
-            string pFP=pFileName;
+            string pDestPath=pFileName;
 
             // identify drop folder if drop rooting
             if( Profile.DestSettings.DropSrcRoot ){
@@ -684,14 +684,14 @@ namespace App.Messaging
                         // get dropped root, and seek index
                         if( System.String.Compare( pFolderName, 0, pFileName, 0, pFolderName.Length, true )==0 ){
 
-                            pFP=CPath.Reparent( pFileName, pFolderName );
+                            pDestPath=CPath.Reparent( pFileName, pFolderName );
                             break;
                         }
                         i++;
                     } while( i<Profile.SrcFiles.FileSet.ItemCount );
                 }
             }
-            return pFP;
+            return pDestPath;
         }
 
         /// <summary>
@@ -1579,13 +1579,13 @@ namespace App.Messaging
             Message2 pMsg;
             
             ClientMessageService.TransferBuffer pTransferBuffer=new ClientMessageService.TransferBuffer( pReqFileStatus.pFileName, pData, 0, cnt );
-            ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( SendFileBurst );
+            ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( SendFileBurst );
 
 			pMsg=new Message2( GetPayloadSize() );
             pMsg.SetCommandOnly( CommandCode.BKM_FileSaveBurst );
 
 			while( pTransferBuffer.RemainingCount>0 ){
-                SendBurst3( pMsg, pCBofs, pTransferBuffer ); 
+                SendBurst3( pMsg, pCallback, pTransferBuffer ); 
 			}
         }
 
@@ -1818,8 +1818,8 @@ namespace App.Messaging
                 pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
                 pMsg.SetCommandWithBody( CommandCode.BKM_ViewArchive, "Msg_FileStatus", pReqFileStatus );
 
-                ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( ReceiveArchiveBurst );
-                ReceiveBursts( pMsg, pCBofs );
+                ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( ReceiveArchiveBurst );
+                ReceiveBursts( pMsg, pCallback );
 
                 // ArchiveTree is filled in from host
 
@@ -1887,20 +1887,20 @@ namespace App.Messaging
                 pMsg_FileStatus=pMsg.GetFileStatus();
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "ClientCmds::ViewArchiveBurstHandler() {0}.", pMsg_FileStatus.pFileName );
 
-                FileHeader pXZarchFileHeader=new FileHeader();
+                FileHeader pFileHeader=new FileHeader();
 
-                pXZarchFileHeader.pFileName=pMsg_FileStatus.pFileName;
-                pXZarchFileHeader.Attributes=pMsg_FileStatus.FileAttributes;
-                pXZarchFileHeader.FileSize=pMsg_FileStatus.FileSize;
+                pFileHeader.pFileName=pMsg_FileStatus.pFileName;
+                pFileHeader.Attributes=pMsg_FileStatus.FileAttributes;
+                pFileHeader.FileSize=pMsg_FileStatus.FileSize;
                 System.DateTime tFileTimeUtc=pMsg_FileStatus.FileTimeUtc;
-                pXZarchFileHeader.FileTimeUtc.DT=tFileTimeUtc;
-                pXZarchFileHeader.m_pFileVersionInfo=pMsg_FileStatus.FileVersionItems;
-                ArchiveTree.AddNode( pXZarchFileHeader );
+                pFileHeader.FileTimeUtc.DT=tFileTimeUtc;
+                pFileHeader.m_pFileVersionInfo=pMsg_FileStatus.FileVersionItems;
+                ArchiveTree.AddNode( pFileHeader );
 
                 // log event if file hdr
                 if( (pMsg_FileStatus.FileAttributes & (uint)System.IO.FileAttributes.Directory)==0 ){
-                    ReportItemEvent( JobEventType.FileFinished, pXZarchFileHeader.pFileName, 
-                        (long)pXZarchFileHeader.FileSize );
+                    ReportItemEvent( JobEventType.FileFinished, pFileHeader.pFileName, 
+                        (long)pFileHeader.FileSize );
                 }
 				BurstStats.RecordBytes( 1 ); // additional file
             }
@@ -2006,24 +2006,24 @@ namespace App.Messaging
 
 			PurgeContext pContext=(PurgeContext)pParams;
 
-            FileHeader pXZarchFileHeader;
-			pXZarchFileHeader=CArchive.GetFileHeader(pNode);
+            FileHeader pFileHeader;
+			pFileHeader=CArchive.GetFileHeader(pNode);
 
 			Profile.GetBFL();
 
-			if( !pXZarchFileHeader.IsDir ){
+			if( !pFileHeader.IsDir ){
 
                 int j;
 
 				// find the first version older than the max age
-				for( j=0; j<pXZarchFileHeader.Versions; j++ ){
+				for( j=0; j<pFileHeader.Versions; j++ ){
 				
-					if( pXZarchFileHeader.GetFileTimeUtc(j)<pContext.m_MaxAgeDtUtc ){
+					if( pFileHeader.GetFileTimeUtc(j)<pContext.m_MaxAgeDtUtc ){
 						break;
 					}
 				}
 
-				if( j<pXZarchFileHeader.Versions ){
+				if( j<pFileHeader.Versions ){
 
 					bool bPurge=true;
 
@@ -2031,7 +2031,7 @@ namespace App.Messaging
 
 						string pPrompt;
                         pPrompt=string.Format("{0} file {1} from {2}?",
-                            "Purge", pXZarchFileHeader.pFileName, "Archive".ToLower());
+                            "Purge", pFileHeader.pFileName, "Archive".ToLower());
 
 						QProperties pDialogProps;
 						pDialogProps=new QProperties();
@@ -2074,7 +2074,7 @@ namespace App.Messaging
 						pReqRetire=new Msg_DeleteFile();
 	
 						pReqRetire.ArchiveType=(short)Profile.DestSettings.ArchiveTypeCode;
-						pReqRetire.pFileName=pXZarchFileHeader.pFileName;
+						pReqRetire.pFileName=pFileHeader.pFileName;
 
 						// j is sent as the version count. This relies on the host interpreting it
 						// relative to the version ordering used by GetFileTimeUtc.
@@ -2099,7 +2099,7 @@ namespace App.Messaging
 				// Every non-directory file advances the purge progress, whether it was purged or
 				// not. nPurgedSize stays 0 when nothing was deleted.
 				ReportItemEvent( JobEventType.Purge_FileProcessed, 
-					pXZarchFileHeader.pFileName, nPurgedSize );
+					pFileHeader.pFileName, nPurgedSize );
             }
 
 			return nResult;
@@ -2154,8 +2154,8 @@ namespace App.Messaging
 
 				    SendMessage.SetCommandOnly( CommandCode.BKM_GetFileData );
 
-                    ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( ReceiveFileBurst );
-                    GetBurst2( SendMessage, pCBofs, true );
+                    ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( ReceiveFileBurst );
+                    GetBurst2( SendMessage, pCallback, true );
 
 		                // close file, file is saved later via Restore
 		            RestoreStream.Close();
@@ -2189,7 +2189,7 @@ namespace App.Messaging
             return pTmpFileName;
        	}
 
-		protected void RestoreFile(FileHeader pXZarchFileHeader, RestoreOptions pOptions )
+		protected void RestoreFile(FileHeader pFileHeader, RestoreOptions pOptions )
 		{
             string pTargetFolder;
             Msg_FileStatus pReqFileStatus;
@@ -2204,7 +2204,7 @@ namespace App.Messaging
             pTmpFileName=null;
             pTargetFileName=null;
             try {
-                CurrentFileName=pXZarchFileHeader.pFileName;
+                CurrentFileName=pFileHeader.pFileName;
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() {0}.", CurrentFileName );
 				string pBaseFileName;
@@ -2232,7 +2232,7 @@ namespace App.Messaging
 				if( pOptions.m_RestoreNewerOnly
 					&& FileIoManager.FileExists(pTargetFileName)
 					&& FileIoManager.GetFileTimestamp(pTargetFileName, true)
-						>=pXZarchFileHeader.GetFileTimeUtc((int)pXZarchFileHeader.m_SelectedVersionIndex) ){
+						>=pFileHeader.GetFileTimeUtc((int)pFileHeader.m_SelectedVersionIndex) ){
 
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() Skipping restore of {0}.", pTargetFileName );
 				}
@@ -2247,7 +2247,7 @@ namespace App.Messaging
 	                pReqFileStatus.Action=(ushort)GetBurstPayloadCount();
 					pReqFileStatus.VersioningMethod=(ushort)Profile.Algorithm.VersioningMethodCode;
 					pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
-					pReqFileStatus.VersionIndex=(ushort)pXZarchFileHeader.m_SelectedVersionIndex;
+					pReqFileStatus.VersionIndex=(ushort)pFileHeader.m_SelectedVersionIndex;
 
 					SendMessage.SetCommandWithBody( CommandCode.BKM_GetFile, "Msg_FileStatus", pReqFileStatus );
 					SendEndSession();
@@ -2348,7 +2348,7 @@ namespace App.Messaging
 			catch( MyAppException e ){
 
 				pMessage=new StringBuilder(128);
-                pMessage.AppendFormat("Unable to process file {0} during {1}", pXZarchFileHeader.pFileName, 
+                pMessage.AppendFormat("Unable to process file {0} during {1}", pFileHeader.pFileName, 
 					"Restore".ToLower() );
                 if( e.IsWarning() ){
 
@@ -2401,7 +2401,7 @@ namespace App.Messaging
 
 			    // FileFinished is always reported, so progress advances even for skipped or failed
 			    // files.
-			    ReportItemEvent( JobEventType.FileFinished, pXZarchFileHeader.pFileName, nLastFileSize );
+			    ReportItemEvent( JobEventType.FileFinished, pFileHeader.pFileName, nLastFileSize );
 			}
         }
 
