@@ -98,9 +98,9 @@ namespace App.Messaging
             s_InProcessFiles.RemoveAll2();
 		}
 
-		public void SetProfile(BackupProfile b)
+		public void SetProfile(BackupProfile pProfile)
 		{
-			Profile=b;
+			Profile=pProfile;
 		}
 
 		public bool IsBackingUp()
@@ -130,13 +130,13 @@ namespace App.Messaging
 			return bok;
 		}
 
-		public void AbortRequest2(bool b)
+		public void AbortRequest2(bool bWait)
 		{
 			// If thread blocked, wake it up, by setting AbortEvent 
 			// to active. Thread polls AbortEvent on a small interval.
 			// When abort requested, the state will be set to pending.
 
-			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::AbortRequest(): Entry, wait:{0}", b.ToString() );
+			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::AbortRequest(): Entry, wait:{0}", bWait.ToString() );
 
             if( IsBackingUp() ){ // if op running...
                 AbortState=ReportLevel.SES_AbortPending; // set to pending abort
@@ -144,19 +144,19 @@ namespace App.Messaging
 
                 // The wait is 6000 sleeps of 5 ms each, bounded by a 30000 ms countdown.
                 // AbortEvent is reset afterwards even if the operation is still running.
-                if( b ){ // wait up to the 30 seconds for operation to end
+                if( bWait ){ // wait up to the 30 seconds for operation to end
                     int nIterLim=6000;
                     int nIterDly=5;
 
-                    CountdownTimer ze=new CountdownTimer((double)(nIterDly*nIterLim));
+                    CountdownTimer pWaitTimer=new CountdownTimer((double)(nIterDly*nIterLim));
 
                     while( IsBackingUp()
-                        && !ze.Done
-                        && b ){
+                        && !pWaitTimer.Done
+                        && bWait ){
 
                         System.Threading.Thread.Sleep( nIterDly );
                     }
-                    if( b && IsBackingUp() ){
+                    if( bWait && IsBackingUp() ){
                         TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::AbortRequest(): not yet halted." );
                     }
                 }
@@ -182,13 +182,13 @@ namespace App.Messaging
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::SaveItems(): Entry" );
 
                 int i;
-                string zv;
+                string pPassword;
                 bool bNoSaveItems=false;
                 FileItem pFileItem;
                 BackupFileList.BackupFileListItem pItem;
                 BackupFileList pFL;
                 Msg_ArchiveStatus pMsg_ArchiveStatus;
-                BackupAlgSettings.BackupMethod zw;
+                BackupAlgSettings.BackupMethod nFileOrder;
                 FolderItem pFolderItem;
                 MyAppException[] pWarningsArr;
                 int nAlgState;
@@ -206,16 +206,16 @@ namespace App.Messaging
                 nAlgState=InitializeBackupMode2();
 
                 // Files are ordered by size when only their existence is compared
-                zw=Profile.Algorithm.BackupAlgMethodCode;
+                nFileOrder=Profile.Algorithm.BackupAlgMethodCode;
                 
                 // The selection of the order is based only on the starting state. Later states
                 // reuse the same list pFL.
                 if( StateTable[nAlgState,3]==(int)CompareMethod.Compare_Exist ){
 
-                    zw=BackupAlgSettings.BackupMethod.BySizeIncreasing;
+                    nFileOrder=BackupAlgSettings.BackupMethod.BySizeIncreasing;
                 }
 
-                pFL=Profile.GetBFL(zw);
+                pFL=Profile.GetBFL(nFileOrder);
 
                 // Initialize job event log
                 Profile.JobInfo.LogOpEvent( JobEventType.BackupOpStart, 
@@ -232,15 +232,15 @@ namespace App.Messaging
                     pMsg_ArchiveStatus=new Msg_ArchiveStatus();
                     pMsg_ArchiveStatus.pArchiveName=Profile.DestSettings.ArchiveFileName;
                     pMsg_ArchiveStatus.ArchiveType=(ushort)Profile.DestSettings.ArchiveTypeCode;
-                    zv=string.Empty;
+                    pPassword=string.Empty;
                     try {
-                        zv=GetArchivePassword();
+                        pPassword=GetArchivePassword();
                     }
                     catch( AppErrorException e ){
 
                         throw new BackupException( e.ErrorCode, e.Message, e );
                     }
-                    pMsg_ArchiveStatus.pEK=zv;
+                    pMsg_ArchiveStatus.pEK=pPassword;
                     
                     // The password is sent in the open message so the host can open an encrypted
                     // archive. A failure to get it is rethrown as a BackupException carrying the
@@ -325,10 +325,10 @@ namespace App.Messaging
             }
             catch( System.Exception e ){
 
-                MyAppException f=new MyAppException( 3126, 
+                MyAppException pError=new MyAppException( 3126, 
                     string.Format("Error during {0}.", "backup"), e);
-                Profile.JobInfo.AddException( f );
-                throw f;
+                Profile.JobInfo.AddException( pError );
+                throw pError;
             }
             finally{
 
@@ -427,12 +427,12 @@ namespace App.Messaging
 		protected int CheckFileStale( string pFileName, string pZipFileName )
 		{
 			Msg_FileStatus pMsgFileStatus;
-			System.DateTime zx;
-			System.DateTime zi;
+			System.DateTime tSrcTimeUtc;
+			System.DateTime tHostTimeUtc;
 			bool bStale;
 			double rSecDiff;
-			string zr;
-			System.DateTime zq;
+			string pHostTimeStr;
+			System.DateTime tSrcTimeLocal;
 			int nState=0;
 
 			bStale=false;
@@ -443,14 +443,14 @@ namespace App.Messaging
 			// The host is never queried for it.
 			if( ModeCompareMethod==CompareMethod.Compare_New ){
 
-				zq=FileIoManager.GetFileTimestamp(pFileName, false);
+				tSrcTimeLocal=FileIoManager.GetFileTimestamp(pFileName, false);
 
-				if( zq<=LastBackupTime ){
+				if( tSrcTimeLocal<=LastBackupTime ){
 					return 0;
 				}
 			}
 				// Get the stamp of the file from the local file system
-			zx=FileIoManager.GetFileTimestamp(pFileName, true);
+			tSrcTimeUtc=FileIoManager.GetFileTimestamp(pFileName, true);
 
 				// Get the timestamp of the file from the host
 			pMsgFileStatus=GetHostFileStatus(pZipFileName);
@@ -460,7 +460,7 @@ namespace App.Messaging
 			if( pMsgFileStatus.FileStatus==2 ){ // exists but is an admin file
 				bStale=true; // save over admin files
 			}
-			zi=pMsgFileStatus.FileTimeUtc;
+			tHostTimeUtc=pMsgFileStatus.FileTimeUtc;
 
             if( ModeCompareMethod!=CompareMethod.Compare_Exist || bStale ){ 
 
@@ -479,11 +479,11 @@ namespace App.Messaging
 
                     if( !bFormatChanged ){
 
-                        CompareMethod zw=ModeCompareMethod;
+                        CompareMethod nDateCompareMethod=ModeCompareMethod;
                         TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, string.Format("ClientCmds::IsFileStale(): {0}", pFileName) + string.Format(" Src:{0} Ref:{1} Method:{2}.",
-                                QDateTime.ToDfltString(zx), QDateTime.ToDfltString(zi), zw.ToString()) );
-                        TimeSpan zs=zx-zi;
-                        rSecDiff=zs.TotalSeconds;
+                                QDateTime.ToDfltString(tSrcTimeUtc), QDateTime.ToDfltString(tHostTimeUtc), nDateCompareMethod.ToString()) );
+                        TimeSpan tTimeDiff=tSrcTimeUtc-tHostTimeUtc;
+                        rSecDiff=tTimeDiff.TotalSeconds;
 
                         // if date difference is exactly one hour, then it is likely
                         // a daylight saving situation and the files do not really differ
@@ -496,19 +496,19 @@ namespace App.Messaging
                 }
             }
 
-			if( zi>System.DateTime.MinValue ){
+			if( tHostTimeUtc>System.DateTime.MinValue ){
 
-                zr=QDateTime.ToDfltString(QDateTime.ToLocalTime(zi));
+                pHostTimeStr=QDateTime.ToDfltString(QDateTime.ToLocalTime(tHostTimeUtc));
             }
 			else {
-				zr="N/A";
+				pHostTimeStr="N/A";
 			}
 
-            CompareMethod zt=ModeCompareMethod;
+            CompareMethod nCompareMethod=ModeCompareMethod;
             int nStale=bStale? 1: 0;
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, string.Format("ClientCmds::IsFileStale(): {0} Stale:{1}",
                 pFileName, nStale.ToString()) + string.Format(" Src:{0} Ref:{1} Method:{2}.",
-                QDateTime.ToDfltString(QDateTime.ToLocalTime(zx)), zr, zt.ToString()) );
+                QDateTime.ToDfltString(QDateTime.ToLocalTime(tSrcTimeUtc)), pHostTimeStr, nCompareMethod.ToString()) );
 
             // Bit 0 of the result is the stale flag and bit 1 is the comparison-was-made flag.
             // SaveFile2 relies on this layout, reading (r & 1) as "save allowed" and (r >> 1) as
@@ -524,8 +524,8 @@ namespace App.Messaging
 		protected int InitializeBackupMode2()
 		{
 			int i;
-            int zu=0;
-            string zr;
+            int nState=0;
+            string pLastFileName;
 
             // columns: mode, next state, resume, compare method
 			StateTable = new int[(int)BackupState.nBUModes,4];
@@ -584,12 +584,12 @@ namespace App.Messaging
             bool bLastBuPresent=LastBackupTime!=System.DateTime.MinValue;
 
             // resume support
-            zr=RegistryHelper.GetValueInSubKey( Profile.Title, "LastFile" );
+            pLastFileName=RegistryHelper.GetValueInSubKey( Profile.Title, "LastFile" );
 
             bool bInterrupted;
-            if( zr.Length>0 ){
+            if( pLastFileName.Length>0 ){
 
-                ResumeFileName=zr;
+                ResumeFileName=pLastFileName;
                 bInterrupted=true;
             }
             else {
@@ -598,41 +598,41 @@ namespace App.Messaging
             }
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                 "ClientCmds::InitializeBackupMode(): Profile:{0}, Interrupted:{1}, File:{2}",
-                Profile.Title, bInterrupted.ToString(), zr );
+                Profile.Title, bInterrupted.ToString(), pLastFileName );
 
 
             // compute index for current state
             if( bInterrupted ){
-                zu |= 1;
+                nState |= 1;
             }
             if( bLastBuPresent ){
-                zu |= 2;
+                nState |= 2;
             }
 
             // set control vars
-            CurrentState = zu;
+            CurrentState = nState;
             ResumePending = ModeResume;
 
-            BackupState nmodx=(BackupState)StateTable[zu,0];
+            BackupState nMode=(BackupState)StateTable[nState,0];
 
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::InitializeBackupMode(): State {0}, Mode {1}",
-                zu.ToString(), nmodx.ToString() );
+                nState.ToString(), nMode.ToString() );
 
-            return zu;
+            return nState;
         }
 
 		protected int NextBackupState2()
 		{
-			int zu;
-			int zw=CurrentState;
+			int nNextState;
+			int nPrevState=CurrentState;
 
-			zu = StateTable[zw,1];
+			nNextState = StateTable[nPrevState,1];
 
 			// save for next state
-			CurrentState=zu;
+			CurrentState=nNextState;
 
-            BackupState nmodz=(BackupState)StateTable[zw,0];
-            BackupState nmoLnx=(BackupState)StateTable[zu,0];
+            BackupState nPrevMode=(BackupState)StateTable[nPrevState,0];
+            BackupState nNextMode=(BackupState)StateTable[nNextState,0];
 
 			// When the next state does not resume, the stored resume file name is cleared. A later
 			// run then will not start in an interrupted state.
@@ -646,17 +646,17 @@ namespace App.Messaging
 
             // LastBackup is advanced only when leaving state 4, the Compare_Date pass. An
             // interrupted run therefore never moves the Compare_New cutoff forward.
-            if( zw==4 ){
+            if( nPrevState==4 ){
 
                 Profile.LastBackup
                     =Profile.BackupStartTime;
 			}
 
             TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, string.Format("ClientCmds::NextBackupState(): State {0}->{1}",
-               zw.ToString(), zu.ToString()) + string.Format(", Mode {0}->{1}.",
-               nmodz.ToString(), nmoLnx.ToString()) );
+               nPrevState.ToString(), nNextState.ToString()) + string.Format(", Mode {0}->{1}.",
+               nPrevMode.ToString(), nNextMode.ToString()) );
 
-			return zu;
+			return nNextState;
 		}
 
 		protected void SetResumeFile( string pLastFileSaved )
@@ -668,8 +668,8 @@ namespace App.Messaging
         protected string MapDestinationPath( string pFileName )
         {
             int i;
-            string zw;
-            string pFP=pFileName;
+            string pFolderName;
+            string pDestPath=pFileName;
 
             // identify drop folder if drop rooting
             if( Profile.DestSettings.DropSrcRoot ){
@@ -679,19 +679,19 @@ namespace App.Messaging
                 if( 0<Profile.SrcFiles.FileSet.ItemCount ){
 
                     do{
-                        zw=Profile.SrcFiles.FileSet.get_Item(i).FolderName;
+                        pFolderName=Profile.SrcFiles.FileSet.get_Item(i).FolderName;
 
                         // get dropped root, and seek index
-                        if( System.String.Compare( zw, 0, pFileName, 0, zw.Length, true )==0 ){
+                        if( System.String.Compare( pFolderName, 0, pFileName, 0, pFolderName.Length, true )==0 ){
 
-                            pFP=CPath.Reparent( pFileName, zw );
+                            pDestPath=CPath.Reparent( pFileName, pFolderName );
                             break;
                         }
                         i++;
                     } while( i<Profile.SrcFiles.FileSet.ItemCount );
                 }
             }
-            return pFP;
+            return pDestPath;
         }
 
         /// <summary>
@@ -723,15 +723,15 @@ namespace App.Messaging
             return bSkip;
         }
 
-		protected int SaveFile2( string pFileName, bool bno )
+		protected int SaveFile2( string pFileName, bool bForceSave )
 		{
-            string ze=pFileName;
+            string pDestFileName=pFileName;
             int nBSNCount=1;
             ResumeLevel nResumeLevel;
 
             try {
-                string zk;
-                ArchiveTypes zm;
+                string pPassword;
+                ArchiveTypes nTransmitType;
 
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "ClientCmds::SaveFile(): Entry. File:{0}.", pFileName );
 
@@ -745,16 +745,16 @@ namespace App.Messaging
                 }
                 catch( System.ArgumentException ae ){
 
-                    string ry=string.Format("Skipping file {0}. Invalid character(s) found. {1}", pFileName, ae.Message);
-                    throw new MyAppException( 1015, ry );
+                    string pMessage=string.Format("Skipping file {0}. Invalid character(s) found. {1}", pFileName, ae.Message);
+                    throw new MyAppException( 1015, pMessage );
                 }
 
                 ReportItemEvent( JobEventType.FileStarted, pFileName, FileIoManager.GetFileSize(pFileName) );
 
-				bool bto;
+				bool bResumePending;
                 // ResumePending is captured before SkipForResume clears it. That way the file
                 // being resumed still looks up its resume record.
-                bto=ResumePending;
+                bResumePending=ResumePending;
                 // A skipped resume file returns 0, so the list item stays unprocessed for the next
                 // state pass.
                 if( SkipForResume(pFileName) ){
@@ -768,7 +768,7 @@ namespace App.Messaging
                     // correct invalid file names for destination files only
                     // this does not corrupt the source file names
                     try {
-                        ze=CPath.RepairFileName( pFileName, true );
+                        pDestFileName=CPath.RepairFileName( pFileName, true );
                     }
                     catch( PathException e ){
 
@@ -777,38 +777,38 @@ namespace App.Messaging
                     }
 
                     // Locate resume record
-                    InProcessFile xkd=null;
+                    InProcessFile pResumeFile=null;
                     // Resume records exist only for remote backups on hosts that support resume
                     // mode. They are keyed by profile and repaired destination name, with an empty
                     // session and 0.
-                    if( bto && Profile.IsEffectiveRemoteBackup
+                    if( bResumePending && Profile.IsEffectiveRemoteBackup
                         && HostMsg.SupportsResumeMode ){
 
                         // identify stream by file and profile only
-                        xkd=s_InProcessFiles.Find2( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze );
+                        pResumeFile=s_InProcessFiles.Find2( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName );
                     }
 
-                    if( xkd!=null ){
+                    if( pResumeFile!=null ){
 
                         // update stream with active file
-                        xkd.FS=System.IO.File.Open( xkd.TmpFileName, System.IO.FileMode.Open, 
+                        pResumeFile.FS=System.IO.File.Open( pResumeFile.TmpFileName, System.IO.FileMode.Open, 
                             System.IO.FileAccess.Read, System.IO.FileShare.Read );
 
                         // prompt host to resume stream, else resend it
-                        if( TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_ResumeRequest )!=0 ){
+                        if( TransmitResumableFile( pResumeFile, Profile, pFileName, pDestFileName, ResumeLevel.RESLVL_ResumeRequest )!=0 ){
 
-                            xkd.FS=System.IO.File.Open( xkd.TmpFileName, System.IO.FileMode.Open, 
+                            pResumeFile.FS=System.IO.File.Open( pResumeFile.TmpFileName, System.IO.FileMode.Open, 
                                 System.IO.FileAccess.Read, System.IO.FileShare.Read );
 
-                            TransmitResumableFile( xkd, Profile, pFileName, ze, ResumeLevel.RESLVL_Resumable );
+                            TransmitResumableFile( pResumeFile, Profile, pFileName, pDestFileName, ResumeLevel.RESLVL_Resumable );
                         }
                     }
                     else {
-                        bool bIsAllowed=bno;
-                        if( !bno ){
+                        bool bIsAllowed=bForceSave;
+                        if( !bForceSave ){
 
                             // If cannot save file, go to next file
-                            int nStale=CheckFileStale( pFileName, ze );
+                            int nStale=CheckFileStale( pFileName, pDestFileName );
                             bIsAllowed=(nStale & 1)!=0;
                             nBSNCount=nStale>>1;
                         }
@@ -823,36 +823,36 @@ namespace App.Messaging
 
                             nBSNCount=1; // set bSaveNow
 
-                            if( !ze.Equals(pFileName) ){
+                            if( !pDestFileName.Equals(pFileName) ){
 
                                 Profile.JobInfo.AddException(
                                     new MyAppException( MyAppException.SetWarning(3118), 
-                                        string.Format("Corrected invalid file name {0} to {1}", pFileName, ze) ) );
+                                        string.Format("Corrected invalid file name {0} to {1}", pFileName, pDestFileName) ) );
                             }
 
-                            QProgressInfo.QProgressCallback zx
+                            QProgressInfo.QProgressCallback pProgressCallback
                                 =new QProgressInfo.QProgressCallback( ForwardProgress );
 
                             if( Profile.DestSettings.Relay ){
 
-                                zm=ArchiveTypes.Native;
+                                nTransmitType=ArchiveTypes.Native;
                             }
                             else {
-                                zm=(ArchiveTypes)ArchiveStatus.TransmitMethod;
+                                nTransmitType=(ArchiveTypes)ArchiveStatus.TransmitMethod;
                             }
 
-                            TransmitFile xk2=new TransmitFile( pFileName, zm, true, zx );
+                            TransmitFile pTransmitFile=new TransmitFile( pFileName, nTransmitType, true, pProgressCallback );
 
                             if( Profile.DestSettings.IsEncryptedArchive() ){
 
-                                zk=GetArchivePassword();
+                                pPassword=GetArchivePassword();
                             }
                             else {
-                                zk=string.Empty;
+                                pPassword=string.Empty;
                             }
 
                             // setup with stream and password
-                            xk2.PrepareFile2( Profile, zk );
+                            pTransmitFile.PrepareFile2( Profile, pPassword );
 
                             // Only Native and Encrypted transmissions are resumable. Those files
                             // are registered in the shared static manager. Other types get a
@@ -871,19 +871,19 @@ namespace App.Messaging
                             }
 
                             // register subtask with manager
-                            InProcessFile xk4=null;
+                            InProcessFile pInProcessFile=null;
 
                             if( nResumeLevel==ResumeLevel.RESLVL_Resumable ){
-                                xk4=s_InProcessFiles.Add2(
-                                    new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze, xk2.Stream.Name );
+                                pInProcessFile=s_InProcessFiles.Add2(
+                                    new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName, pTransmitFile.Stream.Name );
                             }
                             else {
-                                xk4=new InProcessFile( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), ze, xk2.Stream.Name );
+                                pInProcessFile=new InProcessFile( new SessionToken( string.Empty, Profile.ProfileGuid, 0 ), pDestFileName, pTransmitFile.Stream.Name );
                             }
 
-                            xk4.FS=xk2.Stream;
+                            pInProcessFile.FS=pTransmitFile.Stream;
 
-                            TransmitResumableFile( xk4, Profile, pFileName, ze, nResumeLevel );
+                            TransmitResumableFile( pInProcessFile, Profile, pFileName, pDestFileName, nResumeLevel );
                         }
                     }
                 }
@@ -895,16 +895,16 @@ namespace App.Messaging
 			}
 			catch( MyAppException e ){
 
-                string zw=string.Empty;
+                string pMessagePrefix=string.Empty;
                 if( e.IsWarning() ){
 
-					zw=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+					pMessagePrefix=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
                 }
                 else {
-					zw=string.Format("Unable to process file {0} during backup. ",pFileName);
+					pMessagePrefix=string.Format("Unable to process file {0} during backup. ",pFileName);
                 }
 
-                e.Message = zw + e.Message;
+                e.Message = pMessagePrefix + e.Message;
 
                 Profile.JobInfo.AddException( e );
                 
@@ -933,25 +933,25 @@ namespace App.Messaging
                     break; // Go to next file
                 }
 			}
-			catch( System.IO.IOException g ){
+			catch( System.IO.IOException e ){
 	
-				string rs=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
-                Profile.JobInfo.AddException( new MyAppException( 1011, rs, g ));
+				string pMessage=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+                Profile.JobInfo.AddException( new MyAppException( 1011, pMessage, e ));
 				// Go to the next file
 			}
 			catch( System.UnauthorizedAccessException e ){
 
-				string st;
-				st=string.Format("Unable to access file {0} during backup, skipping. ", pFileName);
-                Profile.JobInfo.AddException( new MyAppException( 1010, st, e ));
+				string pMessage;
+				pMessage=string.Format("Unable to access file {0} during backup, skipping. ", pFileName);
+                Profile.JobInfo.AddException( new MyAppException( 1010, pMessage, e ));
 				// Go to the next file
 			}
 			catch( System.Exception e ){
 
-                string rs=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
-				MyAppException zm=new MyAppException( 1025, rs, e );
-                Profile.JobInfo.AddException( zm );
-                throw zm;
+                string pMessage=string.Format("Unable to process file {0} during backup, skipping. ", pFileName);
+				MyAppException pError=new MyAppException( 1025, pMessage, e );
+                Profile.JobInfo.AddException( pError );
+                throw pError;
 			}
 
 			return nBSNCount;
@@ -978,24 +978,24 @@ namespace App.Messaging
             // are excluded. This keeps the backup from copying its own output or work files.
             if( DestinationArchive.IsLocal && CPath.IsSubdir( pPath, DestinationArchive.Archive ) ){
 
-                string zk;
-                zk=string.Format("Backup of destination archive folder {0} is not allowed, skipping.", pPath);
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3125), zk ) );
+                string pMessage;
+                pMessage=string.Format("Backup of destination archive folder {0} is not allowed, skipping.", pPath);
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3125), pMessage ) );
                 bOK=false;
             }
             else if( CPath.IsSubdir( pPath, System.IO.Path.GetTempPath() ) ){
 
-                string zq;
-                zq=string.Format("Backup of system temp folder {0} is not allowed, skipping.", pPath );
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3123), zq ) );
+                string pMessage;
+                pMessage=string.Format("Backup of system temp folder {0} is not allowed, skipping.", pPath );
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3123), pMessage ) );
                 bOK=false;
             }
             else if( SizeFormatter.IsNotEmpty( Settings.CurrentSettings.SystemSettings.TmpDir ) 
                 && CPath.IsSubdir( pPath, Settings.CurrentSettings.SystemSettings.TmpDir ) ){
 
-                string zm;
-                zm=string.Format("Backup of temp folder {0} is not allowed, skipping.", pPath );
-                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3124), zm ) );
+                string pMessage;
+                pMessage=string.Format("Backup of temp folder {0} is not allowed, skipping.", pPath );
+                Profile.JobInfo.AddException( new MyAppException( MyAppException.SetWarning(3124), pMessage ) );
                 bOK=false;
             }
             return bOK;
@@ -1033,40 +1033,40 @@ namespace App.Messaging
 			}
 		}
 
-		protected int TransmitResumableFile(InProcessFile pXFerStream, BackupProfile po, string p, string sap, ResumeLevel dep)
+		protected int TransmitResumableFile(InProcessFile pXFerStream, BackupProfile pProfile, string pFileName, string pDestFileName, ResumeLevel nResumeLevel)
 		{
 			Msg_FileStatus pReqFileStatus, pMsg_FileStatus;
-			FileAction k;
-            FileStream h=pXFerStream.FS;
-			StringBuilder zm;
-			StringBuilder zr;
+			FileAction nHostXferAlg;
+            FileStream pTransmitStream=pXFerStream.FS;
+			StringBuilder pBeginMsg;
+			StringBuilder pDoneMsg;
 
-			long ze4;
+			long nNativeSize;
 			long nByteLength;
             long nBytesTransmitted;
-            FileInfo pXSys_FileInfoKit;
+            FileInfo pSrcFileInfo;
 			FileAction nxferAlg;
-			FileIoManager.CrcRecalcJob pSEIB;
+			FileIoManager.CrcRecalcJob pCrcJob;
 			QCrc qCrc;
-			uint n;
-			HostFile pC_MSS_Chas;
-            string pn;
+			uint nHeaderCrc;
+			HostFile pTransmitHostFile;
+            string pTmpFileName;
 
 			try{
 
-                pn=h.Name;
-                nByteLength=h.Length;
+                pTmpFileName=pTransmitStream.Name;
+                nByteLength=pTransmitStream.Length;
                 
-                pXSys_FileInfoKit=new FileInfo( p );
-                ze4=pXSys_FileInfoKit.Length;
+                pSrcFileInfo=new FileInfo( pFileName );
+                nNativeSize=pSrcFileInfo.Length;
                 nBytesTransmitted=0;
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "CClientCmds::TransmitFile(): Entry, transmitting {0} ({1}). ResumeLvl:{2}", 
-                    p, pn, dep.ToString() );
+                    pFileName, pTmpFileName, nResumeLevel.ToString() );
 
 				TransferStats.StartPeriod();
 
-				ReportItemEvent( JobEventType.FileTransmitStart, p, nByteLength );
+				ReportItemEvent( JobEventType.FileTransmitStart, pFileName, nByteLength );
 
 				// Tell server application to create the file
 
@@ -1074,26 +1074,26 @@ namespace App.Messaging
 
                 // compute relative destination path
                 pReqFileStatus.pFileName=
-                    MapDestinationPath( sap );
+                    MapDestinationPath( pDestFileName );
 
                 // Action 0 leaves the final action to the host until the send completes. Bit 16384
                 // asks the host to resume. The host echoes that bit in its reply if it accepts.
                 pReqFileStatus.Action=0; // defer till after send completes
-				if(dep==ResumeLevel.RESLVL_ResumeRequest){
+				if(nResumeLevel==ResumeLevel.RESLVL_ResumeRequest){
 					pReqFileStatus.Action=16384; // resume send
                 }
-				pReqFileStatus.Options=(ushort)po.DestSettings.Options;
-				pReqFileStatus.ArchiveType=(ushort)po.DestSettings.ArchiveTypeCode;
-				pReqFileStatus.pArchiveName=po.DestSettings.ArchiveFileName;
+				pReqFileStatus.Options=(ushort)pProfile.DestSettings.Options;
+				pReqFileStatus.ArchiveType=(ushort)pProfile.DestSettings.ArchiveTypeCode;
+				pReqFileStatus.pArchiveName=pProfile.DestSettings.ArchiveFileName;
                 pReqFileStatus.FileStatus=1;
-				pReqFileStatus.FileSize=(ulong)h.Length;
-				pReqFileStatus.UncompressedFileSize=(ulong)pXSys_FileInfoKit.Length;
-				pReqFileStatus.FileAttributes=(uint)pXSys_FileInfoKit.Attributes;
+				pReqFileStatus.FileSize=(ulong)pTransmitStream.Length;
+				pReqFileStatus.UncompressedFileSize=(ulong)pSrcFileInfo.Length;
+				pReqFileStatus.FileAttributes=(uint)pSrcFileInfo.Attributes;
 
-                System.DateTime y=FileIoManager.GetFileTimestamp( pXSys_FileInfoKit, true );
-				pReqFileStatus.pFileTimeStamp.DT=y;
-				pReqFileStatus.VersioningMethod=(ushort)po.Algorithm.VersioningMethodCode;
-				pReqFileStatus.MaxVersions=(ushort)po.Algorithm.MaxVersions;
+                System.DateTime tFileTimeUtc=FileIoManager.GetFileTimestamp( pSrcFileInfo, true );
+				pReqFileStatus.pFileTimeStamp.DT=tFileTimeUtc;
+				pReqFileStatus.VersioningMethod=(ushort)pProfile.Algorithm.VersioningMethodCode;
+				pReqFileStatus.MaxVersions=(ushort)pProfile.Algorithm.MaxVersions;
 				pReqFileStatus.BlockSize=(uint)Settings.GetEffectiveSetting( Settings.CurrentSettings.InternalSettings.Block_BlockSize, 0 );
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "CClientCmds::TransmitFile(): Cmd_FileSaveStart {0}", pReqFileStatus.Dump() );
@@ -1109,20 +1109,20 @@ namespace App.Messaging
 				if( HostMsg.SupportsBackupAlg ){
 
 					pMsg_FileStatus=ReceiveMessage.GetFileStatus();
-                    bool yw=CMath.IntToBool( pMsg_FileStatus.Action & 16384 );
+                    bool bResumeAccepted=CMath.IntToBool( pMsg_FileStatus.Action & 16384 );
 
-                    k=pMsg_FileStatus.Action_BackupMethod;
+                    nHostXferAlg=pMsg_FileStatus.Action_BackupMethod;
 
                     // If bit 1 of TransmitMethodCode is clear, the host's choice of algorithm is
                     // used. Otherwise the standard method stays in effect.
-                    if( !CMath.IsBitSet( (uint)po.Algorithm.TransmitMethodCode, 1u ) ){
+                    if( !CMath.IsBitSet( (uint)pProfile.Algorithm.TransmitMethodCode, 1u ) ){
 
                         // use the method chosen by the host
-                        nxferAlg=k;
+                        nxferAlg=nHostXferAlg;
                     }
 
 					// Verify resume transmit method and file match                        
-					if( dep==ResumeLevel.RESLVL_ResumeRequest && yw ){
+					if( nResumeLevel==ResumeLevel.RESLVL_ResumeRequest && bResumeAccepted ){
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "CClientCmds::TransmitFile(): resume ack, resume at {0}", 
 						    pMsg_FileStatus.SeekOffset.ToString("N0") );
@@ -1137,14 +1137,14 @@ namespace App.Messaging
 							pMsg_FileStatus=WaitForAck2( SendMessage ).GetFileStatus();
 						}
 
-                        bool ywr=false;
+                        bool bMismatch=false;
 
-                        ArchiveTypes zj=(ArchiveTypes)ArchiveStatus.TransmitMethod;
-						switch( zj ){
+                        ArchiveTypes nTransmitType=(ArchiveTypes)ArchiveStatus.TransmitMethod;
+						switch( nTransmitType ){
 
 						case ArchiveTypes.Encrypted: {
                             // compare data
-                            pC_MSS_Chas=new HostFile( h.Name );
+                            pTransmitHostFile=new HostFile( pTransmitStream.Name );
 
                             // For Encrypted transfers, either the whole-file header CRC is
                             // compared, or a CRC is computed up to the host's SeekOffset. Native
@@ -1152,23 +1152,23 @@ namespace App.Messaging
                             // pXFerStream.Crc. Standard transmission then continues from there.
                             if( HostMsg.SupportsFileSaveUseHdrCrc ){
 
-                                n=pC_MSS_Chas.CRC;
-							    if( n != pMsg_FileStatus.Crc ){
+                                nHeaderCrc=pTransmitHostFile.CRC;
+							    if( nHeaderCrc != pMsg_FileStatus.Crc ){
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
-                                        QCrc.DumpCrc(n), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-							        ywr=true;
+                                        QCrc.DumpCrc(nHeaderCrc), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
+							        bMismatch=true;
                                 }
                             }
                             else {
-							    qCrc=pC_MSS_Chas.ComputeCrc((long)pMsg_FileStatus.SeekOffset);
+							    qCrc=pTransmitHostFile.ComputeCrc((long)pMsg_FileStatus.SeekOffset);
 
 							    if( qCrc.Crc!=pMsg_FileStatus.Crc ){
 							    
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
                                         QCrc.DumpCrc(qCrc.Crc), QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-							        ywr=true;
+							        bMismatch=true;
 							    }
                             }
 							break;
@@ -1176,22 +1176,22 @@ namespace App.Messaging
 						case ArchiveTypes.Native: {
                             // get file crc
 
-							QProgressInfo xkv=new QProgressInfo(
+							QProgressInfo pProgressInfo=new QProgressInfo(
 								new QProgressInfo.QProgressCallback( ForwardProgress ) );
 
-							pSEIB=new FileIoManager.CrcRecalcJob(
-								h, pXFerStream.Crc, 0L, 
+							pCrcJob=new FileIoManager.CrcRecalcJob(
+								pTransmitStream, pXFerStream.Crc, 0L, 
 								(long)pMsg_FileStatus.SeekOffset );
 
-                            FileIoManager.RecalcCrcCore(pSEIB, xkv);
+                            FileIoManager.RecalcCrcCore(pCrcJob, pProgressInfo);
 
-                            pXFerStream.Crc.Set( pSEIB.m_pOutputCrc );
+                            pXFerStream.Crc.Set( pCrcJob.m_pOutputCrc );
 							if( pXFerStream.Crc.Crc
 								!= pMsg_FileStatus.Crc ){
                                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
                                         "CClientCmds::TransmitFile(): resume file mismatch. Client:{0} Host:{1}",
                                         pXFerStream.Crc.Dump(),QCrc.DumpCrc(pMsg_FileStatus.Crc) );
-								ywr=true;
+								bMismatch=true;
 							}
 
 							break;
@@ -1203,7 +1203,7 @@ namespace App.Messaging
 
                         // On a CRC mismatch the host gets a Nak and 3111 is returned. SaveFile2
                         // then re-sends the whole stream.
-                        if( ywr ){
+                        if( bMismatch ){
 		                    // files differ, cancel the resume
                             CancelSend2();
                             return 3111;
@@ -1213,20 +1213,20 @@ namespace App.Messaging
 						nBytesTransmitted=(long)pMsg_FileStatus.SeekOffset;
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "CClientCmds::TransmitFile(): resuming {0} ({1}) at {2}.",
-							p, pn, nBytesTransmitted.ToString("N0") );
+							pFileName, pTmpFileName, nBytesTransmitted.ToString("N0") );
 					}
                 }
 
-                zm=new StringBuilder(512);
-                zm.AppendFormat("ClientCmds::TransmitFile(): Begin transmitting file {0} ({1})",
-                    p, h.Name);
-                zm.AppendFormat(", Native Sz:{0} Transmit Sz:{1}",
-					SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)); 
-                zm.AppendFormat(", Host Archive Type:{0}.", 
+                pBeginMsg=new StringBuilder(512);
+                pBeginMsg.AppendFormat("ClientCmds::TransmitFile(): Begin transmitting file {0} ({1})",
+                    pFileName, pTransmitStream.Name);
+                pBeginMsg.AppendFormat(", Native Sz:{0} Transmit Sz:{1}",
+					SizeFormatter.FormatSize(nNativeSize), SizeFormatter.FormatSize(nByteLength)); 
+                pBeginMsg.AppendFormat(", Host Archive Type:{0}.", 
                     CHostSettings.GetArchiveTypeStr(ArchiveStatus.TheArchiveType) );
-                zm.AppendFormat(", Trans Type:{0}.", 
+                pBeginMsg.AppendFormat(", Trans Type:{0}.", 
                     CHostSettings.GetArchiveTypeStr(ArchiveStatus.TheTransmitMethod) );
-                TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, zm.ToString() );
+                TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, pBeginMsg.ToString() );
 
                 ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, nBytesTransmitted );
 
@@ -1234,41 +1234,41 @@ namespace App.Messaging
 				
                 case FileAction.FA_BackupAlgBlock: {
 
-					TransmitFileBlocks( h, pReqFileStatus, pMsg_FileStatus );
+					TransmitFileBlocks( pTransmitStream, pReqFileStatus, pMsg_FileStatus );
 					break;
 				}
 				case FileAction.FA_BackupAlgDirect: {
-					TransmitFileDirect( h, nBytesTransmitted, po, pReqFileStatus );
+					TransmitFileDirect( pTransmitStream, nBytesTransmitted, pProfile, pReqFileStatus );
 					break;
                 }
 				default: {
-					TransmitFileStandard( pXFerStream, nBytesTransmitted, po, pReqFileStatus );
+					TransmitFileStandard( pXFerStream, nBytesTransmitted, pProfile, pReqFileStatus );
 					break;
 				}
 				}
 
 				// The stream is closed here and again in finally. This keeps it from leaking on
 				// the exception path.
-				h.Close();
+				pTransmitStream.Close();
 
 				// clear resume state
-				s_InProcessFiles.Delete2( new SessionToken( string.Empty, po.ProfileGuid, 0 ) );
+				s_InProcessFiles.Delete2( new SessionToken( string.Empty, pProfile.ProfileGuid, 0 ) );
 
 				SetResumeFile( string.Empty );
 
 				UpdatedCount++;
-				// ze4 is the native source size, not the transmitted size nByteLength. It is what
+				// nNativeSize is the native source size, not the transmitted size nByteLength. It is what
 				// BytesTransferred and the FileUpdated event report.
-				BytesTransferred+=ze4;
+				BytesTransferred+=nNativeSize;
 
-                ReportItemEvent( JobEventType.FileUpdated, p, ze4 );
+                ReportItemEvent( JobEventType.FileUpdated, pFileName, nNativeSize );
 
                 try {
-                    zr=new StringBuilder(256);
-                    zr.Append(string.Format("ClientCmds::SaveFile(): Completed saving file {0}", p));
-                    zr.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.FormatSize(ze4), SizeFormatter.FormatSize(nByteLength)));
-                    zr.Append(string.Format(", {0}", TransferStats.Describe()));
-                    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, zr.ToString() );
+                    pDoneMsg=new StringBuilder(256);
+                    pDoneMsg.Append(string.Format("ClientCmds::SaveFile(): Completed saving file {0}", pFileName));
+                    pDoneMsg.Append(string.Format(", NativeSz:{0} TransmitSz:{1}", SizeFormatter.FormatSize(nNativeSize), SizeFormatter.FormatSize(nByteLength)));
+                    pDoneMsg.Append(string.Format(", {0}", TransferStats.Describe()));
+                    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, pDoneMsg.ToString() );
                 }
                 catch( System.Exception e ){
 
@@ -1293,13 +1293,13 @@ namespace App.Messaging
 			finally {
 
 				// this is here in the event of an exception
-				h.Close();
+				pTransmitStream.Close();
 			}
 
             return 0;
         }
 
-		protected void TransmitFileDirect( FileStream pSS, long nSeekOffset, BackupProfile po, Msg_FileStatus tr )
+		protected void TransmitFileDirect( FileStream pSS, long nSeekOffset, BackupProfile pProfile, Msg_FileStatus pReqFileStatus )
 		{
             try {
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose,
@@ -1308,10 +1308,10 @@ namespace App.Messaging
 				// Transmit the file
 				MsgHandler.AttachStream2( pSS );
 
-                ReportItemEvent( JobEventType.FileUpdating, tr.pFileName, (long)tr.FileSize );
+                ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, (long)pReqFileStatus.FileSize );
 
 				// signal end of file transmission to host
-				CompleteFileSend( tr );
+				CompleteFileSend( pReqFileStatus );
 			}
 			catch( ArchiveException ){
 
@@ -1332,7 +1332,7 @@ namespace App.Messaging
 			}
 		}
 
-		protected void TransmitFileStandard( InProcessFile pXFerStream, long nSeekOffset, BackupProfile po, Msg_FileStatus tr )
+		protected void TransmitFileStandard( InProcessFile pXFerStream, long nSeekOffset, BackupProfile pProfile, Msg_FileStatus pReqFileStatus )
 		{
             try {
                 int nRead;
@@ -1351,7 +1351,7 @@ namespace App.Messaging
                 if( nBurstLength<=0 ){
 
                     nBurstLength=GetMaxBurstSize();
-                    if( !po.IsEffectiveRemoteBackup ){
+                    if( !pProfile.IsEffectiveRemoteBackup ){
                         nBurstLength*=10;
                     }
                 }
@@ -1362,12 +1362,12 @@ namespace App.Messaging
                 // continuing a CRC that resume may already have advanced.
                 while( (nRead=pSS.Read( ReadBuffer.Bfr, 0, nBurstLength ))>0 ){
 
-                    SendFileBursts( ReadBuffer.Bfr, nRead, tr );
+                    SendFileBursts( ReadBuffer.Bfr, nRead, pReqFileStatus );
                     pCrc.UpdateCRC32( ReadBuffer.Bfr, 0, nRead );
                 }
 
-                tr.Crc=pCrc.Crc;
-                CompleteFileSend( tr );
+                pReqFileStatus.Crc=pCrc.Crc;
+                CompleteFileSend( pReqFileStatus );
 			}
 			catch( ArchiveException ){
 
@@ -1404,35 +1404,35 @@ namespace App.Messaging
 					!= ArchiveTypes.Native ? true : false );
 
                 QBlockMatchInfo pHitBlock;
-				QBfr mby;
+				QBfr pMissBuffer;
                 int nBlockInfoArrCnt, nChunk;
 				QBlockMatchInfo pNextReq;
 				byte flagMissData;
-				int nGlobalOffset;
-                CountdownTimer nNextIdleTimer;
+				int nBlockRequestCount;
+                CountdownTimer pBurstTimer;
 
                 // Init search machine
                 nBlockInfoArrCnt=QBlockInfoArr.GetMaxSerializeItems( GetPayloadSize() );
                 nChunk=GetMaxBurstSize();
                 // The request size is the number of block infos one payload holds times the bursts
                 // per request. It is raised to at least HostBlockManager.DfltBlockRequestCnt.
-                nGlobalOffset=GetBurstPayloadCount()*nBlockInfoArrCnt;
-                nGlobalOffset=System.Math.Max( nGlobalOffset, HostBlockManager.DfltBlockRequestCnt );
+                nBlockRequestCount=GetBurstPayloadCount()*nBlockInfoArrCnt;
+                nBlockRequestCount=System.Math.Max( nBlockRequestCount, HostBlockManager.DfltBlockRequestCnt );
 
                 BlockSearch=new BlockSearchJob(
                     pSS, 
 					(long)pMsgFileStatus.SeekOffset,
                     (long)pMsgFileStatus.FileSize,
-					(int)pMsgFileStatus.BlockSize, nGlobalOffset, bCompressedArchive,
+					(int)pMsgFileStatus.BlockSize, nBlockRequestCount, bCompressedArchive,
 					nChunk );
 
-				RequestHostBlocks( nGlobalOffset );
+				RequestHostBlocks( nBlockRequestCount );
 				BlockSearch.StartJob2(); // start search
 
                 pHitBlock=null;
 
-                nNextIdleTimer=new CountdownTimer( (double)CountdownTimer.SecondsToMsec(5) );
-                mby=new QBfr( nChunk, false );
+                pBurstTimer=new CountdownTimer( (double)CountdownTimer.SecondsToMsec(5) );
+                pMissBuffer=new QBfr( nChunk, false );
 
                 while( !AbortReq && !BlockSearch.Halted ){
 
@@ -1451,11 +1451,11 @@ namespace App.Messaging
 
                             // Buffered miss data is sent before any hit. The host then receives
                             // data in file order.
-                            if( mby.Count > 0 ){
+                            if( pMissBuffer.Count > 0 ){
                                 // flush buffered miss data
 
-                                SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-                                mby.Clear();
+                                SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+                                pMissBuffer.Clear();
                             }
 
                         // accumulate hits and determine size of hit burst
@@ -1468,9 +1468,9 @@ namespace App.Messaging
                                 +pHitBlock.m_SeekIndex ){
 
 		                        // If burst timer expired, flush hit burst
-                                if( nNextIdleTimer.Done ){
+                                if( pBurstTimer.Done ){
 
-			                        nNextIdleTimer.Restart();
+			                        pBurstTimer.Restart();
 		                            SendHitBlock2( pHitBlock, pReqFileStatus, (int)pMsgFileStatus.BlockSize );
                                     
 			                        pHitBlock=pNextReq;
@@ -1482,7 +1482,7 @@ namespace App.Messaging
                             }
                             else {
 			                    // non continuous block, flush hit block burst
-			                    nNextIdleTimer.Restart();
+			                    pBurstTimer.Restart();
 		                        SendHitBlock2( pHitBlock, pReqFileStatus, (int)pMsgFileStatus.BlockSize );
                                 
                                 pHitBlock=pNextReq;
@@ -1491,7 +1491,7 @@ namespace App.Messaging
                         else if( pNextReq.m_Action==QBlockMatchInfo.BlockMatchAction.BMA_Miss ){
 
                             // accumulate up to miss buffer size, send in portions
-							nNextIdleTimer.Restart();
+							pBurstTimer.Restart();
 
                             if( pHitBlock!=null ){
 
@@ -1501,23 +1501,23 @@ namespace App.Messaging
 
 							// The miss buffer is flushed when the next chunk would not fit. This
 							// assumes a single miss chunk is at most nChunk bytes.
-							if( pNextReq.m_Count > mby.SpaceRemaining ){
-								SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-								mby.Clear();
+							if( pNextReq.m_Count > pMissBuffer.SpaceRemaining ){
+								SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+								pMissBuffer.Clear();
 							}
 
-							mby.Append( pNextReq.m_pData, 0, pNextReq.m_Count );
+							pMissBuffer.Append( pNextReq.m_pData, 0, pNextReq.m_Count );
 						}
                         else if( pNextReq.m_Action==QBlockMatchInfo.BlockMatchAction.BMA_Done ){ // end of file data marker
 
 							// flush remaining file data
-                            flagMissData=(byte)((mby.Count>0 && pHitBlock!=null)? 0: 1);
+                            flagMissData=(byte)((pMissBuffer.Count>0 && pHitBlock!=null)? 0: 1);
                             System.Diagnostics.Debug.Assert( flagMissData==1,
                                 "CClientCmds::TransmitFileBlockMethod(): eof with both hit & miss data.");
                             
-							if( mby.Count > 0 ){
-								SendFileBursts( mby.Bfr, mby.Count, pReqFileStatus );
-								mby.Clear();
+							if( pMissBuffer.Count > 0 ){
+								SendFileBursts( pMissBuffer.Bfr, pMissBuffer.Count, pReqFileStatus );
+								pMissBuffer.Clear();
 							}
 
 							if( pHitBlock != null ){
@@ -1536,7 +1536,7 @@ namespace App.Messaging
 					// Get new block requests when the input queue is drained
 					if( BlockSearch.InQueueCount == 0 ){
 
-						RequestHostBlocks( nGlobalOffset );
+						RequestHostBlocks( nBlockRequestCount );
 					}
                 }
 
@@ -1576,16 +1576,16 @@ namespace App.Messaging
 
 		protected void SendFileBursts( byte[] pData, int cnt, Msg_FileStatus pReqFileStatus )
 		{
-            Message2 sc;
+            Message2 pMsg;
             
-            ClientMessageService.TransferBuffer kb=new ClientMessageService.TransferBuffer( pReqFileStatus.pFileName, pData, 0, cnt );
-            ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( SendFileBurst );
+            ClientMessageService.TransferBuffer pTransferBuffer=new ClientMessageService.TransferBuffer( pReqFileStatus.pFileName, pData, 0, cnt );
+            ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( SendFileBurst );
 
-			sc=new Message2( GetPayloadSize() );
-            sc.SetCommandOnly( CommandCode.BKM_FileSaveBurst );
+			pMsg=new Message2( GetPayloadSize() );
+            pMsg.SetCommandOnly( CommandCode.BKM_FileSaveBurst );
 
-			while( kb.RemainingCount>0 ){
-                SendBurst3( sc, pCBofs, kb ); 
+			while( pTransferBuffer.RemainingCount>0 ){
+                SendBurst3( pMsg, pCallback, pTransferBuffer ); 
 			}
         }
 
@@ -1620,7 +1620,7 @@ namespace App.Messaging
             return nSetSaveCmdNumber;
 		}
 
-		protected void SendHitBlock2( QBlockMatchInfo pBlock, Msg_FileStatus pReqFileStatus, int bBSNSrcFileBlockCount )
+		protected void SendHitBlock2( QBlockMatchInfo pBlock, Msg_FileStatus pReqFileStatus, int nBlockSize )
 		{
             try {
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
@@ -1630,8 +1630,8 @@ namespace App.Messaging
 				SendEndSession();
 				// A hit reports m_Count times the block size as progress bytes, although only the
 				// hit descriptor is sent.
-				int nLen=pBlock.m_Count*bBSNSrcFileBlockCount;
-				TransferStats.RecordBytes( pBlock.m_Count*bBSNSrcFileBlockCount<<3 ); // bits
+				int nLen=pBlock.m_Count*nBlockSize;
+				TransferStats.RecordBytes( pBlock.m_Count*nBlockSize<<3 ); // bits
                 ReportItemEvent( JobEventType.FileUpdating, pReqFileStatus.pFileName, nLen );
 			}
             catch( MyAppException ){
@@ -1645,41 +1645,41 @@ namespace App.Messaging
 			}
 		}
 
-		protected void RequestHostBlocks( int zxt )
+		protected void RequestHostBlocks( int nMaxRequestCount )
 		{
-            QBlockMatchInfo pFBH;
+            QBlockMatchInfo pBlockRequest;
             
             try {
 
-                pFBH=BlockSearch.DequeueMatch();
+                pBlockRequest=BlockSearch.DequeueMatch();
 
-                if( pFBH!=null ){
+                if( pBlockRequest!=null ){
 
                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
-                        "CClientCmds::GetHostBlocks(): Issue request {0}", pFBH.Dump() );
+                        "CClientCmds::GetHostBlocks(): Issue request {0}", pBlockRequest.Dump() );
 
                     // send commands to host
-                    int saz=pFBH.m_Count;
-                    long hu=pFBH.m_SeekIndex;
-			        QBlockMatchInfo tt=new QBlockMatchInfo( pFBH );
+                    int nRemaining=pBlockRequest.m_Count;
+                    long nSeekIndex=pBlockRequest.m_SeekIndex;
+			        QBlockMatchInfo pBurstRequest=new QBlockMatchInfo( pBlockRequest );
 
 			        // Send request as a series of maximal commands
-                    while( saz>0 ){
+                    while( nRemaining>0 ){
 
-				        tt.m_SeekIndex=hu;
-				        tt.m_Count=System.Math.Min( saz, zxt );
+				        pBurstRequest.m_SeekIndex=nSeekIndex;
+				        pBurstRequest.m_Count=System.Math.Min( nRemaining, nMaxRequestCount );
 
 				        TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, 
-                            "CClientCmds::GetHostBlocks(): Burst {0}", tt.Dump() );
+                            "CClientCmds::GetHostBlocks(): Burst {0}", pBurstRequest.Dump() );
 
-				        SendMessage.SetCommandWithBody( CommandCode.BKM_FileSaveHitReq, "QBlockMatchInfo", tt );
+				        SendMessage.SetCommandWithBody( CommandCode.BKM_FileSaveHitReq, "QBlockMatchInfo", pBurstRequest );
 				        ClientMessageService.BurstCallback pCB=new ClientMessageService.BurstCallback( ReceiveBlockInfos );
 				        GetBurst3( SendMessage, pCB );
-				        hu+=BlockSearch.BlockSize*tt.m_Count;
-				        saz-=tt.m_Count;
+				        nSeekIndex+=BlockSearch.BlockSize*pBurstRequest.m_Count;
+				        nRemaining-=pBurstRequest.m_Count;
 			        }
                     TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, 
-                        "CClientCmds::GetHostBlocks(): Exit {0}", pFBH.Dump() );
+                        "CClientCmds::GetHostBlocks(): Exit {0}", pBlockRequest.Dump() );
                 }
             }
             catch( MyAppException ){
@@ -1693,27 +1693,27 @@ namespace App.Messaging
 			}
         }
 
-		protected int ReceiveBlockInfos(Message2 aux, object pVoid)
+		protected int ReceiveBlockInfos(Message2 pMsg, object pVoid)
 		{
-            QBlockInfoArr xu=new QBlockInfoArr( aux.GetPayload() );
+            QBlockInfoArr pBlockInfos=new QBlockInfoArr( pMsg.GetPayload() );
 
-			if( xu==null ){
+			if( pBlockInfos==null ){
 
 				throw new MyAppException( 3108,
 					"CClientCmds::GetHostBlockHandler(): Did not receive expected block info from host." );
 			}
 
-			int ymn=xu.BlockInfoArr.Length;
+			int nBlockInfoCount=pBlockInfos.BlockInfoArr.Length;
 
 			TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, 
-                "CClientCmds::GetHostBlockHandler(): Received {0} block infos", ymn.ToString() );
+                "CClientCmds::GetHostBlockHandler(): Received {0} block infos", nBlockInfoCount.ToString() );
 
 			// pass block infos to block matcher
 
-			int ixd;
-			for( ixd=0; ixd<xu.BlockInfoArr.Length; ixd++ ){	
+			int i;
+			for( i=0; i<pBlockInfos.BlockInfoArr.Length; i++ ){	
 
-				BlockSearch.EnqueueBlock( xu.BlockInfoArr[ixd] );
+				BlockSearch.EnqueueBlock( pBlockInfos.BlockInfoArr[i] );
 			}
             
             return 0;
@@ -1768,17 +1768,17 @@ namespace App.Messaging
 	/////////////////////////////////////////////////////////////////////////
 	// Methods - View
 	/////////////////////////////////////////////////////////////////////////
-		public void GetArchiveContents2( bool bme, VersioningMethods nVersioningMethod )
+		public void GetArchiveContents2( bool bIncludeSubfolders, VersioningMethods nVersioningMethod )
         {
             try {
-                string ztz;
-                Message2 pO_sock_QBfr_Mss;
-                ztz="Accessing archive...";
+                string pProgressText;
+                Message2 pMsg;
+                pProgressText="Accessing archive...";
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::GetArchiveContents()." );
 
                 StartOperation2(0);
-                Profile.JobInfo.ProgressStr=ztz;
+                Profile.JobInfo.ProgressStr=pProgressText;
 
                 System.Diagnostics.Debug.Assert( SessionActive,
                     "CClientCmds::GetArchiveContents(): Session not active." );
@@ -1791,10 +1791,10 @@ namespace App.Messaging
                 pMsg_ArchiveStatus=new Msg_ArchiveStatus();
                 pMsg_ArchiveStatus.pArchiveName=Profile.DestSettings.ArchiveFileName;
                 pMsg_ArchiveStatus.ArchiveType=(ushort)Profile.DestSettings.ArchiveTypeCode;
-                pO_sock_QBfr_Mss=new Message2();
+                pMsg=new Message2();
 
-                pO_sock_QBfr_Mss.SetCommandWithBody( CommandCode.BKM_ViewOpen, "Msg_ArchiveStatus", pMsg_ArchiveStatus );
-                pMsg_ArchiveStatus=SendAndReceive( pO_sock_QBfr_Mss ).GetArchiveStatus();
+                pMsg.SetCommandWithBody( CommandCode.BKM_ViewOpen, "Msg_ArchiveStatus", pMsg_ArchiveStatus );
+                pMsg_ArchiveStatus=SendAndReceive( pMsg ).GetArchiveStatus();
 
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info,
                     "ClientCmds::GetArchiveContents(): {0}", pMsg_ArchiveStatus.Dump() );
@@ -1802,7 +1802,7 @@ namespace App.Messaging
                 StartOperation2( (long)pMsg_ArchiveStatus.ArchiveFileCount );
                 ReportItemEvent( JobEventType.FileStarted, string.Empty, 0L );
 
-                Profile.JobInfo.ProgressStr=ztz;
+                Profile.JobInfo.ProgressStr=pProgressText;
                 int nFolderRecordLimit=500;
                 BurstStats=new ThroughputTimer( "ips"); // view
 
@@ -1813,13 +1813,13 @@ namespace App.Messaging
                 // Action here carries the record limit per burst, 500. Options bit 16 includes
                 // subfolders.
                 pReqFileStatus.Action=(ushort)nFolderRecordLimit; // max records
-                pReqFileStatus.Options=bme? (ushort)16: (ushort)0; // include sub folders
+                pReqFileStatus.Options=bIncludeSubfolders? (ushort)16: (ushort)0; // include sub folders
                 pReqFileStatus.VersioningMethod=(ushort)nVersioningMethod;
                 pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
-                pO_sock_QBfr_Mss.SetCommandWithBody( CommandCode.BKM_ViewArchive, "Msg_FileStatus", pReqFileStatus );
+                pMsg.SetCommandWithBody( CommandCode.BKM_ViewArchive, "Msg_FileStatus", pReqFileStatus );
 
-                ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( ReceiveArchiveBurst );
-                ReceiveBursts( pO_sock_QBfr_Mss, pCBofs );
+                ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( ReceiveArchiveBurst );
+                ReceiveBursts( pMsg, pCallback );
 
                 // ArchiveTree is filled in from host
 
@@ -1850,7 +1850,7 @@ namespace App.Messaging
 			}
         }
 
-        protected void ReceiveBursts(Message2 ZV, ClientMessageService.BurstCallback zx)
+        protected void ReceiveBursts(Message2 pMsg, ClientMessageService.BurstCallback pCallback)
         {
             bool bOK=false;
             
@@ -1859,7 +1859,7 @@ namespace App.Messaging
             do {
 
                 try {
-                    GetBurst2( ZV, zx, true );
+                    GetBurst2( pMsg, pCallback, true );
 
                     bOK=true;
                 }
@@ -1879,28 +1879,28 @@ namespace App.Messaging
             } while( !bOK );
         }
 
-		protected int ReceiveArchiveBurst( Message2 pO_dup_Mss, object pVoid )
+		protected int ReceiveArchiveBurst( Message2 pMsg, object pVoid )
 		{
             Msg_FileStatus pMsg_FileStatus=null;
             try {
 
-                pMsg_FileStatus=pO_dup_Mss.GetFileStatus();
+                pMsg_FileStatus=pMsg.GetFileStatus();
                 TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Max, "ClientCmds::ViewArchiveBurstHandler() {0}.", pMsg_FileStatus.pFileName );
 
-                FileHeader pXZarchFileHeader=new FileHeader();
+                FileHeader pFileHeader=new FileHeader();
 
-                pXZarchFileHeader.pFileName=pMsg_FileStatus.pFileName;
-                pXZarchFileHeader.Attributes=pMsg_FileStatus.FileAttributes;
-                pXZarchFileHeader.FileSize=pMsg_FileStatus.FileSize;
-                System.DateTime ybp=pMsg_FileStatus.FileTimeUtc;
-                pXZarchFileHeader.FileTimeUtc.DT=ybp;
-                pXZarchFileHeader.m_pFileVersionInfo=pMsg_FileStatus.FileVersionItems;
-                ArchiveTree.AddNode( pXZarchFileHeader );
+                pFileHeader.pFileName=pMsg_FileStatus.pFileName;
+                pFileHeader.Attributes=pMsg_FileStatus.FileAttributes;
+                pFileHeader.FileSize=pMsg_FileStatus.FileSize;
+                System.DateTime tFileTimeUtc=pMsg_FileStatus.FileTimeUtc;
+                pFileHeader.FileTimeUtc.DT=tFileTimeUtc;
+                pFileHeader.m_pFileVersionInfo=pMsg_FileStatus.FileVersionItems;
+                ArchiveTree.AddNode( pFileHeader );
 
                 // log event if file hdr
                 if( (pMsg_FileStatus.FileAttributes & (uint)System.IO.FileAttributes.Directory)==0 ){
-                    ReportItemEvent( JobEventType.FileFinished, pXZarchFileHeader.pFileName, 
-                        (long)pXZarchFileHeader.FileSize );
+                    ReportItemEvent( JobEventType.FileFinished, pFileHeader.pFileName, 
+                        (long)pFileHeader.FileSize );
                 }
 				BurstStats.RecordBytes( 1 ); // additional file
             }
@@ -1920,7 +1920,7 @@ namespace App.Messaging
 	/////////////////////////////////////////////////////////////////////////
 		public FileStsItem PurgeArchive3()
 		{
-			FileStsItem zu=null;
+			FileStsItem pPurgeStats=null;
             try {
                 
 				if( !HostMsg.SupportsPurge ){
@@ -1944,40 +1944,40 @@ namespace App.Messaging
 				Profile.JobInfo.ProgressStr="Identifying purge items...";
 
 				// get tree subset to be deleted
-				CArchive pZorphan=ArchiveTree.BuildOrphanedArchiveItemsTree(Profile.GetBFL());
+				CArchive pOrphanTree=ArchiveTree.BuildOrphanedArchiveItemsTree(Profile.GetBFL());
 
-				StartOperation2( pZorphan.FileStats.Count );
+				StartOperation2( pOrphanTree.FileStats.Count );
 
                 Profile.JobInfo.ProgressStr="Purging archive...";
 
-                string ngx;
-                PurgeContext ti;
+                string pSummary;
+                PurgeContext pContext;
 
 				CArchive.TraverseTreeCallbackDelegate cb
 					=new CArchive.TraverseTreeCallbackDelegate(
 						PurgeTreeNode );
 
-				zu=new FileStsItem();
+				pPurgeStats=new FileStsItem();
 
 				// Versions with a timestamp before now minus MaxAgeSec are eligible. For example,
 				// MaxAgeSec 86400 purges versions older than one day.
 				TimeSpan purgeAge=TimeSpan.FromSeconds( (double)Profile.DestSettings.PurgeSettings.MaxAgeSec );
-				System.DateTime yzo=System.DateTime.UtcNow.Subtract( purgeAge );
-				ti=new PurgeContext( yzo, zu );
+				System.DateTime tMaxAgeUtc=System.DateTime.UtcNow.Subtract( purgeAge );
+				pContext=new PurgeContext( tMaxAgeUtc, pPurgeStats );
 				
 				// traverse node tree
-				CArchive.TraverseTree( pZorphan.RootNode, cb, ti );
+				CArchive.TraverseTree( pOrphanTree.RootNode, cb, pContext );
 
-				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::PurgeArchive(): Stats:{0}.", zu.Dump() );
+				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::PurgeArchive(): Stats:{0}.", pPurgeStats.Dump() );
 
 				long nCount;
-				nCount=zu.Count;
-                ngx = string.Format("Purged {0} files ({1})", 
-					nCount.ToString("N0"), SizeFormatter.FormatSize(zu.Size) );
+				nCount=pPurgeStats.Count;
+                pSummary = string.Format("Purged {0} files ({1})", 
+					nCount.ToString("N0"), SizeFormatter.FormatSize(pPurgeStats.Size) );
 										
                 // Add job event log item
                 Profile.JobInfo.LogOpEvent( JobEventType.PurgeOpFinish, 
-                    Profile.Title, Profile.DestSettings.ArchiveFullName, ngx );
+                    Profile.Title, Profile.DestSettings.ArchiveFullName, pSummary );
             }
             catch( MyAppException ){
 
@@ -1995,53 +1995,53 @@ namespace App.Messaging
 
                 EndOperation();
             }
-            return zu;
+            return pPurgeStats;
         }
 
-        protected CArchive.TreeTraverseResult PurgeTreeNode(System.Windows.Forms.TreeNode ek, object qocb)
+        protected CArchive.TreeTraverseResult PurgeTreeNode(System.Windows.Forms.TreeNode pNode, object pParams)
         {
-            CArchive.TreeTraverseResult num
+            CArchive.TreeTraverseResult nResult
                 =CArchive.TreeTraverseResult.TTR_Continue;
-            long ex=0;
+            long nPurgedSize=0;
 
-			PurgeContext pTraverTreeDagaIn=(PurgeContext)qocb;
+			PurgeContext pContext=(PurgeContext)pParams;
 
-            FileHeader pXZarchFileHeader;
-			pXZarchFileHeader=CArchive.GetFileHeader(ek);
+            FileHeader pFileHeader;
+			pFileHeader=CArchive.GetFileHeader(pNode);
 
 			Profile.GetBFL();
 
-			if( !pXZarchFileHeader.IsDir ){
+			if( !pFileHeader.IsDir ){
 
                 int j;
 
 				// find the first version older than the max age
-				for( j=0; j<pXZarchFileHeader.Versions; j++ ){
+				for( j=0; j<pFileHeader.Versions; j++ ){
 				
-					if( pXZarchFileHeader.GetFileTimeUtc(j)<pTraverTreeDagaIn.m_MaxAgeDtUtc ){
+					if( pFileHeader.GetFileTimeUtc(j)<pContext.m_MaxAgeDtUtc ){
 						break;
 					}
 				}
 
-				if( j<pXZarchFileHeader.Versions ){
+				if( j<pFileHeader.Versions ){
 
 					bool bPurge=true;
 
 					if( Profile.DestSettings.PurgeSettings.ConfirmPurge ){
 
-						string ivj;
-                        ivj=string.Format("{0} file {1} from {2}?",
-                            "Purge", pXZarchFileHeader.pFileName, "Archive".ToLower());
+						string pPrompt;
+                        pPrompt=string.Format("{0} file {1} from {2}?",
+                            "Purge", pFileHeader.pFileName, "Archive".ToLower());
 
-						QProperties z;
-						z=new QProperties();
-                        z.AddInt( "DialogMode", 2 );
-                        z.Add( "DialogTitle", string.Format("{0} File", "Purge") );
-                        z.Add( "Label1", ivj );
+						QProperties pDialogProps;
+						pDialogProps=new QProperties();
+                        pDialogProps.AddInt( "DialogMode", 2 );
+                        pDialogProps.Add( "DialogTitle", string.Format("{0} File", "Purge") );
+                        pDialogProps.Add( "Label1", pPrompt );
 
                         AlbeTec.MsgDlg pDialog;
 
-						pDialog=new AlbeTec.MsgDlg( z );
+						pDialog=new AlbeTec.MsgDlg( pDialogProps );
                         pDialog.ShowDialog();
 
                         // Cancel halts the whole traversal. Yes purges this file. Result 128
@@ -2050,7 +2050,7 @@ namespace App.Messaging
                         switch( (int)pDialog.Result ) {
 
 						case (int)DialogResult.Cancel: {
-							num=CArchive.TreeTraverseResult.TTR_Halt;
+							nResult=CArchive.TreeTraverseResult.TTR_Halt;
 							bPurge=false;
 							break;
 						}
@@ -2074,57 +2074,57 @@ namespace App.Messaging
 						pReqRetire=new Msg_DeleteFile();
 	
 						pReqRetire.ArchiveType=(short)Profile.DestSettings.ArchiveTypeCode;
-						pReqRetire.pFileName=pXZarchFileHeader.pFileName;
+						pReqRetire.pFileName=pFileHeader.pFileName;
 
 						// j is sent as the version count. This relies on the host interpreting it
 						// relative to the version ordering used by GetFileTimeUtc.
 						pReqRetire.Versions=j; // versions to purge
 
-						Message2 di_sps_ha_qmss;
-						di_sps_ha_qmss=new Message2();
-						di_sps_ha_qmss.SetCommandWithBody( CommandCode.BKM_ArchDelFile, "Msg_DeleteFile", pReqRetire );
-						Msg_DeleteFile biw;
-						biw=(Msg_DeleteFile)SendAndReceive( di_sps_ha_qmss ).GetMessageBody("Msg_DeleteFile");
+						Message2 pMsg;
+						pMsg=new Message2();
+						pMsg.SetCommandWithBody( CommandCode.BKM_ArchDelFile, "Msg_DeleteFile", pReqRetire );
+						Msg_DeleteFile pReply;
+						pReply=(Msg_DeleteFile)SendAndReceive( pMsg ).GetMessageBody("Msg_DeleteFile");
 
-						ex=biw.pStats.Size;
-                        pTraverTreeDagaIn.m_pPurgeStats.Add( biw.pStats );
+						nPurgedSize=pReply.pStats.Size;
+                        pContext.m_pPurgeStats.Add( pReply.pStats );
 
 						TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::TreeTraverseHandler_Purge(): purged {0}, Stats:{1}.",
-                            pReqRetire.Dump(), biw.pStats.Dump() );
+                            pReqRetire.Dump(), pReply.pStats.Dump() );
                         Profile.JobInfo.LogFileEvent( JobEventType.Purge_FilePurged,
-                            pReqRetire.pFileName, ex );
+                            pReqRetire.pFileName, nPurgedSize );
 					}
 				}
 
 				// Every non-directory file advances the purge progress, whether it was purged or
-				// not. ex stays 0 when nothing was deleted.
+				// not. nPurgedSize stays 0 when nothing was deleted.
 				ReportItemEvent( JobEventType.Purge_FileProcessed, 
-					pXZarchFileHeader.pFileName, ex );
+					pFileHeader.pFileName, nPurgedSize );
             }
 
-			return num;
+			return nResult;
 		}
   
 	#region Restore media
 
 		protected string ReceiveFileData( Msg_FileStatus pMsgFileStatus )
 		{
-			string pLocalZarchivedFileName=string.Empty;
+			string pTmpFileName=string.Empty;
             try {
             // Create a receiving file
-			    pLocalZarchivedFileName=FileIoManager.GetTempFileName2( Settings.CurrentSettings.SystemSettings.TmpDir );
+			    pTmpFileName=FileIoManager.GetTempFileName2( Settings.CurrentSettings.SystemSettings.TmpDir );
 
                 // A local archive is copied from the restore stream on a worker. Remote data is
                 // received in bursts into the temp file.
                 if( Profile.DestSettings.IsLocalBackup ){
 
 					// local restore
-					string qf;
-					qf=MsgHandler.GetRestoreStream2().Name;
+					string pRestoreFileName;
+					pRestoreFileName=MsgHandler.GetRestoreStream2().Name;
 					FileIoManager pFS;
 					pFS=new FileIoManager();
 
-					pFS.CopyFile( qf, pLocalZarchivedFileName, null, false );
+					pFS.CopyFile( pRestoreFileName, pTmpFileName, null, false );
 					while( !AbortReq && !pFS.WaitReady(
 						MyAppException.SetWarning(3167)) ){ 
 
@@ -2140,39 +2140,39 @@ namespace App.Messaging
                 else{
 
 				    TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::RcvFileData(): Receiving to {0}. FileSts {1}.",
-                        pLocalZarchivedFileName, pMsgFileStatus.Dump() );
+                        pTmpFileName, pMsgFileStatus.Dump() );
 
-                    if( !System.IO.File.Exists( pLocalZarchivedFileName ) ){
+                    if( !System.IO.File.Exists( pTmpFileName ) ){
 
 					    System.Diagnostics.Debug.Assert( false,
                             "CClientCmds::RcvFileData()" );
 					    throw new MyAppException( 9006,
-						    string.Format("Error creating temporary file {0} for restore.", pLocalZarchivedFileName ) );
+						    string.Format("Error creating temporary file {0} for restore.", pTmpFileName ) );
 				    }
-				    RestoreStream=System.IO.File.Open( pLocalZarchivedFileName, System.IO.FileMode.Open,
+				    RestoreStream=System.IO.File.Open( pTmpFileName, System.IO.FileMode.Open,
 					    System.IO.FileAccess.Write, System.IO.FileShare.None );
 
 				    SendMessage.SetCommandOnly( CommandCode.BKM_GetFileData );
 
-                    ClientMessageService.BurstCallback pCBofs=new ClientMessageService.BurstCallback( ReceiveFileBurst );
-                    GetBurst2( SendMessage, pCBofs, true );
+                    ClientMessageService.BurstCallback pCallback=new ClientMessageService.BurstCallback( ReceiveFileBurst );
+                    GetBurst2( SendMessage, pCallback, true );
 
 		                // close file, file is saved later via Restore
 		            RestoreStream.Close();
                     RestoreStream=null;
                     ThrowIfAbortRequested();
 
-		            System.IO.FileInfo pFF;
-		            pFF=new System.IO.FileInfo( pLocalZarchivedFileName);
+		            System.IO.FileInfo pTmpFileInfo;
+		            pTmpFileInfo=new System.IO.FileInfo( pTmpFileName);
 		            // The received temp file must match the size the host reported, or the restore
 		            // fails with 9012.
-		            if(pFF.Length!=(long)pMsgFileStatus.FileSize){
+		            if(pTmpFileInfo.Length!=(long)pMsgFileStatus.FileSize){
 			            System.Diagnostics.Debug.Assert( false,
                             "CClientCmds::RcvFileData(): file size mismatch." );
-                        long nfl=pFF.Length;
+                        long nReceivedSize=pTmpFileInfo.Length;
 					    throw new MyAppException( 9012, 
 						    string.Format("File size mismatch. Expected {0}, received {1}.", 
-						    pMsgFileStatus.FileSize.ToString(), nfl.ToString() ) );
+						    pMsgFileStatus.FileSize.ToString(), nReceivedSize.ToString() ) );
                     }
                 }
             }
@@ -2186,53 +2186,53 @@ namespace App.Messaging
 					string.Format("{0} of {1} failed.",
 					"Restore", CurrentFileName), e );
             }
-            return pLocalZarchivedFileName;
+            return pTmpFileName;
        	}
 
-		protected void RestoreFile(FileHeader pXZarchFileHeader, RestoreOptions vq )
+		protected void RestoreFile(FileHeader pFileHeader, RestoreOptions pOptions )
 		{
-            string zw;
+            string pTargetFolder;
             Msg_FileStatus pReqFileStatus;
-			string pLocalZarchivedFileName;
-            StringBuilder o3;
-            ZipArchiver pCmarror;
+			string pTmpFileName;
+            StringBuilder pMessage;
+            ZipArchiver pZipArchiver;
 			long nLastFileSize=0;
 			bool bTargetWritten=false;
 			string pTargetFileName;
 
         // Pull file from archive/host
-            pLocalZarchivedFileName=null;
+            pTmpFileName=null;
             pTargetFileName=null;
             try {
-                CurrentFileName=pXZarchFileHeader.pFileName;
+                CurrentFileName=pFileHeader.pFileName;
 
 				TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() {0}.", CurrentFileName );
-				string zxk;
-                zxk=System.IO.Path.GetFileName(CurrentFileName);
+				string pBaseFileName;
+                pBaseFileName=System.IO.Path.GetFileName(CurrentFileName);
 
-				if( vq.m_pRestorePath.Length > 0 ){
+				if( pOptions.m_pRestorePath.Length > 0 ){
 
-					string kqd;
-					kqd=CPath.MakeAlbeTecPath(CurrentFileName, true, 
+					string pRelativePath;
+					pRelativePath=CPath.MakeAlbeTecPath(CurrentFileName, true, 
                         Settings.CurrentSettings.HostSettings.ArchiveDriveSuffix);
 
-					zw=CPath.ConcatPath(vq.m_pRestorePath, kqd, false);
-					pTargetFileName=CPath.MakeFullPath(zw, zxk );
+					pTargetFolder=CPath.ConcatPath(pOptions.m_pRestorePath, pRelativePath, false);
+					pTargetFileName=CPath.MakeFullPath(pTargetFolder, pBaseFileName );
                 }
 				else { // restore to original path
-					zw=CPath.GetPath(CurrentFileName);
+					pTargetFolder=CPath.GetPath(CurrentFileName);
 					pTargetFileName=CurrentFileName;
 				}
-				System.Diagnostics.Debug.Assert( (zxk.Length > 0), 
-					string.Format("CClientCmds::GetFile(): invalid restore file name {0}", zxk ));
+				System.Diagnostics.Debug.Assert( (pBaseFileName.Length > 0), 
+					string.Format("CClientCmds::GetFile(): invalid restore file name {0}", pBaseFileName ));
 
 				ReportItemEvent( JobEventType.FileStarted, CurrentFileName, 0L );
 
 				// With RestoreNewerOnly, an existing target is skipped unless the archived version is newer.
-				if( vq.m_RestoreNewerOnly
+				if( pOptions.m_RestoreNewerOnly
 					&& FileIoManager.FileExists(pTargetFileName)
 					&& FileIoManager.GetFileTimestamp(pTargetFileName, true)
-						>=pXZarchFileHeader.GetFileTimeUtc((int)pXZarchFileHeader.m_SelectedVersionIndex) ){
+						>=pFileHeader.GetFileTimeUtc((int)pFileHeader.m_SelectedVersionIndex) ){
 
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() Skipping restore of {0}.", pTargetFileName );
 				}
@@ -2247,7 +2247,7 @@ namespace App.Messaging
 	                pReqFileStatus.Action=(ushort)GetBurstPayloadCount();
 					pReqFileStatus.VersioningMethod=(ushort)Profile.Algorithm.VersioningMethodCode;
 					pReqFileStatus.MaxVersions=(ushort)Profile.Algorithm.MaxVersions;
-					pReqFileStatus.VersionIndex=(ushort)pXZarchFileHeader.m_SelectedVersionIndex;
+					pReqFileStatus.VersionIndex=(ushort)pFileHeader.m_SelectedVersionIndex;
 
 					SendMessage.SetCommandWithBody( CommandCode.BKM_GetFile, "Msg_FileStatus", pReqFileStatus );
 					SendEndSession();
@@ -2262,14 +2262,14 @@ namespace App.Messaging
 	                }
 
 				// receive file over the wire
-					pLocalZarchivedFileName=ReceiveFileData(pReqFileStatus);
+					pTmpFileName=ReceiveFileData(pReqFileStatus);
 
-	                ArchiveTypes eax;
-	                eax=(ArchiveTypes)pReqFileStatus.ArchiveType;
+	                ArchiveTypes nArchiveType;
+	                nArchiveType=(ArchiveTypes)pReqFileStatus.ArchiveType;
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Verbose, "ClientCmds::GetFile() Rcvd file {0}, restore to {1}. Archive Type={2}.",
-	                    pLocalZarchivedFileName, pTargetFileName, eax.ToString() );
+	                    pTmpFileName, pTargetFileName, nArchiveType.ToString() );
 
-					FileIoManager.CreateTargetFolder(zw);
+					FileIoManager.CreateTargetFolder(pTargetFolder);
 
 					bTargetWritten=true;
 
@@ -2278,15 +2278,15 @@ namespace App.Messaging
 	                if( pReqFileStatus.ArchiveType==(ushort)ArchiveTypes.Native ){
 					// do not change the file times/attr until restore completes
 
-						FileIoManager.MoveFile( pLocalZarchivedFileName, pTargetFileName );
+						FileIoManager.MoveFile( pTmpFileName, pTargetFileName );
 				        System.Diagnostics.Debug.Assert( System.IO.File.Exists(pTargetFileName),
 							string.Format("CClientCmds::GetFile(): Failed to restore file {0}", 
 	                        pTargetFileName ));
 						if(System.IO.File.Exists(pTargetFileName)){
 
-							System.DateTime ydc=pReqFileStatus.FileTimeUtc;
+							System.DateTime tFileTimeUtc=pReqFileStatus.FileTimeUtc;
 
-	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, ydc );
+	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, tFileTimeUtc );
 	                        System.IO.File.SetAttributes( pTargetFileName, (System.IO.FileAttributes)pReqFileStatus.FileAttributes );
 						}
 	                }
@@ -2295,7 +2295,7 @@ namespace App.Messaging
 						ThreadedHostFile pAsyncReceiver;
 						pAsyncReceiver=new ThreadedHostFile();
 
-						pAsyncReceiver.QueueDecrypt( pLocalZarchivedFileName, pTargetFileName,
+						pAsyncReceiver.QueueDecrypt( pTmpFileName, pTargetFileName,
 	                        GetArchivePassword(), false );
 						while( !AbortReq && !pAsyncReceiver.IsReady() ){
 
@@ -2305,59 +2305,59 @@ namespace App.Messaging
 						ThrowIfAbortRequested();
 						if(System.IO.File.Exists(pTargetFileName)){
 
-							System.DateTime ydp=pReqFileStatus.FileTimeUtc;
-	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, ydp );
+							System.DateTime tFileTimeUtc=pReqFileStatus.FileTimeUtc;
+	                        System.IO.File.SetLastWriteTimeUtc( pTargetFileName, tFileTimeUtc );
 	                        System.IO.File.SetAttributes( pTargetFileName, (System.IO.FileAttributes)pReqFileStatus.FileAttributes );
 	                    }
 	                }
 	                else {
 	                // extract file
 
-						pCmarror=new ZipArchiver( pLocalZarchivedFileName );
+						pZipArchiver=new ZipArchiver( pTmpFileName );
 
 						// Set password to be used when decrypting the download file
 						if( Profile.DestSettings.IsLocalBackup ){
 
 							if( Profile.DestSettings.Encrypted ){ 
 
-								pCmarror.Password=GetArchivePassword();
+								pZipArchiver.Password=GetArchivePassword();
 	                        }
 						}
 						else {
 
-							pCmarror.Password=GetArchivePassword();
+							pZipArchiver.Password=GetArchivePassword();
 	                    }
 
-						pCmarror.QueueExtract( pTargetFileName, CurrentFileName, true );
-						pCmarror.WaitForJob(true);
-						pCmarror.StopThread(false);
+						pZipArchiver.QueueExtract( pTargetFileName, CurrentFileName, true );
+						pZipArchiver.WaitForJob(true);
+						pZipArchiver.StopThread(false);
 	                }
 					UpdatedCount++;
 
-					System.IO.FileInfo pFNF;
-					pFNF=new System.IO.FileInfo(pTargetFileName);
+					System.IO.FileInfo pTargetFileInfo;
+					pTargetFileInfo=new System.IO.FileInfo(pTargetFileName);
 
-					nLastFileSize=pFNF.Length;
+					nLastFileSize=pTargetFileInfo.Length;
 					BytesTransferred+=nLastFileSize;
 
-					Profile.JobInfo.LogFileEvent( JobEventType.FileUpdated, pTargetFileName, pFNF.Length );
+					Profile.JobInfo.LogFileEvent( JobEventType.FileUpdated, pTargetFileName, pTargetFileInfo.Length );
 					
 					TraceLog.WriteSwitch( TraceLog.ClientCmdsSwitch, QTraceLevel.Info, "ClientCmds::GetFile() Restore of {0} complete.", pTargetFileName );
 				}
             }
 			catch( MyAppException e ){
 
-				o3=new StringBuilder(128);
-                o3.AppendFormat("Unable to process file {0} during {1}", pXZarchFileHeader.pFileName, 
+				pMessage=new StringBuilder(128);
+                pMessage.AppendFormat("Unable to process file {0} during {1}", pFileHeader.pFileName, 
 					"Restore".ToLower() );
                 if( e.IsWarning() ){
 
-					o3.Append(", skipping");
+					pMessage.Append(", skipping");
                 }
 
-                o3.Append(".");
+                pMessage.Append(".");
 
-				e.Message =o3.ToString() + e.Message;
+				e.Message =pMessage.ToString() + e.Message;
 
 				Profile.JobInfo.AddException(e);
 
@@ -2378,16 +2378,16 @@ namespace App.Messaging
 			}
 			catch( System.Exception e ){
 
-                MyAppException xkt=new MyAppException( 3161,
+                MyAppException pError=new MyAppException( 3161,
 					"Restore", e );
 
-				Profile.JobInfo.AddException(xkt);
+				Profile.JobInfo.AddException(pError);
 				// On unexpected errors the partly written target is removed before rethrowing.
 				if( bTargetWritten ){
 					FileIoManager.ForceDeleteFile(pTargetFileName, false);
 				}
 
-				throw xkt;
+				throw pError;
 			}
 			finally {
 
@@ -2395,27 +2395,27 @@ namespace App.Messaging
 					RestoreStream.Close();
                 }
 				// free local work file
-				if( pLocalZarchivedFileName != null ){
-					FileIoManager.DeleteFile2(pLocalZarchivedFileName);
+				if( pTmpFileName != null ){
+					FileIoManager.DeleteFile2(pTmpFileName);
                 }
 
 			    // FileFinished is always reported, so progress advances even for skipped or failed
 			    // files.
-			    ReportItemEvent( JobEventType.FileFinished, pXZarchFileHeader.pFileName, nLastFileSize );
+			    ReportItemEvent( JobEventType.FileFinished, pFileHeader.pFileName, nLastFileSize );
 			}
         }
 
-        protected int ReceiveFileBurst(Message2 sau, object y)
+        protected int ReceiveFileBurst(Message2 pMsg, object pVoid)
         {
 			try {
 				System.Diagnostics.Debug.Assert( ( ReceiveMessage.SubCmd
                     ==SubCommand.BKM_GetFileSend ), "CClientCmds::GetFileBurstHandler()" );
 
-				ReadBuffer.Length=sau.PayloadSize;
-				int lo=sau.ReadPayload( ReadBuffer.Bfr );
+				ReadBuffer.Length=pMsg.PayloadSize;
+				int nRead=pMsg.ReadPayload( ReadBuffer.Bfr );
 
-                if( lo>0 ){
-					RestoreStream.Write( ReadBuffer.Bfr, 0, lo );
+                if( nRead>0 ){
+					RestoreStream.Write( ReadBuffer.Bfr, 0, nRead );
                 }
             }
         	catch( System.IO.IOException e ){
