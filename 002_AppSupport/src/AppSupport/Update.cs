@@ -570,7 +570,7 @@ namespace AppSupport
 
 		public string ReadString(int packetOffset)
 		{
-			return Module.DeserializeFromBytes(this.ReadBody(packetOffset)) as string;
+			return Module.Deserialize(this.ReadBody(packetOffset), 0) as string;
 		}
 
 		public unsafe void BeginRequest(bool Enabled)
@@ -587,7 +587,7 @@ namespace AppSupport
 			}
 			*(short*)((byte*)this.RawMessage + 32) = 0;
 			*(short*)((byte*)this.RawMessage + 34) = 1;
-			byte[] keyData = Module.SerializeToBytes(SessionCipher.ExportPublicKeyXml());
+			byte[] keyData = Module.Serialize(SessionCipher.ExportPublicKeyXml());
 			Debug.Assert(keyData.Length <= 4032, StringTable.KeyTooLargeText());
 			this.WriteBody(keyData, keyData.Length, 36);
 		}
@@ -665,7 +665,7 @@ namespace AppSupport
 			{
 				*(short*)((byte*)this.RawMessage + 2) = 261;
 			}
-			byte[] data = Module.SerializeToBytes(StringTable.VersionText());
+			byte[] data = Module.Serialize(StringTable.VersionText());
 			Debug.Assert(data.Length <= 4032, StringTable.VersionTooLargeText());
 			this.WriteBody(data, data.Length, 32);
 		}

@@ -63,7 +63,7 @@ namespace App.Messaging
 			MemoryStream ms = new MemoryStream();
 			foreach ( string value in values )
 			{
-				byte[] bytes = Module.SerializeToBytes( ( null != value ) ? value : string.Empty );
+				byte[] bytes = Module.Serialize( ( null != value ) ? value : string.Empty );
 				ms.Write( bytes, 0, bytes.Length );
 			}
 			return ms.ToArray();

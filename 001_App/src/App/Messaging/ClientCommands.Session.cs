@@ -147,10 +147,10 @@ namespace App.Messaging
 		{
 			ThrowIfAbortRequested();
 
-			FileHeader pXZarchFileHeader=CArchive.GetFileHeader( pNode );
-			if( !pXZarchFileHeader.IsDir ){
+			FileHeader pFileHeader=CArchive.GetFileHeader( pNode );
+			if( !pFileHeader.IsDir ){
 
-				RestoreFile( pXZarchFileHeader, (RestoreOptions)pOptions );
+				RestoreFile( pFileHeader, (RestoreOptions)pOptions );
 			}
 			return CArchive.TreeTraverseResult.TTR_Continue;
 		}
