@@ -130,8 +130,7 @@ namespace App.Messaging
 			try
 			{
 				store = new RegistryStore(RegistryStore.RegistryMode2.RM_Machine, AutoRunPath, true);
-				string existingValue = store.GetKeyValue2(AppEnvironment.AppName);
-				store.SetKeyValue2(new QProperty(AppEnvironment.AppName, existingValue ?? string.Empty));
+				store.SetKeyValue2(new QProperty(AppEnvironment.AppName, store.GetKeyValue2(AppEnvironment.AppName)));
 				result = true;
 			}
 			catch (RegistryException ex)
