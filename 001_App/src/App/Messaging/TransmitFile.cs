@@ -245,18 +245,9 @@ namespace App.Messaging
 					fileIo.CopyFromStream(this.TransmitStream, fileName, this.ProgressInfo, false);
 					fileIo.WaitWithProgress(this.ProgressInfo, (uint)MyAppException.SetWarning(3127), true);
 				}
-				catch (ArchiveException)
-				{
-					this.TransmitStream.Close();
-					this.TransmitStream = null;
-					if (fileName.Length != 0)
-					{
-						FileIoManager.DeleteFile2(fileName);
-					}
-					throw;
-				}
 				catch (MyAppException)
 				{
+					// Also a cancel (ArchiveException): the source is closed and the partial copy deleted.
 					this.TransmitStream.Close();
 					this.TransmitStream = null;
 					if (fileName.Length != 0)
