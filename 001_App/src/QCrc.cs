@@ -291,7 +291,7 @@ public class QCrc : object
         {
             return (method == CrcMethodT.CMT_Default ? crcValue : ~crcValue);
         }
-        set { crcValue = value; }
+        set { crcValue = (method == CrcMethodT.CMT_Default ? value : ~value); }
 
     }// Crc
 

@@ -55,7 +55,7 @@ public class QGraphics
 
 		// Step 3 - Top right corner.
 		int XStart = XPos+radius;
-		pathCornRect.AddLine(XStart, YPos, XPos+Width2+XStart-1, YPos);
+		pathCornRect.AddLine(XStart, YPos, Width2+XStart-1, YPos);
 
 		corner = new Rectangle(XPos+Width2, YPos, circleDim-1, circleDim-1);
 		pathCornRect.AddArc(corner, 270, 90);

@@ -12,6 +12,11 @@ namespace AlbeTec.Tests
             Assert.Equal(0xCBF43926u, QCrc.CRC32("123456789"));
             byte[] data = Encoding.ASCII.GetBytes("xx123456789");
             Assert.Equal(0xCBF43926u, QCrc.CRC32(data, 2, 9));
+
+            // An instance that reports the inverted register gives back the value it was set to.
+            QCrc crc = new QCrc(data);
+            crc.Crc = 0x12345678u;
+            Assert.Equal(0x12345678u, crc.Crc);
         }
 
         [Fact]

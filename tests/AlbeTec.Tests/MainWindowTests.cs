@@ -214,6 +214,16 @@ namespace AlbeTec.Tests
         }
 
         [Fact]
+        public void ProfileFramePath_StaysInsideItsBounds_WhereverTheyStart()
+        {
+            using (System.Drawing.Drawing2D.GraphicsPath path = QGraphics.GetRoundedRectPath(new System.Drawing.Rectangle(20, 2, 100, 40), 4))
+            {
+                System.Drawing.RectangleF bounds = path.GetBounds();
+                Assert.True(bounds.Left >= 20 && bounds.Right <= 120, bounds.ToString());
+            }
+        }
+
+        [Fact]
         public void Disable_FromTheTrayMenuAndTheMenuItem_TogglesBackups()
         {
             Run(new string[0], wdw => OnUi(wdw, () =>

@@ -250,6 +250,11 @@ namespace AlbeTec.Tests
             receiver.Enqueue(wire, wire.Length);
             MsgQueueException e = Assert.Throws<MsgQueueException>(() => receiver.GetMsg2(got));
             Assert.Equal(4218, e.ErrorCode);
+
+            // The host's heartbeat reply is marked as a response, not as a burst.
+            msg.MarkResponse();
+            Assert.True(msg.Response);
+            Assert.False(msg.HasBurstBit());
         }
 
         static int FindText(byte[] bytes, string text)

@@ -542,7 +542,7 @@ internal partial class Message2
         public unsafe void MarkResponse()
         {
             Response = true;
-            *( ushort* )MessageBuffer |= 1 << 10;
+            *( ushort* )MessageBuffer |= 1 << 15;
         }
 
         [return: MarshalAs( UnmanagedType.U1 )]
